@@ -1,0 +1,108 @@
+namespace PRIBEREN.Model.Algorithms.Common
+{
+    public class SketchArcId
+    {
+        public readonly int Value;
+
+        public SketchArcId(int value)
+        {
+            Value = value;
+        }
+    }
+
+    public class SketchLineId
+    {
+        public readonly int Value;
+
+        public SketchLineId(int value)
+        {
+            Value = value;
+        }
+    }
+
+    /// <summary>
+    /// Wraps an int id. Equality is by value, and an int converts implicitly.
+    /// </summary>
+    public class EdgeId
+    {
+        public int Value { get; }
+        public EdgeId(int val)
+        {
+             Value = val;
+        }
+
+        public static implicit operator EdgeId(int i)
+        {
+            return new EdgeId(i);
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (!(obj is EdgeId other))
+                return false;
+
+            return Value == other.Value;
+        }
+
+        public override int GetHashCode()
+        {
+            return Value.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return Value.ToString();
+        }
+
+        /// <summary>
+        /// Reading Value throws on a null operand, so comparing an EdgeId with null this way
+        /// throws.
+        /// </summary>
+        public static bool operator ==(EdgeId id0, EdgeId id1)
+        {
+            return id0.Value == id1.Value;
+        }
+
+        public static bool operator !=(EdgeId id0, EdgeId id1)
+        {
+            return id0.Value != id1.Value;
+        }
+    }
+
+    /// <summary>
+    /// Like EdgeId but without == and !=, so == compares by reference.
+    /// </summary>
+    public class NodeId
+    {
+        public int Value { get; }
+
+        public NodeId(int val)
+        {
+            Value = val;            
+        }
+
+        public static implicit operator NodeId(int i)
+        { 
+            return new NodeId(i);
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (!(obj is NodeId other))
+                return false;
+
+            return Value == other.Value;
+        }
+
+        public override int GetHashCode()
+        {
+            return Value.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return Value.ToString();
+        }
+    }
+    
+}

@@ -1,0 +1,10 @@
+namespace PRIBEREN.Model
+{
+    public enum AxisAlignment
+    {
+        Middle,
+        Left,
+        Right,
+        None,
+    }
+}

@@ -1,0 +1,11 @@
+namespace PRIBEREN.Model
+{
+    public enum AxisJoinType
+    {
+        None,
+        LJoin,
+        TJoinH,
+        TJoinV,
+        CrossJoin
+    }
+}

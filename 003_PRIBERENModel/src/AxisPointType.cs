@@ -1,0 +1,10 @@
+namespace PRIBEREN.Model
+{
+    public enum AxisPointType
+    {
+        None,
+        Start,
+        End,
+        Middle
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace PRIBEREN.Model
+{
+    public class BarPartList : List<IBarPartSegment>
+    {
+
+    }
+}

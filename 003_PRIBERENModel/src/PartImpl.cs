@@ -1,0 +1,30 @@
+using PRIBEREN.Model.PlatformObjects;
+
+namespace PRIBEREN.Model
+{
+    public abstract class PartImpl : InstanceUnique, IPart
+    {
+        public abstract bool IsBodyValid { get; }
+
+        public PartImpl(IPartDefinition definition, IPlatformPartObject occurence, IGroup parent)
+            : base(definition, occurence, parent)
+        {
+        }
+
+        protected IPlatformPartObject PlatformObject
+        {
+            // Gives null if the stored base object is not an IPlatformPartObject.
+            get { return base.PlatformObject as IPlatformPartObject; }
+        }
+
+        /// <summary>
+        /// Hides the base property; the setter writes through, so both views always return the same
+        /// object.
+        /// </summary>
+        public new IPartDefinition Definition
+        {
+            get { return base.Definition as IPartDefinition; }
+            protected set { base.Definition = value; }
+        }
+    }
+}

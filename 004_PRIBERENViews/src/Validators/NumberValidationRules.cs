@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using PRIBEREN.ViewModels.Validations;
+
+namespace PRIBEREN.Views.Validators
+{
+    /// <summary>
+    /// Numeric entry checks by name. None is the zero default value.
+    /// </summary>
+    public enum NumberValidationRules
+    {
+        None,
+        GreaterThanZero,
+        NotNegative,
+        NotZero
+    };
+}
