@@ -91,6 +91,7 @@ namespace DalreLor
 		kGen = 10,
 		kLibOlb = 11,
 		kFav = 12,
+		LOBJ_PARM_PRIVATE_TMP = 13,
 	}
 
 	public enum RegistryRoot : int

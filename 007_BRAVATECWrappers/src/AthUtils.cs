@@ -8,9 +8,12 @@ namespace BRAVATEC.Wrappers
     {
         kUnitsOther = 0,
         kUnitsInches = 1,
+        // The names the callers use for the same units.
+        Inch = kUnitsInches, INCH = kUnitsInches, ATHUnit_Inch = kUnitsInches, atut_inch = kUnitsInches,
         kUnitsFeet = 2,
         kUnitsMiles = 3,
         kUnitsMillimeters = 4,
+        ATHUnit_MilliMeter = kUnitsMillimeters, atut_mm = kUnitsMillimeters,
         kUnitsCentimeters = 5,
         kUnitsMeters = 6,
         kUnitsKilometers = 7,
@@ -34,48 +37,56 @@ namespace BRAVATEC.Wrappers
     }
 
     /// <summary>
-    /// Values returned by ConvertNormFilter; NONE also means a code was rejected by the
-    /// DIN/EN/ISO-and-manufacturer restriction or was unknown.
+    /// Values returned by ConvertNormFilter; NORM_FILTER_NONE also means a code was rejected by the
+    /// DIN/EN/ISO-and-manufacturer restriction or was unknown. The last seven are profile categories.
     /// </summary>
     public enum NORM_FILTER
     {
-        NONE = 0,
+        NORM_FILTER_NONE = 0,
         DEPRECATED = 1,
-        MANUFACTURER = 2,
+        NORM_FILTER_COMP_NATIONAL = 2,
         CHINA = 3,
         RUSSIA = 4,
         ENGLAND = 5,
         SWISS = 6,
         USA = 7,
-        DIN_EN_ISO = 8,
-        EUROPE = 9
+        NORM_FILTER_DIN_EN = 8,
+        EUROPE = 9,
+        NORMAL_TRAGPROFIL = 10,
+        LAGENPROFIL = 11,
+        STUETZENPROFIL = 12,
+        RINNENPROFIL = 13,
+        SONDERPROFIL = 14,
+        TRAPEZBLECHPROFIL = 15,
+        ZUBEHOER = 16
     }
 
     /// <summary>
     /// Mirrors the native solid operation codes one to one; ConvertOperationType maps any code
-    /// outside this list to kOperUndefined.
+    /// outside this list to kOperUndefined. Codes the callers build are named as they call them
+    /// (CSO_*); CSO_LABEL and the ones after it have no native code.
     /// </summary>
     public enum SolidOperationType
     {
         kOperUndefined = 0,
-        kOperExtrude = 1,
-        kOperRotate = 2,
-        kOperAlongPath = 3,
-        kOperSphere = 4,
-        kOperCone = 5,
-        kOperCylinder = 6,
+        CSO_EXTRUDED_AREA_SOLID = 1,
+        CSO_REVOLVED_AREA_SOLID = 2,
+        CSO_ALONG_PATH = 3,
+        CSO_SPHERE = 4,
+        CSO_CONE = 5,
+        CSO_CYLINDER = 6,
         kOperTetraeder = 7,
         kOperPyramide1 = 8,
         kOperPyramide2 = 9,
-        kOperQuader = 10,
-        kOperPolygon = 11,
-        kOperUnion = 12,
-        kOperSubtract = 13,
-        kOperSection = 14,
-        kOperSlice = 15,
-        kOperTransform = 16,
+        CSO_BOX = 10,
+        CSO_POLYGON = 11,
+        CSO_UNION = 12,
+        CSO_SUBTRACT = 13,
+        CSO_INTERSECTION = 14,
+        CSO_HALF_SPACE_SOLID = 15,
+        CSO_TRANSFORM = 16,
         kOperColor = 17,
-        kOperTorus = 18,
+        CSO_TORUS = 18,
         kOperLayer = 19,
         kOperSolid = 20,
         kOperProject = 21,
@@ -83,22 +94,31 @@ namespace BRAVATEC.Wrappers
         kOperImport = 23,
         kOperSliceAll = 24,
         kOperAlongPath2 = 25,
+        CSO_LABEL = 26,
+        CSO_REGION = 27,
+        CSO_EXTRUDED_AREA_FEATURE = 28,
+        CSO_SWEPT_AREA_FEATURE = 29,
+        CSO_BOUNDING_BOX = 30,
+        CSO_SKETCH_BLOCK = 31,
+        CSO_POLYHEDRON_BY_BREP = 32,
+        CSO_FACETED_BREP = 33,
     }
 
     /// <summary>
-    /// ORIGIN doubles as the fallback when a native insertion position is not recognised.
+    /// NullPoint (the profile origin) doubles as the fallback when a native insertion position is
+    /// not recognised.
     /// </summary>
     public enum InsertionPositions
     {
-        BOTTOM_LEFT = 0,
-        BOTTOM_MIDDLE = 1,
-        BOTTOM_RIGHT = 2,
-        CENTER_LEFT = 3,
-        CENTER_MIDDLE = 4,
-        CENTER_RIGHT = 5,
-        TOP_LEFT = 6,
-        TOP_MIDDLE = 7,
-        TOP_RIGHT = 8,
-        ORIGIN = 9
+        LeftBottom = 0,
+        CenterBottom = 1,
+        RightBottom = 2,
+        LeftCenter = 3,
+        Center = 4,
+        RightCenter = 5,
+        LeftTop = 6,
+        CenterTop = 7,
+        RightTop = 8,
+        NullPoint = 9
     }
 }

@@ -3,7 +3,7 @@ using static BRAVATEC.Wrappers.IntefaceBarCuts;
 
 namespace BRAVATEC.Wrappers
 {
-    public class IntefaceBarCuts
+    public partial class IntefaceBarCuts
     {
         public IntefaceBarCuts() 
         {
@@ -14,6 +14,13 @@ namespace BRAVATEC.Wrappers
         /// </summary>
         public class Plane
         {
+            public Plane(Point3D p0, Point3D p1, Point3D p2)
+            {
+                P0 = p0;
+                P1 = p1;
+                P2 = p2;
+            }
+
             public Point3D P0;
             public Point3D P1;
             public Point3D P2;

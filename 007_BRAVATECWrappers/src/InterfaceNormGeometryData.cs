@@ -64,7 +64,7 @@ namespace BRAVATEC.Wrappers
         private double m_RegionOffset;
     }
 
-    public class InterfaceNormGeometryData
+    public partial class InterfaceNormGeometryData
     {
         /// <summary>
         /// Name-for-name mapping; codes not listed fall back to kOperUndefined rather than
@@ -77,17 +77,17 @@ namespace BRAVATEC.Wrappers
                 case BRAVATEC.SolidOperation.kOperUndefined:
                     return SolidOperationType.kOperUndefined;
                 case BRAVATEC.SolidOperation.kOperExtrude:
-                    return SolidOperationType.kOperExtrude;
+                    return SolidOperationType.CSO_EXTRUDED_AREA_SOLID;
                 case BRAVATEC.SolidOperation.kOperRotate:
-                    return SolidOperationType.kOperRotate;
+                    return SolidOperationType.CSO_REVOLVED_AREA_SOLID;
                 case BRAVATEC.SolidOperation.kOperAlongPath:
-                    return SolidOperationType.kOperAlongPath;
+                    return SolidOperationType.CSO_ALONG_PATH;
                 case BRAVATEC.SolidOperation.kOperSphere:
-                    return SolidOperationType.kOperSphere;
+                    return SolidOperationType.CSO_SPHERE;
                 case BRAVATEC.SolidOperation.kOperCone:
-                    return SolidOperationType.kOperCone;
+                    return SolidOperationType.CSO_CONE;
                 case BRAVATEC.SolidOperation.kOperCylinder:
-                    return SolidOperationType.kOperCylinder;
+                    return SolidOperationType.CSO_CYLINDER;
                 case BRAVATEC.SolidOperation.kOperTetraeder:
                     return SolidOperationType.kOperTetraeder;
                 case BRAVATEC.SolidOperation.kOperPyramide1:
@@ -95,23 +95,23 @@ namespace BRAVATEC.Wrappers
                 case BRAVATEC.SolidOperation.kOperPyramide2:
                     return SolidOperationType.kOperPyramide2;
                 case BRAVATEC.SolidOperation.kOperQuader:
-                    return SolidOperationType.kOperQuader;
+                    return SolidOperationType.CSO_BOX;
                 case BRAVATEC.SolidOperation.kOperPolygon:
-                    return SolidOperationType.kOperPolygon;
+                    return SolidOperationType.CSO_POLYGON;
                 case BRAVATEC.SolidOperation.kOperUnion:
-                    return SolidOperationType.kOperUnion;
+                    return SolidOperationType.CSO_UNION;
                 case BRAVATEC.SolidOperation.kOperSubtract:
-                    return SolidOperationType.kOperSubtract;
+                    return SolidOperationType.CSO_SUBTRACT;
                 case BRAVATEC.SolidOperation.kOperSection:
-                    return SolidOperationType.kOperSection;
+                    return SolidOperationType.CSO_INTERSECTION;
                 case BRAVATEC.SolidOperation.kOperSlice:
-                    return SolidOperationType.kOperSlice;
+                    return SolidOperationType.CSO_HALF_SPACE_SOLID;
                 case BRAVATEC.SolidOperation.kOperTransform:
-                    return SolidOperationType.kOperTransform;
+                    return SolidOperationType.CSO_TRANSFORM;
                 case BRAVATEC.SolidOperation.kOperColor:
                     return SolidOperationType.kOperColor;
                 case BRAVATEC.SolidOperation.kOperTorus:
-                    return SolidOperationType.kOperTorus;
+                    return SolidOperationType.CSO_TORUS;
                 case BRAVATEC.SolidOperation.kOperLayer:
                     return SolidOperationType.kOperLayer;
                 case BRAVATEC.SolidOperation.kOperSolid:
@@ -132,35 +132,35 @@ namespace BRAVATEC.Wrappers
         }
 
         /// <summary>
-        /// Unknown native positions fall back to ORIGIN.
+        /// Unknown native positions fall back to NullPoint.
         /// </summary>
         static private InsertionPositions ConvertInsertionPosition(priberen.norm_parts.InsertionPositions insertionPosition)
         {
             switch (insertionPosition)
             {
                 case priberen.norm_parts.InsertionPositions.BOTTOM_LEFT:
-                    return InsertionPositions.BOTTOM_LEFT;
+                    return InsertionPositions.LeftBottom;
                 case priberen.norm_parts.InsertionPositions.BOTTOM_MIDDLE:
-                    return InsertionPositions.BOTTOM_MIDDLE;
+                    return InsertionPositions.CenterBottom;
                 case priberen.norm_parts.InsertionPositions.BOTTOM_RIGHT:
-                    return InsertionPositions.BOTTOM_RIGHT;
+                    return InsertionPositions.RightBottom;
                 case priberen.norm_parts.InsertionPositions.CENTER_LEFT:
-                    return InsertionPositions.CENTER_LEFT;
+                    return InsertionPositions.LeftCenter;
                 case priberen.norm_parts.InsertionPositions.CENTER_MIDDLE:
-                    return InsertionPositions.CENTER_MIDDLE;
+                    return InsertionPositions.Center;
                 case priberen.norm_parts.InsertionPositions.CENTER_RIGHT:
-                    return InsertionPositions.CENTER_RIGHT;
+                    return InsertionPositions.RightCenter;
                 case priberen.norm_parts.InsertionPositions.TOP_LEFT:
-                    return InsertionPositions.TOP_LEFT;
+                    return InsertionPositions.LeftTop;
                 case priberen.norm_parts.InsertionPositions.TOP_MIDDLE:
-                    return InsertionPositions.TOP_MIDDLE;
+                    return InsertionPositions.CenterTop;
                 case priberen.norm_parts.InsertionPositions.TOP_RIGHT:
-                    return InsertionPositions.TOP_RIGHT;
+                    return InsertionPositions.RightTop;
                 case priberen.norm_parts.InsertionPositions.ORIGIN:
-                    return InsertionPositions.ORIGIN;
+                    return InsertionPositions.NullPoint;
             }
 
-            return InsertionPositions.ORIGIN;
+            return InsertionPositions.NullPoint;
         }
 
         /// <summary>

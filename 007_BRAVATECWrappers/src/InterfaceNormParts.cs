@@ -208,7 +208,7 @@ namespace BRAVATEC.Wrappers
         }
     }
 
-    public class InterfaceNormParts
+    public partial class InterfaceNormParts
     {
         /// <summary>
         /// Reads the native enum through an int pointer, so the pointer must be non-null and point
@@ -229,7 +229,8 @@ namespace BRAVATEC.Wrappers
 
         /// <summary>
         /// With useOnlyDIN_EN_ISO_MANUFACTURER set, only the manufacturer and DIN/EN/ISO codes
-        /// pass; every other code, including unknown ones, yields NONE.
+        /// pass (profile categories always pass); every other code, including unknown ones,
+        /// yields NORM_FILTER_NONE.
         /// </summary>
         unsafe private static NORM_FILTER ConvertNormFilter(NORM_FILTER_N* normFilter, bool useOnlyDIN_EN_ISO_MANUFACTURER)
         {
@@ -240,7 +241,7 @@ namespace BRAVATEC.Wrappers
                         return NORM_FILTER.DEPRECATED;
                     break;
                 case (int)NORM_FILTER_N.MANUFACTURER:
-                    return NORM_FILTER.MANUFACTURER;
+                    return NORM_FILTER.NORM_FILTER_COMP_NATIONAL;
                 case (int)NORM_FILTER_N.CHINA:
                     if (!useOnlyDIN_EN_ISO_MANUFACTURER)
                         return NORM_FILTER.CHINA;
@@ -262,17 +263,32 @@ namespace BRAVATEC.Wrappers
                         return NORM_FILTER.USA;
                     break;
                 // The native combined DIN/EN/ISO-and-manufacturer code maps to the managed
-                // DIN_EN_ISO value.
+                // NORM_FILTER_DIN_EN value.
                 case (int)NORM_FILTER_N.DIN_EN_ISO_MANUFACTURER:
-                    return NORM_FILTER.DIN_EN_ISO;
+                    return NORM_FILTER.NORM_FILTER_DIN_EN;
                 case (int)NORM_FILTER_N.EUROPE:
                     if (!useOnlyDIN_EN_ISO_MANUFACTURER)
                         return NORM_FILTER.EUROPE;
                     break;
+                // Profile categories.
+                case (int)NORM_FILTER_N.NORMAL_TRAGPROFIL:
+                    return NORM_FILTER.NORMAL_TRAGPROFIL;
+                case (int)NORM_FILTER_N.LAGENPROFIL:
+                    return NORM_FILTER.LAGENPROFIL;
+                case (int)NORM_FILTER_N.STUETZENPROFIL:
+                    return NORM_FILTER.STUETZENPROFIL;
+                case (int)NORM_FILTER_N.RINNENPROFIL:
+                    return NORM_FILTER.RINNENPROFIL;
+                case (int)NORM_FILTER_N.SONDERPROFIL:
+                    return NORM_FILTER.SONDERPROFIL;
+                case (int)NORM_FILTER_N.TRAPEZBLECHPROFIL:
+                    return NORM_FILTER.TRAPEZBLECHPROFIL;
+                case (int)NORM_FILTER_N.ZUBEHOER:
+                    return NORM_FILTER.ZUBEHOER;
 
             }
 
-            return NORM_FILTER.NONE;
+            return NORM_FILTER.NORM_FILTER_NONE;
         }
     }
 }

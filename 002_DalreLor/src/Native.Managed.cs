@@ -1,0 +1,176 @@
+// Native record types behind the DalreLor wrappers. Each pointer of these types is a handle into
+// Module1's managed object table (Module1.Managed.cs); the records themselves hold no fields.
+#pragma warning disable CS8981
+public struct CBravatecVertexArrayEx { }
+public struct CBravatecArray { }
+public struct CBravatecPoint3dTol { }
+public struct CBravatecMatrix3d { }
+public struct CBravatecColor { }
+public struct CBravatecDataItem { }
+public struct CBravatecDataKey { }
+public struct CBravatecDataDir
+{
+    public enum MergeMode : byte { kNoReplace = 0, kReplaceAll = 1, kReplaceExisting = 2, kMirror = 3 }
+    public enum MatchMode : int { kExact = 0, kNoCase = 1, kPrefix = 2 }
+}
+public struct CBravatecGDX { }
+public struct CBravatecDisplayItem { }
+public struct CBravatecAttributeMgr { }
+public struct CBravatec_Solid { }
+public struct CDtaFilePointer { }
+public struct CAteTree { }
+public struct CLibTree { }
+public struct CLobjTree { }
+public struct CMessage { }
+public struct NativeRecord24A { }
+public struct NativeRecord24B { }
+public struct NativeRecord24C { }
+public struct NativeRecord24D { }
+public struct NativeRecord24E { }
+public struct NativeRecord24H { }
+public struct NativeRecord24K { }
+public struct NativeRecord24L { }
+public struct NativeRecord24M { }
+public struct NativeRecord24N { }
+public struct NativeRecord24T { }
+public struct NativeRecord24U { }
+public struct NativePositionResult { }
+public struct NativeOffsetResult { }
+internal struct resbuf { }
+internal struct SlotBlock { }
+internal struct NrmReleaseFlags { }
+internal struct CSingleLock { }
+internal struct _Mbstatet { }
+internal struct Statics { }
+internal struct ScaleDefinition_st { }
+internal struct NamedScale_st { }
+internal struct ItemBlock { internal struct ItemInfo { } }
+internal struct PointBlock { internal struct PointInfo { } }
+internal struct MarkerBlock { internal struct MarkerInfo { } }
+internal struct ElementBlock { internal struct ElementInfo { } }
+internal struct LinkBlock { internal struct LinkInfo { } }
+internal struct ViewBlock { internal struct ViewInfo { } }
+internal struct NodeBlock { internal struct NodeInfo { } }
+
+namespace g
+{
+    internal struct LanguageSupport { }
+}
+
+namespace std
+{
+    internal struct gg { }
+    internal struct gh { }
+    internal struct gi { }
+    internal struct gk { }
+    internal struct gl { internal struct _Bxty { } }
+    internal struct gx { }
+    internal struct he { internal struct _Bxty { } }
+    internal struct hq { }
+    internal struct hr { }
+    internal struct hs { }
+    internal struct hu { }
+    internal struct ig { }
+    internal struct ii { }
+    internal struct ij { }
+    internal struct ik { }
+    internal struct il { }
+    internal struct im { }
+    internal struct io { }
+    internal struct jd { }
+}
+
+namespace priberen.@base
+{
+    public struct Radians { public double value; }
+    public struct Degrees { public double value; }
+    internal struct Unexpected { }
+    internal struct fg { }
+    internal struct jg { }
+    internal struct ScopeExit
+    {
+        internal struct ImplInterface { }
+        internal struct fb { }
+        internal struct fc { }
+        internal struct fd { }
+        internal struct fe { }
+    }
+}
+
+namespace priberen.data
+{
+    public struct TransformationOptions { }
+    internal struct TransformationRequest { }
+    internal struct TransformationSubStepOptions { }
+    internal struct OperationStepOptions { }
+    internal struct StepOptions { }
+    internal struct InputContext { }
+    internal struct EmbeddedInputContext { }
+    internal struct IsolatedInputContext { }
+    internal enum TransformationType { }
+    internal struct j { internal struct __l2 { internal struct jc { } } }
+    internal struct l { internal struct __l2 { internal struct iv { } } }
+    public struct Categories
+    {
+        public struct Place { }
+        public struct Translate { }
+        public struct Rotate { }
+        public struct BasePoint { }
+        public struct BaseAngle { }
+        public struct Accept { }
+        public struct Reflect { public struct Position { } public struct Direction { } }
+        public struct Align
+        {
+            public struct FirstSourcePoint { }
+            public struct FirstDestPoint { }
+            public struct SecondSourcePoint { }
+            public struct SecondDestPoint { }
+            public struct ThirdSourcePoint { }
+            public struct ThirdDestPoint { }
+        }
+    }
+}
+
+namespace Bravatec
+{
+    /// <summary>Drawing units, numbered as the host's insertion units.</summary>
+    public enum lUnit : int
+    {
+        kUnitsUndefined = 0, kUnitsInches = 1, kUnitsFeet = 2, kUnitsMiles = 3, kUnitsMillimeters = 4,
+        kUnitsCentimeters = 5, kUnitsMeters = 6, kUnitsKilometers = 7,
+        inches = 1, feet = 2, millimeters = 4, meters = 6,
+    }
+
+    public enum lFormat : int
+    {
+        kCurrent = -1, kUndefined = 0, kScientific = 1, kDecimal = 2, kEngineering = 3, kArchitectural = 4, kFractional = 5,
+    }
+}
+
+namespace BRAVATEC
+{
+    public enum GenReset : int { NONE = 0, ALL = -1 }
+    public enum GdxColorMode : int { }
+    public struct CHatchProp { }
+    public struct CLayerProp { }
+    public struct CDimensionStyle { }
+}
+
+namespace DalreLor
+{
+    internal struct data_st { }
+
+    /// <summary>Drawing units, numbered as the host's insertion units; the aliases are the names
+    /// the callers use for the same unit.</summary>
+    public enum lUnit : int
+    {
+        Default = 0, kUnitsUndefined = 0,
+        inches = 1, kUnitsInches = 1,
+        feet = 2, miles = 3,
+        millimeters = 4, kUnitsMillimeters = 4, l_milli = 4, U_MM = 4, lsMillimeter = 4,
+        centimeters = 5, meters = 6, Meter = 6, kilometers = 7, microinches = 8, thousandthOfAnInch = 9,
+        yards = 10, angstrom = 11, nanometers = 12, micrometers = 13, decimeters = 14, dekameters = 15,
+        hectometers = 16, gigameters = 17, astronomicalUnit = 18, lightYear = 19, parsec = 20,
+        cub_met = 101, cub_ft = 102,
+    }
+}
