@@ -308,8 +308,12 @@ namespace DalreLor
 		kNoTan = 1,
 		kNoEndThis = 2,
 		kNoEndOther = 4,
+		kDistinctPoints = 8,
+		kDefaults = 0,
+		vtfSect = 0,
+		vtfMater = 8,
 		/// <summary>
-		/// kAllFlags covers the whole low byte, which is more than the three defined bits (7).
+		/// kAllFlags covers the whole low byte, which is more than the defined bits (15).
 		/// </summary>
 		kAllFlags = 255,
 	}
@@ -323,6 +327,7 @@ namespace DalreLor
 		kUndefined = 0,
 		kScientific = 1,
 		kDecimal = 2,
+		General = 2,
 		kEngineering = 3,
 		kArchitectural = 4,
 		kFractional = 5,

@@ -434,7 +434,7 @@ namespace DalreLor {
         }
     }
 
-    public class AppPtr {
+    public partial class AppPtr {
         public AppPtr() {
         }
     }

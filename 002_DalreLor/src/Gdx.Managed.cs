@@ -179,6 +179,7 @@ internal partial class Module1
         public List<ItemData> Items = new List<ItemData>();
         public List<IntPtr> Colors = new List<IntPtr>();
         public double[] View;
+        public Point3d Min, Max;
 
         public GdxData Clone()
         {

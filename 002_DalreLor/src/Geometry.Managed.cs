@@ -262,6 +262,42 @@ namespace DalreLor
             return r;
         }
 
+        public static Point3dArray Intersect(List<Vertex> a, List<Vertex> b, VertexIntFlag flags)
+        {
+            var res = new List<KeyValuePair<double, Point3d>>();
+            double along = 0;
+            foreach (var v in a)
+            {
+                foreach (var w in b)
+                    foreach (var p in SegInters(v, w, 1e-9))
+                    {
+                        if ((flags & VertexIntFlag.kNoEndThis) != 0 && (p.distanceTo(v.StartPoint) < 1e-9 || p.distanceTo(v.EndPoint) < 1e-9))
+                            continue;
+                        if ((flags & VertexIntFlag.kNoEndOther) != 0 && (p.distanceTo(w.StartPoint) < 1e-9 || p.distanceTo(w.EndPoint) < 1e-9))
+                            continue;
+                        if ((flags & VertexIntFlag.kNoTan) != 0 && Touches(v, w, p))
+                            continue;
+                        if ((flags & VertexIntFlag.kDistinctPoints) != 0 && res.Exists(e => e.Value.distanceTo(p) < 1e-9))
+                            continue;
+                        res.Add(new KeyValuePair<double, Point3d>(along + Main.ArcPos(v, p), p));
+                    }
+                along += Length(v);
+            }
+            res.Sort((x, y) => x.Key.CompareTo(y.Key));
+            var r = new Point3dArray();
+            foreach (var e in res)
+                r.append(e.Value);
+            return r;
+        }
+
+        /// <summary>Do the segments only touch at p (same tangent direction there)?</summary>
+        private static bool Touches(Vertex v, Vertex w, Point3d p)
+        {
+            double a = v.wTan(p), b = w.wTan(p);
+            double d = Math.Abs(Math.Sin(a - b));
+            return d < 1e-9;
+        }
+
         // ---- offset -------------------------------------------------------------------------
 
         /// <summary>One segment moved sideways by d: to the right of its direction for d &gt; 0
@@ -364,6 +400,8 @@ namespace DalreLor
         public double distanceTo(Point3d p) => Math.Sqrt((p.x - x) * (p.x - x) + (p.y - y) * (p.y - y) + (p.z - z) * (p.z - z));
 
         /// <summary>Transforms this point in place and returns it.</summary>
+        public Point3d getTransformedCopy(Matrix3d mtx) => new Point3d(this).transformBy(mtx);
+
         public Point3d transformBy(Matrix3d mtx)
         {
             double[] m = mtx.Values();
@@ -404,6 +442,17 @@ namespace DalreLor
         }
 
         public Vector3d crossProduct(Vector3d v) => new Vector3d(y * v.z - z * v.y, z * v.x - x * v.z, x * v.y - y * v.x);
+
+        /// <summary>The cross product this × v, as the callers name it.</summary>
+        public Vector3d multiply(Vector3d v) => crossProduct(v);
+
+        /// <summary>The sum as a new vector.</summary>
+        public Vector3d sum(Vector3d v) => new Vector3d(x + v.x, y + v.y, z + v.z);
+
+        /// <summary>The length.</summary>
+        public double abs() => length();
+
+        public bool isEqualTo(Vector3d v) => v != null && Math.Abs(v.x - x) < 1e-10 && Math.Abs(v.y - y) < 1e-10 && Math.Abs(v.z - z) < 1e-10;
 
         public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", x, y, z);
     }
@@ -499,6 +548,9 @@ namespace DalreLor
                 bulg = -bulg;
             return this;
         }
+
+        /// <summary>Intersection points with another segment (see VertexArray.intersectWith).</summary>
+        public Point3dArray intersectWith(Vertex vx, VertexIntFlag flags) => Geom.Intersect(new List<Vertex> { this }, new List<Vertex> { vx }, flags);
 
         public Vertex move(Vector3d v)
         {

@@ -22,6 +22,9 @@ namespace DalreLor
         public static Point3d polar(Point3d p, double ang, double dist)
             => new Point3d(p.x + dist * Math.Cos(ang), p.y + dist * Math.Sin(ang), p.z);
 
+        /// <summary>The vector of length dist in the direction ang.</summary>
+        public static Vector3d polar(double ang, double dist) => new Vector3d(dist * Math.Cos(ang), dist * Math.Sin(ang));
+
         /// <summary>Direction angle from p1 to p2 in [0, 2π).</summary>
         public static double angle(Point3d p1, Point3d p2) => Geom.Ang(p1, p2);
 
@@ -517,7 +520,7 @@ namespace DalreLor
             c.AddSubject(ToPaths(a));
             c.AddClip(ToPaths(b));
             var tree = new PolyTreeD();
-            if (!c.Execute(op, FillRule.NonZero, tree))
+            if (!c.Execute(op, FillRule.EvenOdd, tree))
                 return false;
             res = new Vertex3Array();
             AddRegions(tree, source, z, res);
@@ -553,8 +556,6 @@ namespace DalreLor
         }
 
         public static bool gRegionUnion(Vertex2Array a, Vertex2Array b, ref Vertex3Array res) => RegionOp(ClipType.Union, a, b, ref res);
-
-        public static bool gRegionUnion(Vertex2Array a, VertexArray b, ref Vertex3Array res) => RegionOp(ClipType.Union, a, new Vertex2Array(b), ref res);
 
         public static bool gRegionSect(Vertex2Array a, Vertex2Array b, ref Vertex3Array res) => RegionOp(ClipType.Intersection, a, b, ref res);
 
@@ -663,7 +664,7 @@ namespace DalreLor
         }
 
         /// <summary>Arc length from the segment's start to its point p.</summary>
-        private static double ArcPos(Vertex v, Point3d p)
+        internal static double ArcPos(Vertex v, Point3d p)
         {
             if (v.bulg == 0.0)
                 return Geom.Param(v.StartPoint, v.EndPoint, p) * v.bulgLen();

@@ -281,6 +281,14 @@ namespace DalreLor
             return new Ename { PartLow = n, PartHigh = 1 };
         }
 
+        /// <summary>The data of a drawing object, or null.</summary>
+        internal static DNode ObjectNode(Ename e)
+        {
+            DNode n;
+            lock (s_objects)
+                return e != null && s_objects.TryGetValue(e, out n) ? n : null;
+        }
+
         /// <summary>The named dictionary object at the path keyl; created where create is true.</summary>
         public static Ename dictObj(string[] keyl, bool create)
         {
@@ -382,20 +390,22 @@ namespace DalreLor
             return lst.Length > 0;
         }
 
-        /// <summary>Full path of the file in the program's data folders, or null.</summary>
-        public static string bravatec_file_find(string file)
+        /// <summary>Finds the file as given or in the program's data folders; path gets its full
+        /// path.</summary>
+        public static bool bravatec_file_find(string file, ref string path)
         {
             if (string.IsNullOrEmpty(file))
-                return null;
-            if (File.Exists(file))
-                return Path.GetFullPath(file);
-            foreach (var dir in new[] { DataFolder, Path.GetDirectoryName(typeof(Main).Assembly.Location) })
+                return false;
+            foreach (var dir in new[] { "", DataFolder, Path.GetDirectoryName(typeof(Main).Assembly.Location) })
             {
                 string p = dir == null ? null : Path.Combine(dir, file);
                 if (p != null && File.Exists(p))
-                    return p;
+                {
+                    path = Path.GetFullPath(p);
+                    return true;
+                }
             }
-            return null;
+            return false;
         }
 
         public static DimensionStyle acad_dimstyle_get(string dimstyle, bool overwrite)

@@ -54,6 +54,14 @@ namespace DalreLor
 
         public double this[int row, int col] => Values()[row * 4 + col];
 
+        /// <summary>Sets the translation part, keeping the rest.</summary>
+        public Matrix3d setTranslation(Vector3d v)
+        {
+            var m = Values();
+            m[3] = v.x; m[7] = v.y; m[11] = v.z;
+            return SetValues(m);
+        }
+
         public Matrix3d setToTranslation(Vector3d v)
         {
             setToIdentity();

@@ -94,7 +94,7 @@ namespace DalreLor
 
         /// <summary>The data of a drawing object, by its entity name.</summary>
         private DtaFilePointer(Ename e, object path, int flag)
-            : this(new DataItem(Module1.NodeRef(Module1.Store("ENT\u001f" + e))), path, flag)
+            : this(new DataItem(Module1.NodeRef(Main.ObjectNode(e) ?? Module1.Store("ENT\u001f" + e))), path, flag)
         {
         }
 
