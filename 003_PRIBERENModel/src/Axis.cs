@@ -76,6 +76,17 @@ namespace PRIBEREN.Model
         {
         }
 
+        /// <summary>
+        /// The axis a coordinate system of <see cref="GetCoordinateSystem"/> stands for: it starts at
+        /// the origin and runs the given length against the z axis, with the y axis as its normal.
+        /// </summary>
+        public Axis(Matrix3D coordinateSystem, Millimeter length)
+            : this(coordinateSystem.Origin,
+                   coordinateSystem.Origin - coordinateSystem.ZAxis.Normalized() * length.ToCentimeter().Value,
+                   new UnitVector3D(coordinateSystem.YAxis.X, coordinateSystem.YAxis.Y, coordinateSystem.YAxis.Z))
+        {
+        }
+
         public Axis(Point3D start, Point3D end, UnitVector3D normal, Vector3D? leftNormal, Vector3D? rightNormal, AxisAlignment alignment)
         {
             _LineSegment = new LineSegment3D(start, end);
@@ -116,7 +127,7 @@ namespace PRIBEREN.Model
             return IsEqualTo(other, ignoreDirection, tol);
         }
 
-        public bool IsEqualTo(Axis other, bool ignoreDirection, double tol = 0.000001)
+        public bool IsEqualTo(Axis other, bool ignoreDirection = false, double tol = 0.000001)
         {
             if (!Normal.Equals(other.Normal, tol))
                 return false;

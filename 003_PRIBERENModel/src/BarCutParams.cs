@@ -20,7 +20,7 @@ namespace PRIBEREN.Model
         /// Starts each listed cut class with default params; a null list gives an empty map, and a
         /// repeated class makes Add throw.
         /// </summary>
-        public BarCutParams(CutClassList cutClasses)
+        public BarCutParams(CutClassList cutClasses = null)
         {
             if (cutClasses != null)
                 foreach (CutClassData cutClass in cutClasses)

@@ -55,12 +55,12 @@ namespace PRIBEREN.Model
       // New bars start as Managed. Assigning Route later in the constructor overwrites this from
       // the axis state.
       this._Status = this.CreateProperty<BarStatus>("BarStatus", BarStatus.Managed, true);
-      this._ProfileTransformation = this.CreateProperty<Matrix2D>("ProfileTransformation", Matrix2D.Identity, true);
-      this._AxisID = this.CreateProperty<AxisID>((AxisID) null, false);
-      this._PanelThickness = this.CreateProperty<Millimeter>("PanelThickness", defaultPanelThickness, true);
+      this._ProfileTransformation = this.CreateProperty("ProfileTransformation", Matrix2D.Identity, true);
+      this._AxisID = this.CreateProperty((AxisID) null, false);
+      this._PanelThickness = this.CreateProperty("PanelThickness", defaultPanelThickness, true);
       // BaseLength starts as Invalid. On load this marker makes ConnectPlatformObject regenerate
       // segments, compute the length and then finish creation.
-      this._BaseLength = this.CreateProperty<Millimeter>("BaseLength", Millimeter.Invalid, true);
+      this._BaseLength = this.CreateProperty("BaseLength", Millimeter.Invalid, true);
     }
 
     internal BarImpl(IBarVariantDefinition variantDefinition, Axis axis, IElement owner)
@@ -274,7 +274,7 @@ namespace PRIBEREN.Model
         foreach (IBarPartDefinitionConstReference constRef in definitionReferences)
         {
           // On horizontal bars, parts facing a side that has no neighbouring surface are skipped.
-          if (this.Definition.Type != BarType.Horizontal || this.HasNeighbourSurface(constRef.Alignment))
+          if (this.Definition.Type != BarDefinitionType.Horizontal || this.HasNeighbourSurface(constRef.Alignment))
           {
             IBarPartChain barPartChain = BarImpl.FindMatchingChain(list, constRef);
             if (barPartChain == null)
@@ -301,7 +301,7 @@ namespace PRIBEREN.Model
                 }
                 else
                 {
-                  IBarPartSegment replacement = ModelFactory.Create(constRef, (IGroup) this, (object) null) as IBarPartSegment;
+                  IBarPartSegment replacement = ModelFactory.Create(constRef, (IGroup) this, null) as IBarPartSegment;
                   barPartChain.Replace(part, replacement);
                 }
               }
@@ -426,7 +426,7 @@ namespace PRIBEREN.Model
       if (side == PanelSide.Undefined)
         side = PanelSide.Inside;
       GlassAlignment alignment = child.Alignment;
-      if (alignment == GlassAlignment.Undefined)
+      if (alignment == GlassAlignment.UNDEFINED)
         alignment = GlassAlignment.BOTH;
       Millimeter thickness = this.Parent.GetMaxPanelThickness(child.Route, alignment) ?? this.PanelThickness;
       Matrix2D matrix2D = this.Definition.GetOccurenceTransformation(child.DefinitionOccurence, side, thickness, this.Route.SurfaceAngle);
@@ -631,7 +631,7 @@ namespace PRIBEREN.Model
             }
           }
           if (cutClassNotchParametersDictionary != null)
-            this.SetNotch(bar, new BarNotchParameters((IDictionary<CutClassData, CutClassNotchParameters>) cutClassNotchParametersDictionary));
+            this.SetNotch(bar, new BarNotchParameters(cutClassNotchParametersDictionary));
         }
       }
       if (removeNotchesOfLatches)
@@ -661,7 +661,7 @@ namespace PRIBEREN.Model
         BarCutParams barCutParams2 = (BarCutParams) null;
         foreach (KeyValuePair<CutClassData, PartCutParams> keyValuePair in barCutParams1)
         {
-          if (keyValuePair.Value.Kind != PartCutKind.None && !cutClasses.Contains(keyValuePair.Key))
+          if (keyValuePair.Value.Kind != BarCutKind.NONE && !cutClasses.Contains(keyValuePair.Key))
           {
             barCutParams2 = barCutParams2 ?? new BarCutParams();
             barCutParams2.SetParams(keyValuePair.Key, new PartCutParams());
@@ -705,7 +705,7 @@ namespace PRIBEREN.Model
         {
           bool flag = lateralSplit && alignment == partChain.Alignment;
           CutClassData cutClassData = new CutClassData(partChain.Sector, cutClass);
-          if (partCutParams.Kind == PartCutKind.None)
+          if (partCutParams.Kind == BarCutKind.NONE)
           {
             if (flag)
             {
@@ -723,7 +723,7 @@ namespace PRIBEREN.Model
               dictionary.Add(cutClassData, partCutParams);
             partChain.Split(border, partCutParams);
           }
-          else if (!lateralSplit || partChain.Alignment == GlassAlignment.Undefined)
+          else if (!lateralSplit || partChain.Alignment == GlassAlignment.UNDEFINED)
             partChain.SetCut(partCutParams, border);
         }
       }
@@ -783,7 +783,7 @@ namespace PRIBEREN.Model
         if (notchParameters != null && !paramsDictionary.TryGetValue(partChain.CutClass, out classNotchParameters))
           paramsDictionary.Add(partChain.CutClass, notchParameters);
       }
-      return paramsDictionary.Count <= 0 ? (BarNotchParameters) null : new BarNotchParameters((IDictionary<CutClassData, CutClassNotchParameters>) paramsDictionary);
+      return paramsDictionary.Count <= 0 ? (BarNotchParameters) null : new BarNotchParameters(paramsDictionary);
     }
 
     public void SetNotch(IBar latchBar, BarNotchParameters barNotchParameters)
@@ -833,7 +833,7 @@ namespace PRIBEREN.Model
             paramsDictionary.Add(partChain.CutClass, latchParameters);
         }
       }
-      return paramsDictionary.Count <= 0 ? (BarLatchParameters) null : new BarLatchParameters((IDictionary<CutClassData, CutClassLatchParameters>) paramsDictionary);
+      return paramsDictionary.Count <= 0 ? (BarLatchParameters) null : new BarLatchParameters(paramsDictionary);
     }
 
     public void SetLatch(IBar notchBar, BarLatchParameters barLatchParameters)
@@ -1088,7 +1088,7 @@ namespace PRIBEREN.Model
     {
       // Only bars whose definition restricts panel thickness react. The thickness becomes the
       // largest neighbouring panel thickness, or the default if there is none.
-      if (!BarDefinitionHelper.HasPanelThicknessRestriction(this.Definition))
+      if (!Definitions.BarDefinitionHelper.HasPanelThicknessRestriction(this.Definition))
         return;
       this.PanelThickness = this.Parent.GetMaxPanelThickness(this.Route, GlassAlignment.BOTH) ?? this.Definition.DefaultPanelThickness;
       CutClassList toInvalidate = new CutClassList();
@@ -1116,14 +1116,14 @@ namespace PRIBEREN.Model
         foreach (IBarPartDefinitionConstReference constRef in this.Definition.GetConstPartReferences(this.PanelThickness, this._Variant))
         {
           IBarPartDefinitionConstReference p = constRef;
-          if (!this._PartChains.Any<IBarPartChain>((Func<IBarPartChain, bool>) (c => (DefinitionID) c.Definition.Id == (DefinitionID) p.Id)) && (this.Definition.Type != BarType.Horizontal || this.HasNeighbourSurface(constRef.Alignment)))
+          if (!this._PartChains.Any<IBarPartChain>((Func<IBarPartChain, bool>) (c => (DefinitionID) c.Definition.Id == (DefinitionID) p.Id)) && (this.Definition.Type != BarDefinitionType.Horizontal || this.HasNeighbourSurface(constRef.Alignment)))
             partDefinitionConstReferenceList.Add(constRef);
         }
         partsToCreate = (IReadOnlyCollection<IBarPartDefinitionConstReference>) partDefinitionConstReferenceList;
       }
       foreach (IBarPartDefinitionConstReference constRef in (IEnumerable<IBarPartDefinitionConstReference>) partsToCreate)
       {
-        BarPartChainImpl barPartChainImpl = new BarPartChainImpl(ModelFactory.Create(constRef, (IGroup) this, (object) null) as IBarPartSegment);
+        BarPartChainImpl barPartChainImpl = new BarPartChainImpl(ModelFactory.Create(constRef, (IGroup) this, null) as IBarPartSegment);
         this._PartChains.Add((IBarPartChain) barPartChainImpl);
         List<BarPartSplit> barPartSplitList = this.RestoreBarPartSplits(constRef.VariableOccurence, (IDictionary<BarID, Axis>) null);
         if (barPartSplitList != null)
@@ -1138,7 +1138,7 @@ namespace PRIBEREN.Model
     {
       // BOTH, an undefined alignment or an unaligned route always counts as having a neighbour. A
       // left part needs a right-aligned axis, and the other way round.
-      if (al == GlassAlignment.BOTH || al == GlassAlignment.Undefined || this.Route.Alignment == AxisAlignment.Undefined)
+      if (al == GlassAlignment.BOTH || al == GlassAlignment.UNDEFINED || this.Route.Alignment == AxisAlignment.None)
         return true;
       switch (al)
       {
@@ -1198,7 +1198,7 @@ namespace PRIBEREN.Model
           }
           // An axis split applies to a part only if the T-join side of the two axes matches the
           // part's alignment.
-          if (axis1 != null && axis2 != null && Axis.GetTJoinV_Aligment(axis1, axis2) == this.Definition.GetAlignment((IBarPartDefinitionReference) variablePartRef))
+          if (axis1 != null && axis2 != null && Axis.GetTJoinV_Aligment(axis1, axis2) == this.Definition.GetAlignment(variablePartRef))
             barPartSplits.Add(new BarPartSplit(barSplitData.OffsetFromStart, Millimeter.Null, barSplitData.SourceId, (PartCutParams) p));
         }
       }
@@ -1212,7 +1212,7 @@ namespace PRIBEREN.Model
       // dropped, and any newly valid ones are created.
       this.Status = (object) this.AxisId != null ? BarStatus.Managed : BarStatus.Dynamic;
       this.UpdateRoute(false);
-      if (this.Definition.Type == BarType.Horizontal)
+      if (this.Definition.Type == BarDefinitionType.Horizontal)
       {
         List<IBarPartChain> chainsToDelete = new List<IBarPartChain>();
         foreach (IBarPartChain partChain in this.PartChains)

@@ -33,7 +33,7 @@ namespace PRIBEREN.Model
         /// </summary>
         public static CutClassList GetCutClasses(this IBar bar)
         {
-            if (bar.Instances.Count == 0)
+            if (bar.GetInstances().Count == 0)
                 return null;
             CutClassList cutClasses = new CutClassList();
             foreach (IBarPartChain partChain in bar.PartChains)

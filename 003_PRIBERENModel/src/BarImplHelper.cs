@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PRIBEREN.Model.Data.Parameters;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.PlatformObjects;

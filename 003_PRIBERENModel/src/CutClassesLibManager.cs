@@ -2,8 +2,9 @@ using System.Collections.Generic;
 
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Application.CutClassesManagement;
 
-namespace PRIBEREN.Model
+namespace PRIBEREN.Model.Application
 {
     /// <summary>
     /// Where cut classes are read from and written to.
@@ -38,5 +39,9 @@ namespace PRIBEREN.Model
 
         //info
         IReadOnlyCollection<CutClassInfo> GetCutClassesWithInfo();
+
+        void Reset();
+        CutClassInfo MarkForCreation(string name, IReadOnlyDictionary<string, string> newLanguageLabels);
+        void MarkForRenaming(CutClassInfo cutClassInfo, string newName, IReadOnlyDictionary<string, string> newLanguageLabels);
     }
 }

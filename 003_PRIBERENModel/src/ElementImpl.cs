@@ -105,16 +105,16 @@ namespace PRIBEREN.Model
             {
                 switch(child.ComponentType)
                 {
-                    case ElementComponentType.BAR:
+                    case ElementComponentType.Bar:
                         hash += "B";
                         break;
-                    case ElementComponentType.PANEL:
+                    case ElementComponentType.Panel:
                         hash += "P";
                         break;
-                    case ElementComponentType.FASTENER:
+                    case ElementComponentType.Fastener:
                         hash += "F";
                         break;
-                    case ElementComponentType.ELEMENT:
+                    case ElementComponentType.Element:
                         hash += "E";
                         break;
                     default:
@@ -480,7 +480,7 @@ namespace PRIBEREN.Model
             // Static surfaces are registered to platform now
             if (!surface.IsStatic)
                 _Framework.AddSurface(surface);
-            var panel = new PanelImpl(panelDefinition, surface, this);
+            var panel = InstanceHelper.PlatformFactory.CreatePanel(panelDefinition, surface, this);
             panel.Generate();
             panel.Insert();
             if(ModelHelper.IsLogiKalElement(this))
@@ -662,7 +662,7 @@ namespace PRIBEREN.Model
         /// <param name="newDefinition">New definition</param>
         public void UpdatePanel(IPanel panel, IPanelDefinition newDefinition)
         {
-            if (panel is PanelImpl panelImpl)
+            if (panel is IPanel panelImpl)
             {
                 panelImpl.Definition = newDefinition;
                 if(!_InUpdate)
@@ -1209,19 +1209,19 @@ namespace PRIBEREN.Model
 
             // Angle joints always count as changed topology, even when the connection type stays
             // the same.
-            if (ot != AxisJoinType.Angle && ot == nt)
+            if (ot != AxisJoinType.LJoin && ot == nt)
                 return true;
             return false;
         }
 
         public void ChangeSurface(IPanel panel, IPlanarSurface newSurface)
         {
-            var panelImpl = panel as PanelImpl;
+            var panelImpl = panel as IPanel;
             if (panelImpl == null)
                 throw new ArgumentException("unknown panel type");
 
             _Framework.AddSurface(newSurface, panel.SurfaceId);
-            panelImpl.SetSurface(newSurface);
+            panelImpl.Surface = newSurface;
 
             foreach (var bar in ElementHelper.GetNeighbours(this, newSurface))
             {

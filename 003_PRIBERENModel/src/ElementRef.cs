@@ -239,7 +239,7 @@ namespace PRIBEREN.Model
 
 			// true maps to LineP1 and false to LineP2. The bar is null when it is no longer in the
 			// element.
-			var axisPointType = this.FrameConnector.BarStartOrEnd ? AxisPointType.LineP1 : AxisPointType.LineP2;
+			var axisPointType = this.FrameConnector.BarStartOrEnd ? AxisPointType.Start : AxisPointType.End;
 			return (this.Bars.FirstOrDefault(bar => bar.Id == this.FrameConnector.BaseBarId), axisPointType);
 		}
 	}

@@ -27,7 +27,8 @@ namespace PRIBEREN.Model
 		Managed = 0,
 		Dynamic = 1,
 		Disconnected = 2,
-		None = 3
+		None = 3,
+		Snapshot = 4
 	}
 	
 

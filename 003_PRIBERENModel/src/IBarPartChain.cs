@@ -6,7 +6,6 @@ using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Machinings;
 using PRIBEREN.Model.Bar;
-using PRIBEREN.Model.PlatformObjects.Managed;
 using PRIBEREN.NetMath;
 
 namespace PRIBEREN.Model

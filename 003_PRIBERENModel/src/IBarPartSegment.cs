@@ -6,8 +6,6 @@ using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.PlatformObjects;
-using PRIBEREN.Model.PlatformObjects.Managed;
-using PRIBEREN.Model.PlatformObjects.Native;
 using PRIBEREN.NetMath;
 using System;
 using System.Collections.Generic;
@@ -174,7 +172,7 @@ namespace PRIBEREN.Model
 		/// <param name="vertex">Point of the bar.</param>
 		/// <param name="firstOnly">True for indicating, that only the first machinings has to be returned.</param>
 		/// <returns>Collection of all machinings, that has vertex on the specified point if firstOnly is false, otherwise returns only first machining that has vertex on the specified point.</returns>
-		ICollection<IMachining> GetMachiningsAt(AxisPointType vertex, bool firstOnly);
+		ICollection<IMachining> GetMachiningsAt(AxisPointType vertex, bool firstOnly = false);
 
 		/// <summary>
 		/// Removes all machinings regardless of type and neighbour.

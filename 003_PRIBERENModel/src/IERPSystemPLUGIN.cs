@@ -27,20 +27,4 @@ namespace PRIBEREN.Model
         bool SendOrder(IERPProject erpProjects, out int orderID);
         ValidationResult Validate(IERPProject erpProjects, bool avoidInvalidArtikel = false);
     }
-
-    /// <summary>
-    /// Backed by int with explicit values, so results can be compared as numbers.
-    /// </summary>
-    public enum ValidationResult: int
-    {
-        _NotExistent = 0, 
-        Valid = 1, 
-        Invalid = 2,
-        InvalidArtikel = 3,
-
-        /// <summary>
-        /// Stands far apart from the small result codes, so it cannot clash with them.
-        /// </summary>
-        Failed = 0xefff,
-    }
 }

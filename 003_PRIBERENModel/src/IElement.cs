@@ -5,8 +5,6 @@ using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.PlatformObjects;
 using PRIBEREN.Model.Definitions.Properties;
-using PRIBEREN.Model.PlatformObjects.Managed;
-using PRIBEREN.Model.PlatformObjects.Native;
 using PRIBEREN.Model.Libraries;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Bar;

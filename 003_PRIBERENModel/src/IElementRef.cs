@@ -2,8 +2,6 @@ using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.PlatformObjects;
-using PRIBEREN.Model.PlatformObjects.Managed;
-using PRIBEREN.Model.PlatformObjects.Native;
 using PRIBEREN.Model.Definitions.Properties;
 using System.Collections.ObjectModel;
 using PRIBEREN.Model.Libraries;

@@ -1,6 +1,5 @@
 using PRIBEREN.Model;
 using PRIBEREN.Model.PlatformObjects;
-using PRIBEREN.Model.PlatformObjects.Managed;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
 

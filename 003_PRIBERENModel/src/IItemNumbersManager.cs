@@ -1,7 +1,6 @@
 using System;
 using Bravatec;
 using PRIBEREN.Model.DB;
-using PRIBEREN.Model.DBManager;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
 

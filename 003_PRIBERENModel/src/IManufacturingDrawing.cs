@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.PlatformObjects.Managed;
-using PRIBEREN.Drawing;
 
 namespace PRIBEREN.Model
 {

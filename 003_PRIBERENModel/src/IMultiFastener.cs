@@ -1,8 +1,6 @@
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.PlatformObjects;
-using PRIBEREN.Model.PlatformObjects.Managed;
-using PRIBEREN.Model.PlatformObjects.Native;
 using PRIBEREN.Model.Definitions.Properties;
 
 namespace PRIBEREN.Model

@@ -27,7 +27,7 @@ namespace PRIBEREN.Model
         /// <summary>
         /// Gets the definition of the panel.
         /// </summary>
-        new IPanelDefinition Definition { get; }
+        new IPanelDefinition Definition { get; set; }
 
         /// <summary>
         /// Gets the parent element.

@@ -3,7 +3,7 @@ using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Libraries;
 
-namespace PRIBEREN.Model
+namespace PRIBEREN.Model.Application
 {
     /// <summary>
     /// Keeps locally stored item numbers for profiles and fasteners in files under the data folder,

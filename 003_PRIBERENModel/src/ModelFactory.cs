@@ -25,11 +25,9 @@ namespace PRIBEREN.Model
                     result = new BarImpl(barVariant, null, parent as IElement);
                     break;
                 case PanelPartDefinition panelPart:
-                    // The double layer dummy panel is checked first because it is also a
+                    // The platform picks the part type; a double layer dummy panel is also a
                     // PanelPartDefinition.
-                    result = panelPart is DoubleLayerDummyPanelPartDefinition doubleDummyPanel
-                        ? (IInstanceRef)new DoubleLayerDummyPanelPart(doubleDummyPanel, parent as IPanel)
-                        : new PanelPartImpl(panelPart, parent as IPanel);
+                    result = InstanceHelper.PlatformFactory.CreatePanelPart(panelPart, parent as IPanel);
                     break;
                 case SingleFastenerDefinition single:
                     result = new SingleFastenerImpl(single, parent);

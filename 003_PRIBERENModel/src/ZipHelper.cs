@@ -1,4 +1,3 @@
-using PRIBEREN.Model.File;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using System;

@@ -77,12 +77,12 @@ namespace PRIBEREN.Model.Algorithms
         /// </summary>
         public class BarCutData
         {
-            public BarCutData(Axis axis, List<MaterialRegion> contours, BarDefinitionType definitionType, Matrix3D groupTransformation)
+            public BarCutData(Axis axis, List<MaterialRegion> cutRegionList, BarDefinitionType barType, Matrix3D barGroupMtx)
             {
                 Axis = axis;
-                Contours = contours;
-                DefinitionType = definitionType;
-                GroupTransformation = groupTransformation;
+                Contours = cutRegionList;
+                DefinitionType = barType;
+                GroupTransformation = barGroupMtx;
             }
 
             public Axis Axis { get; }

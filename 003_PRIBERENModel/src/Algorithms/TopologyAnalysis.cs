@@ -8,6 +8,7 @@ using PRIBEREN.NetMath;
 
 namespace PRIBEREN.Model.Algorithms
 {
+    using Region3D = PRIBEREN.Model.Geometry.Region3D;
     public class TopologyAnalysis
     {
         // smallest distance between 2 points, which we can be sure these points are really different (double) //

@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 using System.IO;
 using DalreLor;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using System.Text;
 
 namespace PRIBEREN.Model.Application

@@ -8,6 +8,7 @@ using PRIBEREN.Model.Definitions;
 
 namespace PRIBEREN.Model.Data
 {
+    using Region3D = PRIBEREN.Model.Geometry.Region3D;
     public static class BinaryDataFactory
     {
         #region IFacilityProperties

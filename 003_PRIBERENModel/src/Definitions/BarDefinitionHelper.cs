@@ -77,7 +77,7 @@ namespace PRIBEREN.Model.Definitions
         public static bool HasPanelThicknessRestriction(this IBarDefinition bar)
         {
             // Both bounds must be set; a single bound does not count as a restriction.
-            return bar.PanelThicknessMax != Units.Millimeter.Invalid && bar.PanelThicknessMin != Units.Millimeter.Invalid;
+            return bar.PanelThicknessMax != Data.Units.Millimeter.Invalid && bar.PanelThicknessMin != Data.Units.Millimeter.Invalid;
         }
 
     }

@@ -67,6 +67,15 @@ namespace PRIBEREN.Model.Definitions
 			}
 		}
 
+		/// <summary>
+		/// Fixes the key a loaded part has, reconstructing it first where the getter can.
+		/// </summary>
+		internal static void SetProfileDefinitionKey(BarPartDefinition part)
+		{
+			if (part != null)
+				SetProfileDefinitionKey(part, part.ProfileDefinitionKey);
+		}
+
 		internal static void SetProfileDefinitionKey(BarPartDefinition part, ProfileDefinitionKey key)
 		{
 			// Marking the attempt as done stops the getter from replacing an explicitly set null

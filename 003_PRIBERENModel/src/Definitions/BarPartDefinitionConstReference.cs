@@ -1,7 +1,6 @@
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Enums;
-using PRIBEREN.Model.Lightweights;
 using PRIBEREN.NetMath;
 
 namespace PRIBEREN.Model.Definitions

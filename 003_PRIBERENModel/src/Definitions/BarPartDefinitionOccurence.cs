@@ -192,7 +192,7 @@ namespace PRIBEREN.Model.Definitions {
         {
             // Mirroring across the panel applies only when the side differs from both the
             // definition's PanelSide and its DefaultPanelSide, and the default is not NONE.
-            var panelSideIsDifferent = ( ( panelSide != partDefinition.PanelSide ) && partDefinition.DefaultPanelSide != PanelSide.NONE ) && panelSide != partDefinition.DefaultPanelSide;
+            var panelSideIsDifferent = ( ( panelSide != partDefinition.PanelSide ) && partDefinition.DefaultPanelSide != PanelSide.None ) && panelSide != partDefinition.DefaultPanelSide;
 
             bool alignmentIsDifferent = false;
 

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using PRIBEREN.Model.Geometry;
 using System.Collections;
-using PRIBEREN.BRAVATEC;
 
 #endregion
 

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using PRIBEREN.NetMath;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Enums;
-using PRIBEREN.Model.Extensions;
 
 #endregion
 

@@ -152,7 +152,7 @@ namespace PRIBEREN.Model.Definitions
    /// placeholder values where they disagree. MergeBack applies such a merged result onto each
    /// original.
    /// </summary>
-   public abstract class FastenerDefinition : IPartDefinition
+   public abstract class FastenerDefinition : IPartDefinition, IBinaryDataObject
    {
       protected PieceItemNumber _ItemNumber = PieceItemNumber.Empty;
 
@@ -701,7 +701,7 @@ namespace PRIBEREN.Model.Definitions
                _Parts.Add(newDef);
 
                // Each library part becomes an extra entry, after the main fastener.
-               BRAVATEC.Wrappers.DataContainerScordPart[] addParts = NormPartsLibrary.LoadAdditionalScordMetaData(Family.Stack, NomDimension, Length.Value);
+               BRAVATEC.Wrappers.DataContainerScordPart[] addParts = NormPartsLibrary.LoadAdditionalScordMetaData(Family.Stack, NomDimension, Length.Value).ToArray();
 
                foreach (BRAVATEC.Wrappers.DataContainerScordPart part in addParts)
                {

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using PRIBEREN.NetMath;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Enums;
-using PRIBEREN.Model.Extensions;
 using PRIBEREN.Model.Geometry;
 
 #endregion

@@ -5,7 +5,6 @@ using PRIBEREN.NetMath;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Enums;
-using PRIBEREN.Model.Extensions;
 
 #endregion
 

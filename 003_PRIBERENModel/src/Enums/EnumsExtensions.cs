@@ -69,15 +69,15 @@ namespace PRIBEREN.Model.Enums
         {
             switch (type)
             {
-                case ElementComponentType.BAR: return "Bar";
-                case ElementComponentType.PANEL: return "Panel";
-                case ElementComponentType.FASTENER: return "Fastener";
-                case ElementComponentType.MFASTENER: return "Fastener";
-                case ElementComponentType.PANELPART: return "Part";
-                case ElementComponentType.BARPART: return "Part";
-                case ElementComponentType.MBARPART: return "MPart";
-                case ElementComponentType.ELEMENT: return "Element";
-                case ElementComponentType.FACADE: return "Facade";
+                case ElementComponentType.Bar: return "Bar";
+                case ElementComponentType.Panel: return "Panel";
+                case ElementComponentType.Fastener: return "Fastener";
+                case ElementComponentType.MultipleFastener: return "Fastener";
+                case ElementComponentType.PanelPart: return "Part";
+                case ElementComponentType.BarPart: return "Part";
+                case ElementComponentType.BarMultiplePart: return "MPart";
+                case ElementComponentType.Element: return "Element";
+                case ElementComponentType.Facade: return "Facade";
                 default: return "";
             }
         }

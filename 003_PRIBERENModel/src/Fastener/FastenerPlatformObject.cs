@@ -91,7 +91,7 @@ namespace PRIBEREN.Model.Fastener
 
             // A length equal to Millimeter.Null is treated as "no length" and left out of the
             // name.
-            if (Definition.Length != null && Definition.Length!= Units.Millimeter.Null)
+            if (Definition.Length != null && Definition.Length!= Data.Units.Millimeter.Null)
             {
                 if (Definition.Family.IsInch)
                 {

@@ -44,7 +44,7 @@ namespace PRIBEREN.Model.Geometry
         }
 
         /// <summary> The planar surfaces along side with their normals mapped by index. </summary>
-        public IReadOnlyList<(IPlanarSurface, IReadOnlyList<UnitVector3D>)> PlanarSurfaces { get; }
+        public IReadOnlyList<(IPlanarSurface surface, IReadOnlyList<UnitVector3D>)> PlanarSurfaces { get; }
 
         /// <summary> If a surface, all its pieces can be combined into one. </summary>
         public bool IsSimple => PlanarSurfaces.Count == 1;

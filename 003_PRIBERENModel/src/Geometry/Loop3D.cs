@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Constants = PRIBEREN.NetMath.Constants;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;

@@ -30,7 +30,7 @@ namespace PRIBEREN.Model.Geometry
 
 		MaterialRegions _Regions;
 
-		public MaterialProfile(IEnumerable<ISegment2D> segments, Material material)
+		public MaterialProfile(IEnumerable<ISegment2D> segments, Material material = null)
 		{
 			var list = segments?.ToList() ?? new List<ISegment2D>();
 			_Segments = new ReadOnlyCollection<ISegment2D>(list);

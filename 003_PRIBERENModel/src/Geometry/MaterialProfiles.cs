@@ -32,6 +32,16 @@ namespace PRIBEREN.Model.Geometry
 			return result;
 		}
 
+		public BBox2D GetBBox()
+		{
+			var bbox = new BBox2D();
+			foreach (var profile in this)
+			{
+				bbox = profile.ExtendBBox(bbox);
+			}
+			return bbox;
+		}
+
 		public bool HasInvalidRegion()
 		{
 			foreach (var profile in this)

@@ -294,6 +294,8 @@ namespace PRIBEREN.Model.Geometry
             Valid = StartPoint.Equals(EndPoint, 0.000001);
         }
 
+        public BBox2D GetBBox() => ExtendBBox(new BBox2D());
+
         public BBox2D ExtendBBox(BBox2D bbox)
         {
             return _Chain.ExtendBBox(bbox);

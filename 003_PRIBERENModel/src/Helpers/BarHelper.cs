@@ -217,7 +217,7 @@ namespace PRIBEREN.Model.Helpers
         {
             Matrix2D mD;
             // Termination bars use no main-part offset, only the profile transformation.
-            if (bar.Definition.Type == DefinitionType.Termination)
+            if (bar.Definition.Type == BarDefinitionType.Termination)
             {
                 mD = Matrix2D.Identity;
             }

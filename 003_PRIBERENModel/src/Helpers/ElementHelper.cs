@@ -15,6 +15,7 @@ using System.Linq;
 
 namespace PRIBEREN.Model.Helpers
 {
+    using Region3D = PRIBEREN.Model.Geometry.Region3D;
 	/// <summary>
 	/// Extension helpers that inspect and reconstruct the geometry of an element from its bars and
 	/// panels.
@@ -120,7 +121,7 @@ namespace PRIBEREN.Model.Helpers
 					if (cutParams == null || cutParams.Count() == 0)
 						continue;
 
-					if (cutParams.Count() == 1 && cutParams.First().Value.Kind == PartCutKindEnum.Vapa)
+					if (cutParams.Count() == 1 && cutParams.First().Value.Kind == Enums.BarCutKind.VAPA)
 						continue;
 
 					return cutParams;
@@ -144,7 +145,7 @@ namespace PRIBEREN.Model.Helpers
 		/// Rebuilds closed planar regions from the bar axes, each paired with the route normals of
 		/// the bars along its loop, in loop order.
 		/// </summary>
-		public static List<(Region3D, List<UnitVector3D>)> GetRegions(this IElement element)
+		public static List<(Region3D region, List<UnitVector3D>)> GetRegions(this IElement element)
 		{
 			var list = new List<TopologyAnalysis.GraphEdge>();
 			TopologyAnalysis.ExtractGraphEdgesFromBars(element.Bars, list);

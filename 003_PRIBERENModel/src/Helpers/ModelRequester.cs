@@ -1,5 +1,4 @@
 using PRIBEREN.Model.Bar;
-using PRIBEREN.Model.Converters;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Enums;
@@ -14,6 +13,7 @@ using System.Linq;
 
 namespace PRIBEREN.Model.Helpers
 {
+    using Region3D = PRIBEREN.Model.Geometry.Region3D;
     public abstract class ModelRequester
     {
         /// <summary>
@@ -1225,7 +1225,7 @@ namespace PRIBEREN.Model.Helpers
 
             // Maps points into the bar section and rotates it by 90° about X so that the surface
             // outline becomes a 2D polygon.
-            var mtx = axisMtx.Inverted().Transformed(Matrix3D.CreateXRotation(Angles.HalfPI));
+            var mtx = axisMtx.Inverted().Transformed(Matrix3D.CreateXRotation(Math.PI / 2));
 
             {
                 var middlePoint = bar.Route.AsLineSegment().MiddlePoint.Transformed(axisMtx.Inverted());
@@ -1349,7 +1349,7 @@ namespace PRIBEREN.Model.Helpers
             {
                 return null;
             }
-            return GetProfileTransformation(route, side, planarOffset, alignmentNormalOffset, rotation, useRotationOffset: !BarDefinitionHelper.IsElementFacade(definition));
+            return GetProfileTransformation(route, side, planarOffset, alignmentNormalOffset, rotation, useRotationOffset: !Definitions.BarDefinitionHelper.IsElementFacade(definition));
         }
 
         /// <summary>
@@ -1404,7 +1404,7 @@ namespace PRIBEREN.Model.Helpers
         {
             var alignment = GetAlignment(bar, o);
 
-            return GetBarTransformRelation(bar.Route, alignment, !BarDefinitionHelper.IsElementFacade(bar.Definition));
+            return GetBarTransformRelation(bar.Route, alignment, !Definitions.BarDefinitionHelper.IsElementFacade(bar.Definition));
         }
 
         private static (Vector2D toAlignmentNormalVector, Vector2D toNormalVector, Radian effectiveRotationOffset) GetBarTransformRelation(Axis route, GlassAlignment side, bool useRotationOffset)

@@ -116,6 +116,12 @@ namespace PRIBEREN.Model.Impl
 			return defaultVal;
 		}
 
+		T IGenData.Get<T>(string key, T defaultVal) => Get<T>(key ?? typeof(T).Name, defaultVal);
+		public double Get(string key, double defaultVal) => Get<double>(key, defaultVal);
+		public int Get(string key, int defaultVal) => Get<int>(key, defaultVal);
+		public string Get(string key, string defaultVal) => Get<string>(key, defaultVal);
+		public bool Get(string key, bool defaultVal) => Get<bool>(key, defaultVal);
+
 		public byte[] Get(string key)
 		{
 			Attribute value = null;

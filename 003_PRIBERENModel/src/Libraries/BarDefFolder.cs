@@ -1,7 +1,6 @@
 namespace PRIBEREN.Model.Libraries
 {
     using PRIBEREN.Model.Data;
-    using PRIBEREN.Model.Data.Editing;
     using PRIBEREN.Model.Definitions;
     using System;
     using System.Collections.Generic;
@@ -43,7 +42,7 @@ namespace PRIBEREN.Model.Libraries
 
         public new BarDefFolder Parent => base.Parent as BarDefFolder;
 
-        internal BarDefFolder Get(string label, bool CreateIfNotExists)
+        internal BarDefFolder Get(string label, bool CreateIfNotExists = false)
         {
             // An empty label maps to the shared new-folder name. A null label is passed on as it
             // is.

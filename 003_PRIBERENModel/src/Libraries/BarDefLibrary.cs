@@ -152,7 +152,7 @@ namespace PRIBEREN.Model.Libraries
 			{
 				return null;
 			}
-			return ParentFolder.Get(folderName, forceCreation: true);
+			return ParentFolder.Get(folderName, CreateIfNotExists: true);
 		}
 
 		public bool RenameFolder(BarDefFolder ParentFolder, BarDefFolder folder, string newName)
@@ -328,7 +328,7 @@ namespace PRIBEREN.Model.Libraries
 			else
 			{
 				barPartDefinition = (part.Copy(doOverwrite: false) as BarPartDefinition);
-				existingPart.Copy(doOverwrite: true, barPartDefinition);
+				existingPart.Copy(true, barPartDefinition);
 				part.Copy(doOverwrite: false, barPartDefinition);
 				destination.Add(barPartDefinition);
 				BarDefFolder folder = GetFolder(existingPart);

@@ -29,7 +29,7 @@ namespace PRIBEREN.Model.Libraries
             DataContainerMetaData dataContMeta = data._MetaData;
             if (dataContMeta != null)
             {
-                Properties.Material material = ConvertMaterial(dataContMeta._Material);
+                Definitions.Properties.Material material = ConvertMaterial(dataContMeta._Material);
 
                 // Units are decided by the first nominal size only. With no sizes the family
                 // counts as metric.

@@ -1,7 +1,6 @@
 namespace PRIBEREN.Model.Libraries
 {
     using BRAVATEC.Wrappers;
-    using PRIBEREN.Model.Data.Editing;
     using PRIBEREN.Model.Data.Units;
     using PRIBEREN.Model.Definitions;
     using PRIBEREN.NetMath;
@@ -63,7 +62,7 @@ namespace PRIBEREN.Model.Libraries
             DataContainerMetaData dataContMeta = data._MetaData;
             if (dataContMeta != null)
             {
-                Properties.Material material = ConvertMaterial(dataContMeta._Material);
+                Definitions.Properties.Material material = ConvertMaterial(dataContMeta._Material);
 
 
                 bool isInch = false;

@@ -5,9 +5,7 @@ using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Machinings.Data;
 using PRIBEREN.Model.Machinings.Params;
-using PRIBEREN.Model.Machinings.Holes;
 using PRIBEREN.Model.Algorithms;
-using PRIBEREN.Model.UnitConverters;
 using PRIBEREN.NetMath;
 using System;
 using System.IO;
@@ -38,7 +36,7 @@ namespace PRIBEREN.Model.Machinings
             return new JointCutImpl(owner, Params, geometryData: null, borderBarId);
         }
 
-        public static JointCutImpl Create(IBarPartSegment owner, IGenData gen, CutCalculationParams_old oldParams)
+        public static JointCutImpl Create(IBarPartSegment owner, IGenData gen, CutCalculationParams_old oldParams = null)
         {
             if (owner == null || gen == null)
                 return null;
@@ -119,7 +117,7 @@ namespace PRIBEREN.Model.Machinings
                 // Panel thickness is checked only when either bar is not a profile or the owner
                 // chain is on a sector other than the frame face side. Two profiles on the face
                 // side skip this check.
-                if (this.Owner.Bar.Definition.Type != BarType.Profile || border.Definition.Type != BarType.Profile
+                if (this.Owner.Bar.Definition.Type != Definitions.BarDefinitionType.Profile || border.Definition.Type != Definitions.BarDefinitionType.Profile
                     || this.Owner.Chain.Sector != this.Owner.Bar.Parent.FrameFaceSide)
                 {
                     if (_AppliedParams.BarPanelThickness != this.Owner.Bar.PanelThickness ||
@@ -145,7 +143,7 @@ namespace PRIBEREN.Model.Machinings
         {
             // A None kind has no cut line to compute, so calling this with it is treated as a
             // caller error.
-            if (calcParams.CutParams.Kind == BarCutKind.None)
+            if (calcParams.CutParams.Kind == BarCutKind.NONE)
                 throw new InvalidOperationException();
 
             var border = Owner.Bar.Parent.GetBar(calcParams.BorderBarId);
@@ -214,7 +212,7 @@ namespace PRIBEREN.Model.Machinings
                 // With a single neighbour, or with no glass alignment, the first neighbour is used
                 // as is.
                 if (neighbours?.Item2 == null ||
-                    al == GlassAlignment.None)
+                    al == GlassAlignment.NONE)
                 {
                     cutParts.Add(neighbours.Item1);
                     continue;

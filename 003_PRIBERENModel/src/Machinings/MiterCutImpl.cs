@@ -1,5 +1,6 @@
-using BRAVATEC.Wrappers.IntefaceBarCuts;
-using PRIBEREN.Model.Algorithms.BarCutCalculator;
+using static BRAVATEC.Wrappers.IntefaceBarCuts;
+using static PRIBEREN.Model.Algorithms.BarCutCalculator;
+using PRIBEREN.Model.Algorithms;
 using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions.Properties;
@@ -27,7 +28,7 @@ namespace PRIBEREN.Model.Machinings
             return new MiterCutImpl(owner, Params, null, borderBarId);
         }
 
-        public static MiterCutImpl Create(IBarPartSegment owner, IGenData gen, CutCalculationParams_old oldParams)
+        public static MiterCutImpl Create(IBarPartSegment owner, IGenData gen, CutCalculationParams_old oldParams = null)
         { // CreateFromSaveData
             if (owner == null || gen == null)
                 return null;
@@ -108,7 +109,7 @@ namespace PRIBEREN.Model.Machinings
 
                 // Panel thickness only counts when the cut is not a frame-to-frame joint on the
                 // frame face side; for that joint a thickness change leaves the cut valid.
-                if (Owner.Bar.Definition.Type != BarTypes.Frame || borderBar.Definition.Type != BarTypes.Frame || Owner.Chain.Sector != Owner.Bar.Parent.FrameFaceSide)
+                if (Owner.Bar.Definition.Type != Definitions.BarDefinitionType.Frame || borderBar.Definition.Type != Definitions.BarDefinitionType.Frame || Owner.Chain.Sector != Owner.Bar.Parent.FrameFaceSide)
                 {
                     if (_AppliedParams.BarPanelThickness != Owner.Bar.PanelThickness || _AppliedParams.BorderBarPanelThickness != borderBar.PanelThickness)
                         return false;
@@ -138,7 +139,7 @@ namespace PRIBEREN.Model.Machinings
         public CutPlaneData CalculateGeometryData(CalculationParams calcParams)
         {
             // A cut of kind None has no planes to calculate; callers must filter it out first.
-            if (calcParams.CutParams.Kind == CutKind.None)
+            if (calcParams.CutParams.Kind == BarCutKind.NONE)
                 throw new InvalidOperationException();
 
             var cutBar = Owner.Bar.Parent.GetBar(calcParams.BorderBarId);
@@ -197,7 +198,7 @@ namespace PRIBEREN.Model.Machinings
                     // When there is one neighbour, or no glass alignment, the first neighbour is
                     // used. Otherwise only the neighbour whose T-joint alignment matches the
                     // owner's is used, and if neither matches the chain adds nothing.
-                    if (nei?.Item2 == null || Owner.Alignment == GlassAlignment.None)
+                    if (nei?.Item2 == null || Owner.Alignment == GlassAlignment.NONE)
                         segments.Add(nei.Item1);
                     else
                     {

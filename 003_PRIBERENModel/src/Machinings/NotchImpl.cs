@@ -5,7 +5,6 @@ using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Geometry;
-using PRIBEREN.Model.Results;
 using PRIBEREN.NetMath;
 
 namespace PRIBEREN.Model.Machinings

@@ -1,4 +1,3 @@
-using PRIBEREN.Model.EDM;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.NetMath;
 using System.Collections.Generic;

@@ -57,7 +57,7 @@ namespace PRIBEREN.Model.ParametricProfiles
             // The arc center lies radius above the flange top at x2, so the arc runs from point3
             // up to point4; the same angles would misplace it if the center moved.
             Arc2D seg3 = new Arc2D(pointB1, radius, 3 * _PI_Half, _PI_Half);
-            Arc2D seg7 = new Arc2D(pointB2, radius, _PI, _PI_Half);
+            Arc2D seg7 = new Arc2D(pointB2, radius, Math.PI, _PI_Half);
 
             _Geometry = new List<ISegment2D>
             {

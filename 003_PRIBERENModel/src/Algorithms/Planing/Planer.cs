@@ -125,7 +125,7 @@ namespace PRIBEREN.Model.Algorithms.Planing
 		{
 			foreach (Loop loop in _Map.Loops)
 			{
-				loop.State = (IsLoopAwry(loop) ? Loop.LoopState.Awry : Loop.LoopState.Planable);
+				loop.State = (IsLoopAwry(loop) ? Loop.LoopState.Awry : Loop.LoopState.Flat);
 			}
 		}
 

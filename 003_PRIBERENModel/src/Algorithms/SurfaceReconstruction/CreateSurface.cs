@@ -1,5 +1,4 @@
 using PRIBEREN.Model.Algorithms.Common;
-using PRIBEREN.Model.Algorithms.Logging;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.NetMath;
 using System;

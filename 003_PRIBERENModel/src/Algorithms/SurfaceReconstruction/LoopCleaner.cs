@@ -1,8 +1,8 @@
 using DalreLor;
 using PRIBEREN.Model.Algorithms.Common;
-using PRIBEREN.Model.Data.Building.Topology;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.NetMath;
+using Plane = PRIBEREN.NetMath.Plane;
 using System;
 using System.Collections.Generic;
 using System.Linq;

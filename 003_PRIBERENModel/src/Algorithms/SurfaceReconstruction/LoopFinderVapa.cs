@@ -281,6 +281,12 @@ namespace PRIBEREN.Model.Algorithms.SurfaceReconstruction {
 			return true;
 		}
 
+		/// <summary>
+		/// The chord of the edge as a vector leaving the given node.
+		/// </summary>
+		private static Vector3D GetVectorWitOrginAtNode(EdgeVector edge, Node node)
+			=> edge.StartNode == node ? edge.Vector3d : edge.Vector3d.Negated();
+
 		/// <param name="edge">The edge we last visited</param>
 		/// <param name="otherEdgesInPlane">All the edges in the current plane connected to node this one is connected to</param>
 		public static EdgeVector GetEdgeWithSmallestAngle(in Node node, EdgeVector edge, List<EdgeVector> otherEdgesInPlane, Plane plane) {

@@ -1,7 +1,5 @@
 using Bravatec;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Definitions.Bars;
-using PRIBEREN.Model.Definitions.Panels;
 using PRIBEREN.Model.Definitions.Properties;
 using System;
 using System.Collections.Generic;

@@ -9,6 +9,7 @@ using static PRIBEREN.Model.Algorithms.TopologyAnalysis;
 
 namespace PRIBEREN.Model.Algorithms.Topology
 {
+    using Region3D = PRIBEREN.Model.Geometry.Region3D;
     /// <summary>
     /// A graph of edges, vertices and generations built from exactly one of regions, surfaces or
     /// bars; the other two lists stay null.

@@ -8,8 +8,6 @@ using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
-using PRIBEREN.Model.Helpers.Bodies;
-using PRIBEREN.Model.Helpers.Bounded;
 using PRIBEREN.Model.Machinings;
 using PRIBEREN.NetMath;
 using Point2D = PRIBEREN.NetMath.Point2D;

@@ -2,7 +2,6 @@ using PRIBEREN.Model.Bar.Split;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Enums;
-using PRIBEREN.Model.Formatting;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Machinings;
@@ -216,7 +215,7 @@ namespace PRIBEREN.Model.Bar.Parts
 			if (GetCutParams(borderBarId) != cutParams)
 			{
 				RemoveMachinings<IPartCut>(borderBarId);
-				if (cutParams.Kind != PartCutKind.NONE)
+				if (cutParams.Kind != BarCutKind.NONE)
 				{
 					IPartCut cut = MachiningFactory.Create(cutParams, borderBarId);
 					SetMachining(cut);
@@ -384,6 +383,11 @@ namespace PRIBEREN.Model.Bar.Parts
 			}
 			return machinings;
 		}
+
+		/// <summary>
+		/// A segment's hash is its part definition id.
+		/// </summary>
+		public override string CalculateDefinitionHash() => "P" + Definition.Id;
 
 		public override void UpdateBody()
 		{
@@ -663,7 +667,7 @@ namespace PRIBEREN.Model.Bar.Parts
 			string alignStr = null;
 			// An alignment suffix is added only for posts with a one-sided alignment. A segment in
 			// a chain of more than one gets its 1-based index, for example "Name [2]".
-			if ((Bar.Definition.Type == BarType.POST) && (align != GlassAlignment.BOTH) &&
+			if ((Bar.Definition.Type == BarDefinitionType.Post) && (align != GlassAlignment.BOTH) &&
 				(align != GlassAlignment.NONE))
 			{
 				alignStr = " - " + align.GetDisplayName();

@@ -24,6 +24,8 @@ namespace PRIBEREN.Model.Data.Units
     public static readonly Radian RPi_div2 = new Radian(0.5 * Math.PI);
     public static readonly Radian RPi = new Radian(Math.PI);
     public static readonly Radian RPi2 = new Radian(2.0 * Math.PI);
+    public const double K_PIby2 = 0.5 * Math.PI;
+    public const double K_3PIby2 = 1.5 * Math.PI;
 
     public Degree ToDegree()
     {
@@ -31,6 +33,8 @@ namespace PRIBEREN.Model.Data.Units
     }
 
     #region operators
+    public static implicit operator Radian(double value) => new Radian(value);
+
     public static Radian operator -(Radian other)
     {
       return new Radian(-other.Value);

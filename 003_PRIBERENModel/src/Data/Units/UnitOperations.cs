@@ -8,6 +8,11 @@ namespace PRIBEREN.Model.Data.Units
     public static class UnitOperations
     {
         /// <summary>
+        /// A length in model units (centimetres) as millimetres.
+        /// </summary>
+        public static Millimeter ToMillimeter(this double value) => Centimeter.ToMillimeter(value);
+
+        /// <summary>
         /// Returns the sinus of the degree.
         /// </summary>
         public static double Sin(this Degree degree)

@@ -1,6 +1,5 @@
 using PRIBEREN.NetMath;
 using PRIBEREN.Model.Data.Units;
-using PRIBEREN.Model.Definitions.Machinings;
 using PRIBEREN.Model.Machinings;
 
 namespace PRIBEREN.Model.Machinings.Data

@@ -50,13 +50,13 @@ namespace PRIBEREN.NetMath
         public bool Contains(Point3D p) => p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z;
     }
 
-    /// <summary>線分の列に対する拡張メソッド。</summary>
+    /// <summary>線分（有界な図形）の列に対する拡張メソッド。</summary>
     public static class SegmentExtensions
     {
-        /// <summary>すべての線分を境界ボックスに含めます。</summary>
-        public static BBox2D ExtendBBox(this IEnumerable<ISegment2D> segments, BBox2D bbox)
+        /// <summary>すべての図形を境界ボックスに含めます。</summary>
+        public static BBox2D ExtendBBox(this IEnumerable<IBounded2D> items, BBox2D bbox)
         {
-            foreach (var s in segments) bbox = s.ExtendBBox(bbox);
+            foreach (var s in items) bbox = s.ExtendBBox(bbox);
             return bbox;
         }
         /// <summary>各線分のコピーからなるリスト。</summary>

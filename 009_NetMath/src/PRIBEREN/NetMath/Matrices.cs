@@ -44,6 +44,7 @@ namespace PRIBEREN.NetMath
             return new Matrix2D(o, x, y);
         }
         public void Invert() => Set(Inverted());
+        public bool IsEqualTo(Matrix2D other) => IsEqualTo(other, 1e-10);
         public bool IsEqualTo(Matrix2D other, double tolerance) => other != null &&
             Origin.Equals(other.Origin, tolerance) && XAxis.Equals(other.XAxis, tolerance) && YAxis.Equals(other.YAxis, tolerance);
 

@@ -18,6 +18,7 @@ namespace PRIBEREN.NetMath
         public void SwapDirection() { var s = StartPoint; StartPoint = EndPoint; EndPoint = s; }
         public ISegment2D Copy() => new LineSegment2D(StartPoint, EndPoint);
         public void Transform(Matrix2D matrix) { StartPoint = StartPoint.Transformed(matrix); EndPoint = EndPoint.Transformed(matrix); }
+        public LineSegment2D Transformed(Matrix2D matrix) => new LineSegment2D(StartPoint.Transformed(matrix), EndPoint.Transformed(matrix));
         public void Move(Vector2D vector) { StartPoint = StartPoint.Moved(vector); EndPoint = EndPoint.Moved(vector); }
         public bool Contains(Point2D point) => Contains(point, Point2D.Tolerance);
         public bool Contains(Point2D point, double tolerance)

@@ -233,6 +233,8 @@ namespace PRIBEREN.NetMath
         public override string ToString() => AsVector().ToString();
         /// <summary>同じ向きまたは逆向きならtrue。</summary>
         public bool IsParallel(UnitVector3D other, double tolerance) => AsVector().VectorProduct(other.AsVector()).Length <= tolerance;
+        /// <summary>他のベクトルとのなす角 [0..π]。</summary>
+        public double AngleTo(Vector3D other) => AsVector().AngleTo(other);
         public UnitVector3D Negated() => new UnitVector3D(-X, -Y, -Z);
         public void Negate() { this = Negated(); }
         public double ScalarProduct(Vector3D other) => AsVector().ScalarProduct(other);

@@ -1,0 +1,7 @@
+namespace PRIBEREN.Model.Bar.WorkTools
+{
+    public interface ICutPlaneTool : IPlaneTool
+    {
+        CutPlaneID Id { get; }
+    }
+}

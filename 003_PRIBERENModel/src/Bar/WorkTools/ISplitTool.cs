@@ -1,0 +1,7 @@
+namespace PRIBEREN.Model.Bar.WorkTools
+{
+    public interface ISplitTool : IPlaneTool
+    {
+        BarSplitSourceID Id { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace PRIBEREN.Model.DB
+{
+    public interface IItemNumbersDBReadrer<I>
+    {
+        bool HasItemNumber(String value);
+        bool IsItemNumberValid(I part);
+        String GetItemNumberValue(I part);
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRIBEREN.Model.Data.Objects
+{
+    public enum InsulType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using PRIBEREN.NetMath;
+
+namespace PRIBEREN.Model.Definitions
+{
+    public interface IMainPartDefinition : IBarPartDefinition
+    {
+        LineSegment2D OrientationLine { get; set; }
+    }
+}

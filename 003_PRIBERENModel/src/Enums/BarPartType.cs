@@ -1,0 +1,12 @@
+namespace PRIBEREN.Model.Enums
+{
+    public enum BarPartType
+    {
+        Undefined,
+        Main,
+        MainPart,
+        Additional,
+        Sealing,
+        Extender,
+    }
+}

@@ -1,0 +1,8 @@
+namespace PRIBEREN.Model.Enums
+{
+    public enum ConnectionType
+    {
+        Geometric,
+        Manual,
+    }
+}

@@ -1,0 +1,29 @@
+namespace PRIBEREN.Model.Enums
+{
+    public enum GlassAlignment
+    {
+        NONE,
+        LEFT,
+        RIGHT,
+        BOTH,
+        TOP,
+        BOTTOM,
+        UNDEFINED,
+        UNKNOWN,
+        DEFAULT,
+        TO_SEALING_GAP,
+        EXTERNAL,
+        INTERNAL,
+        SELECT,
+        MIDDLE,
+        CENTER,
+        CENTRAL,
+        AREA,
+        LEFT_SURFACE,
+        RIGHT_SURFACE,
+        SECTOR0,
+        SECTOR1,
+        VERTICAL,
+        VISIBLE_ONLY,
+    }
+}

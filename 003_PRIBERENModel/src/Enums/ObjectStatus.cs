@@ -1,0 +1,6 @@
+namespace PRIBEREN.Model.Enums
+{
+    public enum ObjectStatus
+    {
+    }
+}

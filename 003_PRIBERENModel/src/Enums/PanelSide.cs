@@ -1,0 +1,15 @@
+namespace PRIBEREN.Model.Enums
+{
+    public enum PanelSide
+    {
+        None,
+        Outside,
+        Inside,
+        Both,
+        Undefined,
+        Unknown,
+        NotSet,
+        Center,
+        Front,
+    }
+}

@@ -1,0 +1,10 @@
+namespace PRIBEREN.Model.Enums
+{
+    public enum PlanarDirection
+    {
+        Unknown,
+        Material,
+        Outside,
+        Border,
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRIBEREN.Model
+{
+    public interface IERPProject
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using PRIBEREN.Model.Data;
+using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.Model.Data.Units;
+
+namespace PRIBEREN.Model
+{
+    public interface IPanelPartDefinition : IPartDefinition
+    {
+        bool IsEqualTo(IPanelPartDefinition other);
+        PanelLayerType LayerType { get; }
+        PRIBEREN.Model.Data.Units.Millimeter Thickness { get; }
+        PRIBEREN.Model.Data.Units.Millimeter Trim { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PRIBEREN.Model
+{
+    public interface ITagable
+    {
+        Tag Tag { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace PRIBEREN.Model.Interfaces
+{
+    public enum EditResult
+    {
+        Success,
+        Fail,
+        NotLogiKalApi,
+        ElementDefinition,
+        PositionOrProjectNotFound,
+    }
+}

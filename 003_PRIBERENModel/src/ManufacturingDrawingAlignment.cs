@@ -1,0 +1,8 @@
+namespace PRIBEREN.Model
+{
+    public enum ManufacturingDrawingAlignment
+    {
+        Landscape,
+        Portrait,
+    }
+}

@@ -1,0 +1,7 @@
+namespace PRIBEREN.Model
+{
+    public enum ManufacturingDrawingTextPosition
+    {
+        DimensionLine,
+    }
+}

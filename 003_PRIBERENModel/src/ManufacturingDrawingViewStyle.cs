@@ -1,0 +1,10 @@
+namespace PRIBEREN.Model
+{
+    public enum ManufacturingDrawingViewStyle
+    {
+        HiddenLineShade,
+        HiddenLineNoShade,
+        HiddenLineRemovedShade,
+        HiddenLineRemovedNoShade,
+    }
+}

@@ -1,0 +1,9 @@
+namespace PRIBEREN.Model
+{
+    public enum Orientation
+    {
+        Undefined,
+        Clockwise,
+        CounterClockwise,
+    }
+}

@@ -1,0 +1,24 @@
+namespace PRIBEREN.Model
+{
+    public enum PanelLayerType
+    {
+        Undefined,
+        Plate,
+        Glazing,
+        Spacer,
+        SpacerWithInsulation,
+        Different,
+        Glass,
+        GlassSpacer,
+        Pane,
+        Infill,
+        Outer,
+        Impost,
+        FillingGas,
+        DoubleLayer,
+        MainStructure,
+        Concrete,
+        Polystyrene,
+        PuR,
+    }
+}

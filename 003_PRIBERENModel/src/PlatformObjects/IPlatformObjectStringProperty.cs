@@ -1,0 +1,6 @@
+namespace PRIBEREN.Model.PlatformObjects
+{
+	public interface IPlatformObjectStringProperty : IPlatformObjectProperty<string>
+	{
+	}
+}

@@ -1,0 +1,10 @@
+namespace PRIBEREN.Model
+{
+    public enum RepresentationKind
+    {
+        Regular,
+        NotShown,
+        Invalid,
+        Deactivated,
+    }
+}

@@ -1,0 +1,6 @@
+using System.ComponentModel;
+
+namespace PRIBEREN.Model
+{
+    public delegate void UpdateProgressEventHandler(object sender, ProgressChangedEventArgs e);
+}

@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.Model.Libraries;
+using Xunit;
+
+namespace PRIBEREN.Tests.Model
+{
+    public class LibraryTests
+    {
+        private static BarDefinition NewBar(string name, string itemNumber, double width = 50)
+        {
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            profile.SetValue(profile.GetParameters().Single(p => p.Name == ParametricProfile._Width), new Millimeter(width));
+            return BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, name, new ProfileItemNumber(itemNumber), Material.Alu);
+        }
+
+        private static IBarPartDefinition PartOf(IBarDefinition bar) => bar.PartReferences.Single().PartDefinition;
+
+        [Fact]
+        public void SavedBarLibraryLoadsBackWithItsDefinitions()
+        {
+            var folder = ModelTestApp.NewDescription().DataFolder;
+            var library = new BarDefLibrary();
+            library.Reset(folder);
+            library.CreateFolder(library.MainFolder, "Frames");
+            var bar = NewBar("Frame 50", "4711");
+            library.Add(bar);
+            library.Add(PartOf(bar));
+
+            Assert.True(library.Save());
+
+            var loaded = new BarDefLibrary();
+            Assert.True(loaded.LoadFrom(library.Source));
+            var loadedBar = loaded.GetAllBars().Single();
+            Assert.Equal("Frame 50", loadedBar.Name);
+            Assert.Equal(bar.Id, loadedBar.Id);
+            Assert.Equal("4711", PartOf(loadedBar).ProfileItemNumber.Value);
+            Assert.Equal(bar.Type, loadedBar.Type);
+        }
+
+        [Fact]
+        public void SaveRefusesOtherExtensionAndKeepsPreviousFileAsBackup()
+        {
+            var folder = ModelTestApp.NewDescription().DataFolder;
+            var library = new BarDefLibrary();
+            library.Reset(folder);
+
+            Assert.False(library.Save(Path.Combine(folder, "lib.xml")));
+            Assert.True(library.Save());
+            Assert.True(library.Save());
+            Assert.True(File.Exists(library.Source + ".bakx"));
+        }
+
+        [Fact]
+        public void CreatedCutClassIsStoredInTheDataFolder()
+        {
+            var description = ModelTestApp.NewDescription();
+            var app = new ModelTestApp(description);
+
+            var created = app.CutClassesManager.CreateCutClass("Sash", new Dictionary<string, string> { { "en", "Sash" } });
+
+            Assert.NotNull(created);
+            Assert.Null(app.CutClassesManager.CreateCutClass("Sash", new Dictionary<string, string>()));
+            var other = new ModelTestApp(description);
+            Assert.Contains(other.CutClassesManager.CurrentItems, c => c.Name == "Sash");
+        }
+
+        [Fact]
+        public void RenamedCutClassKeepsOnlyItsNewName()
+        {
+            var app = new ModelTestApp(ModelTestApp.NewDescription());
+            var created = app.CutClassesManager.CreateCutClass("Sash", new Dictionary<string, string> { { "en", "Sash" } });
+            var info = app.CutClassesManager.GetCutClassesWithInfo().Single(i => i.CutClass.Name == "Sash");
+
+            Assert.True(app.CutClassesManager.Rename(info, "Casement", new Dictionary<string, string> { { "en", "Casement" } }));
+
+            app.CutClassesManager.Reset();
+            var names = app.CutClassesManager.CurrentItems.Select(c => c.Name).ToList();
+            Assert.Contains("Casement", names);
+            Assert.DoesNotContain("Sash", names);
+        }
+
+        [Fact]
+        public void AddedItemNumberIsValidAndSurvivesRestart()
+        {
+            var description = ModelTestApp.NewDescription();
+            var app = new ModelTestApp(description);
+            var part = PartOf(NewBar("Frame 50", "4711"));
+
+            Assert.True(app.ItemNumbersManager.Add(part));
+
+            Assert.True(app.ItemNumbersManager.IsItemNumberValid(part));
+            var restarted = new ModelTestApp(description);
+            Assert.True(restarted.ItemNumbersManager.Has(new ProfileItemNumber("4711")));
+            Assert.Equal("4711", restarted.ItemNumbersManager.GetItemNumberValue(part));
+        }
+
+        [Fact]
+        public void SecondNumberForSameProfileReplacesTheFirstAndIsTakenByNoOther()
+        {
+            var app = new ModelTestApp(ModelTestApp.NewDescription());
+            var first = PartOf(NewBar("Frame 50", "4711"));
+            var second = PartOf(NewBar("Frame 50 b", "4712"));
+            var otherProfile = PartOf(NewBar("Frame 60", "4713", 60));
+
+            app.ItemNumbersManager.Add(first);
+            app.ItemNumbersManager.Add(second);
+            app.ItemNumbersManager.Add(otherProfile);
+
+            Assert.Equal("4712", app.ItemNumbersManager.GetItemNumberValue(first));
+            Assert.False(app.ItemNumbersManager.Has(new ProfileItemNumber("4711")));
+            Assert.True(app.ItemNumbersManager.IsItemNumberValid(second));
+            Assert.False(app.ItemNumbersManager.IsItemNumberValid(PartOf(NewBar("Frame 60 b", "4712", 60))));
+        }
+    }
+}
