@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
-using PRIBEREN.Model.Operations;
 using PRIBEREN.ERPSystems.Implementations.ERPlusData;
 
 namespace PRIBEREN.ERPSystems.Implementations
