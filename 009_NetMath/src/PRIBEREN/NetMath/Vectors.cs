@@ -226,7 +226,7 @@ namespace PRIBEREN.NetMath
         public static UnitVector3D Invalid => new UnitVector3D(0, 0, 0);
 
         public Vector3D AsVector() => new Vector3D(X, Y, Z);
-        public bool Equals(UnitVector3D other, double tolerance) => (AsVector() - other.AsVector()).Length <= tolerance;
+        public bool Equals(UnitVector3D other, double roughness) => (AsVector() - other.AsVector()).Length <= roughness;
         public bool Equals(UnitVector3D other) => X.Equals(other.X) && Y.Equals(other.Y) && Z.Equals(other.Z);
         public override bool Equals(object obj) => obj is UnitVector3D v && Equals(v);
         public override int GetHashCode() => AsVector().GetHashCode();
