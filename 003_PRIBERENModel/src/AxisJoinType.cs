@@ -6,6 +6,8 @@ namespace PRIBEREN.Model
         LJoin,
         TJoinH,
         TJoinV,
-        CrossJoin
+        CrossJoin,
+        /// <summary>A T join whose cut classes all allow a split cut, so it is cut like an axis join.</summary>
+        Axis
     }
 }

@@ -76,6 +76,17 @@ namespace PRIBEREN.Model
       this.Route = axis;
     }
 
+    /// <summary>
+    /// Reads an existing bar back from its platform object; definition, variant and route come from
+    /// the stored data.
+    /// </summary>
+    internal BarImpl(IBarPlatformObject platformObject, IElement owner)
+      : base((IGroupDefinition) null, owner)
+    {
+      this.CreateProperties(Millimeter.Invalid);
+      this.InitializeFrom((IPlatformObject) platformObject);
+    }
+
     public override void ConnectPlatformObject(bool initialization)
     {
       base.ConnectPlatformObject(initialization);
@@ -112,6 +123,7 @@ namespace PRIBEREN.Model
         // The definition is resolved from the stored object. The Definition getters below depend
         // on it, so this must happen before anything reads Definition.
         base.Definition = this.Parent.GetDefinition(this.PlatformObject);
+        this._Variant = BarVariantDefinition.Create(this.DefinitionGenData, this.Definition);
         // Older data may carry no bar id. In that case the id is taken from the axis, the same way
         // the constructor does it.
         if ((ObjectID) this._Id == (ObjectID) null && (ObjectID) this.AxisId != (ObjectID) null)

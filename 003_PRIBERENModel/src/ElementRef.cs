@@ -22,6 +22,17 @@ namespace PRIBEREN.Model
 		{
 		}
 
+		/// <summary>
+		/// A reference read back from an existing platform object (the element's occurrence); with
+		/// none it is the one-argument form.
+		/// </summary>
+		public ElementRef(IElement source, PlatformObjects.IPlatformObject platformObject)
+			: base(source)
+		{
+			if (platformObject != null)
+				InitializeFrom(platformObject);
+		}
+
 		const string _PN_FrameConnector = "FrameConnector";
 
 		public override void ConnectPlatformObject(bool initialize)

@@ -15,7 +15,9 @@ namespace PRIBEREN.Model
 	{
 		Left,
 		Right,
-		Middle
+		Middle,
+		/// <summary>The bar rotates about the start of its segment (set by the LogiKal import).</summary>
+		BarRotationAlignmentStartOfSegment
 	}
 	
 	/// <summary>

@@ -256,7 +256,7 @@ namespace PRIBEREN.Model
 		/// <param name="planarOffset">Planar offset of the transformation</param>
 		/// <param name="alignmentNormalOffset">Offset perpendicular to transformation orientation</param>
 		/// <param name="rotation">Segment rotation</param>
-        void SetTransformation(AxisTransformOrientation orientation, Millimeter planarOffset, Millimeter alignmentNormalOffset, Radian rotation, BarRotationAlignment rotationAlignment);
+        void SetTransformation(AxisTransformOrientation orientation, Millimeter planarOffset, Millimeter alignmentNormalOffset, Radian rotation, BarRotationAlignment rotationAlignment = BarRotationAlignment.Middle);
 
 
         /// <summary>

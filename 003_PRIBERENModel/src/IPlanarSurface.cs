@@ -7,6 +7,8 @@ namespace PRIBEREN.Model
     {
         Geometry.Region3D Geometry { get; }
         SurfaceID Id { get; }
+        /// <summary>Vertices and normal as text: changes when the surface's geometry does.</summary>
+        string HashKey { get; }
         bool IsEqualTo(IPlanarSurface other);
         bool IsNeighbour(LineSegment3D lSegment, out GlassAlignment side);
         bool IsNeighbour(IPlanarSurface iSurface);

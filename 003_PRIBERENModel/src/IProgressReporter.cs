@@ -6,6 +6,7 @@ namespace PRIBEREN.Model
     /// </summary>
     public interface IProgressReporter
     {
+        void Start(int stepCount);
         bool StepWithCheck(string message);
         bool StepWithCheck(ref string message);
         IProgressReporter AddChildProgress(int stepCount);

@@ -268,7 +268,7 @@ namespace PRIBEREN.Model
 
 
         /// <summary>Description Tag</summary>
-        public Tag Tag
+        public virtual Tag Tag
         {
             get => _Tag;
             // The platform object is updated only once a tag property exists; before that the new

@@ -7,8 +7,9 @@ namespace PRIBEREN.Model
         public abstract bool IsBodyValid { get; }
 
         public PartImpl(IPartDefinition definition, IPlatformPartObject occurence, IGroup parent)
-            : base(definition, occurence, parent)
+            : base(definition, parent)
         {
+            InitializeFrom(occurence);
         }
 
         protected IPlatformPartObject PlatformObject

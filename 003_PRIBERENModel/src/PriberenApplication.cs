@@ -176,6 +176,7 @@ namespace PRIBEREN.Model
         virtual public bool ApplySettings(string newDataFolder)
         {
             SetLanguage(Settings.CurrentLanguage);
+            ApplySettingsInternal();
         
             // Libraries and managers are reloaded only when the folder changes. A nonexistent new
             // folder returns false with the language already applied.
@@ -202,6 +203,17 @@ namespace PRIBEREN.Model
 
             return true;
         }
+
+        /// <summary>Applies the settings that concern the platform (e.g. contour colours).</summary>
+        virtual protected void ApplySettingsInternal() { }
+
+        /// <summary>Manufacturing drawings of the element; only a platform with drawings makes them.</summary>
+        virtual public IReadOnlyCollection<IManufacturingDrawing> CreateManufacturingDrawings(IElementRef elementRef, ManufacturingDrawingSettings settings, IProgressReporter progressReporter)
+            => throw new NotSupportedException("This platform makes no manufacturing drawings.");
+
+        /// <summary>Updates the platform's active manufacturing drawing.</summary>
+        virtual public IManufacturingDrawing UpdateManufacturingDrawing(ManufacturingDrawingObjectsFilter mdoFilter, bool doDelete, IProgressReporter progressReporter)
+            => throw new NotSupportedException("This platform makes no manufacturing drawings.");
 
         virtual protected void SetLanguage(Model.Application.Language lang)
         {

@@ -649,6 +649,21 @@ namespace PRIBEREN.Model.Definitions
                     return o;
             return null;
         }
+        /// <summary>
+        /// The rules the bar definition window checks before it saves: a panel thickness range with
+        /// the default inside it (where the bar restricts the thickness), at least one part, and the
+        /// default angle inside its range.
+        /// </summary>
+        public bool IsValid()
+        {
+            if (this.HasPanelThicknessRestriction() && (PanelThicknessMax < PanelThicknessMin
+                || DefaultPanelThickness < PanelThicknessMin || DefaultPanelThickness > PanelThicknessMax))
+                return false;
+            return PartReferences.Count != 0
+                && !(AngleDefault < AngleMin)
+                && !(AngleDefault > AngleMax);
+        }
+
         public bool IsSplitcutPossible(IBarDefinition other, CutClassData cutClass = null)
         {
             System.Func<PRIBEREN.Model.Definitions.IBarPartDefinitionVariableReference, PRIBEREN.Model.Definitions.IBarDefinition, bool> IsSideAlignment = delegate(IBarPartDefinitionVariableReference part, IBarDefinition bar)

@@ -11,6 +11,13 @@ namespace PRIBEREN.Model.Definitions
     {
         Degree AngleMax { get; set; }
         Degree AngleMin { get; set; }
+        Degree AngleDefault { get; set; }
+        IBarDefinitionSector RoomSide { get; }
+        IBarDefinitionSector WeatherSide { get; }
+        string Supplier { get; set; }
+        string DataSource { get; set; }
+        bool IsSplitcutPossible(IBarDefinition other, CutClassData cutClass = null);
+        bool IsValid();
         void ClearParts();
         IBarDefinition Clone();
         IBarDefinition Copy(string newLabel, bool copyID = false, IBarDefinition destination = null);

@@ -8,5 +8,6 @@ namespace PRIBEREN.Model.Definitions
         IBarPartDefinitionVariableReference MainPart { get; set; }
         IReadOnlyCollection<IBarPartDefinitionVariableReference> OtherParts { get; }
         BarPartDefinitionPanelDependantOccurence RightSealing { get; set; }
+        IBarPartDefinitionVariableReference FindMirroredPartner(IBarPartDefinitionVariableReference part);
     }
 }

@@ -19,7 +19,7 @@ namespace PRIBEREN.Model.Geometry
 		/// breaks or does not close. Input segments are copied, so callers' objects are never
 		/// reversed.
 		/// </summary>
-		public static Loop3D Create(IEnumerable<LineSegment3D> segments, double tolerance)
+		public static Loop3D Create(IEnumerable<LineSegment3D> segments, double tolerance = 1e-6)
 		{
 			var toProcess = segments.Select(seg => seg.Copy() as LineSegment3D).ToList();
 			var processed = new List<LineSegment3D> {toProcess.Last()};

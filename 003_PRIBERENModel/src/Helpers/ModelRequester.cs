@@ -221,6 +221,31 @@ namespace PRIBEREN.Model.Helpers
         }
 
         /// <summary>
+        /// The instance of the platform object among the element's instances and, below them, the
+        /// children of their groups; sub-elements are contexts of their own and are not searched.
+        /// </summary>
+        public static IInstanceRef FindDescendant(IElementRef context, PlatformObjects.IPlatformObject platformObj)
+            => FindDescendant(context?.Source, platformObj);
+
+        private static IInstanceRef FindDescendant(IGroup group, PlatformObjects.IPlatformObject platformObj)
+        {
+            if (group == null)
+                return null;
+            var found = FindChild(group, platformObj);
+            if (found != null)
+                return found;
+            foreach (var instance in group.GetInstances())
+            {
+                if (instance is IElementRef || !(instance.Source is IGroup subGroup))
+                    continue;
+                found = FindDescendant(subGroup, platformObj);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Yields one bar pair per external corner. Each bar must end at the common point and
         /// overlap one corner edge; corners without both bars are skipped.
         /// </summary>

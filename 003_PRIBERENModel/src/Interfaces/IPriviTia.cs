@@ -50,7 +50,7 @@ namespace PRIBEREN.Model.Interfaces
 		/// <summary>
 		/// When newBounds is null the elevation keeps its current bounds.
 		/// </summary>
-		EditResult EditElevation(IElement elevation, Region3D newBounds = null);
+		EditResult EditElevation(IElement elevation, Geometry.Region3D newBounds = null);
 		/// <summary>
 		/// Both out values only carry meaning when the call returns true.
 		/// </summary>

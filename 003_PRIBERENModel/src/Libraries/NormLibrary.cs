@@ -25,7 +25,12 @@ namespace PRIBEREN.Model.Libraries
         /// <summary>
         /// No specified type.
         /// </summary>
-        None = 3
+        None = 3,
+
+        /// <summary>
+        /// A norm product entry, labelled by its mark instead of its prefix.
+        /// </summary>
+        NormProduct = 4
     } // end of NormDataType enum
 
     /// <summary>

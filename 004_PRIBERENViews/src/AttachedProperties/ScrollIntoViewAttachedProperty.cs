@@ -35,7 +35,7 @@ namespace PRIBEREN.Views.AttachedProperties
         /// </summary>
         private static void OnScrollToItemChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var dataGrid = sender as Controls.DataGrid;
+            var dataGrid = sender as System.Windows.Controls.DataGrid;
             if (dataGrid == null)
             {
                 return;

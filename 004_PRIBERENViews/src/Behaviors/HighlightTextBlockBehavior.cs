@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using DalreLor;
+using Color = System.Windows.Media.Color;
 using PRIBEREN.ViewModels.CommandVMs.Interfaces;
 
 //      this is to highlight text in TextBlock

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Data;
-using PRIBEREN.ViewModels.Core.Navigation;
 using System.Windows.Input;
-using PRIBEREN.Culture;
 using PRIBEREN.ViewModels.Core;
 using System.ComponentModel;
 

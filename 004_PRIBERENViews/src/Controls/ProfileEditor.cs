@@ -447,18 +447,18 @@ namespace PRIBEREN.Views.Controls
             double widthDivider = 0.0;
             double heightDivider = 0.0;
 
-            // Shifts the box relative to the dimension anchor. Top puts the box to the left of the
-            // anchor, centred vertically. Bottom puts its left edge at the anchor, centred
+            // Shifts the box relative to the dimension anchor. Up puts the box to the left of the
+            // anchor, centred vertically. Down puts its left edge at the anchor, centred
             // vertically. Left centres it horizontally above the anchor. Right centres it
             // horizontally below the anchor. Other directions leave the top-left corner at the
             // anchor.
             switch (dimension.Direction)
             {
-                case DimensionDirection.Top:
+                case DimensionDirection.Up:
                     widthDivider = -textBox.Width;
                     heightDivider = -textBox.Height / 2;
                     break;
-                case DimensionDirection.Bottom:
+                case DimensionDirection.Down:
                     heightDivider = -textBox.Height / 2;
                     break;
                 case DimensionDirection.Left:

@@ -7,8 +7,8 @@ namespace PRIBEREN.Views.Extensions;
 
 public static class UnitOfAngleInfos
 {
-    public static AngularUnit Degree { get; } = new AngularUnit(AngleUnit.Degree, "°", PRIBEREN.ViewModels.Core.Text.DB["PLT_UnitOfAngleInfos_001", "degree"], "deg");
-    public static AngularUnit Radian { get; } = new AngularUnit(AngleUnit.Radian, PRIBEREN.ViewModels.Core.Text.DB["PLT_UnitOfAngleInfos_002", "radian"], "rad");
+    public static AngularUnit Degree { get; } = new AngularUnit(AngleUnit.Degrees, "°", PRIBEREN.ViewModels.Core.Text.DB["PLT_UnitOfAngleInfos_001", "degree"], "deg");
+    public static AngularUnit Radian { get; } = new AngularUnit(AngleUnit.Radians, PRIBEREN.ViewModels.Core.Text.DB["PLT_UnitOfAngleInfos_002", "radian"], "rad");
 
     public static IList<AngularUnit> AllUnits { get; } = new List<AngularUnit>
     {

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using PRIBEREN.ViewModels.Validations;
 
 namespace PRIBEREN.Views.Validators
 {

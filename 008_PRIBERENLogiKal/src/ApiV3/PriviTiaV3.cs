@@ -5,7 +5,6 @@ using Ofcas.Lk.Api.Shared;
 using PRIBEREN.LogiKal.Interfaces;
 using PRIBEREN.LogiKal.Utils;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Axes;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Bar.WorkTools;
 using PRIBEREN.Model.Data;
@@ -755,7 +754,7 @@ namespace PRIBEREN.LogiKal.ApiV3
             return true;
         }
 
-        public PRIBEREN.Model.Interfaces.EditResult EditElevation(IElement elevation, Region3D newBounds)
+        public PRIBEREN.Model.Interfaces.EditResult EditElevation(IElement elevation, Model.Geometry.Region3D newBounds)
         {
             // Returns different failure kinds: Fail for bad input or rejected edits, NotLogiKalApi
             // when the project is missing, ElementDefinition when the elevation is missing.
@@ -1027,7 +1026,7 @@ namespace PRIBEREN.LogiKal.ApiV3
                         loops.Add(Loop3D.Create(steps));
                         // TryCreate may fail for a degenerate loop. The resulting region is passed
                         // to PlanarSurface without a check.
-                        var region = Region3D.TryCreate(loops, panel.Normal);
+                        var region = Model.Geometry.Region3D.TryCreate(loops, panel.Normal);
                         PlanarSurface surface = new PlanarSurface(panel.Normal, region);
                         PanelMapping(elevation, panel, surface, oldPanelOriginIds, panelOriginIds);
                     }
@@ -1076,7 +1075,7 @@ namespace PRIBEREN.LogiKal.ApiV3
                 // The normal is (p2 − p1) × (p3 − p1). The order of the three points decides which
                 // side of the plane the normal points to.
                 var planeNormal = ((p2.AsVector() - p1.AsVector()).VectorProduct(p3.AsVector() - p1.AsVector())).AsUnitVector();
-                var startCutPBP = new Plane(startCutCenterPoint, planeNormal);
+                var startCutPBP = new NetMath.Plane(startCutCenterPoint, planeNormal);
 
                 var startCutPlane = elevation.CreateCutPlaneTool(startCutPBP);
                 // The start cut keeps its side only when the profile axis is inverted, and the end
@@ -1098,7 +1097,7 @@ namespace PRIBEREN.LogiKal.ApiV3
                 var p2End = cutData.EndCuts[1].EndPoint.Transformed(translationMtx);
                 var p3End = cutData.EndCuts[2].EndPoint.Transformed(translationMtx);
                 var planeNormalEnd = ((p2End.AsVector() - p1End.AsVector()).VectorProduct(p3End.AsVector() - p1End.AsVector())).AsUnitVector();
-                Plane endCutPlane = new Plane(cutCenterPoint, planeNormalEnd);
+                NetMath.Plane endCutPlane = new NetMath.Plane(cutCenterPoint, planeNormalEnd);
                 var endCutPlaneBP = elevation.CreateCutPlaneTool(endCutPlane);
                 if (part.IsProfileAxisInverted)
                 {
@@ -1462,7 +1461,7 @@ namespace PRIBEREN.LogiKal.ApiV3
                     steps.Add(segment.Transformed(Matrix3D.CreateTranslation(new Vector3D(0, 0, logiElevation.InsertionPoint.Z / 10))));
                 }
                 var loop = Loop3D.Create(steps);
-                var region = Region3D.TryCreate(new List<Loop3D>() { loop }, panel.Normal);
+                var region = Model.Geometry.Region3D.TryCreate(new List<Loop3D>() { loop }, panel.Normal);
                 PlanarSurface surface2 = new PlanarSurface(panel.Normal, region);
                 var plat_panel = elevation.AddPanel(surface2, panel.PanelDefinition);
                 newPanelOriginIds.Add(plat_panel.Id, Tuple.Create(panel.Guid, panel.PanelXmlHash));
@@ -1994,7 +1993,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 
         #region LogiKal Elevation Methods
 
-        internal LogiElevationInfo GetElevationData(Guid projGuid, Guid elevGuid)
+        internal ILogiElevationInfo GetElevationData(Guid projGuid, Guid elevGuid)
         {
             LogiElevationInfo elevInfo = null;
 
@@ -2028,7 +2027,7 @@ namespace PRIBEREN.LogiKal.ApiV3
         /// Then it is always shown a second time for interactive editing. Any non-success step
         /// returns false.
         /// </summary>
-        internal bool EditLogiElevation(IElevationUi logiElevUi, Region3D bounds)
+        internal bool EditLogiElevation(IElevationUi logiElevUi, Model.Geometry.Region3D bounds)
         {
             if (bounds != null)
             {

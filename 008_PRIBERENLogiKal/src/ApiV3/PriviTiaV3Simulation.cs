@@ -4,7 +4,6 @@ using PRIBEREN.Model;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Bar.WorkTools;
 using PRIBEREN.Model.Data;
-using PRIBEREN.Model.Data.Atoms;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
@@ -289,7 +288,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 		/// than bars the remaining bars keep their old route. Panels are always replaced by one
 		/// panel over the whole new bounds.
 		/// </summary>
-		public EditResult EditElevation(IElement elevation, Region3D newBounds)
+		public EditResult EditElevation(IElement elevation, Model.Geometry.Region3D newBounds)
 		{
 			if (elevation == null || !elevation.IsLogiKalElement())
 				return EditResult.PositionOrProjectNotFound;
@@ -355,7 +354,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 				new LineSegment3D(new Point3D(100, 0, 0), new Point3D(0, 0, 0)) };
 			// Tolerance for joining the four segments into one closed loop.
 			var loop3D = Loop3D.Create(threeDBoundsLines, 0.0001);
-			var region3D = Region3D.TryCreate(new[] { loop3D }, normal);
+			var region3D = Model.Geometry.Region3D.TryCreate(new[] { loop3D }, normal);
 			var surfaceAdded = new PlanarSurface(normal, region3D);
 
 			elevation.AddPanel(surfaceAdded, PanelDefinition.DefaultDoubleGlass);
@@ -371,7 +370,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 			CutClassData cutClass = elevation.Bars.First().PartChains.First().CutClass;
 			cutClassList.Add(cutClass);
 			var newCutParams = new BarCutParams(cutClassList);
-			var newPartCutParams = new PartCutParams { Kind = BarCutKind.ExternalCut, IsMutual = true };
+			var newPartCutParams = new PartCutParams { Kind = BarCutKind.EXTERNAL_CUT, IsMutual = true };
 			newCutParams.SetParams(cutClass, newPartCutParams);
 			var bar = elevation.Bars.First();
 

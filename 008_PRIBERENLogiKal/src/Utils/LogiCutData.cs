@@ -1,4 +1,3 @@
-using PRIBEREN.Model.Bravatec;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Interfaces;
 using PRIBEREN.NetMath;

@@ -1,6 +1,5 @@
 using PRIBEREN.LogiKal.ApiV3;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Bravatec;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Interfaces;
 using PRIBEREN.NetMath;

@@ -1,5 +1,4 @@
 using PRIBEREN.Model;
-using PRIBEREN.Model.Bravatec;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Interfaces;

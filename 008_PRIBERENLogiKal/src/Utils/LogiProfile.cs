@@ -1,5 +1,4 @@
 using PRIBEREN.Model;
-using PRIBEREN.Model.Bravatec;
 using PRIBEREN.Model.Interfaces;
 using PRIBEREN.Model.Machinings.Data;
 using PRIBEREN.NetMath;

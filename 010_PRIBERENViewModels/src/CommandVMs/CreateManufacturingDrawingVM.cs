@@ -9,7 +9,6 @@ using DalreLor;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Helpers;
-using PRIBEREN.Resources;
 using PRIBEREN.ViewModels.ControlVMs;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.ViewModels.Persistence;

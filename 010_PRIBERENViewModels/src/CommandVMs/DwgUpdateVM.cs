@@ -2,10 +2,8 @@ using PRIBEREN.ViewModels.Core;
 using System.Collections.Generic;
 
 using PRIBEREN.Model;
-using PRIBEREN.Model.Infrastructure.UnmanagedWrapper;
 using System.Windows;
 using PRIBEREN.Model.Helpers;
-using PRIBEREN.Model.UI;
 
 namespace PRIBEREN.ViewModels.CommandVMs
 {

@@ -9,7 +9,6 @@ using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Machinings.Data;
 using PRIBEREN.Model.Helpers;
-using PRIBEREN.Model.Materials;
 using PRIBEREN.NetMath;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.ERPSystems;
@@ -267,7 +266,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                     var material = segment.Definition.Material.InternalName;
 
                     var profile = ERPItemFactory.CreateERPlusProfile(1, cutLength, articleDescription, number, 
-                        part, materialName: null, weight, material, segment);
+                        part, drawing: null, weight, material, segment);
 
                     // Get BarSegment Cuts
                     var cuts = _ModelRequester.GetCuts(segment);
@@ -292,7 +291,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
 
                 // Amount of fasteners 
                 var count = fastenerPair.Value.Count;
-                var unit = PIECEUnit.meters;
+                var unit = PIECEUnit.meter;
                 var articleDescription = string.Empty;
                 var number = _ItemNumberManager.GetItemNumberValue(fastenerReference.Reference.Definition);
                 var part = fastenerReference.Reference.DisplayName;
@@ -306,14 +305,14 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 {
                     if(Components.Contains(singleFastener))
                         erpProject.Pieces.Add(ERPItemFactory.AddERPlusPiece(unit, count, articleDescription, number,
-                       fastenerReference.Reference.DisplayName, materialName:null, weight, material, singleFastener));
+                       fastenerReference.Reference.DisplayName, drawing: null, weight, material, singleFastener));
                 }
                 else if(fastenerReference is IMultiFastener multiFastener)
                 {
                     bool containsComponent = multiFastener.GetInstances().Any((ins) => Components.Contains<IInstanceRef>(ins));
                     if (!containsComponent)
                         erpProject.Pieces.Add(ERPItemFactory.AddERPlusPiece(unit, count, articleDescription, number,
-                        part, materialName: null, weight, material, null));
+                        part, drawing: null, weight, material, null));
                 }
             }
 

@@ -98,7 +98,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
             _LandId = application.Settings.CurrentLanguage;
 
             // Only de_DE selects the German page; every other language falls back to English.
-            String newFunctionalitiesLink = _LandId == Language.de_DE ? _NewFunctionalitiesLinkDE : _NewFunctionalitiesLinkEN;
+            String newFunctionalitiesLink = _LandId == Language.De ? _NewFunctionalitiesLinkDE : _NewFunctionalitiesLinkEN;
             _NewFunctionalitiesLink = new Uri(newFunctionalitiesLink);
 
             String version = $"{application.Settings.Version.Major}.{application.Settings.Version.Minor}";
@@ -143,7 +143,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
         {
             get
             {
-                if (_LandId == Language.de_DE)
+                if (_LandId == Language.De)
                     return _SupportLinkDE;
                 return _SupportLinkEN;
             }

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Data.Objects;
-using PRIBEREN.Model.Data.Placements;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;

@@ -79,7 +79,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
             if (CanImportBlock(b))
                 if (!DrawingLibrary.IsNameUsed(SelectedLibraryBlock.Name))
                 {
-                    var importedBlock = DrawingLibrary.ImportBlock(SelectedLibraryBlock, BlockLibrary, UserInput.OK);
+                    var importedBlock = DrawingLibrary.ImportBlock(SelectedLibraryBlock, BlockLibrary, UserInput.Nothing);
                     DrawingBlocks.Add(importedBlock);
                     SelectedDrawingBlock = importedBlock;
                 }
@@ -90,14 +90,14 @@ namespace PRIBEREN.ViewModels.CommandVMs
                     if (overwrite == MessageBoxResult.Yes)
                     {
                         var importedBlock = DrawingLibrary.ImportBlock(SelectedLibraryBlock, BlockLibrary,
-                            UserInput.YesToAll);
+                            UserInput.Yes);
                         SelectedDrawingBlock = importedBlock;
                         CurrentBlockName = SelectedLibraryBlock.Name;
                     }
                     else if (overwrite == MessageBoxResult.No)
                     {
                         var importedBlock = DrawingLibrary.ImportBlock(SelectedLibraryBlock, BlockLibrary,
-                            UserInput.NoToAll);
+                            UserInput.No);
                         DrawingBlocks.Add(importedBlock);
                         SelectedDrawingBlock = importedBlock;
                     }
@@ -117,7 +117,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
 
                 if (!BlockLibrary.IsNameUsed(SelectedDrawingBlock.Name))
                 {
-                    var exportedBlock = BlockLibrary.ImportBlock(SelectedDrawingBlock, DrawingLibrary, UserInput.OK);
+                    var exportedBlock = BlockLibrary.ImportBlock(SelectedDrawingBlock, DrawingLibrary, UserInput.Nothing);
                     LibraryBlocks.Add(exportedBlock);
                     SelectedLibraryBlock = exportedBlock;
                 }
@@ -128,14 +128,14 @@ namespace PRIBEREN.ViewModels.CommandVMs
                     if (overwrite == MessageBoxResult.Yes)
                     {
                         var exportedBlock =
-                            BlockLibrary.ImportBlock(SelectedDrawingBlock, DrawingLibrary, UserInput.YesToAll);
+                            BlockLibrary.ImportBlock(SelectedDrawingBlock, DrawingLibrary, UserInput.Yes);
                         SelectedLibraryBlock = exportedBlock;
                         CurrentBlockName = SelectedDrawingBlock.Name;
                     }
                     else if (overwrite == MessageBoxResult.No)
                     {
                         var exportedBlock =
-                            BlockLibrary.ImportBlock(SelectedDrawingBlock, DrawingLibrary, UserInput.NoToAll);
+                            BlockLibrary.ImportBlock(SelectedDrawingBlock, DrawingLibrary, UserInput.No);
                         LibraryBlocks.Add(exportedBlock);
                         SelectedLibraryBlock = exportedBlock;
                     }
@@ -185,11 +185,11 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 // Deletes from whichever library the last selection came from, then removes the
                 // same block from the matching list.
                 ActiveLibrary.DeleteBlock(ActiveBlock);
-                if (ActiveLibrary.Source == Source.Drawing)
+                if (ActiveLibrary.Source == Source.Cfg)
                 {
                     DrawingBlocks.Remove(SelectedDrawingBlock);
                 }
-                else if (ActiveLibrary.Source == Source.User)
+                else if (ActiveLibrary.Source == Source.BlkData)
                 {
                     LibraryBlocks.Remove(SelectedLibraryBlock);
                 }
@@ -232,7 +232,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 if (ActiveLibrary.NameValid(value))
                 {
                     ActiveLibrary.RenameBlock(ActiveBlock, value);
-                    if (ActiveLibrary.Source == Source.Drawing)
+                    if (ActiveLibrary.Source == Source.Cfg)
                     {
                         var toRenamed = ActiveBlock;
                         var originalIndex = DrawingBlocks.IndexOf(ActiveBlock);
@@ -247,7 +247,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                         SelectedDrawingBlock = toRenamed;
                     }
 
-                    if (ActiveLibrary.Source == Source.User)
+                    if (ActiveLibrary.Source == Source.BlkData)
                     {
                         var toRenamed = ActiveBlock;
                         var originalIndex = LibraryBlocks.IndexOf(ActiveBlock);

@@ -2,11 +2,9 @@ namespace PRIBEREN.ViewModels.CommandVMs
 {
   using ViewModels.Core;
   using Model;
-  using Preview;
   using Model.Data.Objects;
   using Model.Data.Units;
   using System.Windows;
-  using Model.Data.Objects.Complex;
 
   // Base class for seal editing.
   public abstract class SealObjectEditVM : EditObjectVM

@@ -5,7 +5,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
     /// <summary>
     /// Defines the modes for the selection.
     /// </summary>
-    public enum SelectionMode
+    public enum AxisSelectionMode
     {
         #pragma warning disable CA1707
 
@@ -33,6 +33,11 @@ namespace PRIBEREN.ViewModels.CommandVMs
         /// Border line of the selected element should be found.
         /// </summary>
         BorderFace,
+
+        /// <summary>
+        /// Edges adjacent to each other should be selected.
+        /// </summary>
+        AdjacentEdges,
         #pragma warning restore CA1707 
 
     }

@@ -1,5 +1,4 @@
 using PRIBEREN.Model;
-using PRIBEREN.Model.Data.EED;
 using PRIBEREN.ViewModels.Core;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using PRIBEREN.Model;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.Model.Algorithms.SurfaceReconstruction;
-using PRIBEREN.Model.Data.EED;
 using PRIBEREN.ViewModels.ControlVMs;
 using PRIBEREN.ViewModels.Persistence;
 using PRIBEREN.ViewModels.Properties;
@@ -120,13 +119,13 @@ namespace PRIBEREN.ViewModels.CommandVMs
         public ObservableCollection<Tuple<string, string>> SelectedSketchNames { get; set; } = new ObservableCollection<Tuple<string, string>>();
         public Dictionary<LoopCleaner.Direction, string> Directions { get; } = new Dictionary<LoopCleaner.Direction, string>()
         {
-            { LoopCleaner.Direction.None,  Text.DB["LORVOFEN_SurfaceCalculation_002", "Keine"] },
-            { LoopCleaner.Direction.Left,  Text.DB["LORVOFEN_SurfaceCalculation_003", "Links"] },
-            { LoopCleaner.Direction.Right, Text.DB["LORVOFEN_SurfaceCalculation_004", "Rechts"] },
-            { LoopCleaner.Direction.Down,  Text.DB["LORVOFEN_SurfaceCalculation_005", "Unten"] },
-            { LoopCleaner.Direction.Up,    Text.DB["LORVOFEN_SurfaceCalculation_006", "Oben"] },
-            { LoopCleaner.Direction.Back,  Text.DB["LORVOFEN_SurfaceCalculation_007", "Hinten"] },
-            { LoopCleaner.Direction.Front, Text.DB["LORVOFEN_SurfaceCalculation_008", "Vorne"] },
+            { LoopCleaner.Direction.NONE,  Text.DB["LORVOFEN_SurfaceCalculation_002", "Keine"] },
+            { LoopCleaner.Direction.X_NEGATIVE,  Text.DB["LORVOFEN_SurfaceCalculation_003", "Links"] },
+            { LoopCleaner.Direction.X_POSITIVE, Text.DB["LORVOFEN_SurfaceCalculation_004", "Rechts"] },
+            { LoopCleaner.Direction.Y_NEGATIVE,  Text.DB["LORVOFEN_SurfaceCalculation_005", "Unten"] },
+            { LoopCleaner.Direction.Y_POSITIVE,  Text.DB["LORVOFEN_SurfaceCalculation_006", "Oben"] },
+            { LoopCleaner.Direction.Z_NEGATIVE,  Text.DB["LORVOFEN_SurfaceCalculation_007", "Hinten"] },
+            { LoopCleaner.Direction.Z_POSITIVE, Text.DB["LORVOFEN_SurfaceCalculation_008", "Vorne"] },
         };
 
         [Persistent]

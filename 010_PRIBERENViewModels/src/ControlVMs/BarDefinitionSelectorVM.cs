@@ -9,19 +9,17 @@ using PRIBEREN.Model;
 using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Extensions;
+using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Interfaces;
 using PRIBEREN.Model.Libraries;
 using PRIBEREN.NetMath;
-using PRIBEREN.ViewModels.Annotations;
 using PRIBEREN.ViewModels.CommandVMs.Bars;
 using PRIBEREN.ViewModels.ControlVMs.Interfaces;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.ViewModels.Properties;
 using System.Drawing;
-using PRIBEREN.Model.Definitions.BarPartSupplier;
 using PRIBEREN.ViewModels.Helpers;
 
 namespace PRIBEREN.ViewModels.ControlVMs
@@ -503,9 +501,9 @@ namespace PRIBEREN.ViewModels.ControlVMs
                 // largest sealing gap of their sector.
                 if (mainPart != null && !library.Contains<IBarPartDefinition>(mainPart.PartDefinition))
                 {
-                    Millimeter maxSealingGap = BarDefinitionHelper.MaxSealingGap(sector);
+                    Millimeter maxSealingGap = PRIBEREN.Model.Helpers.BarDefinitionHelper.MaxSealingGap(sector);
                     if (maxSealingGap != null)
-                        BarDefinitionHelper.UpdateOrientationLine(mainPart, maxSealingGap);
+                        PRIBEREN.Model.Helpers.BarDefinitionHelper.UpdateOrientationLine(mainPart, maxSealingGap);
                 }
             }
 
@@ -530,7 +528,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
             // A definition whose ID is already in the library is not imported again, but it is
             // still selected below.
             if (_LogiKalLibrary.FindItem(barDef.Id) == null)
-                _LogiKalLibrary.Import(barDef, supplierFolder, BarDefLibrary.ImportConflictBehavior.GenerateNew);
+                _LogiKalLibrary.Import(barDef, supplierFolder, BarDefLibrary.ImportConflictBehavior.Copy);
             _LogiKalLibrary.Save("");
 
             // Clearing the folder first makes the setter run even when the supplier folder is

@@ -29,7 +29,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
         /// </summary>
         internal bool HasChanged()
         {
-            return EditCutClassLib.Helper.MakeNameValid(UserSpecificName_Original) != EditCutClassLib.Helper.MakeNameValid(UserSpecificName);
+            return CommandVMs.EditCutClassLib.Helper.MakeNameValid(UserSpecificName_Original) != CommandVMs.EditCutClassLib.Helper.MakeNameValid(UserSpecificName);
         }
     }
 }

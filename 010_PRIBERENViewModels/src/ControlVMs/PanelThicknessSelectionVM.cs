@@ -6,14 +6,12 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using PRIBEREN.ERPSystems.Extensions;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Libraries;
-using PRIBEREN.Resources;
 using PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition;
 using PRIBEREN.ViewModels.Core;
 

@@ -2,6 +2,7 @@ using DalreLor;
 
 using System;
 using System.Drawing;
+using Color = System.Drawing.Color;
 
 namespace PRIBEREN.ViewModels.Core
 {

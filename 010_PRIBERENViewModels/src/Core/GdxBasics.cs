@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
 using DalreLor;
-using BRAVATEC.Common.W;
+using PRIBEREN.ViewModels.GdxFolder;
 
 namespace PRIBEREN.ViewModels.Core
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using DalreLor;
+using PRIBEREN.ViewModels.Core;
 
 namespace PRIBEREN.ViewModels.GdxFolder {
 	public class Gdx {
@@ -216,14 +217,9 @@ namespace PRIBEREN.ViewModels.GdxFolder {
 		private void txtReglUpd(int item) {
 			// Check initialization of ascii font tables.
 			if (!Ascii.gdx_asci_lst_is_init()) {	// test for init
-				Ascii.gdx_init_ascii_list0();
-				Ascii.gdx_init_ascii_list1();
-				Ascii.gdx_init_ascii_list2();
-				Ascii.gdx_init_ascii_list3();
+				// Only the glyph table of codes 91 to 96 exists; other characters have no glyph
+				// and are skipped below.
 				Ascii.gdx_init_ascii_list4();
-				Ascii.gdx_init_ascii_list5();
-				Ascii.gdx_init_ascii_list6();
-				Ascii.gdx_init_ascii_list7();
 			}
 
 			Vertex3Array total = new Vertex3Array();

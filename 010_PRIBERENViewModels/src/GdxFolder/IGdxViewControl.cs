@@ -3,6 +3,7 @@ using System.Windows;
 using PRIBEREN.ViewModels.Helpers;
 using DalreLor;
 using System.Drawing;
+using Color = System.Drawing.Color;
 
 namespace PRIBEREN.ViewModels.GdxFolder
 {

@@ -13,7 +13,7 @@ namespace PRIBEREN.ViewModels.Interaction
         /// </summary>
         public static bool IsDirectionInverted(BarDefinitionType barDefinitionType, AxisAlignment alignment, IAxisSelectionVM selectionVM)
         {
-            if (alignment == AxisAlignment.Y)
+            if (alignment == AxisAlignment.Middle)
                 return selectionVM.InvertAxes;
             if (barDefinitionType == BarDefinitionType.PlateMaterial)            
                 return selectionVM.InvertAxes;

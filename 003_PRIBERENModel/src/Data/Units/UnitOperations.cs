@@ -13,6 +13,16 @@ namespace PRIBEREN.Model.Data.Units
         public static Millimeter ToMillimeter(this double value) => Centimeter.ToMillimeter(value);
 
         /// <summary>
+        /// A whole number of millimetres, e.g. 50.Millimeter().
+        /// </summary>
+        public static Millimeter Millimeter(this int value) => new Millimeter(value);
+
+        /// <summary>
+        /// A whole number of degrees, e.g. 15.Degree().
+        /// </summary>
+        public static Degree Degree(this int value) => new Degree(value);
+
+        /// <summary>
         /// Returns the sinus of the degree.
         /// </summary>
         public static double Sin(this Degree degree)

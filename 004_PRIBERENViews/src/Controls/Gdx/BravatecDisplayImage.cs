@@ -388,7 +388,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 						if (flag2.HasValue && (flag2.Value & 128u) != 0)
 						{
 							Point3d point3d3 = new Point3d();
-							if (type == PRIBEREN.ViewModels.GdxFolder.Gdx.type.gX_R || type == PRIBEREN.ViewModels.GdxFolder.Gdx.type.gX_VG)
+							if (type == PRIBEREN.ViewModels.GdxFolder.Gdx.type.T_PT || type == PRIBEREN.ViewModels.GdxFolder.Gdx.type.T_TXT)
 							{
 								VertexArray geom = new VertexArray();
 								m_gdx.geomGet(ref geom, i);
@@ -419,7 +419,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 						}
 						switch (type)
 						{
-						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.gX_VL:
+						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.T_VL:
 						{
 							VertexArray vertexArray2 = null;
 							m_gdx.geomGet(ref vertexArray2, i);
@@ -495,7 +495,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 							}
 							break;
 						}
-						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.gX_R:
+						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.T_PT:
 						{
 							Point3d point3d5 = null;
 							m_gdx.geomGet(ref point3d5, i);
@@ -567,7 +567,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 							}
 							break;
 						}
-						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.gX_PG:
+						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.T_REG:
 						{
 							Vertex2Array vertex2Array3 = null;
 							m_gdx.geomGet(ref vertex2Array3, i);
@@ -667,7 +667,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 										{
 											break;
 										}
-										if (m_gdx.typeGet(m) != PRIBEREN.ViewModels.GdxFolder.Gdx.type.gX_PG || !flag5.HasValue)
+										if (m_gdx.typeGet(m) != PRIBEREN.ViewModels.GdxFolder.Gdx.type.T_REG || !flag5.HasValue)
 										{
 											break;
 										}
@@ -824,7 +824,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 							}
 							break;
 						}
-						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.gX_VG:
+						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.T_TXT:
 						{
 							Vertex3Array vertex3Array = null;
 							m_gdx.geomGet(ref vertex3Array, i);
@@ -850,7 +850,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 							}
 							break;
 						}
-						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.gX_TXT:
+						case PRIBEREN.ViewModels.GdxFolder.Gdx.type.T_PIC:
 						{
 							VertexArray geom3 = new VertexArray();
 							m_gdx.geomGet(ref geom3, i);
@@ -964,7 +964,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 		private void set_color(int k, uint? flag, Pen pen, ref Color bkColor, ref Color bkColorInv, bool fcolor)
 		{
 			PRIBEREN.ViewModels.GdxFolder.Gdx.color color = GdxBasics.color_index(flag);
-			if (color == PRIBEREN.ViewModels.GdxFolder.Gdx.color.gC_ByLayer)
+			if (color == PRIBEREN.ViewModels.GdxFolder.Gdx.color.COLOR_PARM)
 			{
 				DalreLor.Color color2 = ((!fcolor) ? m_gdx.colorRef(k) : m_gdx.fcolorRef(k));
 				if (color2 == null)
@@ -973,14 +973,14 @@ namespace PRIBEREN.Views.Controls.Gdx
 				}
 				if (color2.colorIndex() == -1)
 				{
-					color = PRIBEREN.ViewModels.GdxFolder.Gdx.color.gC_Unknown;
+					color = PRIBEREN.ViewModels.GdxFolder.Gdx.color.CMODE_INVERSE;
 				}
 				else
 				{
 					pen.Color = color2.asColor();
 				}
 			}
-			else if (color != PRIBEREN.ViewModels.GdxFolder.Gdx.color.gC_Unknown)
+			else if (color != PRIBEREN.ViewModels.GdxFolder.Gdx.color.CMODE_INVERSE)
 			{
 				DalreLor.Color color3 = new DalreLor.Color();
 				m_gdx.colorTabRef(ref color3, color);
@@ -988,7 +988,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 			}
 			// Colours the system cannot resolve, and colours equal to the background, use the
 			// inverted background so the entity stays visible.
-			if (color == PRIBEREN.ViewModels.GdxFolder.Gdx.color.gC_Unknown || bkColor == pen.Color)
+			if (color == PRIBEREN.ViewModels.GdxFolder.Gdx.color.CMODE_INVERSE || bkColor == pen.Color)
 			{
 				pen.Color = bkColorInv;
 			}

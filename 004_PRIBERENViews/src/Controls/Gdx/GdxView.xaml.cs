@@ -1,8 +1,6 @@
 using Bravatec;
-using Bravatec.Recipes;
 using PRIBEREN.Views.Controls;
 using PRIBEREN.ViewModels.GdxFolder;
-using PRIBEREN.ViewModels.Runge;
 using System.CodeDom;
 using System.Windows;
 using System.Windows.Controls;
@@ -15,6 +13,9 @@ namespace PRIBEREN.Views.Controls.Gdx
     /// </summary>
     public partial class GdxView : UserControl
     {
+        // The host of the WinForms display; made on Loaded, disposed on Unloaded.
+        private WindowsFormsHost Host;
+
         /// <summary>
         /// The coerce callback runs on every set, so the display zooms to fit even when the same
         /// value is assigned again.

@@ -1,8 +1,5 @@
-using Bravatec.NetMath.Geom2D;
-using PRIBEREN.Controls;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.ViewModels.GdxFolder;
-using PRIBEREN.ViewModels.Runge;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,3 @@
-using Bravatec.NetMath.Geom2D;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.NetMath;
 using System;
@@ -8,6 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 namespace PRIBEREN.Views.Controls.GeometryPreviewBox
 {

@@ -6,10 +6,8 @@ using PRIBEREN.Model.Bar.WorkTools;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Helpers;
-using PRIBEREN.Model.Work;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.ViewModels.Persistence;
-using PRIBEREN.ViewModels.WorkToolVMs;
 using PRIBEREN.Model.Bar;
 
 namespace PRIBEREN.ViewModels.CommandVMs.Bars
@@ -37,7 +35,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
 		/// </summary>
 		protected bool AllowUpdates { get; set; }
 
-		private readonly BarRotationAlignment _RotationAlignment = BarRotationAlignment.LineCenter;
+		private readonly BarRotationAlignment _RotationAlignment = BarRotationAlignment.Middle;
 
 		/// <summary>
 		/// Writing applies the value to every selected bar, not just the active one.

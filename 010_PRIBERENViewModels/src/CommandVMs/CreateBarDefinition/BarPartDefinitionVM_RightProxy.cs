@@ -99,7 +99,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
             {
                 _IsMouseOver = value;
                 if( _IsMouseOver  )
-                    _vm.HighlightDefinition( GlassAlignment.VisibleOnly );
+                    _vm.HighlightDefinition( GlassAlignment.VISIBLE_ONLY );
                 else
                     _vm.ResetDefinitionHighlight();
             }

@@ -154,7 +154,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
                 var penelDependantOcc = item as BarPartDefinitionPanelDependantOccurence;
                 if (penelDependantOcc != null)
                 {
-                    if (penelDependantOcc.Alignment == GlassAlignment.Left)
+                    if (penelDependantOcc.Alignment == GlassAlignment.LEFT)
                     {
                         var mirroredOcc = _WorkDefinition.RoomSide.FindMirroredPartner(penelDependantOcc) as BarPartDefinitionPanelDependantOccurence;
                         if (mirroredOcc != null)
@@ -197,7 +197,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
                 var penelDependantOcc = item as BarPartDefinitionPanelDependantOccurence;
                 if (penelDependantOcc != null)
                 {
-                    if (penelDependantOcc.Alignment == GlassAlignment.Left)
+                    if (penelDependantOcc.Alignment == GlassAlignment.LEFT)
                     {
                         var mirroredOcc = _WorkDefinition.WeatherSide.FindMirroredPartner(penelDependantOcc) as BarPartDefinitionPanelDependantOccurence;
                         if (mirroredOcc != null)
@@ -720,10 +720,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
             // Left or Right narrows the highlight to the occurrences with that alignment; any
             // other value highlights all of them.
             ICollection<IBarPartDefinitionVariableReference> bpdr = _VM_PartDefinitions[barPartDefinitionVM];
-            if (alignment == GlassAlignment.Left)
-                bpdr = bpdr.Where(item => item.Alignment == GlassAlignment.Left).ToList();
-            else if (alignment == GlassAlignment.Right)
-                bpdr = bpdr.Where(item => item.Alignment == GlassAlignment.Right).ToList();
+            if (alignment == GlassAlignment.LEFT)
+                bpdr = bpdr.Where(item => item.Alignment == GlassAlignment.LEFT).ToList();
+            else if (alignment == GlassAlignment.RIGHT)
+                bpdr = bpdr.Where(item => item.Alignment == GlassAlignment.RIGHT).ToList();
 
             _Editor?.HighLight(_WorkDefinition, bpdr);
         }
@@ -731,6 +731,20 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
         internal void ResetDefinitionHighlight()
         {
             _Editor?.ResetHighLight();
+        }
+
+        internal BarDefLibrary Library => _Library;
+
+        internal bool IsMetric => _WorkDefinition.IsMetric;
+
+        /// <summary>
+        /// Shows a sub-dialog of a part row (variants, panel thicknesses, library folder) and
+        /// tells whether the user confirmed it. The window layer overrides this; without a window
+        /// nothing is confirmed.
+        /// </summary>
+        public virtual bool CallVariantsCommand(CommandVM vm)
+        {
+            return false;
         }
 
         protected virtual NetMath.Point2D GetTransformEditorPosition() => new NetMath.Point2D(0d, 0d);
@@ -919,7 +933,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
                             // is left-aligned and a right-aligned partner is added when the right
                             // definition is an injector.
                             var bSealing = (left is ISealingPartDefinition && bardefinition.Type != BarDefinitionType.Standard);
-                            var align = bSealing ? bardefinition.Type.ToGlassAlignment() : GlassAlignment.Left;
+                            var align = bSealing ? bardefinition.Type.ToGlassAlignment() : GlassAlignment.LEFT;
                             leftPartDefinition = new BarPartDefinitionPanelDependantOccurence(injectorPartDefinition, dynVM.SecondaryDefinitions, dynVM.Sector, align, dynVM.UserDefinedPosition);
 
                             if (!bSealing)
@@ -928,7 +942,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
                                 {
                                     if (dynVM.IsSymetric)
                                         dynVM.SetSymetricRightPosition();
-                                    rightPartDefinition = new BarPartDefinitionPanelDependantOccurence(rightEndClosingPartDefinition, dynVM.SecondaryDefinitionsRight, dynVM.Sector, GlassAlignment.Right, dynVM.UserDefinedPositionR);
+                                    rightPartDefinition = new BarPartDefinitionPanelDependantOccurence(rightEndClosingPartDefinition, dynVM.SecondaryDefinitionsRight, dynVM.Sector, GlassAlignment.RIGHT, dynVM.UserDefinedPositionR);
                                 }
                             }
                         }

@@ -41,17 +41,17 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
         private readonly ListGridItemVM[] _CutKinds_CrossJoin;
         private readonly ListGridItemVM[] _CutKinds_AxisOnly;
 
-        private readonly ListGridItemVM _ProfiledButt = new ListGridItemVM(Enums.BarCutKind.ProfiledButt, "../Resources/CutKinds/ProfiledButt.ico", Text.DB["PLT_CutBars_001", "Stoß profiliert"]);
-        private readonly ListGridItemVM _PlainButt = new ListGridItemVM(Enums.BarCutKind.PlainButt, "../Resources/CutKinds/PlainButt.ico", Text.DB["PLT_CutBars_002", "Stoß glatt"]);
-        private readonly ListGridItemVM _PlainButtAxis = new ListGridItemVM(Enums.BarCutKind.PlainButtAxis, "../Resources/CutKinds/PlainButtAxis.ico", Text.DB["PLT_CutBars_003", "Stoßachse"]);
-        private readonly ListGridItemVM _Mittered = new ListGridItemVM(Enums.BarCutKind.Mittered, "../Resources/CutKinds/Mittered.ico", Text.DB["PLT_CutBars_004", "Gehrung"]);
-        private readonly ListGridItemVM _Diagonal = new ListGridItemVM(Enums.BarCutKind.Diagonal, "../Resources/CutKinds/Diagonal.ico", Text.DB["PLT_CutBars_005", "Schräg"]);
-        private readonly ListGridItemVM _ContinuousProfiled = new ListGridItemVM(Enums.BarCutKind.ContinuousProfiled, "../Resources/CutKinds/ContinuousProfiled.ico", Text.DB["PLT_CutBars_006", "Durchlaufend profiliert"]);
-        private readonly ListGridItemVM _ContinuousPlain = new ListGridItemVM(Enums.BarCutKind.ContinuousPlain, "../Resources/CutKinds/ContinuousPlain.ico", Text.DB["PLT_CutBars_007", "Durchlaufend glatt"]);
-        private readonly ListGridItemVM _ClinchedThroughout = new ListGridItemVM(Enums.BarCutKind.ClinchedThroughout, "../Resources/CutKinds/ClinchedThroughout.ico", Text.DB["PLT_CutBars_008", "Durchlaufend geklinkt"]);
-        private readonly ListGridItemVM _ClinchedTJoinH = new ListGridItemVM(Enums.BarCutKind.ClinchedTJoinH, "../Resources/CutKinds/ClinchedThroughout.ico", Text.DB["PLT_CutBars_008", "Durchlaufend geklinkt"]);
-        private readonly ListGridItemVM _ClinchedTJoinV = new ListGridItemVM(Enums.BarCutKind.ClinchedTJoinV, "../Resources/CutKinds/ClinchedThroughout.ico", Text.DB["PLT_CutBars_008", "Durchlaufend geklinkt"]);
-        private readonly ListGridItemVM _None = new ListGridItemVM(Enums.BarCutKind.None, "../Resources/CutKinds/NoCut.ico", Text.DB["PLT_CutBars_009", "Kein Zuschnitt"]);
+        private readonly ListGridItemVM _ProfiledButt = new ListGridItemVM(Enums.BarCutKind.PROFILED_BUTT, "../Resources/CutKinds/ProfiledButt.ico", Text.DB["PLT_CutBars_001", "Stoß profiliert"]);
+        private readonly ListGridItemVM _PlainButt = new ListGridItemVM(Enums.BarCutKind.PLAIN_BUTT, "../Resources/CutKinds/PlainButt.ico", Text.DB["PLT_CutBars_002", "Stoß glatt"]);
+        private readonly ListGridItemVM _PlainButtAxis = new ListGridItemVM(Enums.BarCutKind.PLAIN_BUTT_AXIS, "../Resources/CutKinds/PlainButtAxis.ico", Text.DB["PLT_CutBars_003", "Stoßachse"]);
+        private readonly ListGridItemVM _Mittered = new ListGridItemVM(Enums.BarCutKind.MITERED, "../Resources/CutKinds/Mittered.ico", Text.DB["PLT_CutBars_004", "Gehrung"]);
+        private readonly ListGridItemVM _Diagonal = new ListGridItemVM(Enums.BarCutKind.DIAGONAL, "../Resources/CutKinds/Diagonal.ico", Text.DB["PLT_CutBars_005", "Schräg"]);
+        private readonly ListGridItemVM _ContinuousProfiled = new ListGridItemVM(Enums.BarCutKind.CONTINUOUS_PROFILED, "../Resources/CutKinds/ContinuousProfiled.ico", Text.DB["PLT_CutBars_006", "Durchlaufend profiliert"]);
+        private readonly ListGridItemVM _ContinuousPlain = new ListGridItemVM(Enums.BarCutKind.CONTINUOUS_PLAIN, "../Resources/CutKinds/ContinuousPlain.ico", Text.DB["PLT_CutBars_007", "Durchlaufend glatt"]);
+        private readonly ListGridItemVM _ClinchedThroughout = new ListGridItemVM(Enums.BarCutKind.CLINCHED_THROUGHOUT, "../Resources/CutKinds/ClinchedThroughout.ico", Text.DB["PLT_CutBars_008", "Durchlaufend geklinkt"]);
+        private readonly ListGridItemVM _ClinchedTJoinH = new ListGridItemVM(Enums.BarCutKind.CLINCHED_T_JOIN_H, "../Resources/CutKinds/ClinchedThroughout.ico", Text.DB["PLT_CutBars_008", "Durchlaufend geklinkt"]);
+        private readonly ListGridItemVM _ClinchedTJoinV = new ListGridItemVM(Enums.BarCutKind.CLINCHED_T_JOIN_V, "../Resources/CutKinds/ClinchedThroughout.ico", Text.DB["PLT_CutBars_008", "Durchlaufend geklinkt"]);
+        private readonly ListGridItemVM _None = new ListGridItemVM(Enums.BarCutKind.NONE, "../Resources/CutKinds/NoCut.ico", Text.DB["PLT_CutBars_009", "Kein Zuschnitt"]);
 
         public ICollection<GeometryPreviewItem> BarPreviews { get; private set; } = new List<GeometryPreviewItem>();
         public ICollection<GeometryPreviewItem> BorderPreviews { get; private set; } = new List<GeometryPreviewItem>();
@@ -71,7 +71,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
                 if (SelectedCutClasses == null || !SelectedCutClasses.Any()) {
                     return Visibility.Collapsed;
                 }
-                if (SelectedCutKind == null || SelectedCutKind == Enums.BarCutKind.None) {
+                if (SelectedCutKind == null || SelectedCutKind == Enums.BarCutKind.NONE) {
                     return Visibility.Collapsed;
                 }
                 return Visibility.Visible;
@@ -224,7 +224,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
         private IBar _LastBar = null;
         private IBar _LastBorder = null;
         private BarCutParams _LastCutParams = null;
-        private AxisJoinType _LastSingleJoinType = AxisJoinType.Undefined;
+        private AxisJoinType _LastSingleJoinType = AxisJoinType.None;
 
         /// <summary>
         /// Pair mode cuts one bar against its border and remembers the result. Multiple mode then
@@ -300,7 +300,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
                             switch (joinType) {
                                 // Bars whose routes do not connect are recorded as handled at once
                                 // and get no cut classes.
-                                case AxisJoinType.Undefined:
+                                case AxisJoinType.None:
                                     // Es existiert keine Verbindung
                                     applied.Add((bar, border));
                                     continue;
@@ -344,7 +344,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
                                         // of the same join type as the remembered pair. A kind of
                                         // None is the exception and is applied whatever the join
                                         // type.
-                                        if (cutParams.Kind == Enums.BarCutKind.None || joinType == _LastSingleJoinType) {
+                                        if (cutParams.Kind == Enums.BarCutKind.NONE || joinType == _LastSingleJoinType) {
                                             // For an ambiguous join type, a copy is made only if
                                             // the cut is symmetric or the two bars match the
                                             // remembered bar and border variants. The variant test
@@ -363,7 +363,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
                                                 bpcParams.GetParams(cutClass).IsMutual = cutParams.IsMutual;
 
                                                 bar.SetCut(border, bpcParams.Copy());
-                                                if (cutParams.Kind != Enums.BarCutKind.None) {
+                                                if (cutParams.Kind != Enums.BarCutKind.NONE) {
                                                     hasApplied = true;
                                                 }
 
@@ -428,7 +428,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
                     errorMessage = Text.DB["PLT_CutBars_015", "Bitte ein Grenzobjekt auswählen"];
                 } else if (CutParams.Any(item => item.Value.Offset == null)) {
                     errorMessage = Text.DB["PLT_CutBars_017", "Kein gültiger Wert für den Abstand"];
-                } else if (CutParams.Any(item => item.Value.Offset.Value < 0 && item.Value.Kind != Enums.BarCutKind.PlainButtAxis)) {
+                } else if (CutParams.Any(item => item.Value.Offset.Value < 0 && item.Value.Kind != Enums.BarCutKind.PLAIN_BUTT_AXIS)) {
                     errorMessage = Text.DB["PLT_CutBars_018", "Negativer Abstand ist nur für \"Stoßachse\" gültig"];
                 }
             } else {
@@ -454,7 +454,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
             PersistentPropertyVM.PropertyGroupLoadedEventHandler -= PersistentPropertiesLoaded;
         }
 
-        private AxisJoinType _BarJoinType = AxisJoinType.Undefined;
+        private AxisJoinType _BarJoinType = AxisJoinType.None;
         [PRIBEREN.ViewModels.Persistence.Persistent(LoadValue = false, CompareValue = false)]
         public AxisJoinType BarJoinType {
             get {
@@ -559,13 +559,13 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
         private AxisJoinType GetConnectionTypeCutClass(IBar bar, IBar border) {
 
             if (bar == null || border == null) {
-                return AxisJoinType.Undefined;
+                return AxisJoinType.None;
             }
 
             var interPt = bar.Route.IntersectWith(border.Route);
 
             if (interPt.IsNull()) {
-                return AxisJoinType.Undefined;
+                return AxisJoinType.None;
             }
 
             AxisJoinType joinType = Model.Axis.GetConnectionType(bar.Route, border.Route);
@@ -642,7 +642,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
             // On T joins, mutual is switched off for each class that cannot be split, unless the
             // kind is None or a clinched T cut.
             if (_BarJoinType == AxisJoinType.TJoinH || _BarJoinType == AxisJoinType.TJoinV) {
-                if (SelectedCutKind != Enums.BarCutKind.None && SelectedCutKind != Enums.BarCutKind.ClinchedTJoinH && SelectedCutKind != Enums.BarCutKind.ClinchedTJoinV) {
+                if (SelectedCutKind != Enums.BarCutKind.NONE && SelectedCutKind != Enums.BarCutKind.CLINCHED_T_JOIN_H && SelectedCutKind != Enums.BarCutKind.CLINCHED_T_JOIN_V) {
                     foreach (KeyValuePair<CutClassData, PartCutParams> item in CutClassParams.Params) {
                         if (!Bar.Definition.IsSplitcutPossible(Border.Definition, item.Key)) {
                             item.Value.IsMutual = false;
@@ -727,7 +727,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
 
                     // These kinds default to a mutual cut. Every other kind defaults to a
                     // one-sided cut. ValidateMutual may then turn mutual off again.
-                    if (SelectedCutKind == Enums.BarCutKind.Mittered || SelectedCutKind == Enums.BarCutKind.Diagonal || SelectedCutKind == Enums.BarCutKind.None || SelectedCutKind == Enums.BarCutKind.ClinchedTJoinH || SelectedCutKind == Enums.BarCutKind.ClinchedTJoinV) {
+                    if (SelectedCutKind == Enums.BarCutKind.MITERED || SelectedCutKind == Enums.BarCutKind.DIAGONAL || SelectedCutKind == Enums.BarCutKind.NONE || SelectedCutKind == Enums.BarCutKind.CLINCHED_T_JOIN_H || SelectedCutKind == Enums.BarCutKind.CLINCHED_T_JOIN_V) {
                         Mutual = true;
                     } else {
                         Mutual = false;
@@ -769,10 +769,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
                 if (SelectedCutKind == null) {
                     return false;
                 }
-                if (SelectedCutKind == Enums.BarCutKind.None) {
+                if (SelectedCutKind == Enums.BarCutKind.NONE) {
                     return false;
                 }
-                if (SelectedCutKind.Value.Invert() == Enums.BarCutKind.None) {
+                if (SelectedCutKind.Value.Invert() == Enums.BarCutKind.NONE) {
                     return false;
                 }
                 return true;
@@ -925,7 +925,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
                 NotchesVM = null;
                 CutClasses = null;
                 CutParams = null;
-                BarJoinType = AxisJoinType.Undefined;
+                BarJoinType = AxisJoinType.None;
             }
 
             // Freshly loaded pair values count as unchanged, so the saved settings are not marked

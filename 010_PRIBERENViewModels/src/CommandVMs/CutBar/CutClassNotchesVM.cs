@@ -374,7 +374,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
                 if (chain.CutClass.Equals(cutClass))
                 {
                     // Start- od. Endsegment abprüfen, je nach Lage des Bauteils
-                    IBarPartSegment segment = barConnectionPoint == AxisPointType.From
+                    IBarPartSegment segment = barConnectionPoint == AxisPointType.Start
                         ? chain.Segments.First()
                         : chain.Segments.Last();
 
@@ -390,7 +390,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
                 // Neuanlage
                 foreach (IBarPartChain chain in Chains)
                 {
-                    IBarPartSegment segment = BarConnectionPoint == AxisPointType.From
+                    IBarPartSegment segment = BarConnectionPoint == AxisPointType.Start
                         ? chain.Segments.First()
                         : chain.Segments.Last();
 
@@ -431,7 +431,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
                     currentLatchChainId = item.LatchChainId;
 
                     IBarPartChain chain = latchBar.GetChain(item.LatchChainId);
-                    IBarPartSegment segment = BarConnectionPoint == AxisPointType.From
+                    IBarPartSegment segment = BarConnectionPoint == AxisPointType.Start
                         ? chain.Segments.First()
                         : chain.Segments.Last();
 

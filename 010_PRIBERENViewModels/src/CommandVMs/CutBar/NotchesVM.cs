@@ -6,7 +6,6 @@ using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.ViewModels.Core;
 
-using PRIBEREN.Model.Data.Exceptions;
 
 /// <summary>
 /// The ViewModel for the "Notches" section of the left side of the "Edit Cut-Bar" command.
@@ -31,7 +30,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
 
             // Begin-begin and unconnected bars get no notch, which leaves the list empty, so Empty
             // is true.
-            if (connectionType == AxisPointType.BeginBeginCon || connectionType == AxisPointType.Unconnected)
+            if (connectionType == AxisPointType.Middle || connectionType == AxisPointType.None)
             {
                 return; // no notch has to be created
             }
@@ -47,7 +46,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
                 {
                     // Begin-on connections affect the first segment, and every other connection
                     // type the last.
-                    var partToAffect = (connectionType == AxisPointType.BeginOnCon) ? chain.Segments.First() : chain.Segments.Last();
+                    var partToAffect = (connectionType == AxisPointType.Start) ? chain.Segments.First() : chain.Segments.Last();
 
                     // Segments without notch contours get no view model for their cut class.
                     if (partToAffect.Definition.NotchContours != null)

@@ -41,7 +41,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
                 // A null from a mixed selection resets every class to Auto instead of leaving them
                 // as they are.
                 if (value == null)
-                    value = BarCutKind.Auto;
+                    value = BarCutKind.AUTO;
 
                 foreach (var part in Params)
                 {
@@ -163,7 +163,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
             {
                 // A mixed or cleared value falls back to Universal for all classes.
                 if (value == null)
-                    value = PartCutParams.Mode.Universal;
+                    value = PartCutParams.Mode.BASIC;
 
                 foreach (var part in Params)
                 {

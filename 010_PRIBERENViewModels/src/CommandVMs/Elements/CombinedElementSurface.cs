@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using PRIBEREN.Model;
-using PRIBEREN.NetMath.Extensions;
 using SystemAlias = System;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.GeometryModel;
 using PRIBEREN.NetMath;
-using PRIBEREN.ERPSystems.PrefabricatedElements;
 
 namespace PRIBEREN.ViewModels.CommandVMs.Elements
 {

@@ -7,7 +7,6 @@ using PRIBEREN.Model;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.NetMath;
-using PRIBEREN.Resources;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.ViewModels.CommandVMs.Interaction;
 
@@ -73,7 +72,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
                 // step throws.
                 foreach (var transformation in BaseGeometry.CalculateTransformationTo(SelectedSurface, 0.05))
                 {
-                    var m = transformation.transformationMatrix;
+                    var m = transformation.Item1;
                     var axis = FirstNeighbouringBar.Route.Transformed(m);
                     if (axis.IsEqualTo(firstBarAxis, true, IsLogikalElement, 0.05))
                     {
@@ -87,7 +86,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
                 // With no edge choice, the first transform found is used and both target edges are
                 // derived from it, so the orientation follows whatever order
                 // CalculateTransformationTo returns.
-                twoWayTransformationMatrix = BaseGeometry.CalculateTransformationTo(SelectedSurface, 0.05).First().transformationMatrix;
+                twoWayTransformationMatrix = BaseGeometry.CalculateTransformationTo(SelectedSurface, 0.05).First().Item1;
                 firstBarAxis = FirstNeighbouringBar.Route.Transformed(twoWayTransformationMatrix);
                 secondBarAxis = SecondNeighbouringBar.Route.Transformed(twoWayTransformationMatrix);
             }
@@ -208,7 +207,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
 
                         if(parentElement == null)
                         {
-                            (FirstNeighbouringBar, SecondNeighbouringBar) = SelectedElement.Source.GetExternalLNeighbourBars().FirstOrDefault();
+                            (FirstNeighbouringBar, SecondNeighbouringBar) = ModelRequester.GetExternalLNeighbourBars(SelectedElement.Source).FirstOrDefault();
                         }
                         else
                         {
@@ -470,7 +469,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
                 this.FirstBarAxis = SelectedAxes.First();
                 // The second edge is found from the picked first edge and both neighbouring
                 // routes, with a tolerance of 0.05, so the user picks only one edge.
-                SecondBarAxis = this.BaseGeometry.FindCorrespondingAxis(FirstNeighbouringBar.Route, SecondNeighbouringBar.Route, SelectedSurface, FirstBarAxis, 0.05, isLogikalElement: IsLogikalElement);
+                SecondBarAxis = Helper.FindCorrespondingAxis(this.BaseGeometry, FirstNeighbouringBar.Route, SecondNeighbouringBar.Route, SelectedSurface, FirstBarAxis, 0.05, ignoreNormal: IsLogikalElement);
 
                 HighlightSelectedAxis(clearHighlights: false);
                 // The preview is built on the derived second edge. It may be null if no matching

@@ -99,7 +99,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
         {
             // The reference model must be calculated first; otherwise a null reference is passed
             // on to FindSimilar.
-            List<TopologicalModel> models = _Analysis.FindSimilar(_ReferenceModel, GetVariants(s.PlanarSurfaces.Select(x => x.planarSurface), s.BaseAxis?.AsLineSegment(), s.OtherAxis?.AsLineSegment()));
+            List<TopologicalModel> models = _Analysis.FindSimilar(_ReferenceModel, GetVariants(s.PlanarSurfaces.Select(x => x.Item1), s.BaseAxis?.AsLineSegment(), s.OtherAxis?.AsLineSegment()));
             // Re-adding the same surface replaces its earlier result.
             this[s] = models;
 

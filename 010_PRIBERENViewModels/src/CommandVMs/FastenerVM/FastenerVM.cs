@@ -461,7 +461,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
             return Children;
         }
 
-        public bool IsNormPart => FastenerType == NormDataType.NormPart;
+        public bool IsNormPart => FastenerType == NormDataType.Norm;
 
         public bool IsExpanded
         {

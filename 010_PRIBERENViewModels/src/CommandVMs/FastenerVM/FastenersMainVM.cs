@@ -121,9 +121,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
             return true;
         }
 
-        protected virtual SelectionMode StopSelection()
+        protected virtual AxisSelectionMode StopSelection()
         {
-            return SelectionMode.Face;
+            return AxisSelectionMode.Face;
         }
 
         /// <summary>

@@ -472,7 +472,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
         {
             // The list is copied first and then reversed, so children [A, B, C] are pushed C, B, A
             // and popped in their original order A, B, C.
-            foreach (var item in list.ToArray().Reverse())
+            foreach (var item in Enumerable.Reverse(list.ToArray()))
                 stack.Push(item);
         }
 

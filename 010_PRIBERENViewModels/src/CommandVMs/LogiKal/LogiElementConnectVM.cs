@@ -807,14 +807,16 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
             var baseAxisTwo = NeedAxisSelection ? SecondBarAxis : SecondNeighbouringBar.Route.Transformed(transformation);
             // Both flags compare which vertex of one axis meets the other; SetOrientation uses
             // them to choose the direction of the element.
-            var isFirstNeighbourToFirstBaseConnected = FirstNeighbouringBar.Route.Transformed(transformation).GetConnectionVertexType(baseAxisTwo) == AxisPointType.Vertex_1;
-            var isFirstBaseToSecondBaseSameDirection = baseAxisOne.GetConnectionVertexType(baseAxisTwo) == AxisPointType.Vertex_1;
+            var isFirstNeighbourToFirstBaseConnected = FirstNeighbouringBar.Route.Transformed(transformation).GetConnectionVertexType(baseAxisTwo) == AxisPointType.Start;
+            var isFirstBaseToSecondBaseSameDirection = baseAxisOne.GetConnectionVertexType(baseAxisTwo) == AxisPointType.Start;
 
             // Restricted faces are removed before orienting and the facade update, then restored
             // afterwards, so the move is not blocked by them.
             RemoveRestrictedFaces(_SelectedElement);
             FacadeHelper.SetOrientation(Facade.Source, _SelectedElement, FirstNeighbouringBar,
-                lkSurface, baseAxisOne, isFirstNeighbourToFirstBaseConnected, isFirstBaseToSecondBaseSameDirection);
+                // A LogiKal face gives each of its segments the face's own normal.
+                new ElementSurface(new[] { (lkSurface, (IReadOnlyList<UnitVector3D>)lkSurface.Geometry.GetSegments().Select(segment => lkSurface.Normal).ToList()) }),
+                baseAxisOne, isFirstNeighbourToFirstBaseConnected, isFirstBaseToSecondBaseSameDirection);
             Facade.Source.Update();
             AddRestrictedFaces(_SelectedElement);
 

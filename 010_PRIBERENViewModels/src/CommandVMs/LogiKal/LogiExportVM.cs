@@ -79,6 +79,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
                 if (_SelectedProjectName != value)
                 {
                     _SelectedProjectName = value;
+                    Changed = true;
                     NotifyPropertyChanged("SelectedProjectName");
                 }
             }
@@ -95,6 +96,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
                 if (_PositionCount != value)
                 {
                     _PositionCount = value;
+                    Changed = true;
                     NotifyPropertyChanged("PositionCount");
                 }
             }
@@ -179,10 +181,17 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
                         StartInstanceSelection();
                     }
 
+                    Changed = true;
                     NotifyPropertyChanged("SelectedMode");
                 }
             }
         }
+
+        /// <summary>
+        /// Set when a value of the export changed since the last export (and at the start), so
+        /// the same export is not sent twice. Derived classes set it when the selection changes.
+        /// </summary>
+        protected bool Changed { get; set; } = true;
 
         /// <summary>
         /// Menge der Commands für LogiKal-Export

@@ -7,16 +7,10 @@ using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Editors;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
-using PRIBEREN.ViewModels.Control;
-using PRIBEREN.ViewModels.Control.ViewModelControls;
 using PRIBEREN.ViewModels.Core;
-using PRIBEREN.ViewModels.CommandFactories;
 using PRIBEREN.ViewModels.CommandVMs.Interaction;
 using PRIBEREN.ViewModels.CommandVMs.NormProfileVMs;
-using PRIBEREN.ViewModels.ContextMenus;
 using PRIBEREN.ViewModels.ControlVMs;
-using PRIBEREN.ViewModels.Converter;
-using PRIBEREN.ViewModels.Dialogs;
 using PRIBEREN.ViewModels.Helpers;
 using PRIBEREN.ViewModels.Interaction;
 using PRIBEREN.ViewModels.Persistence;
@@ -24,12 +18,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using PRIBEREN.Model.AssembliesMgmt;
 using PRIBEREN.Model.DB;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
-using PRIBEREN.Model.Markings;
 
 namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
 {

@@ -1,5 +1,5 @@
+using JetBrains.Annotations;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Attributes;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
@@ -98,7 +98,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs {
                     // to C in GetInsertPoint, so it still takes part in the comparison as C rather
                     // than being skipped.
                     if (GetInsertPoint(newInsertPoints, alignment.Item2) != SelectedInsertPosition) {
-                        this.SelectedInsertPosition = NormBarInsertPosition.NONE;
+                        this.SelectedInsertPosition = NormBarInsertPosition.Different;
                     }
                     
                     //select material
@@ -138,7 +138,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs {
                 }
             }
 
-            return NormBarInsertPosition.C;
+            return NormBarInsertPosition.Center;
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs {
             //set length
             if (IsLengthEditable && BarLength != Millimeter.Different) {
                 foreach (ContextDependentInstance<IBar> bar in SelectedBars) {
-                    if (bar.Reference.Status != BarStatus.ORIGINAL) {
+                    if (bar.Reference.Status != BarStatus.Dynamic) {
                         throw new System.Exception("Wrong bar status");
                     }
                     bar.Reference.SetLength(this.BarLength);
@@ -360,7 +360,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs {
             
             var resultMaterial = this.SelectedMaterial == Material.Multi ? material : this.SelectedMaterial;
             
-            var resultInsertPosition = this.SelectedInsertPosition == NormBarInsertPosition.NONE
+            var resultInsertPosition = this.SelectedInsertPosition == NormBarInsertPosition.Different
                 ? insertPoint
                 : this.SelectedInsertPosition;
 

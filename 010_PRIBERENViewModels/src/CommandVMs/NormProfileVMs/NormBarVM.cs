@@ -240,7 +240,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
                     // An unknown or unavailable position falls back to MidPoint instead of being
                     // stored as given, so a persisted value never selects a position the current
                     // profile lacks.
-                    _SelectedInsertPosition = AvailableInsertPositions.Any(item => item.Item1 == value) ? value : NormBarInsertPosition.MidPoint;
+                    _SelectedInsertPosition = AvailableInsertPositions.Any(item => item.Item1 == value) ? value : NormBarInsertPosition.NullPoint;
                     NotifyPropertyChanged(nameof(SelectedInsertPosition));
                     UpdateDefinition();
                 }
@@ -284,7 +284,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
         /// rotation and insert point are all reset from newProfile; without it only the derived
         /// state is rebuilt from the current selection.
         /// </summary>
-        public void OnSelectedProfileChanged(NormProfileDefinition newProfile, bool useDefaultValues)
+        public void OnSelectedProfileChanged(NormProfileDefinition newProfile, bool useDefaultValues = true)
         {
             if (useDefaultValues)
             {
@@ -914,7 +914,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
                 // Written to the field so that the definition is rebuilt only once, by the caller.
                 _RotationAngle = new Degree(0);
                 NotifyPropertyChanged(nameof(RotationAngle));
-                _SelectedInsertPosition = NormBarInsertPosition.MidPoint;
+                _SelectedInsertPosition = NormBarInsertPosition.NullPoint;
             }
 
             NotifyPropertyChanged(nameof(SelectedInsertPosition));
@@ -924,16 +924,16 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
         {
             switch (normBarInsertPosition)
             {
-                case NormBarInsertPosition.MidPoint: return Core.Text.DB["PLT_NormBar_001", "Mittelpunkt"];
-                case NormBarInsertPosition.LowerLeft: return Core.Text.DB["PLT_ParametricProfile_020", "Unten Links"];
-                case NormBarInsertPosition.MiddleLeft: return Core.Text.DB["PLT_ParametricProfile_017", "Mitte Links"];
-                case NormBarInsertPosition.UpperLeft: return Core.Text.DB["PLT_ParametricProfile_014", "Oben Links"];
-                case NormBarInsertPosition.LowerMid: return Core.Text.DB["PLT_ParametricProfile_021", "Unten Mitte"];
-                case NormBarInsertPosition.MidPointFig: return Core.Text.DB["PLT_ParametricProfile_018", "Mittelpunkt"];
-                case NormBarInsertPosition.UpperMid: return Core.Text.DB["PLT_ParametricProfile_015", "Oben Mitte"];
-                case NormBarInsertPosition.LowerRight: return Core.Text.DB["PLT_ParametricProfile_022", "Unten Rechts"];
-                case NormBarInsertPosition.MiddleRight: return Core.Text.DB["PLT_ParametricProfile_019", "Mitte Rechts"];
-                case NormBarInsertPosition.UpperRight: return Core.Text.DB["PLT_ParametricProfile_016", "Oben Rechts"];
+                case NormBarInsertPosition.NullPoint: return Core.Text.DB["PLT_NormBar_001", "Mittelpunkt"];
+                case NormBarInsertPosition.BottomLeft: return Core.Text.DB["PLT_ParametricProfile_020", "Unten Links"];
+                case NormBarInsertPosition.CenterLeft: return Core.Text.DB["PLT_ParametricProfile_017", "Mitte Links"];
+                case NormBarInsertPosition.TopLeft: return Core.Text.DB["PLT_ParametricProfile_014", "Oben Links"];
+                case NormBarInsertPosition.BottomCenter: return Core.Text.DB["PLT_ParametricProfile_021", "Unten Mitte"];
+                case NormBarInsertPosition.Center: return Core.Text.DB["PLT_ParametricProfile_018", "Mittelpunkt"];
+                case NormBarInsertPosition.TopCenter: return Core.Text.DB["PLT_ParametricProfile_015", "Oben Mitte"];
+                case NormBarInsertPosition.BottomRight: return Core.Text.DB["PLT_ParametricProfile_022", "Unten Rechts"];
+                case NormBarInsertPosition.CenterRight: return Core.Text.DB["PLT_ParametricProfile_019", "Mitte Rechts"];
+                case NormBarInsertPosition.TopRight: return Core.Text.DB["PLT_ParametricProfile_016", "Oben Rechts"];
                 case NormBarInsertPosition.Different: return "Different";
                 default: return "Different";
             }

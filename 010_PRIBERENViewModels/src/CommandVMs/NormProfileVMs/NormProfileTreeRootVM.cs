@@ -434,7 +434,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
 
         private void PushReverse(Stack<NormProfileTreeVM> stack, IEnumerable<NormProfileTreeVM> list)
         {
-            foreach (var plat in list.ToArray().Reverse())
+            foreach (var plat in Enumerable.Reverse(list.ToArray()))
             {
                 stack.Push(plat);
             }

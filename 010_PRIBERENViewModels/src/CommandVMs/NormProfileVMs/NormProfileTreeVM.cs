@@ -50,7 +50,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
             _NormBarVM = normBarVM;
             DataItem = profileDataTree;
             
-            if(DataItem.NormType == NormDataType.NormPart)
+            if(DataItem.NormType == NormDataType.Norm)
             {
                 Label = DataItem.DefinitionFamily.Prefix + DataItem.DefinitionFamily.NormText;
             }
@@ -64,7 +64,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
             }
             
             
-            IsNormPart = DataItem.NormType == NormDataType.NormPart;
+            IsNormPart = DataItem.NormType == NormDataType.Norm;
             Parent = parent;
             // DataItem is already dereferenced above, so a null profileDataTree fails before this
             // check is reached.
@@ -288,7 +288,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
         {
             // Only NormPart nodes produce a definition; other node types and nodes without a
             // selected size return null.
-            var definition = DataItem?.NormType == NormDataType.NormPart ? DataItem?.DefinitionFamily : null;
+            var definition = DataItem?.NormType == NormDataType.Norm ? DataItem?.DefinitionFamily : null;
             if (definition == null)
             {
                 return null;

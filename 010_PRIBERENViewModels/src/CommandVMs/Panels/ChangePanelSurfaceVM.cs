@@ -1,11 +1,6 @@
-using PRIBEREN.Drawing.Core;
 using PRIBEREN.GeometryModel;
-using PRIBEREN.GeometryModel.Core;
 using PRIBEREN.Model;
-using PRIBEREN.Resources;
-using PRIBEREN.BRAVATEC.Wrappers;
 using PRIBEREN.ViewModels.Core;
-using PRIBEREN.Drawing;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;

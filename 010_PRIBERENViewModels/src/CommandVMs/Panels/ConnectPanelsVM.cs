@@ -1,16 +1,11 @@
-using PRIBEREN.Drawing.Core;
 using PRIBEREN.GeometryModel;
-using PRIBEREN.GeometryModel.Core;
 using PRIBEREN.Model;
-using PRIBEREN.BRAVATEC.Wrappers;
 using PRIBEREN.ViewModels.Core;
-using PRIBEREN.Drawing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using PRIBEREN.Resources;
 
 namespace PRIBEREN.ViewModels.CommandVMs.Panels
 {

@@ -168,7 +168,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
                 Tuple.Create(
                     (ICommand) new RelayCommand(o =>
                     {
-                        AddLayer(PanelLayerType.Glass, GlassMaterials);
+                        AddLayer(PanelLayerType.Plate, GlassMaterials);
                         // Any manual layer change turns a standard variant into its user-defined
                         // counterpart. Because the user-defined variants are left out of the reset
                         // switch in SelectedPanelVariant, this does not rebuild the layers.
@@ -177,7 +177,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
                 Tuple.Create(
                     (ICommand) new RelayCommand(o =>
                     {
-                        AddLayer(PanelLayerType.GlassSpacer, GlassSpacerMaterials);
+                        AddLayer(PanelLayerType.Spacer, GlassSpacerMaterials);
                         SelectedPanelVariant = GetUserDefinedVariant(SelectedPanelVariant);
                     }), Text.DB["PLT_CreatePanel_022", "Zwischenraum"])
             };
@@ -187,17 +187,17 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
                 Tuple.Create(
                     (ICommand) new RelayCommand(o =>
                     {
-                        // Sheet metal layers use the Glass layer type with metal materials,
-                        // matching how CreateLayers picks MetalMaterials for a Glass layer of a
-                        // sheet metal infill. IsDefaultLayerOrder also expects Glass at even
+                        // Sheet metal layers use the Plate layer type with metal materials,
+                        // matching how CreateLayers picks MetalMaterials for a Plate layer of a
+                        // sheet metal infill. IsDefaultLayerOrder also expects Plate at even
                         // positions for sheet metal.
-                        AddLayer(PanelLayerType.Glass, MetalMaterials);
+                        AddLayer(PanelLayerType.Plate, MetalMaterials);
                         SelectedPanelVariant = GetUserDefinedVariant(SelectedPanelVariant);
                     }), Text.DB["PLT_CreatePanel_038", "Blech"]),
                 Tuple.Create(
                     (ICommand) new RelayCommand(o =>
                     {
-                        AddLayer(PanelLayerType.Spacer, MetalSpacerMaterials);
+                        AddLayer(PanelLayerType.SpacerWithInsulation, MetalSpacerMaterials);
                         SelectedPanelVariant = GetUserDefinedVariant(SelectedPanelVariant);
                     }), Text.DB["PLT_CreatePanel_022", "Zwischenraum"])
             };
@@ -805,15 +805,15 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
 
                 switch (part.LayerType)
                 {
-                    case PanelLayerType.Glass:
-                        // For the Glass layer type, the material list depends on the infill type
+                    case PanelLayerType.Plate:
+                        // For the Plate layer type, the material list depends on the infill type
                         // of the whole definition, not on the layer itself.
                         materials = panel.InfillType == InfillType.Glass ? GlassMaterials : MetalMaterials;
                         break;
-                    case PanelLayerType.GlassSpacer:
+                    case PanelLayerType.Spacer:
                         materials = GlassSpacerMaterials;
                         break;
-                    case PanelLayerType.Spacer:
+                    case PanelLayerType.SpacerWithInsulation:
                         materials = MetalSpacerMaterials;
                         break;
                     default:
@@ -986,10 +986,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
         }
 
         /// <summary>
-        /// The default order alternates: even positions (0, 2, 4, ...) must be Glass layers, odd
-        /// positions must be spacers. Odd positions need GlassSpacer for glass infills and Spacer
-        /// for sheet metal. Example: Glass, GlassSpacer, Glass passes for a glass infill, while
-        /// Glass, Glass fails. An empty list passes.
+        /// The default order alternates: even positions (0, 2, 4, ...) must be Plate layers, odd
+        /// positions must be spacers. Odd positions need Spacer for glass infills and
+        /// SpacerWithInsulation for sheet metal. Example: Plate, Spacer, Plate passes for a glass
+        /// infill, while Plate, Plate fails. An empty list passes.
         /// </summary>
         private bool IsDefaultLayerOrder(InfillType infillType, IList<IPanelPartDefinition> parts)
         {
@@ -997,7 +997,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
             {
                 if ((i % 2) == 0)
                 {
-                    if (parts[i].LayerType != PanelLayerType.Glass)
+                    if (parts[i].LayerType != PanelLayerType.Plate)
                     {
                         return false;
                     }
@@ -1006,14 +1006,14 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
                 {
                     if (infillType == InfillType.Glass)
                     {
-                        if (parts[i].LayerType != PanelLayerType.GlassSpacer)
+                        if (parts[i].LayerType != PanelLayerType.Spacer)
                         {
                             return false;
                         }
                     }
                     else
                     {
-                        if (parts[i].LayerType != PanelLayerType.Spacer)
+                        if (parts[i].LayerType != PanelLayerType.SpacerWithInsulation)
                         {
                             return false;
                         }
@@ -1152,9 +1152,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
                     {
                         var layers = new List<PanelLayer>
                         {
-                            new PanelLayer(PanelLayerType.Glass, dummyDef.OuterMaterial, dummyDef.OuterThickness, null),
-                            new PanelLayer(PanelLayerType.GlassSpacer, dummyDef.InsulationMaterial, dummyDef.InsulationThickness, null),
-                            new PanelLayer(PanelLayerType.Glass, dummyDef.InnerMaterial, dummyDef.InnerThickness, null)
+                            new PanelLayer(PanelLayerType.Plate, dummyDef.OuterMaterial, dummyDef.OuterThickness, null),
+                            new PanelLayer(PanelLayerType.Spacer, dummyDef.InsulationMaterial, dummyDef.InsulationThickness, null),
+                            new PanelLayer(PanelLayerType.Plate, dummyDef.InnerMaterial, dummyDef.InnerThickness, null)
                         };
                         return PanelDefinition.Create(def.Name, InfillType.Glass, layers, def.PlanarItemNumber);
                     }
@@ -1333,7 +1333,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
             {
                 foreach (var neighbourBar in _NeighbourBars)
                 {
-                    if (!BarDefinitionHelper.HasPanelThicknessRestriction(neighbourBar.Definition))
+                    if (!PRIBEREN.Model.Definitions.BarDefinitionHelper.HasPanelThicknessRestriction(neighbourBar.Definition))
                     {
                         return true;
                     }

@@ -1,9 +1,7 @@
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions.Properties;
-using PRIBEREN.Model.Properties;
 using PRIBEREN.ViewModels.Core;
-using PRIBEREN.ViewModels.PropertyEditors;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

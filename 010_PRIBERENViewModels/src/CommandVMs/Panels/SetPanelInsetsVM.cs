@@ -1,7 +1,6 @@
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Definitions.Geometries;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.NetMath;
 using PRIBEREN.ViewModels.Core;

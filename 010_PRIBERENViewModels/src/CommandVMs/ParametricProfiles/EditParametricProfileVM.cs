@@ -8,7 +8,6 @@ using PRIBEREN.Model.DB;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Geometry;
-using PRIBEREN.Model.Geometry.GeometricShapes;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Libraries;
 using PRIBEREN.NetMath;
@@ -41,6 +40,15 @@ namespace PRIBEREN.ViewModels.CommandVMs.ParametricProfiles
 
         // Bars selected during edit mode
         protected IReadOnlyCollection<ContextDependentInstance<IBar>> SelectedBars { get; set; }
+
+        /// <summary>
+        /// As when creating, the physical values come from the platform, which overrides this;
+        /// null leaves the shown values unchanged.
+        /// </summary>
+        protected override ProfileProperties GetProfileProperties(MaterialProfiles profiles, Material material)
+        {
+            return null;
+        }
 
         // Parameters of selected bars
         private ParametricProfileData _VmData;
@@ -572,7 +580,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.ParametricProfiles
             {
                 foreach (var bar in this.SelectedBars)
                 {
-                    if (bar.Reference.Status == BarStatus.Free)
+                    if (bar.Reference.Status == BarStatus.Dynamic)
                     {
                         bar.Reference.SetLength(this.BarLength);
                     }

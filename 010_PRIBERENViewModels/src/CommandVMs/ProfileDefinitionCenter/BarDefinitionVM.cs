@@ -3,7 +3,6 @@ using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.ViewModels.Core;
-using PRIBEREN.ViewModels.MainType;
 
 namespace PRIBEREN.ViewModels.CommandVMs.ProfileDefinitionCenter
 {

@@ -1,6 +1,5 @@
 using PRIBEREN.Model.Libraries;
 using PRIBEREN.ViewModels.Core;
-using PRIBEREN.ViewModels.MainType;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -279,6 +278,65 @@ namespace PRIBEREN.ViewModels.CommandVMs.ProfileDefinitionCenter
         /// Builds the full conflict list just to test that it is not empty.
         /// </summary>
         public bool HasBarConflicts => BarsConflicts.Count > 0;
+
+        /// <summary>
+        /// Imports the selected parts, bars or the source folder into the target folder as the
+        /// chosen answer says: Replace and Overwrite overwrite the conflicting items, Copy imports
+        /// them as copies, Skip imports only the items without conflict. Cancel and SelfDecide
+        /// import nothing here.
+        /// </summary>
+        protected override bool OnApply()
+        {
+            BarDefLibrary.ImportConflictBehavior behavior;
+            switch (ReturnCode)
+            {
+                case DialogResult.Replace:
+                case DialogResult.Overwrite:
+                    behavior = BarDefLibrary.ImportConflictBehavior.Overwrite;
+                    break;
+                case DialogResult.Copy:
+                    behavior = BarDefLibrary.ImportConflictBehavior.Copy;
+                    break;
+                case DialogResult.Skip:
+                    behavior = BarDefLibrary.ImportConflictBehavior.ImportNonConflicts;
+                    break;
+                default:
+                    return false;
+            }
+
+            var target = TargetFolderVM.ActiveLibrary;
+            var destination = TargetFolderVM.Folder;
+            switch (ImportType)
+            {
+                case ImportType.Part:
+                    var parts = SourceFolderVM.SelectedParts.Select(vm => vm.Part).ToList();
+                    var conflicts = target.GetConflictDefinitions(parts);
+                    foreach (var part in parts)
+                    {
+                        if (behavior == BarDefLibrary.ImportConflictBehavior.ImportNonConflicts && conflicts.Any(conflict => conflict.Id == part.Id))
+                            continue;
+                        target.Import(part, destination, behavior);
+                    }
+                    break;
+                case ImportType.Bar:
+                    foreach (var bar in SourceFolderVM.SelectedBars.Select(vm => vm.Definition).ToList())
+                    {
+                        if (behavior == BarDefLibrary.ImportConflictBehavior.ImportNonConflicts
+                            && (target.IsDefExist(bar) || target.GetConflictDefinitions(bar, true).Count > 0))
+                            continue;
+                        target.Import(bar, destination, behavior);
+                    }
+                    break;
+                case ImportType.Folder:
+                    target.ImportFolder(SourceFolderVM.Folder, destination, behavior);
+                    break;
+                default:
+                    return false;
+            }
+
+            TargetFolderVM.Refresh();
+            return true;
+        }
 
 
 

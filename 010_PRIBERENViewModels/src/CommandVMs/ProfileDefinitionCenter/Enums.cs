@@ -11,7 +11,8 @@ namespace PRIBEREN.ViewModels.CommandVMs.ProfileDefinitionCenter
         Skip,
         Copy,
         SelfDecide,
-        Overwrite
+        Overwrite,
+        OK
     }
 
     public enum SortingCriterias
@@ -38,7 +39,8 @@ namespace PRIBEREN.ViewModels.CommandVMs.ProfileDefinitionCenter
         None,
         Part,
         Bar,
-        Folder
+        Folder,
+        Collapse
     }
 
     public enum PreviewType

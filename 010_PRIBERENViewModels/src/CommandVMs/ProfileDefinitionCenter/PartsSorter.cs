@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using PRIBEREN.ERPSystems_ISource;
 using PRIBEREN.Model.Definitions.Properties;
 
 namespace PRIBEREN.ViewModels.CommandVMs.ProfileDefinitionCenter

@@ -1,5 +1,3 @@
-using PRIBEREN.Model.Elements.Components;
-using PRIBEREN.Model.Elements.Panels;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.ViewModels.Persistence;
 using System;

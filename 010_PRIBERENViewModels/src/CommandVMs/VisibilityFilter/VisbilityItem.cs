@@ -1,5 +1,3 @@
-using PRIBEREN.Model.Elements;
-using PRIBEREN.Model.Visitors;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;

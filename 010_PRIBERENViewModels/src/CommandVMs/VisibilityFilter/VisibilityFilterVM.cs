@@ -568,9 +568,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.VisibilityFilter
                             panelSide: barPart.DefinitionOccurence.CutClass.PanelSide,
                             displayName: barPart.DefinitionOccurence.CutClass.CutClass.DisplayName,
                             isVisible: visibility.Item2,
-                            selectionChanged: UpdateFilter,
-                            filterChanged: UpdateVisibility,
-                            partsChanged: () => NotifyPropertyChanged(nameof(Parts)));
+                            updateFilter: UpdateFilter,
+                            updateVisibility: UpdateVisibility,
+                            notifyParts: () => NotifyPropertyChanged(nameof(Parts)));
                         Parts.Add(part);
                     }
                     else if (visibility.Item2 != part.IsVisible)

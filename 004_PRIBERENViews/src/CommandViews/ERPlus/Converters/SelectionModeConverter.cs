@@ -28,7 +28,7 @@ namespace PRIBEREN.Views.CommandViews.ERPlus.Converters
             {
                 case SelectionModeERP.None:
                     return Text.DB["PLT_ERPlusExport_013", "Keine"];
-                case SelectionModeERP.VisibilityFilter:
+                case SelectionModeERP.Visibility:
                     return Text.DB["PLT_ERPlusExport_012", "Sichtbarkeitsfilter"];
                 case SelectionModeERP.All:
                     return Text.DB["PLT_ERPlusExport_014", "Alles"];

@@ -26,9 +26,9 @@ namespace PRIBEREN.Views.CommandViews.LogiKal.Converters
             // A mode value added later without a case here shows as an empty label.
             switch (mode)
             {
-                case LogiExportSelectionMode.VisibilityFilter:
+                case LogiExportSelectionMode.Visibility:
                     return Text.DB["PLT_LogikalExport_014", "Sichtbarkeitsfilter"];
-                case LogiExportSelectionMode.Objectselect:
+                case LogiExportSelectionMode.ObjectSelection:
                     return Text.DB["PLT_LogikalExport_004", "Objektwahl"];
                 default:
                     return string.Empty;

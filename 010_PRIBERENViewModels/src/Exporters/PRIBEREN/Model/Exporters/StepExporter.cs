@@ -1,4 +1,3 @@
-using PRIBEREN.Resources;
 using System.Windows.Media.Media3D;
 
 namespace PRIBEREN.ViewModels.Exporters.PRIBEREN.Model.Exporters

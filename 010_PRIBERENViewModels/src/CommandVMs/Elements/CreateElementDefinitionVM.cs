@@ -1,0 +1,26 @@
+using PRIBEREN.Model;
+using PRIBEREN.Model.Algorithms.Topology;
+
+namespace PRIBEREN.ViewModels.CommandVMs.Elements
+{
+    /// <summary>
+    /// Element definitions made from an existing element.
+    /// </summary>
+    public class CreateElementDefinitionVM
+    {
+        /// <summary>
+        /// Fills a new element like the element the map starts from: every bar of it is added
+        /// with its variant along the axis the map gives, every panel with its definition on the
+        /// surface the map gives.
+        /// </summary>
+        public static void CreateElemenByModelMap(IElement newElement, TopologicalModelMap map)
+        {
+            newElement.BeginUpdate();
+            foreach (var entry in map.BarAxisMap)
+                newElement.AddBar(entry.Value, entry.Key.Variant);
+            foreach (var entry in map.PanelSurfaceMap)
+                newElement.AddPanel(entry.Value, entry.Key.Definition);
+            newElement.EndUpdate();
+        }
+    }
+}
