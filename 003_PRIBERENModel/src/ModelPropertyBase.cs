@@ -39,7 +39,8 @@ namespace PRIBEREN.Model
 
         public void Write() => WriteToGen();
 
-        public void Read() => _Value = Read(GetGen(), _DefValue);
+        /// <summary>A value the data does not hold keeps the one set before (e.g. on a new object).</summary>
+        public void Read() => _Value = Read(GetGen(), _Value);
 
         protected IGenData GetGen() => IsDefProp ? _Owner?.Source?.DefinitionGenData : _Owner?.OccurrenceGenData;
 

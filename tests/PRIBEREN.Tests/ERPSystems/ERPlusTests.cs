@@ -32,7 +32,7 @@ namespace PRIBEREN.Tests.ERPSystems
             return bin;
         });
 
-        static IERPSystem Connect()
+        internal static IERPSystem Connect()
         {
             _ = _ErpFolder.Value;
             string error;
