@@ -10,6 +10,10 @@ namespace PRIBEREN.Model
             : base(definition, parent)
         {
             InitializeFrom(occurence);
+            // The parent's Add (base constructor) places children that hold a platform object; this
+            // one gets it only here, so a new one is placed now.
+            if (Parent != null && occurence.Empty)
+                Insert();
         }
 
         protected IPlatformPartObject PlatformObject

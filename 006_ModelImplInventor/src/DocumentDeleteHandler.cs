@@ -24,6 +24,26 @@ namespace Model.Impl.Inventor
         IElementRef _Elevation;
         bool _NeedUpdate;
 
+        internal DocumentDeleteHandler(AssemblyDocument doc, InvAddinApplication app)
+        {
+            _Doc = doc;
+            _App = app;
+            _Event = doc.DocumentEvents;
+            _Event.OnDelete += OnEntityDeletedEvent;
+        }
+
+        /// <summary>
+        /// Stops watching the document; later deletions are not passed to the model.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_Event != null)
+                _Event.OnDelete -= OnEntityDeletedEvent;
+            _Event = null;
+            _Doc = null;
+            _Elevation = null;
+        }
+
         /// <summary>
         /// Only work planes and valid occurrences are mapped. Any other entity gives null, which is
         /// then passed on to DeleteEntity.
@@ -56,8 +76,8 @@ namespace Model.Impl.Inventor
             {
                 switch (Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(_Doc.ComponentDefinition as ComponentDefinition))
                 {
-                    case PRIBEREN.Model.Enums.ElementComponentType.Panel:
-                    case PRIBEREN.Model.Enums.ElementComponentType.Elevation:
+                    case PRIBEREN.Model.Enums.ElementComponentType.Element:
+                    case PRIBEREN.Model.Enums.ElementComponentType.Facade:
                         if (BeforeOrAfter == EventTimingEnum.kBefore)
                         {
                             // The element is resolved once per deletion cycle and reused until the
@@ -123,7 +143,7 @@ namespace Model.Impl.Inventor
         #endregion Event Handler
     }
 
-    public class DocPropertyStr : DocProperty<string>, IPlatformObjectPropertyStr
+    public class DocPropertyStr : DocProperty<string>, IPlatformObjectStringProperty
     {
         internal DocPropertyStr(ComponentDefinition componentDefinition, string name, string value = null)
             : base(name, componentDefinition)
@@ -134,7 +154,7 @@ namespace Model.Impl.Inventor
         internal DocPropertyStr(string name, PRIBEREN.Model.PlatformObjects.IPlatformObject owner) : base(name, PlatformObjects.InvOccurrenceHelper.NativeDefinition(owner)) { }
     };
 
-    class DocPropertyDouble : DocProperty<double>, IPlatformObjectPropertyDouble
+    class DocPropertyDouble : DocProperty<double>
     {
         internal DocPropertyDouble(string name, ComponentDefinition componentDefinition)
             : base(name, componentDefinition)
@@ -156,11 +176,13 @@ namespace Model.Impl.Inventor
         string _Name;
         Property _Property;
         PropertySet _Properties;
+        Document _Document;
 
         protected DocProperty(string name, ComponentDefinition componentDefinition)
         {
             _Name = name;
-            Init(componentDefinition.Document as Document);
+            _Document = componentDefinition.Document as Document;
+            Init(_Document);
         }
 
         private static Property GetProp(string name, PropertySet props)
@@ -214,9 +236,29 @@ namespace Model.Impl.Inventor
             }
         }
 
+        /// <summary>
+        /// Setting a value creates the property, and the user defined set if needed, when the
+        /// document has none yet.
+        /// </summary>
         public T Value
         {
             get { return _InitVal; }
+            set
+            {
+                if (_Property == null)
+                {
+                    var properties = _Properties ?? (_Document.PropertySets.PropertySetExists(UserDefinedProperties, out object obj)
+                        ? obj as PropertySet
+                        : _Document.PropertySets.Add(UserDefinedProperties));
+                    _Property = properties.Add(value, _Name);
+                    _Properties = null;
+                }
+                else
+                {
+                    _Property.Value = value;
+                }
+                _InitVal = value;
+            }
         }
     }
 }

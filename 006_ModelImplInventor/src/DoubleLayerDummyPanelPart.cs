@@ -1,7 +1,6 @@
 using Model.Impl.Inventor.PlatformObjects;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Definitions.Attributes;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.NetMath;
@@ -12,7 +11,6 @@ using ComponentOccurrence = Inventor.ComponentOccurrence;
 using ProfilePath = Inventor.ProfilePath;
 using Profile = Inventor.Profile;
 using WorkSurface = Inventor.WorkSurface;
-using Inventor.Extensions;
 
 namespace Model.Impl.Inventor
 {

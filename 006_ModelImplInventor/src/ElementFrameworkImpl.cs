@@ -250,7 +250,7 @@ namespace Model.Impl.Inventor
 			// geometry keeps the current axes and surfaces untouched.
 			if (newGeometryId != _GeometryID)
 			{
-				var oldKey = ((IInstance)Parent).DefinitionGenData.Get<string>(SURFACEALIGNMENT, null);
+				var oldKey = ((IInstance)Parent).DefinitionGenData.Get(SURFACEALIGNMENT, (string)null);
 				var newKey = CalculateSurfaceAlignmentKey();
 				// The old key must be read before the new one overwrites it in the definition
 				// data.
@@ -874,7 +874,7 @@ namespace Model.Impl.Inventor
 			{
 				// Only editable bars block edges. Bars in other states, and axes listed in exclude
 				// (such as AllowOverwrite), are ignored.
-				if (bar.Status != BarStatus.Editable)
+				if (bar.Status != BarStatus.Managed)
 				{
 					continue;
 				}
@@ -908,11 +908,11 @@ namespace Model.Impl.Inventor
 		{
 			switch (side)
 			{
-				case GlassAlignment.Central:
+				case GlassAlignment.CENTRAL:
 					return ax.Normal;
-				case GlassAlignment.Left:
+				case GlassAlignment.LEFT:
 					return ax.LeftNormal == null ? ax.Normal : ax.LeftNormal.Value.AsUnitVector();
-				case GlassAlignment.Right:
+				case GlassAlignment.RIGHT:
 					return ax.RightNormal == null ? ax.Normal : ax.RightNormal.Value.AsUnitVector();
 				default:
 					throw new NotImplementedException("unknown glass alignment");
@@ -926,14 +926,14 @@ namespace Model.Impl.Inventor
 				return false;
 			}
 
-			var matchingSide = GlassAlignment.Central;
+			var matchingSide = GlassAlignment.CENTRAL;
 			if (!surface.Geometry.IsNeighbour(ax.AsLineSegment(), out matchingSide, SurfaceInv.FrameworkTolerance))
 			{
 				return false;
 			}
 
 			// Area and Central accept any side on which the surface borders the axis.
-			if (side == GlassAlignment.Area || side == GlassAlignment.Central)
+			if (side == GlassAlignment.AREA || side == GlassAlignment.CENTRAL)
 			{
 				// Only the calculated (matchingSide) side should be checked because the new created panels 
 				// can not have a predefined alignment yet because these are needed for calulcation
@@ -1207,9 +1207,40 @@ namespace Model.Impl.Inventor
 			return EdgeBasedAxis.Create(edgesInsideSegment, collinearEdges, referenceGeometry.Direction, false, element.Framework);
 		}
 
-		public IPlanarSurface GetSurface(IPlanarSurface referenceGeometry)
+		public IPlanarSurface FindSurface(IPlanarSurface referenceGeometry)
 		{
 			return Surfaces.FirstOrDefault(s => s.IsEqualTo(referenceGeometry));
+		}
+
+		/// <summary>
+		/// True when the framework has no axis.
+		/// </summary>
+		public bool IsEmpty => !Axes.Any();
+
+		/// <summary>
+		/// The surfaces the element is restricted to (all framework faces when unrestricted), with
+		/// their segment normals; null when there are none.
+		/// </summary>
+		public PRIBEREN.Model.Geometry.ElementSurface GetOccupiedSurface()
+		{
+			return PRIBEREN.Model.Geometry.ElementSurface.TryCreate(this, GetRestriction());
+		}
+
+		/// <summary>
+		/// For each outer segment of the surface, the normal of the framework axis that runs along
+		/// it, in loop order.
+		/// </summary>
+		public IReadOnlyList<UnitVector3D> GetSegmentNormals(IPlanarSurface surface)
+		{
+			var segmentsAndNormals = Axes.Select(ax => (ax.AsLineSegment(), ax.Normal)).ToList();
+			try
+			{
+				return PRIBEREN.Model.Helpers.ElementHelper.GetSegmentNormals(surface.Geometry.OuterLoop, segmentsAndNormals, 1e-06);
+			}
+			catch (InvalidOperationException ex)
+			{
+				throw new PriberenException("surface segment without framework axis", ex);
+			}
 		}
 
 		#endregion

@@ -84,7 +84,7 @@ namespace Model.Impl.Inventor
 
             // The frame face side is part of the hash, so flipping it alone counts as a definition
             // change.
-            res += FrameFaceSide == PanelSide.inner ? "I." : "O.";
+            res += FrameFaceSide == PanelSide.Inside ? "I." : "O.";
 
             foreach (var occ in occurrences)
             {
@@ -1505,11 +1505,11 @@ namespace Model.Impl.Inventor
             }
             switch (alignment)
             {
-                case GlassAlignment.LeftSurface:
+                case GlassAlignment.LEFT_SURFACE:
                     return GetMaxThickness(route.LeftSurfaces);
-                case GlassAlignment.RightSurface:
+                case GlassAlignment.RIGHT_SURFACE:
                     return GetMaxThickness(route.RightSurfaces);
-                case GlassAlignment.Center:
+                case GlassAlignment.CENTER:
                     var l = GetMaxThickness(route.LeftSurfaces);
                     var r = GetMaxThickness(route.RightSurfaces);
                     // For a centred alignment the thicker side wins, and a missing side falls back

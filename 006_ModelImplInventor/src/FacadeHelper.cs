@@ -29,10 +29,10 @@ namespace Model.Impl.Inventor
                     externalGlassAlignment = axesAndAlignments[axis];
                     break;
                 case BarDefinitionType.Dxf:
-                    externalGlassAlignment = GlassAlignment.External;
+                    externalGlassAlignment = GlassAlignment.EXTERNAL;
                     break;
                 case BarDefinitionType.Bridged:
-                    externalGlassAlignment = GlassAlignment.Internal;
+                    externalGlassAlignment = GlassAlignment.INTERNAL;
                     break;
                 default:
                     // Any other bar type has no rule for choosing a reference side and is

@@ -38,12 +38,13 @@ namespace Model.Impl.Inventor
 
         internal FacadeImpl(AssemblyComponentDefinition definition)
         {
-            SetPlatformObject(new InvFacadeOccurrence(definition));
+            Initialize(new InvFacadeOccurrence(definition));
         }
 
         public ReadOnlyCollection<IElementRef> Elements =>
             new ReadOnlyCollection<IElementRef>(
-                Instances.OfType<IElementRef>().ToList());
+                GetInstances().OfType<IElementRef>().ToList());
+        IEnumerable<IElementRef> IFacade.Elements => Elements;
 
         private void ElementDefinitionChangedEventHandler(IElement sender, string newDefinitionHash)
         {
@@ -101,8 +102,8 @@ namespace Model.Impl.Inventor
             {
                 var isInvalid = toBeErrorMarked.Contains(logikalElement);
                 logikalElement.SetRepresentation(isInvalid
-                    ? RepresentationKind.Error
-                    : RepresentationKind.Normal);
+                    ? PRIBEREN.Model.RepresentationKind.Invalid
+                    : PRIBEREN.Model.RepresentationKind.Regular);
             }
         }
 
@@ -146,7 +147,7 @@ namespace Model.Impl.Inventor
                 if (source == null)
                 {
                     var newElement = new ElementImpl();
-                    newElement.SetPlatformObject(elOcc);
+                    newElement.Initialize(elOcc);
                     source = newElement;
                 }
                 var elementInstanceRef = new ElementRef(source,
@@ -202,7 +203,7 @@ namespace Model.Impl.Inventor
             var element = new ElementImpl();
             // A free display name is taken from the facade, so a repeated displayName does not
             // clash with existing elements.
-            element.SetPlatformObject(new InvElementOccurrence(PlatformObject.GetNextFreeDisplayName(displayName)));
+            element.Initialize(new InvElementOccurrence(((InvAssemblyOccurrence)PlatformObject).GetNextFreeDisplayName(displayName)));
             element.SetFramework(ModelObjectFactory.CopyFramework(surfaces, element));
             if (element.Framework?.NativeObject is ComponentOccurrence frameworkOccurrence)
                 frameworkOccurrence.Visible = false;
@@ -326,7 +327,7 @@ namespace Model.Impl.Inventor
             ElementID id, IExternalDefinitionData externalData = null)
         {
             var element = new ElementImpl();
-            element.SetPlatformObject(new InvElementOccurrence(PlatformObject.GetNextFreeDisplayName(displayName)));
+            element.Initialize(new InvElementOccurrence(((InvAssemblyOccurrence)PlatformObject).GetNextFreeDisplayName(displayName)));
             if (id != null)
                 element.SetId(id);
 

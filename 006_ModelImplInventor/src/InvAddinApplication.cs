@@ -21,7 +21,7 @@ namespace Model.Impl.Inventor
     /// element and drops it on close, undo, redo or quit. It also keeps one delete handler per open
     /// panel or elevation assembly.
     /// </summary>
-    public abstract class InvAddinApplication : PriberenApplication, IDisposable
+    public abstract partial class InvAddinApplication : PriberenApplication, IDisposable
     {
         ApplicationEvents _ApplicationEvents;
         TransactionEvents _TransactionEvents;
@@ -45,6 +45,30 @@ namespace Model.Impl.Inventor
         /// </summary>
         readonly Dictionary<AssemblyDocument, DocumentDeleteHandler> _DocumentOnDeleteHandlers = new();
 
+
+        /// <summary>
+        /// The add-in side of the application on the given host.
+        /// </summary>
+        protected InvAddinApplication(Application inventorApplication, PRIBEREN.Model.Application.ApplicationDescription appDescription)
+            : base(appDescription)
+        {
+            PlatformApplication = inventorApplication;
+            // new part and assembly documents are made on this host (InvOccurenceDefinition)
+            ComponentHelper.CurrentApplication = inventorApplication;
+        }
+
+        /// <summary>
+        /// Disposes the delete handlers and drops the current element.
+        /// </summary>
+        public virtual void Dispose()
+        {
+            foreach (var handler in _DocumentOnDeleteHandlers.Values)
+            {
+                handler.Dispose();
+            }
+            _DocumentOnDeleteHandlers.Clear();
+            ResetCurrentElement();
+        }
 
         #region Event Handlers
 
@@ -70,7 +94,7 @@ namespace Model.Impl.Inventor
             // The event is always reported as handled, including on the early returns below.
             HandlingCode = HandlingCodeEnum.kEventHandled;
 
-            // Only the after-timing of a full load is acted on, because the panel occurrences and
+            // Only the after-timing of a full load is acted on, because the element occurrences and
             // their subparts can be read only once the document is fully loaded.
             if (BeforeOrAfter != EventTimingEnum.kAfter)
                 return;
@@ -78,7 +102,7 @@ namespace Model.Impl.Inventor
             if (NewLoadState != DocumentLoadStateEnum.kDocumentLoadState_FullyLoaded)
                 return;
 
-            var components = FacadeImpl.GetOccurrences(((AssemblyDocument)DocumentObject).ComponentDefinition, PRIBEREN.Model.Enums.ElementComponentType.Panel);
+            var components = FacadeImpl.GetOccurrences(((AssemblyDocument)DocumentObject).ComponentDefinition, PRIBEREN.Model.Enums.ElementComponentType.Element);
 
             foreach (ComponentOccurrence component in components)
             {
@@ -327,11 +351,11 @@ namespace Model.Impl.Inventor
                         ResetCurrentElement();
                     }
 
-                    // Rebuilding happens only for panel, elevation or untyped assemblies; any
+                    // Rebuilding happens only for element, facade or untyped assemblies; any
                     // other component type leaves no current element.
                     var comType = Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(asmDef as ComponentDefinition as ComponentDefinition);
-                    if (comType == PRIBEREN.Model.Enums.ElementComponentType.Panel ||
-                        comType == PRIBEREN.Model.Enums.ElementComponentType.Elevation ||
+                    if (comType == PRIBEREN.Model.Enums.ElementComponentType.Element ||
+                        comType == PRIBEREN.Model.Enums.ElementComponentType.Facade ||
                         comType == PRIBEREN.Model.Enums.ElementComponentType.None)
                     {
                         // Initialising an element can modify the document. The work is wrapped in
@@ -418,7 +442,7 @@ namespace Model.Impl.Inventor
         }
 
         /// <summary>
-        /// Initializes the document delete event handler if the document is a valid panel or elevation.
+        /// Initializes the document delete event handler if the document is a valid element or facade.
         /// </summary>
         void InitDeleteHandler(AssemblyDocument doc)
         {
@@ -429,7 +453,7 @@ namespace Model.Impl.Inventor
             {
                 var comType = Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(doc.ComponentDefinition as ComponentDefinition as ComponentDefinition);
 
-                if (comType == PRIBEREN.Model.Enums.ElementComponentType.Panel || comType == PRIBEREN.Model.Enums.ElementComponentType.Elevation)
+                if (comType == PRIBEREN.Model.Enums.ElementComponentType.Element || comType == PRIBEREN.Model.Enums.ElementComponentType.Facade)
                 {
                     if (!_DocumentOnDeleteHandlers.ContainsKey(doc))
                     {

@@ -83,7 +83,7 @@ namespace Model.Impl.Inventor
                 settings.UseBreaks = false;
             }
 
-            BaseDrawingViewStyle = settings.DrawingViewStyle;
+            BaseDrawingViewStyle = ToDrawingViewStyle(settings.DrawingViewStyle);
 
             // Limit the displayed length precision to one decimal place
             int precisionValue = _Doc.UnitsOfMeasure.LengthDisplayPrecision;
@@ -879,6 +879,54 @@ namespace Model.Impl.Inventor
             _Progress?.StepWithCheck(string.Empty);
         }
 
+        public object NativeObject => _Doc;
+
+        /// <summary>
+        /// The host's view style for the style chosen in the settings: shaded or not, hidden lines
+        /// shown or removed.
+        /// </summary>
+        static DrawingViewStyleEnum ToDrawingViewStyle(ManufacturingDrawingViewStyle style)
+        {
+            switch (style)
+            {
+                case ManufacturingDrawingViewStyle.HiddenLineShade:
+                    return DrawingViewStyleEnum.kShadedHiddenLineDrawingViewStyle;
+                case ManufacturingDrawingViewStyle.HiddenLineNoShade:
+                    return DrawingViewStyleEnum.kHiddenLineDrawingViewStyle;
+                case ManufacturingDrawingViewStyle.HiddenLineRemovedNoShade:
+                    return DrawingViewStyleEnum.kHiddenLineRemovedDrawingViewStyle;
+                default:
+                    return DrawingViewStyleEnum.kShadedDrawingViewStyle;
+            }
+        }
+
+        /// <summary>
+        /// Adds a sheet for each given segment that has none yet, the value being the amount in its
+        /// parts table; stops when the progress is cancelled.
+        /// </summary>
+        public void GenerateSheets(Dictionary<IBarPartSegment, int> segmentData, bool useBreaks, IProgressReporter progress)
+        {
+            if (_Doc == null || segmentData == null)
+                return;
+
+            foreach (var pair in segmentData)
+            {
+                var bar = pair.Key.Bar;
+                if (bar != null && GetCorrespondingSheet(bar, pair.Key) != null)
+                    continue;
+                ManufacturingDrawingSegment(pair.Key, useBreaks, pair.Value);
+                if (progress != null && progress.StepWithCheck(pair.Key.DisplayName))
+                    break;
+            }
+            _Doc.Update();
+        }
+
+        /// <summary>
+        /// Brings the drawing in line with the model with the drawing's own objects filter.
+        /// </summary>
+        public void Update(Dictionary<IBarPartSegment, int> segmentData, bool sheetOnly, bool doDelete, IProgressReporter progress)
+            => Update(ObjectsFilter, doDelete);
+
         /// <summary>
         /// Without a progress reporter there is nothing to cancel, so the work always continues.
         /// </summary>
@@ -890,6 +938,28 @@ namespace Model.Impl.Inventor
             }
        
             return _Progress.StepWithCheck(progressStatusMessage);
+        }
+
+        /// <summary>
+        /// Prepares a new drawing: the length precision, the name from the settings, and the cut
+        /// class (none for all classes), which Update reads back. False when the template gives
+        /// no sheet to draw on.
+        /// </summary>
+        private static bool initDrawingDocument(DrawingDocument doc, ManufacturingDrawingSettings settings, CutClass cutClass, int precisionValue)
+        {
+            if (doc.Sheets.Count == 0)
+            {
+                return false;
+            }
+
+            doc.UnitsOfMeasure.LengthDisplayPrecision = precisionValue;
+            if (!string.IsNullOrEmpty(settings.Name))
+            {
+                doc.DisplayName = settings.Name;
+            }
+
+            AttributeHelper.GetGenData(doc).Set(CUTCLASS, cutClass?.Name ?? "");
+            return true;
         }
 
         /// <summary>

@@ -299,7 +299,7 @@ namespace Model.Impl.Inventor
             //featureLinesLocalCoordinateSystem now contains min - max values of edges that denote features of the profile within their range.
             //Now create break operations using these ranges
 
-            BreakCalculator.CalculateBreak(ref featureLinesLocalCoordinateSystem, out possibleBreaks, ref startPoint, ref endPoint, in direction, in cutLengthInCM, in RelativeBufferSliceAroundFeature);
+            possibleBreaks = BreakCalculator.CalculateBreak(in featureLinesLocalCoordinateSystem, in startPoint, in endPoint, in direction, in cutLengthInCM, in RelativeBufferSliceAroundFeature);
         }
 
         private static void FindSegmentFeatures(ComponentOccurrence occurence,
@@ -332,10 +332,10 @@ namespace Model.Impl.Inventor
             segMinPoint.TransformBy(worldTransFormation);
             segMaxPoint.TransformBy(worldTransFormation);
 
-            BreakCalculator.ProjectPointOnLine(ref startPoint, ref endPoint, in direction,
-                                    new Point3D(segMinPoint.X, segMinPoint.Y, segMinPoint.Z), out Point3D minProjSegment);
-            BreakCalculator.ProjectPointOnLine(ref startPoint, ref endPoint, in direction,
-                                    new Point3D(segMaxPoint.X, segMaxPoint.Y, segMaxPoint.Z), out Point3D maxProjSegment);
+            Point3D minProjSegment = BreakCalculator.ProjectPointOnLine(in startPoint, in direction,
+                                    new Point3D(segMinPoint.X, segMinPoint.Y, segMinPoint.Z));
+            Point3D maxProjSegment = BreakCalculator.ProjectPointOnLine(in startPoint, in direction,
+                                    new Point3D(segMaxPoint.X, segMaxPoint.Y, segMaxPoint.Z));
 
             CheckAndUpdateStartAndEndPoint(in direction, in cutLengthInCM, ref startPoint, ref endPoint, in minProjSegment, in maxProjSegment);
 
@@ -362,8 +362,8 @@ namespace Model.Impl.Inventor
 
                     ObjectTypeEnum type = feat.Type;
 
-                    BreakCalculator.ProjectPointOnLine(ref startPoint, ref endPoint, in direction, new Point3D(byRangeMin.X, byRangeMin.Y, byRangeMin.Z), out Point3D minProj);
-                    BreakCalculator.ProjectPointOnLine(ref startPoint, ref endPoint, in direction, new Point3D(byRangeMax.X, byRangeMax.Y, byRangeMax.Z), out Point3D maxProj);
+                    Point3D minProj = BreakCalculator.ProjectPointOnLine(in startPoint, in direction, new Point3D(byRangeMin.X, byRangeMin.Y, byRangeMin.Z));
+                    Point3D maxProj = BreakCalculator.ProjectPointOnLine(in startPoint, in direction, new Point3D(byRangeMax.X, byRangeMax.Y, byRangeMax.Z));
                     // Keeps a feature unless it is an extrude whose projected range matches the
                     // whole segment's range, in either orientation, within 0.001. Such an extrude
                     // is the profile body itself and would otherwise mark the entire length as
@@ -390,15 +390,15 @@ namespace Model.Impl.Inventor
                         }
 
                         //And project each edge onto our segment line
-                        BreakCalculator.ProjectOnLine(ref startPoint, ref endPoint, in direction, ref sequencesOfFeatureBoundingBoxContours, out List<MinMaxPoints> projectedFeatureRanges);
+                        List<MinMaxPoints> projectedFeatureRanges = BreakCalculator.ProjectOnLine(in startPoint, in direction, in sequencesOfFeatureBoundingBoxContours);
 
                         // Each projected edge is normalised to min and max relative to the start
                         // point, limited to the segment, sorted, then merged into continuous
                         // ranges.
                         BreakCalculator.CheckMinMaxRelativeToStartPoint(in direction, projectedFeatureRanges);
-                        BreakCalculator.RestrictToSegmentRange(ref startPoint, ref endPoint, in direction, ref projectedFeatureRanges);
-                        BreakCalculator.SortByMinDistanceToStartPoint(ref startPoint, ref projectedFeatureRanges, out List<MinMaxPoints> sortedRanges);
-                        BreakCalculator.MergeRanges(ref startPoint, ref endPoint, ref sortedRanges, out List<MinMaxPoints> mergedRanges);
+                        BreakCalculator.RestrictToSegmentRange(in startPoint, in endPoint, in direction, ref projectedFeatureRanges);
+                        List<MinMaxPoints> sortedRanges = BreakCalculator.SortByMinDistanceToStartPoint(in startPoint, in projectedFeatureRanges);
+                        List<MinMaxPoints> mergedRanges = BreakCalculator.MergeRanges(in startPoint, in sortedRanges);
 
                         // Several separate merged ranges, such as holes, are kept one by one;
                         // otherwise the feature's whole projected box is used as a single range.
@@ -413,6 +413,69 @@ namespace Model.Impl.Inventor
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Profile edges run along the segment, so every edge of the remaining body that crosses
+        /// the direction marks a feature the part's feature list does not hold (a body brought in
+        /// with its cut-outs, say). Edges lying at the segment's two ends belong to the end faces
+        /// and are skipped; the others are projected onto the segment line and merged into ranges,
+        /// as FindSegmentFeatures does for the feature boxes.
+        /// </summary>
+        private static void FindRemainingFeatures(ComponentOccurrence occurence,
+            SurfaceBody remainingBody,
+            IBarPartSegment segment,
+            in Matrix localTransformation,
+            in Matrix worldTransFormation,
+            in UnitVector3D direction,
+            in double cutLengthInCM,
+            ref Point3D startPoint,
+            ref Point3D endPoint,
+            List<MinMaxPoints> ranges)
+        {
+            const double tolerance = 0.001;
+            var edges = new List<MinMaxPoints>();
+            foreach (Edge edge in remainingBody.Edges)
+            {
+                Point edgeStart = edge.StartVertex.Point;
+                edgeStart.TransformBy(localTransformation);
+                edgeStart.TransformBy(worldTransFormation);
+                Point edgeStop = edge.StopVertex.Point;
+                edgeStop.TransformBy(localTransformation);
+                edgeStop.TransformBy(worldTransFormation);
+
+                var start = new Point3D(edgeStart.X, edgeStart.Y, edgeStart.Z);
+                var stop = new Point3D(edgeStop.X, edgeStop.Y, edgeStop.Z);
+                var edgeVector = start.VectorTo(stop);
+                // Edges along the direction are the profile's own.
+                if (edgeVector.Length > tolerance && Math.Abs(edgeVector.AsUnitVector().ScalarProduct(direction)) > 1 - tolerance)
+                {
+                    continue;
+                }
+
+                Point3D startProj = BreakCalculator.ProjectPointOnLine(in startPoint, in direction, start);
+                Point3D stopProj = BreakCalculator.ProjectPointOnLine(in startPoint, in direction, stop);
+                bool atStart = startProj.Equals(startPoint, tolerance) && stopProj.Equals(startPoint, tolerance);
+                bool atEnd = startProj.Equals(endPoint, tolerance) && stopProj.Equals(endPoint, tolerance);
+                if (atStart || atEnd)
+                {
+                    continue;
+                }
+
+                edges.Add(new MinMaxPoints(start, stop));
+            }
+
+            if (edges.Count == 0)
+            {
+                return;
+            }
+
+            List<MinMaxPoints> projectedFeatureRanges = BreakCalculator.ProjectOnLine(in startPoint, in direction, in edges);
+            BreakCalculator.CheckMinMaxRelativeToStartPoint(in direction, projectedFeatureRanges);
+            BreakCalculator.RestrictToSegmentRange(in startPoint, in endPoint, in direction, ref projectedFeatureRanges);
+            List<MinMaxPoints> sortedRanges = BreakCalculator.SortByMinDistanceToStartPoint(in startPoint, in projectedFeatureRanges);
+            List<MinMaxPoints> mergedRanges = BreakCalculator.MergeRanges(in startPoint, in sortedRanges);
+            ranges.AddRange(mergedRanges);
         }
 
         private static void CheckAndUpdateStartAndEndPoint(in UnitVector3D direction, in double cutLengthInCM, ref Point3D startPoint, ref Point3D endPoint, in Point3D minProjSegment, in Point3D maxProjSegment)

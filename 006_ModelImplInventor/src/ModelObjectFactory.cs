@@ -53,9 +53,10 @@ namespace Model.Impl.Inventor {
             if (!ComponentHelper.IsValid(occurrence))
                 return null;
 
+            // the types the platform objects tag their definitions with
             var type = InvOccurenceDefinition.GetComponentType(occurrence.Definition);
             switch (type) {
-                case ElementComponentType.Bar:
+                case ElementComponentType.BarElement:
                     return InvBarOccurrence.Create(occurrence, type);
                 case ElementComponentType.Panel:
                     return InvPanelOccurrence.Create(occurrence, type);
@@ -63,9 +64,9 @@ namespace Model.Impl.Inventor {
                     return InvSingleFastenerOccurrence.Create(occurrence, type);
                 case ElementComponentType.MultipleFastener:
                     return InvMultipleFastenerOccurrence.Create(occurrence, type);
-                case ElementComponentType.BarPart:
+                case ElementComponentType.BarPartSegment:
                     return new InvBarPartSegmentOccurence(occurrence);
-                case ElementComponentType.BarMultiplePart:
+                case ElementComponentType.BarPart:
                     return new InvBarPartMultipleSegmentOccurence(occurrence);
                 default:
                     return null;
@@ -87,6 +88,8 @@ namespace Model.Impl.Inventor {
 
             if (def is IBarDefinition) return ElementComponentType.Bar;
 
+            if (def is IPanelDefinition) return ElementComponentType.Panel;
+
             return ElementComponentType.Unknown;
         }
 
@@ -96,12 +99,12 @@ namespace Model.Impl.Inventor {
         /// </summary>
         internal static void Generate(IInstanceRef instanceRef)
         {
-            instanceRef.SetPlatformObject(CreatePlatformObject(instanceRef));
+            instanceRef.InitializeFrom(CreatePlatformObject(instanceRef));
         }
 
-        private static IPlatformObject CreatePlatformObject(IInstanceRef instanceRef)
+        internal static IPlatformObject CreatePlatformObject(IInstanceRef instanceRef)
         {
-            var def = instanceRef.Source.Definition;
+            IBaseInstanceDefinition def = instanceRef.Source.Definition;
             // A bar part segment is sorted by its definition occurrence, not by the source
             // definition.
             if (instanceRef is IBarPartSegment instance) {
@@ -121,6 +124,8 @@ namespace Model.Impl.Inventor {
                     return new InvMultipleFastenerOccurrence();
                 case ElementComponentType.Bar:
                     return new InvBarOccurrence();
+                case ElementComponentType.Panel:
+                    return new InvPanelOccurrence();
                 default:
                     return null;
             }
@@ -128,7 +133,7 @@ namespace Model.Impl.Inventor {
 
         /// <summary>
         /// An Element-type assembly that itself holds Element occurrences is opened as a facade; an
-        /// Element with none becomes a single element with no occurrence. Surface and Unknown
+        /// Element with none becomes a single element with no occurrence. Facade, Surface and Unknown
         /// assemblies are opened as facades as well.
         /// </summary>
         internal static IElementRef InitializeElement(AssemblyComponentDefinition componentDefinition)
@@ -144,8 +149,9 @@ namespace Model.Impl.Inventor {
                         return new FacadeRef(new FacadeImpl(componentDefinition));
                     }
                     var element = new ElementImpl();
-                    element.SetPlatformObject(new InvElementOccurrence(componentDefinition));
+                    element.Initialize(new InvElementOccurrence(componentDefinition));
                     return new ElementRef(element, null);
+                case ElementComponentType.Facade:
                 case ElementComponentType.Surface:
                 case ElementComponentType.Unknown:
                     return new FacadeRef(new FacadeImpl(componentDefinition));
@@ -195,7 +201,7 @@ namespace Model.Impl.Inventor {
                     {
                         var element = new ElementImpl();
                         element
-                            .SetPlatformObject(
+                            .Initialize(
                                 new InvElementOccurrence(
                                     occurrence.Definition as AssemblyComponentDefinition));
                         return new ElementRef(element,
@@ -204,7 +210,7 @@ namespace Model.Impl.Inventor {
                     break;
             }
 
-            instance?.SetPlatformObject(platObject);
+            instance?.InitializeFrom(platObject);
             return instance;
         }
 

@@ -1,26 +1,29 @@
-using Model.Impl.Inventor.Geometry;
 using Model.Impl.Inventor.PlatformObjects;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Features;
+using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.NetMath.Geometries;
+using PRIBEREN.Model.PlatformObjects;
+using PRIBEREN.NetMath;
 
 namespace Model.Impl.Inventor
 {
-    class PanelImpl : GroupImpl, IPanel
+    partial class PanelImpl : GroupUnique, IPanel
     {
-        private const string FACE_ID = "face_id";
+        /// <summary>
+        /// Distance within which a segment counts as one of the surface's outline segments.
+        /// </summary>
+        private const double _SegmentTolerance = 1e-6;
 
-        private ISurface _Surface;
+        private IPlanarSurface _Surface;
 
         internal static PanelDefinitionID GetDefinitionID(IGenData gen) => new PanelDefinitionID(gen.Get("DefinitionID", Guid.Empty));
 
-        internal PanelImpl(IPanelDefinition definition, ISurface surface, ElementImpl owner) : base(definition, new InvAssemblyOccurence(ElementComponentType.PanelAssembly, owner.InvOccurence.Definition, owner.InvOccurence), owner)
+        internal PanelImpl(IPanelDefinition definition, IPlanarSurface surface, IElement owner) : base(definition, owner)
         {
-            DefinitionID = Definition.Id;
             _Surface = surface;
 
             if (_Surface != null)
@@ -28,45 +31,61 @@ namespace Model.Impl.Inventor
                 // The panel id reuses the surface guid; UpdateBody later turns Id back into a
                 // SurfaceID to find the surface again.
                 Id = new PanelID(_Surface.Id.Value);
-                // The surface guid is stored on the occurrence so that ReadSurfaceId can reconnect
-                // the panel when it is loaded from an existing occurrence.
-                OccGenData(true).Set(FACE_ID, _Surface.Id.Value);
             }
-
-            // Parts are created before the hash is saved because CalculateDefinitionHash reads the
-            // child instances.
-            foreach (var item in Definition.Parts)
-            {
-                ModelObjectFactory.CreatePart(item, this);
-            }
-
-            SaveDefinitionHash();
         }
 
-        internal static SurfaceID ReadSurfaceId(global::Inventor.ComponentOccurrence occurrence)
+        /// <summary>
+        /// Reads an existing panel back from its platform object.
+        /// </summary>
+        internal PanelImpl(IPanelPlatformObject platformObject, IElement owner) : base(null, owner)
         {
-            var id = PlatformObjects.InvOccurence.GetGenData(occurrence, false).Get(FACE_ID, Guid.Empty);
-            // A missing face id reads as Guid.Empty and yields null, leaving the loaded panel
-            // without a surface and without an Id.
-            return id != Guid.Empty ? new SurfaceID(id) : null;
+            InitializeFrom(platformObject);
         }
 
-        internal PanelImpl(IPanelDefinition definition, global::Inventor.ComponentOccurrence occurrence, IElement parent) : base(definition, new InvAssemblyOccurence(occurrence, ElementComponentType.PanelAssembly), parent)
-        {
-            var surfaceId = ReadSurfaceId(occurrence);
-            // The surface is resolved through the parent's framework; with no framework the panel
-            // loads without a surface.
-            _Surface = surfaceId == null ? null : Parent.Framework?.GetSurface(surfaceId);
+        private IPanelPlatformObject PanelPlatformObject => base.PlatformObject as IPanelPlatformObject;
 
-            if (_Surface != null)
+        /// <summary>
+        /// A new platform object takes the definition and surface ids and gets one part per part
+        /// definition; an existing one gives them back, and the surface is resolved through the
+        /// parent's framework (none without a framework).
+        /// </summary>
+        public override void ConnectPlatformObject(bool initialization)
+        {
+            base.ConnectPlatformObject(initialization);
+            if (initialization)
             {
-                Id = new PanelID(_Surface.Id.Value);
+                PanelPlatformObject.DefinitionId = Definition.Id;
+                if (_Surface != null)
+                {
+                    // The surface guid is stored on the occurrence so that the panel can be
+                    // reconnected when it is loaded from an existing occurrence.
+                    PanelPlatformObject.SurfaceId = _Surface.Id;
+                    PanelPlatformObject.PanelId = Id;
+                }
+
+                // Parts are created before the hash is saved because CalculateDefinitionHash
+                // reads the child instances.
+                foreach (var item in Definition.Parts)
+                {
+                    ModelObjectFactory.CreatePanelPart(item, this);
+                }
+
+                UpdateDefinitionHash();
+            }
+            else
+            {
+                base.Definition = Parent.GetDefinition(PanelPlatformObject);
+                var surfaceId = PanelPlatformObject.SurfaceId;
+                _Surface = surfaceId == null ? null : Parent.Framework?.GetSurface(surfaceId);
+                Id = PanelPlatformObject.PanelId ?? (_Surface == null ? null : new PanelID(_Surface.Id.Value));
             }
         }
 
-        internal new InvAssemblyOccurence InvOccurence => base.InvOccurence;
+        private IReadOnlyList<IInstance> Instances => GetInstances().Select(instance => instance.Source).ToList();
 
-        protected override string CalculateDefinitionHash()
+        IGroup IGroupRef.Source => this;
+
+        public override string CalculateDefinitionHash()
         {
             string code = "";
 
@@ -86,18 +105,71 @@ namespace Model.Impl.Inventor
         public new IElement Parent => base.Parent as IElement;
 
         /// <summary>
+        /// Surface at which this panel was generated. Setting a surface stores its id on the platform object; the parts follow it on the
+        /// next body update.
+        /// </summary>
+        public IPlanarSurface Surface
+        {
+            get => _Surface;
+            set
+            {
+                _Surface = value;
+                if (PanelPlatformObject != null && value != null)
+                    PanelPlatformObject.SurfaceId = value.Id;
+            }
+        }
+
+        public SurfaceID SurfaceId => PanelPlatformObject?.SurfaceId ?? _Surface?.Id;
+
+        public Millimeter Offset
+        {
+            get => PanelPlatformObject.Offset;
+            set => PanelPlatformObject.Offset = value;
+        }
+
+        public ObjectStatus Status { get; }
+
+        public bool IsBodyValid => _Surface != null;
+
+        IPartDefinition IPart.Definition => Definition;
+
+        /// <summary>
+        /// Id of the surface outline segment (outer loop first, then the inner loops) that matches
+        /// the given segment in either direction; null when none matches. The ids are made on
+        /// first use, one per segment, and kept on the platform object.
+        /// </summary>
+        public PanelEdgeID GetEdgeId(ISegment3D segment)
+        {
+            var region = _Surface?.Geometry;
+            if (region == null || segment == null)
+                return null;
+
+            var segments = new[] { region.OuterLoop }.Concat(region.InnerLoops).SelectMany(loop => loop).ToList();
+            var index = segments.FindIndex(s =>
+                (s.StartPoint.Equals(segment.StartPoint, _SegmentTolerance) && s.EndPoint.Equals(segment.EndPoint, _SegmentTolerance)) ||
+                (s.StartPoint.Equals(segment.EndPoint, _SegmentTolerance) && s.EndPoint.Equals(segment.StartPoint, _SegmentTolerance)));
+            if (index < 0)
+                return null;
+
+            var ids = PanelPlatformObject.EdgeIDs;
+            if (ids == null || ids.Count != segments.Count)
+            {
+                ids = segments.Select(s => new PanelEdgeID()).ToList();
+                PanelPlatformObject.EdgeIDs = ids;
+            }
+
+            return ids[index];
+        }
+
+        /// <summary>
         /// Definition id of this panel. This should same as definition referenced via <see cref="GroupImpl.Definition"/>
         /// </summary>
         private PanelDefinitionID DefinitionID { get => GetDefinitionID(DefinitionGenData); set => DefinitionGenData.Set("DefinitionID", value.Value); }
 
-        /// <summary>
-        /// Surface at which this panel was generated
-        /// </summary>
-        public ISurface Surface => _Surface;
         
-        public PanelID Id { get; }
+        public PanelID Id { get; private set; }
 
-        public new IPanelDefinition Definition { get => base.Definition as IPanelDefinition; internal set
+        public new IPanelDefinition Definition { get => base.Definition as IPanelDefinition; set
             {
                 // Reference equality short-circuits first; IsEqualTo then skips a definition that
                 // differs only by instance, so part definitions, ids and the stored hash stay
@@ -120,7 +192,7 @@ namespace Model.Impl.Inventor
                     }
                 }
 
-                SaveDefinitionHash();
+                UpdateDefinitionHash();
             }
         }
 
@@ -150,7 +222,7 @@ namespace Model.Impl.Inventor
         {
             // The surface is looked up again on every update because it may have been replaced or
             // removed since the last one; without it, parts are left as they are.
-            _Surface = Parent?.Framework.GetSurface(new SurfaceID(Id.Value));
+            _Surface = Parent?.Framework.GetSurface(new SurfaceID(Id.Value)) as IPlanarSurface;
             if (Surface == null)
                 return;
 
@@ -173,52 +245,8 @@ namespace Model.Impl.Inventor
             }
         }
 
-        #region IPanel members
 
-        public bool HasConcaveTrims()
-        {
-            // Cast throws if any instance is not an IPanelPart, unlike SetTrim and RemoveTrim,
-            // which skip such instances.
-            foreach (var item in Instances.Cast<IPanelPart>())
-            {
-                if (item.HasConcaveTrims())
-                    return true;
-            }
-
-            return false;
-        }
-
-        public void SetTrim(Axis route)
-        {
-            foreach (var part in Instances)
-            {
-                if (part is IPanelPart panelPart)
-                {
-                    panelPart.SetTrim(route);
-                }
-            }
-        }
-
-        public void RemoveTrim(Axis route)
-        {
-            foreach (var part in Instances)
-            {
-                if (part is IPanelPart panelPart)
-                {
-                    panelPart.RemoveTrim(route);
-                }
-            }
-        }
-        #endregion
-
-        internal override IInstance CreateChildInstance(global::Inventor.ComponentOccurrence occurrence)
-        {
-            // The child's definition id, read from the occurrence, selects the matching part of
-            // this panel's definition.
-            return ModelObjectFactory.CreatePart(this.Definition.GetPart(PanelPartImpl.GetDefinitionID(occurrence)), occurrence, (IPanel)this);
-        }
-
-        internal override void CompleteCreating()
+        public override void CompleteCreating()
         {
         }
     }

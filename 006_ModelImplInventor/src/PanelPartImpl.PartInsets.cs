@@ -1,10 +1,7 @@
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Data.Settings;
-using PRIBEREN.Model.Data.Symbols;
 using PRIBEREN.Model.Data.Units;
-using PRIBEREN.Model.Exceptions;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.PlatformObjects;
 using PRIBEREN.NetMath;
@@ -17,11 +14,9 @@ using System.Windows.Media.Media3D;
 using I = Inventor;
 using M = PRIBEREN.Model;
 using MD = PRIBEREN.Model.Data;
-using MDL = PRIBEREN.Model.Layers;
 using MDU = PRIBEREN.Model.Data.Units;
 using MG = PRIBEREN.Model.Geometry;
 using Model.Impl.Inventor.Helpers;
-using Model.Impl.Inventor.Symbols;
 using Model.Impl.Inventor.PlatformObjects;
 
 namespace Model.Impl.Inventor

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using I = Inventor;
 using M = PRIBEREN.Model;
 using MD = PRIBEREN.Model.Data;
-using MDL = PRIBEREN.Model.Layers;
 using MDU = PRIBEREN.Model.Data.Units;
-using MDS = PRIBEREN.Model.Data.Symbols;
 using MG = PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Definitions;
 using Model.Impl.Inventor.PlatformObjects;
 using Model.Impl.Inventor.Helpers;
-using Model.Impl.Inventor.Symbols;
 
 namespace Model.Impl.Inventor
 {
@@ -109,6 +106,11 @@ namespace Model.Impl.Inventor
         { get { return _Thickness.Value; } set { _Thickness.Value = value; } }
 
         public override String CreateDisplayName() => String.Format("{0} - {1}", Definition.Name, Definition.Thickness);
+
+        /// <summary>
+        /// Thickness and material name, as the panel joins them per part.
+        /// </summary>
+        public override String CalculateDefinitionHash() => Thickness + Definition.Material.InternalName;
 
         public override bool IsBodyValid 
         { get { return _Bodies.Count > 0; } }

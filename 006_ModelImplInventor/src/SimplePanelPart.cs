@@ -1,5 +1,4 @@
 using Inventor;
-using PRIBEREN.BRAVATEC.Wrappers;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Algorithms;
 using PRIBEREN.Model.Definitions.Properties;
@@ -106,7 +105,7 @@ namespace Model.Impl.Inventor
                 var ID = Parent.GetEdgeId(segment);
                 var inset = GetInset(ID).ToCentimeter().Value;
                 
-                var neighbour = GetNeighbour(Parent.Parent, segment);
+                var neighbour = Parent.Parent.GetNeighbour(segment);
                 if (neighbour == null)
                 {
                     yield return invertTrim ? -inset : inset;
@@ -145,7 +144,7 @@ namespace Model.Impl.Inventor
         /// segments. Zip stops at the shorter list, so surplus lines on either side are left
         /// untouched.
         /// </summary>
-        private static void UpdateSketch(PlanarSketch sketch, Region3D geometry, List<double> trims, int startSketchLineIndex)
+        private static void UpdateSketch(PlanarSketch sketch, PRIBEREN.Model.Geometry.Region3D geometry, List<double> trims, int startSketchLineIndex)
         {
             var lines2d = ApplyTrims(sketch, geometry, trims);
 
@@ -162,7 +161,7 @@ namespace Model.Impl.Inventor
         /// <summary>
         /// Performs offsets on the lines in the collection of lines
         /// </summary>
-        private static List<ISegment2D> ApplyTrims(PlanarSketch sketch, Region3D geometry, List<double> trims)
+        private static List<ISegment2D> ApplyTrims(PlanarSketch sketch, PRIBEREN.Model.Geometry.Region3D geometry, List<double> trims)
         {
             var lines = new List<ISegment2D>();
 
@@ -184,7 +183,7 @@ namespace Model.Impl.Inventor
             return lines;
         }
 
-        private static IEnumerable<Loop3D> GetLoops(Region3D geometry)
+        private static IEnumerable<Loop3D> GetLoops(PRIBEREN.Model.Geometry.Region3D geometry)
         {
             yield return geometry.OuterLoop;
             foreach (var innerLoop in geometry.InnerLoops)
@@ -325,7 +324,7 @@ namespace Model.Impl.Inventor
                         {
                             // The second outline sits 10 mm (1.0 cm) closer in trim terms. For
                             // example, a trim of 1.7 cm becomes 0.7 cm.
-                            List<double> t_trims = (from t in trims select (t - Units.Millimeter.ToCentimeter(10.0).Value)).ToList();
+                            List<double> t_trims = (from t in trims select (t - PRIBEREN.Model.Data.Units.Millimeter.ToCentimeter(10.0).Value)).ToList();
 
                             UpdateSketch(_Sketch, Parent.Surface.Geometry, t_trims, startSketchLineIndex: trims.Count);
                         }
@@ -357,7 +356,7 @@ namespace Model.Impl.Inventor
             double tol = 1e-10;
             // Returns the indices of three points spanning a best-fit plane. Any count other than
             // 3 means the outline is degenerate, and the method leaves without a body.
-            var indexLst = PRIBEREN.Model.Algorithms.Common.Functions.GetPointsForBestPlane(ref points, ref maxDist, ref tol);
+            var indexLst = PRIBEREN.Model.Algorithms.Common.Functions.GetPointsForBestPlane(points, out maxDist, tol);
 
             if(indexLst.Count != 3)
             {
@@ -388,7 +387,7 @@ namespace Model.Impl.Inventor
             List<SketchLine> sketchLinesShifted = null;
             if (this.Definition.LayerType == PanelLayerType.MainStructure || this.Definition.LayerType == PanelLayerType.DoubleLayer)
             {
-                List<double> t_trims = (from t in trims select (t - Units.Millimeter.ToCentimeter(10.0).Value)).ToList();
+                List<double> t_trims = (from t in trims select (t - PRIBEREN.Model.Data.Units.Millimeter.ToCentimeter(10.0).Value)).ToList();
 
                 (sketchLinesShifted, _) = AddToSketch(sketch, Parent.Surface.Geometry, t_trims);
 
@@ -479,7 +478,7 @@ namespace Model.Impl.Inventor
         /// Should be removed in a later release.
         /// This method implements its functionality blind-sided deliberately without tying itself to auxiliary functionality of PanelPartImpl or others.
         /// </remarks>
-        private void UpdatePanelEdgeIDs(PlanarSketch sketch, Region3D geometry)
+        private void UpdatePanelEdgeIDs(PlanarSketch sketch, PRIBEREN.Model.Geometry.Region3D geometry)
         {
             // Only valid bodies requiring version updates are regarded
             if (IsBodyValid && BodyVersion < 2)
@@ -531,7 +530,7 @@ namespace Model.Impl.Inventor
         }
 
         
-        private Tuple<List<SketchLine>, List<PanelEdgeID>> AddToSketch(PlanarSketch sketch, Region3D geometry, List<double> trims)
+        private Tuple<List<SketchLine>, List<PanelEdgeID>> AddToSketch(PlanarSketch sketch, PRIBEREN.Model.Geometry.Region3D geometry, List<double> trims)
         {
             var trimIndex = 0;
 

@@ -284,7 +284,6 @@ namespace Inventor
 
         public ComponentOccurrence ContainingOccurrence { get; }
         public Face NativeObject { get; }
-        public override AttributeSets AttributeSets => NativeObject.AttributeSets;
         public override SurfaceBody Parent => (SurfaceBody)ContainingOccurrence.Proxy(NativeObject.Parent);
         public override Edges Edges => new Edges(NativeObject.Edges.Select(e => (Edge)ContainingOccurrence.Proxy(e)));
         public override EdgeLoops EdgeLoops => new EdgeLoops(new[] { new EdgeLoop(Edges) });

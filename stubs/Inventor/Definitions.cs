@@ -60,6 +60,8 @@ namespace Inventor
         public SketchBlockDefinitions SketchBlockDefinitions { get; }
         public WorkSurfaces WorkSurfaces { get; } = new WorkSurfaces();
         public Material Material { get; set; }
+        /// <summary>Changes each time a feature is added or deleted.</summary>
+        public string ModelGeometryVersion => Features.Changes.ToString();
     }
 
     #endregion

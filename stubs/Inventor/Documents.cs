@@ -76,8 +76,12 @@ namespace Inventor
             HostApplication = app;
             DisplayName = displayName;
             InternalName = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
-            foreach (var (set, prop) in new[] { ("Design Tracking Properties", "Description"), ("Inventor Summary Information", "Comments") })
-                PropertySets.Add(set).Add("", prop);
+            foreach (var (set, props) in new[] { ("Design Tracking Properties", new[] { "Description", "Part Number" }), ("Inventor Summary Information", new[] { "Comments" }) })
+            {
+                var propertySet = PropertySets.Add(set);
+                foreach (var prop in props)
+                    propertySet.Add("", prop);
+            }
             PropertySets.Add("Inventor User Defined Properties");
             Views = new Views(new[] { new View { Camera = new Camera() } });
         }

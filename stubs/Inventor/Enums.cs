@@ -10,7 +10,7 @@ namespace Inventor
     public enum DocumentLoadStateEnum { kDocumentLoadState_FullyLoaded }
     public enum DocumentTypeEnum { kPartDocumentObject, kAssemblyDocumentObject, kDrawingDocumentObject }
     public enum DraftingStandardEnum { kDefault_DraftingStandard, kANSI_DraftingStandard }
-    public enum DrawingViewStyleEnum { kFromBaseDrawingViewStyle, kShadedDrawingViewStyle }
+    public enum DrawingViewStyleEnum { kFromBaseDrawingViewStyle, kShadedDrawingViewStyle, kShadedHiddenLineDrawingViewStyle, kHiddenLineDrawingViewStyle, kHiddenLineRemovedDrawingViewStyle }
     public enum EventTimingEnum { kBefore, kAfter }
     public enum HandlingCodeEnum { kEventNotHandled, kEventHandled }
     public enum HealthStatusEnum { kUpToDateHealth, kDriverLostHealth }

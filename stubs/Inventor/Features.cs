@@ -31,7 +31,9 @@ namespace Inventor
         public void Delete(bool RetainConsumedSketches = false, bool RetainDependentFeaturesAndSketches = false, bool RetainDependentWorkFeatures = false)
         {
             foreach (var b in Created) Owner.SurfaceBodies.Items.Remove(b);
-            ((Features)(Owner as PartComponentDefinition)?.Features ?? (Owner as AssemblyComponentDefinition)?.Features).Items.Remove(this);
+            var features = (Features)(Owner as PartComponentDefinition)?.Features ?? (Owner as AssemblyComponentDefinition)?.Features;
+            features.Items.Remove(this);
+            features.Changes++;
             IsDeleted = true;
         }
 
@@ -66,6 +68,9 @@ namespace Inventor
 
         protected override string NameOf(PartFeature item) => item.Name;
 
+        /// <summary>Counts the features added and deleted: the geometry's version.</summary>
+        internal int Changes;
+
         public ExtrudeFeatures ExtrudeFeatures { get; }
         public HoleFeatures HoleFeatures => new HoleFeatures(Items.OfType<HoleFeature>());
 
@@ -73,6 +78,7 @@ namespace Inventor
         {
             feature.Name = prefix + (Items.Count(f => f.GetType() == feature.GetType()) + 1);
             Items.Add(feature);
+            Changes++;
             return feature;
         }
     }

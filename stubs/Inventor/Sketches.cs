@@ -450,9 +450,15 @@ namespace Inventor
     }
 
     /// <summary>One closed loop of the profile, as the points along it.</summary>
-    public class ProfilePath
+    /// <summary>One closed loop of a profile: its sketch entities in path order.</summary>
+    public class ProfilePath : ItemList<ProfileEntity>
     {
-        internal ProfilePath(Profile parent, List<Point2d> points) { Parent = parent; Points = points; }
+        internal ProfilePath(Profile parent, List<Point2d> points, IEnumerable<SketchEntity> entities)
+        {
+            Parent = parent;
+            Points = points;
+            Items.AddRange(entities.Select(e => new ProfileEntity(this, e)));
+        }
 
         public Profile Parent { get; }
         internal List<Point2d> Points { get; }
@@ -463,6 +469,14 @@ namespace Inventor
         internal double Length => Enumerable.Range(0, Points.Count).Sum(i => Points[i].DistanceTo(Points[(i + 1) % Points.Count]));
     }
 
+    public class ProfileEntity
+    {
+        internal ProfileEntity(ProfilePath parent, SketchEntity entity) { Parent = parent; SketchEntity = entity; }
+
+        public ProfilePath Parent { get; }
+        public SketchEntity SketchEntity { get; }
+    }
+
     /// <summary>The closed loops the sketch's lines and arcs make; the largest is the outside, the others holes.</summary>
     public class Profile : ItemList<ProfilePath>
     {
@@ -470,20 +484,21 @@ namespace Inventor
         {
             Parent = sketch;
             var segments = new List<List<SketchPoint>>();
-            var pieces = new List<(SketchPoint Start, SketchPoint End, List<Point2d> Along)>();
+            var pieces = new List<(SketchPoint Start, SketchPoint End, List<Point2d> Along, SketchEntity Entity)>();
             foreach (var e in entities.Where(e => !e.Construction))
             {
-                if (e is SketchLine l) pieces.Add((l.StartSketchPoint, l.EndSketchPoint, new List<Point2d> { l.StartSketchPoint.Geometry, l.EndSketchPoint.Geometry }));
-                else if (e is SketchArc a) pieces.Add((a.StartSketchPoint, a.EndSketchPoint, a.Polyline().ToList()));
+                if (e is SketchLine l) pieces.Add((l.StartSketchPoint, l.EndSketchPoint, new List<Point2d> { l.StartSketchPoint.Geometry, l.EndSketchPoint.Geometry }, e));
+                else if (e is SketchArc a) pieces.Add((a.StartSketchPoint, a.EndSketchPoint, a.Polyline().ToList(), e));
                 else if (e is SketchCircle c)
                     Items.Add(new ProfilePath(this, Enumerable.Range(0, 16).Select(i => new Point2d(c.CenterSketchPoint.Geometry.X + c.Radius * Math.Cos(i * Math.PI / 8),
-                        c.CenterSketchPoint.Geometry.Y + c.Radius * Math.Sin(i * Math.PI / 8))).ToList()));
+                        c.CenterSketchPoint.Geometry.Y + c.Radius * Math.Sin(i * Math.PI / 8))).ToList(), new[] { e }));
             }
             while (pieces.Count > 0)
             {
                 var first = pieces[0];
                 pieces.RemoveAt(0);
                 var pts = new List<Point2d>(first.Along);
+                var used = new List<SketchEntity> { first.Entity };
                 var end = first.End;
                 while (!Same(end, first.Start))
                 {
@@ -491,12 +506,13 @@ namespace Inventor
                     if (i < 0) break;
                     var next = pieces[i];
                     pieces.RemoveAt(i);
+                    used.Add(next.Entity);
                     var along = Same(next.Start, end) ? next.Along : Enumerable.Reverse(next.Along).ToList();
                     pts.AddRange(along.Skip(1));
                     end = Same(next.Start, end) ? next.End : next.Start;
                 }
                 if (Same(end, first.Start) && pts.Count > 3)
-                    Items.Add(new ProfilePath(this, pts.Take(pts.Count - 1).ToList()));
+                    Items.Add(new ProfilePath(this, pts.Take(pts.Count - 1).ToList(), used));
             }
             var loops = Items.OrderByDescending(p => Math.Abs(p.SignedArea)).ToList();
             RegionProperties = new RegionProperties

@@ -15,7 +15,7 @@ namespace Model.Impl.Inventor.Algorithms
         /// Each surface is cast to SurfaceInv without a check, so other implementations fail with a
         /// null reference.
         /// </summary>
-        public override Axis CreateAxis (ISegment3D geometry, List<IPlanarSurface> surfaces, IElementFramework framework)
+        public Axis CreateAxis (ISegment3D geometry, List<IPlanarSurface> surfaces, IElementFramework framework)
         {
             List<FaceProxy> faceProxies = new List<FaceProxy> ();
 

@@ -69,19 +69,19 @@ namespace Model.Impl.Inventor.Helpers
         {
             switch (representationKind)
             {
-            case RepresentationKind.kRepresentationDefect:
+            case RepresentationKind.Error:
                 return DefectObject;
 
-            case RepresentationKind.kRepresentationInvalid:
+            case RepresentationKind.Invalid:
                 return InvalidObject;
 
-            case RepresentationKind.kRepresentationInactive:
+            case RepresentationKind.Deactivated:
                 return InactiveObject;
 
-            case RepresentationKind.kRepresentationSelect:
+            case RepresentationKind.Selected:
                 return SelectedObject;
 
-            case RepresentationKind.kRepresentationActive:
+            case RepresentationKind.Active:
                 return ActiveObject;
 
             // Unknown kinds return null, and GetAsset passes that on as a null asset.
@@ -140,6 +140,17 @@ namespace Model.Impl.Inventor.Helpers
                 displayname = $"{name} ({i})";
             }
             return displayname;
+        }
+
+        /// <summary>
+        /// Adds an appearance asset under the stored form of the unique name that GetAsset looks
+        /// for, with the first free display name.
+        /// </summary>
+        private static Asset CreateAsset(Assets assets, Color color, string uniqueName, string displayName)
+        {
+            var asset = new Asset { Name = "1:" + uniqueName + "\n", DisplayName = GetNextFreeName(assets, displayName) };
+            assets.Add(asset);
+            return asset;
         }
 
         private static bool ContainsDisplayName(Assets assets, string displayName)

@@ -165,9 +165,9 @@ namespace Model.Impl.Inventor.Helpers
         /// Looks up the set without creating it, so deleting from an object that has none does
         /// nothing.
         /// </summary>
-        internal static void DeleteAttributeSet(Inventor.ExtrudeFeature Object, bool onlyIfEmpty)
+        internal static void DeleteAttributeSet(Inventor.ExtrudeFeature Object, bool onlyIfEmpty = false)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
-        internal static void DeleteAttributeSet(Inventor.WorkPlane Object, bool onlyIfEmpty)
+        internal static void DeleteAttributeSet(Inventor.WorkPlane Object, bool onlyIfEmpty = false)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
         internal static void DeleteAttributeSet(Inventor.EdgeProxy Object, bool onlyIfEmpty)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
@@ -175,7 +175,7 @@ namespace Model.Impl.Inventor.Helpers
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
         internal static void DeleteAttributeSet(Inventor.FaceProxy Object, bool onlyIfEmpty)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
-        internal static void DeleteAttributeSet(Inventor.PlanarSketch Object, bool onlyIfEmpty)
+        internal static void DeleteAttributeSet(Inventor.PlanarSketch Object, bool onlyIfEmpty = false)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
         internal static void DeleteAttributeSet(Inventor.ComponentOccurrence Object, bool onlyIfEmpty)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);

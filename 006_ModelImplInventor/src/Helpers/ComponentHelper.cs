@@ -54,7 +54,7 @@ namespace Model.Impl.Inventor.Helpers
                         // recursion passes the name just assigned or the name the file already
                         // had.
                         var newParentName = System.IO.Path.GetFileNameWithoutExtension(invdoc.FullFileName);
-                        SetFileNames(group.Source.Instances, rootFolder, newParentName, tempNames);
+                        SetFileNames(group.Source.GetInstances(), rootFolder, newParentName, tempNames);
                     }
                 }
 
@@ -129,7 +129,7 @@ namespace Model.Impl.Inventor.Helpers
         {
             if (instance.Reference.Source is IGroup)
             {
-                foreach (var subInst in ((IGroup)instance.Reference.Source).Instances)
+                foreach (var subInst in ((IGroup)instance.Reference.Source).GetInstances())
                 {
                     foreach (var subSub in GetLeafInstancesAtTopLevel(ContextDependentInstance.Create(subInst, instance.Context)))
                     {
@@ -234,19 +234,19 @@ namespace Model.Impl.Inventor.Helpers
             return cOcc;
         }
 
-        public static ComponentOccurrence GetNativeObjectOrProxy(IInstanceRef instance)
+        public static ComponentOccurrence GetNativeObjectOrProxy(this IInstanceRef instance)
         {
             if (instance?.PlatformObject == null) return null;
 
             var cur = instance;
             var list = new List<ComponentOccurrence>();
-            // Unlike the overload above, this walk relies only on GetParent and stops at the first
+            // Unlike the overload above, this walk relies only on the parents and stops at the first
             // ancestor without a non-empty platform object.
             while (cur != null && cur.PlatformObject?.Empty == false)
             {
                 list.Insert(0, cur.PlatformObject.NativeObject as ComponentOccurrence);
 
-                cur = cur.GetParent();
+                cur = cur.Parent as IInstanceRef;
             }
 
             if (list.Count == 0)
@@ -345,10 +345,9 @@ namespace Model.Impl.Inventor.Helpers
         {
             if (group is PRIBEREN.Model.GroupUnique u)
                 return u.PlatformObject.NativeDefinition() as ComponentDefinition;
-            if (group is MultiBarPartSegmentImpl m)
-                return m.PlatformObject.NativeDefinition() as ComponentDefinition;
-            if (group is MultipleFastenerImpl mf)
-                return mf.PlatformObject.NativeDefinition() as ComponentDefinition;
+            // other groups of the model that are references (multiple fasteners)
+            if (group is IInstanceRef r)
+                return r.PlatformObject.NativeDefinition() as ComponentDefinition;
             if (group is ElementImpl element)
                 return element.PlatformObject.NativeDefinition() as ComponentDefinition;
             throw new Exception("Cast to another implementation");
@@ -516,13 +515,13 @@ namespace Model.Impl.Inventor.Helpers
             return result;
         }
 
-        public static ModelParameter GetModelParam(ComponentDefinition ComponentDefinition, int index = -1)
+        public static global::Inventor.ModelParameter GetModelParam(ComponentDefinition ComponentDefinition, int index = -1)
         {
             PartComponentDefinition partComponentDefinition = ComponentDefinition as PartComponentDefinition;
             return GetModelParam(partComponentDefinition, index);
         }
 
-        public static ModelParameter GetModelParam(PartComponentDefinition ComponentDefinition, int index = -1)
+        public static global::Inventor.ModelParameter GetModelParam(PartComponentDefinition ComponentDefinition, int index = -1)
         {
             // An empty parameter collection returns null before any indexing, so neither branch
             // below can ask for item 0 of an empty list.
@@ -743,7 +742,7 @@ namespace Model.Impl.Inventor.Helpers
             // so their proxies resolve in the same assembly.
             foreach (var bar in bars)
             {
-                foreach (var instance in bar.Reference.Instances)
+                foreach (var instance in bar.Reference.GetInstances())
                 {
                     constructionParts.Add(ContextDependentInstance.Create(instance, bar.Context));
                 }
@@ -752,7 +751,7 @@ namespace Model.Impl.Inventor.Helpers
             }
             foreach (var panel in panels)
             {
-                foreach (var instance in panel.Reference.Instances)
+                foreach (var instance in panel.Reference.GetInstances())
                 {
                     constructionParts.Add(ContextDependentInstance.Create(instance, panel.Context));
                 }
@@ -782,9 +781,11 @@ namespace Model.Impl.Inventor.Helpers
             //Если у элемента есть действительная связь - отдадим грани поверхности рамы
             if (element.HasValidConnection())
             {
-                if (!(element.GetFrameSurface() is SurfaceInv frameSurface)) return null;
+                // The frame surface may come in pieces; the faces of all pieces are given.
+                var frameSurfaces = element.GetFrameSurface()?.PlanarSurfaces.Select(piece => piece.Item1).OfType<SurfaceInv>().ToList();
+                if (frameSurfaces == null || frameSurfaces.Count == 0) return null;
 
-                return frameSurface.GetFaceProxies(null).ToList();
+                return frameSurfaces.SelectMany(frameSurface => frameSurface.GetFaceProxies(null)).ToList();
             }
 
 

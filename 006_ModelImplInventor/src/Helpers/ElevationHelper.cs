@@ -1,11 +1,9 @@
 namespace Model.Impl.Inventor.Helpers
 {
     using Machinings;
-    using PRIBEREN.BRAVATEC.Wrappers;
     using PRIBEREN.Model;
     using PRIBEREN.Model.Definitions.Properties;
     using PRIBEREN.Model.Helpers;
-    using PRIBEREN.Model.Structures.Logical;
 
     public class ElevationHelper : PRIBEREN.Model.Helpers.ElevationHelper
     {

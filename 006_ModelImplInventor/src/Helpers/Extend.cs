@@ -1,7 +1,5 @@
 using Inventor;
-using PRIBEREN.BRAVATEC.Wrappers.PlatformObjects;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Parts;
 using PRIBEREN.NetMath;
 
 namespace Model.Impl.Inventor.Helpers

@@ -167,6 +167,13 @@ namespace Model.Impl.Inventor.Helpers
             return ibox;
         }
 
+        /// <summary>
+        /// The sketch segments along the profile path, in path order; entities that give no
+        /// segment are left out.
+        /// </summary>
+        public static List<ISegment2D> Create(Inventor.ProfilePath path)
+            => path.OfType<Inventor.ProfileEntity>().Select(entity => Create(entity.SketchEntity)).Where(segment => segment != null).ToList();
+
         public static ISegment2D Create(Inventor.SketchEntity entity)
         {
             var line = entity as Inventor.SketchLine;

@@ -5,14 +5,9 @@ using System.Diagnostics;
 using Inventor;
 using Model.Impl;
 using Model.Impl.Inventor.Topology;
-using Model.Impl.Loads.Structure;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
-using PRIBEREN.Extensions;
-using PRIBEREN.Math;
-using PRIBEREN.NET;
 using PRIBEREN.NetMath;
-using PRIBEREN.Structures.Entities;
 
 namespace Model.Impl.Inventor.Helpers
 {
@@ -731,6 +726,23 @@ namespace Model.Impl.Inventor.Helpers
             arc.GetArcData(ref center, out radius, out startAngle, out endAngle);
             return Arc2D.CalculateMiddlePoint(new Point2D(center[0], center[1]), radius, startAngle, endAngle);
         }
+        /// <summary>
+        /// Location of a point, vertex, work point or coordinate system (its origin).
+        /// </summary>
+        static Point3D GetPoint3D<TCordSys>(TCordSys location)
+        {
+            switch (location)
+            {
+                case Point3D point3D: return point3D;
+                case Point point: return GeometryFactory.Create(point);
+                case Vertex vertex: return GeometryFactory.Create(vertex);
+                case WorkPoint workPoint: return GeometryFactory.Create(workPoint.Point);
+                case Matrix matrix: return GeometryFactory.Create(matrix).Origin;
+                case Matrix3D matrix3D: return matrix3D.Origin;
+                default: throw new ArgumentException("unknown location type " + typeof(TCordSys).Name);
+            }
+        }
+
         public static bool IsAtSameLocation<TCordSys1, TCordSys2>(TCordSys1 location1, TCordSys2 location2)
         {
             var p1 = GetPoint3D(location1);

@@ -8,13 +8,11 @@ namespace Model.Impl.Inventor.Helpers
     using PRIBEREN.Model;
     using PRIBEREN.Model.Data.Units;
     using PRIBEREN.Model.Definitions.Properties;
-    using PRIBEREN.Model.GeometricObjects;
     using PRIBEREN.Model.Helpers;
     using PRIBEREN.Model.Machinings.Data;
     using PRIBEREN.NetMath;
     using Machinings;
     using Helpers;
-    using PRIBEREN.BRAVATEC.Wrappers;
 
     using Point3D = PRIBEREN.NetMath.Point3D;
 
@@ -266,7 +264,7 @@ namespace Model.Impl.Inventor.Helpers
         /// Reads the range box in the part's own coordinates by resetting the occurrence transform
         /// to identity, then restores it.
         /// </summary>
-        public override (BBox3D Bounds, Matrix3D Transformation) GetBBox3D(IBarPartSegment barPartSegment)
+        public override (BBox3D, Matrix3D) GetBBox3D(IBarPartSegment barPartSegment)
         {
             var occurence = barPartSegment.GetNativeObjectOrProxy();
             var app = occurence.Application as global::Inventor.Application;
@@ -292,6 +290,14 @@ namespace Model.Impl.Inventor.Helpers
             return new Kilogramm(nativeObject.MassProperties.Mass);
         }
 
+        public override Kilogramm GetWeight(IInstance instance) => GetWeight(instance as IInstanceRef);
+
+        /// <summary>
+        /// A segment is visible when its occurrence (or proxy) in the context is.
+        /// </summary>
+        public override bool IsVisible(IBarPartSegment segment, IElementRef context)
+            => context.GetNativeObjectOrProxy(segment)?.Visible ?? false;
+
         public static PanelEdgeID GetPanelEdgeId(global::Inventor.FaceProxy face)
         {
             var attribSet = face.NativeObject.GetGenData();
@@ -304,14 +310,14 @@ namespace Model.Impl.Inventor.Helpers
         /// </summary>
         protected override PRIBEREN.NetMath.Plane GetCutPlane(PRIBEREN.Model.Machinings.IMachining machining)
         {
-            var seg = machining.Owner as PRIBEREN.Model.Bar.Parts.SimpleBarPartSegmentImpl;
+            var seg = machining.Owner as IBarPartSegment;
 
             if (seg == null)
             {
                 throw new InvalidOperationException("owner of machining has to be a bar part");
             }
 
-            if (machining.Position != AxisPointType.kAxisPointStart && machining.Position != AxisPointType.kAxisPointEnd)
+            if (machining.Position != AxisPointType.Start && machining.Position != AxisPointType.End)
             {
                 throw new InvalidOperationException("machining has to be at start or end");
             }
@@ -319,7 +325,7 @@ namespace Model.Impl.Inventor.Helpers
             var occurence = (seg?.PlatformObject as InvBarPartSegmentOccurence);
             var body = occurence.SurfaceBody;
 
-            var dir = machining.Position == AxisPointType.kAxisPointStart ? new UnitVector3D(0, 0, 1) : new UnitVector3D(0, 0, -1);
+            var dir = machining.Position == AxisPointType.Start ? new UnitVector3D(0, 0, 1) : new UnitVector3D(0, 0, -1);
 
             var faces = body.Faces.OfType<Face>().Where(face =>
             {
@@ -339,7 +345,7 @@ namespace Model.Impl.Inventor.Helpers
             double MaxZ((global::Inventor.Face face, BBox3D bbox) x) => x.bbox.Max.Z;
 
             global::Inventor.Face targetFace;
-            if (machining.Position == AxisPointType.kAxisPointStart)
+            if (machining.Position == AxisPointType.Start)
             {
                 // At the start the face with the highest maximum Z wins, and at the end the one
                 // with the lowest minimum Z.

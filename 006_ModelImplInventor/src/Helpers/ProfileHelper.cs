@@ -2,7 +2,6 @@ namespace Model.Impl.Inventor.Helpers
 {
     using System;
     using global::Inventor;
-    using PRIBEREN.BRAVATEC.Wrappers;
     using PRIBEREN.Model;
     using PRIBEREN.Model.Data.Units;
     using PRIBEREN.Model.Geometry;

@@ -5,8 +5,6 @@ using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.NetMath;
-using PRIBEREN.Utils;
-using PRIBEREN.Vscore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -124,6 +122,21 @@ namespace Model.Impl.Inventor.Helpers
         #endregion
 
         #region [Public Methods]
+
+        /// <summary>
+        /// Host colour of a System.Drawing colour, a ColorValue or a host colour; alpha becomes the
+        /// opacity.
+        /// </summary>
+        static global::Inventor.Color GetColorInv<Tcolor>(Tcolor color, global::Inventor.Application app)
+        {
+            switch (color)
+            {
+                case global::Inventor.Color inventorColor: return inventorColor;
+                case ColorValue colorValue: return GetColorInv(colorValue.ToColor(), app);
+                case System.Drawing.Color c: return app.TransientObjects.CreateColor(c.R, c.G, c.B, c.A / 255.0);
+                default: throw new ArgumentException("unknown color type " + typeof(Tcolor).Name);
+            }
+        }
 
         /// <summary>
         /// Check if the two colors are the same.

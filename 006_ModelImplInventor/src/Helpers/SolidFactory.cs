@@ -2462,7 +2462,7 @@ namespace Model.Impl.Inventor.Helpers
 
                 if (_ComponentDefinition.SurfaceBodies.Count > 0)
                 {
-                    Plane planeTest = _Geometry.CreatePlane(_Geometry.CreatePoint(matrixdata[0], matrixdata[1], matrixdata[2]), _Geometry.CreateVector(matrixdata[3], matrixdata[4], matrixdata[5]));
+                    global::Inventor.Plane planeTest = _Geometry.CreatePlane(_Geometry.CreatePoint(matrixdata[0], matrixdata[1], matrixdata[2]), _Geometry.CreateVector(matrixdata[3], matrixdata[4], matrixdata[5]));
 
                     Vector vecZ_new = _Geometry.CreateVector(matrixdata[3], matrixdata[4], matrixdata[5]);
 

@@ -75,7 +75,7 @@ namespace Model.Impl.Inventor.Machinings
         /// Assumes owner is a PartComponentDefinition; any other definition leaves def null and the
         /// next line throws.
         /// </summary>
-        protected ClientFeature CreateClientFeature(ComponentDefinition owner, object startElement, object endElement, object inputs)
+        protected ClientFeature CreateClientFeature(ComponentDefinition owner, object startElement, object endElement, object inputs = null)
         {
             PartComponentDefinition def = owner as PartComponentDefinition;
             ClientFeatureDefinition featureDef = def.Features.ClientFeatures.CreateDefinition(this.FeatureName, startElement, endElement, inputs);

@@ -74,7 +74,7 @@ namespace Model.Impl.Inventor.PlatformObjects
         /// <summary>
         /// Enumerate all children and returns IPlatformObject enumerator
         /// </summary>
-        public virtual IEnumerable<IPlatformObject> Children
+        public virtual IReadOnlyCollection<IPlatformObject> Children
         {
             get
             {
@@ -139,6 +139,40 @@ namespace Model.Impl.Inventor.PlatformObjects
         public bool IsChild(IPlatformObject platformObject)
         {
             return InvOccurrenceHelper.Occurrence(platformObject).Parent == Definition.NativeDefinition;
+        }
+
+        /// <summary>
+        /// A child counts as registered when its occurrence is placed in this assembly; one not
+        /// placed yet is placed here first.
+        /// </summary>
+        public bool RegisterChild(IPlatformObject child)
+        {
+            if (child == null)
+                return false;
+            if (child.Empty)
+                child.GenerateNativeObject(child.Transformation ?? PRIBEREN.NetMath.Matrix3D.Identity, NativeDefinition);
+            return !child.Empty && IsChild(child);
+        }
+
+        /// <summary>
+        /// The child of this assembly whose occurrence holds the given object (the object itself
+        /// when it is a child); null when it lies outside this assembly.
+        /// </summary>
+        public IPlatformObject GetOwnerObject(IPlatformObject platformObj)
+        {
+            // The first occurrence on the path is the one placed in the top assembly.
+            var occurrence = InvOccurrenceHelper.Occurrence(platformObj)?.OccurrencePath.OfType<ComponentOccurrence>().FirstOrDefault();
+            if (occurrence == null || occurrence.Parent != NativeDefinition)
+                return null;
+            return Children.FirstOrDefault(child => InvOccurrenceHelper.Occurrence(child) == occurrence);
+        }
+
+        /// <summary>
+        /// True when no child's definition document shows the name.
+        /// </summary>
+        public bool IsDefinitionDisplayNameFree(string baseName)
+        {
+            return !GetOccurrences(NativeDefinition).Any(occurrence => (occurrence.Definition?.Document as Document)?.DisplayName == baseName);
         }
 
         /// <summary>

@@ -148,6 +148,13 @@ namespace Model.Impl.Inventor.PlatformObjects
             set { DefinitionData.Set(PN_DefinitionID, value.Value); }
         }
 
+        /// <summary>
+        /// Inventor shows a bar by the bodies of its parts, so no border object is added.
+        /// </summary>
+        public void AddBorder()
+        {
+        }
+
         private const string PN_DefinitionVersionID = "DefinitionVersionID";
 
         /// <summary>

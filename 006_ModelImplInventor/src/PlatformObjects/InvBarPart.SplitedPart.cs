@@ -9,6 +9,7 @@ namespace Model.Impl.Inventor.PlatformObjects
     using Model.Impl.Inventor.Helpers;
     using PRIBEREN.Model;
     using PRIBEREN.Model.Data.Units;
+    using PRIBEREN.Model.Definitions;
 
     /// <summary>
     /// Implementes IBarMultiplePartSegmentPlatformObject (not active in PRIBEREN 4.13.2) for Inventor.
@@ -43,7 +44,7 @@ namespace Model.Impl.Inventor.PlatformObjects
         /// <summary>
         /// Children of part
         /// </summary>
-        public override IEnumerable<IPlatformObject> Children
+        public override IReadOnlyCollection<IPlatformObject> Children
         {
             get
             {
@@ -123,6 +124,77 @@ namespace Model.Impl.Inventor.PlatformObjects
             {
                 _Props.CutLength.Value = value;
             }
+        }
+
+        private const string DefinitionOccurenceIdName = "DefinitionOccurenceId";
+
+        /// <summary>
+        /// Which part occurrence of the bar definition this segment is, kept on the occurrence.
+        /// </summary>
+        public BarPartDefinitionOccurenceID BarPartDefinitionOccurenceID
+        {
+            get { return new BarPartDefinitionOccurenceID(ObjectData.Get(DefinitionOccurenceIdName, Guid.Empty)); }
+            set { ObjectData.Set(DefinitionOccurenceIdName, value.Value); }
+        }
+
+        /// <summary>
+        /// The gaps of the first child; setting one sets it on every child.
+        /// </summary>
+        public Millimeter StartGap
+        {
+            get { return Children.Cast<IBarPartSegmentPlatformObject>().First().StartGap; }
+            set
+            {
+                foreach (IBarPartSegmentPlatformObject element in Children.Cast<IBarPartSegmentPlatformObject>())
+                    element.StartGap = value;
+            }
+        }
+
+        public Millimeter EndGap
+        {
+            get { return Children.Cast<IBarPartSegmentPlatformObject>().First().EndGap; }
+            set
+            {
+                foreach (IBarPartSegmentPlatformObject element in Children.Cast<IBarPartSegmentPlatformObject>())
+                    element.EndGap = value;
+            }
+        }
+
+        /// <summary>
+        /// Machinings are built in the children's parts.
+        /// </summary>
+        public PRIBEREN.Model.Machinings.IMachiningGenerator MachiningGenerator => Model.Impl.Inventor.Machinings.InvMachiningGenerator.Instance;
+
+        /// <summary>
+        /// Each child orders the machining features of its own part.
+        /// </summary>
+        public void ReorderMachinings(IReadOnlyList<PRIBEREN.Model.Machinings.IMachining> orderedMachinings)
+        {
+            foreach (IBarPartSegmentPlatformObject element in Children.Cast<IBarPartSegmentPlatformObject>())
+                element.ReorderMachinings(orderedMachinings);
+        }
+
+        /// <summary>
+        /// The first child's plane.
+        /// </summary>
+        public PRIBEREN.NetMath.Plane GetPlaneAt(AxisPointType position)
+        {
+            return Children.Cast<IBarPartSegmentPlatformObject>().FirstOrDefault()?.GetPlaneAt(position);
+        }
+
+        /// <summary>
+        /// The bodies are the children's; each child builds or deletes its own.
+        /// </summary>
+        public void GenerateBody(IInstanceDefinition definition)
+        {
+            foreach (IBarPartSegmentPlatformObject element in Children.Cast<IBarPartSegmentPlatformObject>())
+                element.GenerateBody(definition);
+        }
+
+        public void DeleteBody()
+        {
+            foreach (IBarPartSegmentPlatformObject element in Children.Cast<IBarPartSegmentPlatformObject>())
+                element.DeleteBody();
         }
 
         internal const string PanelThicknessName = @"PanelThickness";

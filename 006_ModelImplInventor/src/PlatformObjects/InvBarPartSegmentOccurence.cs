@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Inventor;
-using Model.Impl.Inventor.Bar.Parts;
 using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.Machinings;
 
@@ -22,7 +21,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 	/// Part occurrence for one bar segment: an extruded profile body between two gap planes, with
 	/// cut length, profile key and gap parameters kept in the part definition.
 	/// </summary>
-	public class InvBarPartSegmentOccurence : InvPartOccurrence, IBarSinglePartSegmentPlatformObject
+	public partial class InvBarPartSegmentOccurence : InvPartOccurrence, IBarSinglePartSegmentPlatformObject
 	{
 		internal InvBarPartSegmentOccurence() :
 			base(ElementComponentType.BarPartSegment)
@@ -138,6 +137,17 @@ namespace Model.Impl.Inventor.PlatformObjects
 		{
 			get { return _Props.BaseLength.Value; }
 			set { _Props.BaseLength.Value = value; }
+		}
+
+		private const string DefinitionOccurenceIdName = "DefinitionOccurenceId";
+
+		/// <summary>
+		/// Which part occurrence of the bar definition this segment is, kept on the occurrence.
+		/// </summary>
+		public BarPartDefinitionOccurenceID BarPartDefinitionOccurenceID
+		{
+			get { return new BarPartDefinitionOccurenceID(this.ObjectData.Get(DefinitionOccurenceIdName, Guid.Empty)); }
+			set { this.ObjectData.Set(DefinitionOccurenceIdName, value.Value); }
 		}
 
 		internal const string PanelThicknessName = "PanelThickness";
@@ -350,33 +360,6 @@ namespace Model.Impl.Inventor.PlatformObjects
 		#region IMachiningsFactoryOwner
 
 		/// <summary>
-		/// Lists machinings for the part's client features whose stored generation data the factory
-		/// recognises; empty when the model object is not a SimpleBarPartSegmentImpl.
-		/// </summary>
-		public List<IMachining> GetMachinings()
-		{
-			var res = new List<IMachining>();
-
-			if (ModelObject is SimpleBarPartSegmentImpl platformObject)
-			{
-				var factory = Model.Impl.Inventor.Machinings.Factory.Create(platformObject);
-
-				foreach (ClientFeature feature in NativeDefinition.Features.ClientFeatures)
-				{
-					var genData = AttributeHelper.GetGenData(feature, false);
-
-					if (factory.Create(genData) is Machining machining)
-					{
-						machining.ClientFeature = feature;
-						res.Add(machining);
-					}
-				}
-			}
-
-			return res;
-		}
-
-		/// <summary>
 		/// Reorders machining features in the model browser to the given order, only when the
 		/// current tree order breaks their priority order.
 		/// </summary>
@@ -393,7 +376,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 			ClientFeature endOfPartHolder = null;
 
 			var orderedMachinings2 = new List<IMachining>();
-			var orderedMachinings3 = orderedMachinings.Cast<Machining>().ToList();
+			var orderedMachinings3 = orderedMachinings.ToList();
 
 			// Collects the machinings in current tree order; the first one found becomes the
 			// end-of-part holder.
@@ -403,7 +386,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 
 				if (obj is ClientFeature browserFeature)
 				{
-					var machining = orderedMachinings3.FirstOrDefault(m => m.ClientFeature == browserFeature);
+					var machining = orderedMachinings3.FirstOrDefault(m => m.NativeObject == browserFeature);
 
 					if (machining != null)
 					{
@@ -440,7 +423,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 			if (useSetEndOfPart)
 				return;
 
-			var features = orderedMachinings3.Select(m => m.ClientFeature).Where(f => f != null).ToList();
+			var features = orderedMachinings3.Select(m => m.NativeObject as ClientFeature).Where(f => f != null).ToList();
 
 			if (features.Count <= 1)
 				return;
@@ -466,8 +449,18 @@ namespace Model.Impl.Inventor.PlatformObjects
 			pane.Update();
 		}
 
-		public IFactory MachiningsFactory =>
-			Factory.Create(ModelObject as SimpleBarPartSegmentImpl);
+		public IMachiningGenerator MachiningGenerator => InvMachiningGenerator.Instance;
+
+		/// <summary>
+		/// The plane the body's extrusion starts or ends at, in the part's frame; null without a
+		/// body.
+		/// </summary>
+		public PRIBEREN.NetMath.Plane GetPlaneAt(AxisPointType position)
+		{
+			var extent = _SolidBody?.Extent as FromToExtent;
+			var face = position == AxisPointType.Start ? extent?.FromFace : extent?.ToFace;
+			return face is WorkPlane workPlane ? GeometryFactory.Create(workPlane) : null;
+		}
 		#endregion
 	}
 }

@@ -36,8 +36,8 @@ namespace Model.Impl.Inventor.PlatformObjects
             var targetDir = Document.FullFileName;
             if (!string.IsNullOrEmpty(targetDir))
             {
-                string originalDirPath = Path.GetDirectoryName(targetDir) + "\\";
-                string elementFileName = Path.GetFileNameWithoutExtension(targetDir);
+                string originalDirPath = System.IO.Path.GetDirectoryName(targetDir) + "\\";
+                string elementFileName = System.IO.Path.GetFileNameWithoutExtension(targetDir);
 
                 var documents = (NativeDefinition.Application as Application).Documents;
                 HashSet<string> occupiedFileNames = new HashSet<string>();

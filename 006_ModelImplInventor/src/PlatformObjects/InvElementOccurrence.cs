@@ -1,8 +1,6 @@
-using PRIBEREN.BRAVATEC.Wrappers.Inventor.DataStores;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Bar.WorkTools;
 using PRIBEREN.Model.Data;
-using PRIBEREN.Model.Definitions.Properties.Helper;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.PlatformObjects;
@@ -42,6 +40,30 @@ namespace Model.Impl.Inventor.PlatformObjects
 		public void InheritFileNames(IReadOnlyCollection<IInstanceRef> children)
 		{
 			Definition.InheritFileNames(children);
+		}
+
+		/// <summary>
+		/// Derives the file names of the element's own instances.
+		/// </summary>
+		public void InheritFileNames()
+		{
+			InheritFileNames((ModelObject as IGroup)?.GetInstances());
+		}
+
+		public new string DefinitionDisplayName
+		{
+			get => base.DefinitionDisplayName;
+			set => (NativeDefinition.Document as global::Inventor.Document).DisplayName = value;
+		}
+
+		/// <summary>
+		/// A true flag gives a split tool and false a cut-plane tool on the work plane.
+		/// </summary>
+		public PRIBEREN.Model.Bar.WorkTools.IPlaneTool CreateBarWorkTool(object Entity, bool splitOrCut)
+		{
+			if (splitOrCut)
+				return InvSplitTool.Create(Entity as global::Inventor.WorkPlane);
+			return InvCutPlaneTool.Create(Entity as global::Inventor.WorkPlane);
 		}
 
 		/// <summary>

@@ -6,7 +6,6 @@ using Model.Impl.Inventor.Helpers;
 
 using PRIBEREN.Model;
 using PRIBEREN.Model.Definitions.Properties;
-using PRIBEREN.Model.Definitions.Properties.Helper;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.PlatformObjects;
 
@@ -63,7 +62,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 			this.Definition.PieceItemNumber = itemNumber;
 		}
 
-		public override IEnumerable<IPlatformObject> Children
+		public override IReadOnlyCollection<IPlatformObject> Children
 		{
 			get
 			{

@@ -82,7 +82,7 @@ namespace Model.Impl.Inventor.PlatformObjects
                 {
                     return Directory.GetCurrentDirectory() + "\\";
                 }else
-                    return Path.GetDirectoryName(path) + "\\";
+                    return System.IO.Path.GetDirectoryName(path) + "\\";
             }
         }
 
@@ -109,7 +109,7 @@ namespace Model.Impl.Inventor.PlatformObjects
                 var fileName = name + "." + counterStr;
                 var file = parentFileName + "." + fileName + postfix;
                 fullFileName = rootFolder + file;
-                if (tempFileNames.Contains(fullFileName.ToUpper()) || File.Exists(fullFileName))
+                if (tempFileNames.Contains(fullFileName.ToUpper()) || System.IO.File.Exists(fullFileName))
                 {
                     bExist = true;
                     count++;
@@ -156,7 +156,7 @@ namespace Model.Impl.Inventor.PlatformObjects
                 var file = parentFileName + "." + fileName + postfix;
                 fullFileName = rootFolderName + file;
                 var fullFileNameOld = rootFolder + file;
-                if (temporaryDocsList.Contains(fullFileName.ToUpper()) || File.Exists(fullFileName) || File.Exists(fullFileNameOld))
+                if (temporaryDocsList.Contains(fullFileName.ToUpper()) || System.IO.File.Exists(fullFileName) || System.IO.File.Exists(fullFileNameOld))
                 {
                     bExist = true;
                     count++;
@@ -226,7 +226,7 @@ namespace Model.Impl.Inventor.PlatformObjects
         {
             get
             {
-                return Path.GetFileNameWithoutExtension((NativeDefinition.Document as Document).FullFileName);
+                return System.IO.Path.GetFileNameWithoutExtension((NativeDefinition.Document as Document).FullFileName);
             }
         }
 

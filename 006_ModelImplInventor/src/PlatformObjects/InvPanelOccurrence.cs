@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using Inventor;
 using PRIBEREN.Model;
+using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.PlatformObjects;
 using Model.Impl.Inventor.Helpers;
@@ -74,6 +76,27 @@ namespace Model.Impl.Inventor.PlatformObjects
                 }else
                     value.Save(_Data);
             }
+        }
+
+        const string PN_Offset = "Offset";
+        const string PN_EdgeIDs = "EdgeIDs";
+
+        /// <summary>
+        /// Offset of the panel from its surface, kept per occurrence; 0 when none is stored.
+        /// </summary>
+        public Millimeter Offset
+        {
+            get => new Millimeter(ObjectData.Get(PN_Offset, 0.0));
+            set => ObjectData.Set(PN_Offset, value.Value);
+        }
+
+        /// <summary>
+        /// Ids of the surface outline segments, kept per occurrence; null when none are stored.
+        /// </summary>
+        public List<PanelEdgeID> EdgeIDs
+        {
+            get => ObjectData.Get(PN_EdgeIDs, (List<PanelEdgeID>)null);
+            set => ObjectData.Set(PN_EdgeIDs, value);
         }
 
         public PanelID PanelId

@@ -32,8 +32,8 @@ namespace Model.Impl.Inventor.Topology
             {
                 // A face geometry that is not a Plane falls back to the work plane, and comparison
                 // fails when neither side has a plane.
-                var a = Face?.Geometry as Plane ?? WorkPlane?.Plane;
-                var b = other?.Face?.Geometry as Plane ?? other?.WorkPlane?.Plane;
+                var a = Face?.Geometry as global::Inventor.Plane ?? WorkPlane?.Plane;
+                var b = other?.Face?.Geometry as global::Inventor.Plane ?? other?.WorkPlane?.Plane;
                 if (a == null || b == null)
                 {
                     return false;
@@ -45,8 +45,8 @@ namespace Model.Impl.Inventor.Topology
 
             public bool GeometryPerpendicularTo(PlaneEntity other)
             {
-                var a = Face?.Geometry as Plane ?? WorkPlane?.Plane;
-                var b = other?.Face?.Geometry as Plane ?? other?.WorkPlane?.Plane;
+                var a = Face?.Geometry as global::Inventor.Plane ?? WorkPlane?.Plane;
+                var b = other?.Face?.Geometry as global::Inventor.Plane ?? other?.WorkPlane?.Plane;
                 if (a == null || b == null)
                 {
                     return false;
@@ -301,7 +301,7 @@ namespace Model.Impl.Inventor.Topology
                 return null;
             }
 
-            var borderPlane = borderEntity?.WorkPlane?.Plane ?? borderEntity.Face.Geometry as Plane;
+            var borderPlane = borderEntity?.WorkPlane?.Plane ?? borderEntity.Face.Geometry as global::Inventor.Plane;
 
             Point3D intersection = Point3D.Null;
 

@@ -58,7 +58,7 @@ namespace Model.Impl.Inventor.Topology
         /// </summary>
         private readonly HashSet<int> _FaceTransientKeys = new HashSet<int>();
 
-        private SurfaceInv(ICollection<FaceProxy> faces, Region3D geometry)
+        private SurfaceInv(ICollection<FaceProxy> faces, PRIBEREN.Model.Geometry.Region3D geometry)
             : base(GeometryHelper.GetNormal(faces.First() as Face), geometry)
         {
             _Faces.AddRange(faces);

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Model.Impl.Inventor.Helpers;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Helpers;
+using PRIBEREN.ViewModels.Core;
+using PRIBEREN.Views.CommandViews;
+using PRIBEREN.Views.Extensions;
+using VM = PRIBEREN.ViewModels.CommandVMs;
+using V = PRIBEREN.Views.CommandViews;
+
+namespace Model.Impl.Inventor.AddIn
+{
+    /// <summary>
+    /// A command of the program: Show makes its view model from the application, the current
+    /// element and a model requester, and shows it in its view, parented to the host's window.
+    /// </summary>
+    public sealed class InvCommand : IApplicationCommand
+    {
+        readonly InvAddinApplication _App;
+        readonly Func<InvAddinApplication, IElementRef, ModelRequester, object> _CreateViewModel;
+        readonly Func<object> _CreateView;
+        object _ViewModel;
+
+        InvCommand(InvAddinApplication app, string name, Func<InvAddinApplication, IElementRef, ModelRequester, object> createViewModel, Func<object> createView)
+        {
+            _App = app;
+            Name = name;
+            _CreateViewModel = createViewModel;
+            _CreateView = createView;
+        }
+
+        public string Name { get; }
+
+        /// <summary>The step the last Show reached: where it stopped when it failed.</summary>
+        public string Step { get; private set; }
+
+        /// <summary>
+        /// The view model and its view are made and touched each in their own step, so a runtime
+        /// without WPF stops at the step that first needs it.
+        /// </summary>
+        public void Show()
+        {
+            Step = "reading the current element";
+            var element = _App.CurrentObject;
+            Step = "creating the view model";
+            _ViewModel = _CreateViewModel(_App, element, new ModelRequesterInv());
+            Step = "creating the view";
+            var view = _CreateView();
+            Step = "showing the window";
+            ShowWindow(Name, view, _ViewModel, new IntPtr(_App.MainWindowHandle));
+            Step = "closed";
+        }
+
+        public void Hide() => HideWindow(_ViewModel);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void ShowWindow(string name, object view, object viewModel, IntPtr parent)
+        {
+            CommandView._ObjType = name;
+            ((CommandView)view).ShowWindow((CommandVM)viewModel, parent);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void HideWindow(object viewModel) => (viewModel as CommandVM)?.HideWindowAction?.Invoke();
+
+        /// <summary>The commands of the program, one per window.</summary>
+        internal static IEnumerable<InvCommand> CreateAll(InvAddinApplication app)
+        {
+            InvCommand C(string name, Func<InvAddinApplication, IElementRef, ModelRequester, object> vm, Func<object> view) => new InvCommand(app, name, vm, view);
+
+            return new[]
+            {
+                C("ChangeBarAxis", (a, e, r) => new VM.Bars.ChangeBarAxisVM(e), () => new V.Bars.ChangeBarAxisView()),
+                C("ConnectBars", (a, e, r) => new VM.Bars.ConnectBarsVM(e?.Source), () => new V.Bars.ConnectBarsView()),
+                C("CreateBar", (a, e, r) => new InvCreateBarVM(a, e), () => new V.Bars.CreateBarView()),
+                C("CutBars", (a, e, r) => new VM.CutBar.CutBarsVM(e, null), () => new V.Bars.CutBarsView()),
+                C("SplitBar", (a, e, r) => new InvSplitBarVM(a, e, VM.SplitBar.SplitBarVM.Feature.Split), () => new V.Bars.SplitBarView()),
+                C("BarCutPlane", (a, e, r) => new InvSplitBarVM(a, e, VM.SplitBar.SplitBarVM.Feature.BarCutPlane), () => new V.Bars.SplitBarView()),
+                C("CreatePanel", (a, e, r) => new VM.Panels.CreatePanelVM(e, a.CurrentMaterialLib, a.CurrentPanelDefinitionLib, a.Settings.PanelDefinitionLibPath,
+                    new List<IPanel>(), false, a.ERPSystem), () => new V.Panels.CreatePanelView()),
+                C("EditPanel", (a, e, r) => new VM.Panels.CreatePanelVM(e, a.CurrentMaterialLib, a.CurrentPanelDefinitionLib, a.Settings.PanelDefinitionLibPath,
+                    InvPicking.PickInstances(a, e, Text.DB["PLT_EditChooser_006", "Objekte auswählen"]).Select(i => i.Reference).OfType<IPanel>().ToList(), true, a.ERPSystem), () => new V.Panels.CreatePanelView()),
+                C("ChangePanelSurface", (a, e, r) => new VM.Panels.ChangePanelSurfaceVM(e), () => new V.Panels.ChangePanelSurfaceView()),
+                C("ConnectPanels", (a, e, r) => new VM.Panels.ConnectPanelsVM(e), () => new V.Panels.ConnectPanelsView()),
+                C("SetPanelInsets", (a, e, r) => new VM.Panels.SetPanelInsetsVM(e), () => new V.Panels.SetPanelInsetsView()),
+                C("ConnectElement", (a, e, r) => new InvConnectElementVM(a, e as IFacadeRef), () => new V.Elements.ConnectElementView()),
+                C("ReplaceWithElementCopy", (a, e, r) => new InvReplaceWithElementCopyVM(e as IFacadeRef), () => new V.Elements.ReplaceWithElementCopyView()),
+                C("LogiExport", (a, e, r) => new InvLogiExportVM(a, e), () => new V.LogiKal.LogiExportView()),
+                C("LogiElementConnect", (a, e, r) => new InvLogiElementConnectVM(a, e as IFacadeRef), () => new V.LogiKal.LogiElementConnectView()),
+                C("LogiElementUpdate", (a, e, r) => new VM.LogiKal.LogiElementUpdateVM(a.LogiKal, e), () => new V.LogiKal.LogiElementUpdateView()),
+                C("ERPlusExport", (a, e, r) => new VM.ERPlusExportVM(a.ERPSystem, e, r, a.ItemNumbersManager), () => new V.ERPlus.ERPlusExportView()),
+                C("CreateManufacturingDrawing", (a, e, r) => new InvCreateManufacturingDrawingVM(a, e, r), () => new V.CreateManufacturingDrawingView()),
+                C("DwgUpdate", (a, e, r) => new InvDwgUpdateVM(a, e, r), () => new V.DwgUpdateView()),
+                C("CreateOrEditCutClass", (a, e, r) => new PRIBEREN.ViewModels.ControlVMs.CreateOrEditCutClassVM(a.CutClassesManager, null), () => new V.CreateOrEditCutClassView()),
+                C("EditChooser", (a, e, r) => new InvEditChooserVM(a, e), () => new V.EditChooserView()),
+                C("SplitIntersections", (a, e, r) => new VM.SplitIntersectionsVM(), () => new V.SplitIntersectionsView()),
+            };
+        }
+    }
+}

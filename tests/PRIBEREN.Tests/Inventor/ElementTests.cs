@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Inventor;
+using Model.Impl.Inventor.AddIn;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Bar;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.Model.Geometry;
+using PRIBEREN.Model.Machinings;
+using PRIBEREN.NetMath;
+using Xunit;
+
+namespace PRIBEREN.Tests.Inventor
+{
+    /// <summary>The add-in keeps its host in static state (platform factory, current application): one host at a time.</summary>
+    [CollectionDefinition(nameof(ElementTests), DisableParallelization = true)]
+    public sealed class InventorHostCollection { }
+
+    /// <summary>
+    /// The Inventor implementation (006) driven through the host stand-in: the add-in is activated on
+    /// an element assembly, which the model reads as its current element.
+    /// </summary>
+    [Collection(nameof(ElementTests))]
+    public sealed class ElementTests : IDisposable
+    {
+        readonly Application _Host = new Application();
+        readonly AssemblyDocument _Assembly;
+        readonly AddInServer _Server = new AddInServer();
+        readonly IApplication _App;
+
+        public ElementTests()
+        {
+            _Assembly = (AssemblyDocument)_Host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
+            _Assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Element");
+            _Host.ActiveDocument = _Assembly;
+            _Server.Activate(new ApplicationAddInSite(_Host), true);
+            _App = (IApplication)_Server.AutomationInterface;
+        }
+
+        public void Dispose() => _Server.Deactivate();
+
+        IElement Element => _App.CurrentObject.Source;
+
+        /// <summary>A 100 cm bar along x with a hollow rectangle profile.</summary>
+        IBar AddBar()
+        {
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", new ProfileItemNumber("4711"), PRIBEREN.Model.Definitions.Properties.Material.Alu);
+            var axis = new Axis(new Point3D(0, 0, 0), new Point3D(100, 0, 0), new UnitVector3D(0, 0, 1));
+            return Element.AddBar(axis, new BarVariantDefinition(definition));
+        }
+
+        static PartComponentDefinition PartOf(IBarPartSegment segment)
+            => (PartComponentDefinition)((ComponentOccurrence)segment.PlatformObject.NativeObject).Definition;
+
+        static IBarPartSegment SegmentOf(IBar bar) => bar.PartChains.Single().Segments.Single();
+
+        [Fact]
+        public void AddedBarIsAPartWithTheProfileSketchExtrudedToItsLength()
+        {
+            var bar = AddBar();
+
+            var barOccurrence = (ComponentOccurrence)bar.PlatformObject.NativeObject;
+            Assert.Same(_Assembly.ComponentDefinition, barOccurrence.Parent);
+            var part = PartOf(SegmentOf(bar));
+            var sketch = part.Sketches.Cast<PlanarSketch>().Single();
+            Assert.NotEmpty(sketch.SketchLines.Cast<SketchLine>());
+            var extrusion = part.Features.ExtrudeFeatures.Cast<ExtrudeFeature>().Single();
+            Assert.Same(sketch, extrusion.Profile.Parent);
+            // the body is as long as the bar (cm), its other sides are the profile's
+            var box = part.SurfaceBodies[1].RangeBox;
+            var sides = new[] { box.MaxPoint.X - box.MinPoint.X, box.MaxPoint.Y - box.MinPoint.Y, box.MaxPoint.Z - box.MinPoint.Z };
+            Assert.Equal(100, sides.Max(), 6);
+            Assert.Equal(1000, SegmentOf(bar).CutLength.Value, 6);
+        }
+
+        [Fact]
+        public void ElementReadBackFromItsAssemblyHasTheBarWithItsDefinitionRouteAndAttributes()
+        {
+            var bar = AddBar();
+            bar.OccurrenceGenData.Set("Note", "checked");
+
+            _App.ResetCurrentElement();
+            var read = Element.Bars.Single();
+
+            Assert.NotSame(bar, read);
+            Assert.Equal(bar.Id, read.Id);
+            Assert.Equal("Frame", read.Definition.Name);
+            Assert.Equal("Frame", read.Variant.BarDefinition.Name);
+            Assert.Equal(100, read.Route.Length, 6);
+            Assert.Equal("checked", read.OccurrenceGenData.Get("Note", ""));
+            Assert.Equal(1000, SegmentOf(read).CutLength.Value, 6);
+        }
+
+        [Fact]
+        public void CutPlaneIsRecordedOnTheBarAndCutInItsPart()
+        {
+            var bar = AddBar();
+            var part = PartOf(SegmentOf(bar));
+            int features = part.Features.Count;
+            var geometry = _Host.TransientGeometry;
+            var plane = _Assembly.ComponentDefinition.WorkPlanes.AddFixed(geometry.CreatePoint(90, 0, 0), geometry.CreateUnitVector(0, 1, 0), geometry.CreateUnitVector(0, 0, 1));
+
+            var tool = Element.CreateCutPlaneTool(plane);
+            var cutClass = bar.PartChains.Single().CutClass;
+            bar.SetCutPlane(tool, new List<BarCutPlaneData> { new BarCutPlaneData(cutClass, Millimeter.Null, true) });
+            Element.EndUpdate(null);
+
+            Assert.Equal(cutClass, bar.GetCutPlane(tool.Id).Single().CutClass);
+            Assert.Single(SegmentOf(bar).GetMachinings<IPartPlaneCut>());
+            Assert.True(part.Features.Count > features);
+        }
+
+        [Fact]
+        public void NotchIsRecordedOnTheSegmentAndCutInItsPart()
+        {
+            var bar = AddBar();
+            var part = PartOf(SegmentOf(bar));
+            int features = part.Features.Count;
+            var cutClass = bar.PartChains.Single().CutClass;
+            // a drill of 2 cm across, 10 cm deep, at the middle of the bar
+            var drill = MaterialRegion.ToMaterialRegion(new List<ISegment2D> { new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), 1), new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), -1) });
+            var position = new Matrix3D(new Point3D(50, 0, 0), Vector3D.XAxis, Vector3D.YAxis, Vector3D.ZAxis);
+            var notch = new CutClassNotchSimpleParameters(cutClass, position, drill, new Millimeter(100));
+
+            bar.SetNotch(new BarNotchSimpleParameters(new Dictionary<CutClassData, CutClassNotchSimpleParameters> { { cutClass, notch } }));
+            Element.EndUpdate(null);
+
+            Assert.Single(SegmentOf(bar).GetMachinings<INotch>());
+            Assert.True(part.Features.Count > features);
+        }
+
+        [Fact]
+        public void PanelOnAFrameworkSurfaceGetsAPartPerLayer()
+        {
+            // a framework: a part of one thin plate, 100 x 100 cm, in the element assembly
+            var geometry = _Host.TransientGeometry;
+            var framework = ((PartDocument)_Host.Documents.Add(DocumentTypeEnum.kPartDocumentObject)).ComponentDefinition;
+            framework.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Framework");
+            var sketch = framework.Sketches.Add(framework.WorkPlanes[3]);
+            sketch.SketchLines.AddAsTwoPointRectangle(geometry.CreatePoint2d(0, 0), geometry.CreatePoint2d(100, 100));
+            framework.Features.ExtrudeFeatures.AddByDistanceExtent(sketch.Profiles.AddForSolid(), 0.1, PartFeatureExtentDirectionEnum.kPositiveExtentDirection, PartFeatureOperationEnum.kNewBodyOperation);
+            var occurrence = _Assembly.ComponentDefinition.Occurrences.AddByComponentDefinition(framework, geometry.CreateMatrix());
+            _App.ResetCurrentElement();
+            var face = (FaceProxy)occurrence.SurfaceBodies[1].Faces.Cast<Face>().First(f => ((global::Inventor.Plane)f.Geometry).Normal.Z > 0.9);
+            var definition = PanelDefinition.Create("Glass 8", InfillType.Glass,
+                new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1"));
+
+            var panel = Element.AddPanel(global::Model.Impl.Inventor.Topology.SurfaceInv.Create(face), definition);
+
+            var part = (IPanelPart)panel.GetInstances().Single();
+            Assert.Equal(8, part.Thickness.Value, 6);
+            var panelAssembly = (AssemblyComponentDefinition)((ComponentOccurrence)panel.PlatformObject.NativeObject).Definition;
+            var partOccurrence = (ComponentOccurrence)part.PlatformObject.NativeObject;
+            Assert.Same(panelAssembly, partOccurrence.Parent);
+            // the layer's body: the surface's outline, as thick as the layer (cm)
+            var box = ((PartComponentDefinition)partOccurrence.Definition).SurfaceBodies[1].RangeBox;
+            Assert.Equal(new[] { 0.8, 100, 100 }, new[] { box.MaxPoint.X - box.MinPoint.X, box.MaxPoint.Y - box.MinPoint.Y, box.MaxPoint.Z - box.MinPoint.Z }.Select(d => Math.Round(d, 6)).OrderBy(d => d));
+        }
+    }
+}
