@@ -11,11 +11,12 @@ namespace PRIBEREN.Model
         BottomLeft,
         BottomCenter,
         BottomRight,
-        InStockProfileAxis,
         TopMiddle = TopCenter,
         LeftMiddle = CenterLeft,
         Centre = Center,
         RightMiddle = CenterRight,
         BottomMiddle = BottomCenter,
+        // the axis of a symmetric stock profile is its centre
+        InStockProfileAxis = Center,
     }
 }

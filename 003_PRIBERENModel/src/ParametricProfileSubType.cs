@@ -6,8 +6,8 @@ namespace PRIBEREN.Model
         Rounded,
         Sharp,
         Flanged,
-        Default,
         Different,
         Undefined = Unknown,
+        Default = Sharp,
     }
 }

@@ -169,6 +169,9 @@ namespace Model.Impl.Inventor {
             var occurrence = platformObject?.Occurrence();
             if (!ComponentHelper.IsValid(occurrence))
                 return null;
+            // a panel's children are its parts, found by the part definition id on their occurrence
+            if (owner is IPanel panel)
+                return InitializePanelPart(platformObject, panel);
 
             IInstanceRef instance = null;
             var platObject = InitPlatformObject(occurrence);

@@ -29,8 +29,9 @@ namespace Model.Impl.Inventor
             if (_Surface != null)
             {
                 // The panel id reuses the surface guid; UpdateBody later turns Id back into a
-                // SurfaceID to find the surface again.
-                Id = new PanelID(_Surface.Id.Value);
+                // SurfaceID to find the surface again. A static surface (outside the framework,
+                // e.g. from LogiKal) has no id: the panel gets its own and keeps the surface.
+                Id = _Surface.IsStatic ? new PanelID() : new PanelID(_Surface.Id.Value);
             }
         }
 
@@ -59,7 +60,8 @@ namespace Model.Impl.Inventor
                 {
                     // The surface guid is stored on the occurrence so that the panel can be
                     // reconnected when it is loaded from an existing occurrence.
-                    PanelPlatformObject.SurfaceId = _Surface.Id;
+                    if (!_Surface.IsStatic)
+                        PanelPlatformObject.SurfaceId = _Surface.Id;
                     PanelPlatformObject.PanelId = Id;
                 }
 
@@ -115,11 +117,11 @@ namespace Model.Impl.Inventor
             {
                 _Surface = value;
                 if (PanelPlatformObject != null && value != null)
-                    PanelPlatformObject.SurfaceId = value.Id;
+                    PanelPlatformObject.SurfaceId = value.IsStatic ? null : value.Id;
             }
         }
 
-        public SurfaceID SurfaceId => PanelPlatformObject?.SurfaceId ?? _Surface?.Id;
+        public SurfaceID SurfaceId => PanelPlatformObject?.SurfaceId ?? (_Surface?.IsStatic == false ? _Surface.Id : null);
 
         public Millimeter Offset
         {
@@ -221,8 +223,10 @@ namespace Model.Impl.Inventor
         public override void UpdateBody()
         {
             // The surface is looked up again on every update because it may have been replaced or
-            // removed since the last one; without it, parts are left as they are.
-            _Surface = Parent?.Framework.GetSurface(new SurfaceID(Id.Value)) as IPlanarSurface;
+            // removed since the last one; without it, parts are left as they are. A static
+            // surface is not in the framework and is kept.
+            if (_Surface?.IsStatic != true)
+                _Surface = Parent?.Framework.GetSurface(new SurfaceID(Id.Value)) as IPlanarSurface;
             if (Surface == null)
                 return;
 

@@ -193,7 +193,8 @@ namespace Inventor
 
         public ComponentOccurrence ContainingOccurrence { get; }
         public ComponentOccurrence NativeObject { get; }
-        public override string Name { get => NativeObject.Name; set => NativeObject.Name = value; }
+        /// <summary>The native's name; the base constructor's setting of it, before the native is known, is skipped.</summary>
+        public override string Name { get => NativeObject.Name; set { if (NativeObject != null) NativeObject.Name = value; } }
         public override AssemblyComponentDefinition Parent => NativeObject.Parent;
         public override ComponentDefinition ContextDefinition => ContainingOccurrence.ContextDefinition;
         public override AttributeSets AttributeSets => NativeObject.AttributeSets;

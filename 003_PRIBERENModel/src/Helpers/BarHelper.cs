@@ -216,8 +216,8 @@ namespace PRIBEREN.Model.Helpers
         public static Matrix3D GetGroupTransformation(this IBar bar)
         {
             Matrix2D mD;
-            // Termination bars use no main-part offset, only the profile transformation.
-            if (bar.Definition.Type == BarDefinitionType.Termination)
+            // Only element-facade bars have a main-part transformation; the others use only the profile transformation.
+            if (bar.Definition.Type != BarDefinitionType.ElementFassadeLeft && bar.Definition.Type != BarDefinitionType.ElementFassadeRight)
             {
                 mD = Matrix2D.Identity;
             }

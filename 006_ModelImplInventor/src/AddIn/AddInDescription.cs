@@ -8,8 +8,8 @@ namespace Model.Impl.Inventor.AddIn
     /// <summary>
     /// Names, folders and registry key of the add-in. The data folder lies in the user's
     /// application data; the registry may point it elsewhere (ApplicationSettings reads
-    /// "DataFolder" first). No update address is built in: the registry's
-    /// "UpdateVersionsAddress" names one.
+    /// "DataFolder" first). The release list is a file in the data folder unless the registry's
+    /// "UpdateVersionsAddress" names another.
     /// </summary>
     public sealed class AddInDescription : ApplicationDescription
     {
@@ -23,7 +23,7 @@ namespace Model.Impl.Inventor.AddIn
         public override Language InitialLanguage => Language.En;
         public override string AppFolder => PathUtils.AddBackslash(Path.GetDirectoryName(typeof(AddInDescription).Assembly.Location));
         public override string DataFolder => PathUtils.AddBackslash(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), CompanyName, AppShortname));
-        public override string UpdateVersionAddress => string.Empty;
+        public override string UpdateVersionAddress => DataFolder + "versions.xml";
         public override string UpdateVersionUser => string.Empty;
         public override string UpdateVersionPasswd => string.Empty;
     }

@@ -35,21 +35,19 @@ namespace Model.Impl.Inventor.AddIn
 
             GeometryFactory.Init(host);
             SketchBlockHelper.Init(_App);
-            AssetChooser.InitDisplayNames(Text.DB["PLT_AddIn_001", "Defektes Objekt"], Text.DB["PLT_AddIn_002", "Ungültiges Objekt"],
-                Text.DB["PLT_AddIn_003", "Inaktives Objekt"], Text.DB["PLT_AddIn_004", "Aktives Objekt"], Text.DB["PLT_AddIn_005", "Ausgewähltes Objekt"]);
             ModelObjectFactory.SetFeatureDisplayTexts(Text.DB["PLT_AddIn_006", "Schnitt"], Text.DB["PLT_AddIn_007", "Ausklinkung"],
                 Text.DB["PLT_AddIn_008", "Klinkung"], Text.DB["PLT_AddIn_009", "Schnittebene"]);
             DefinitionLibrary.InitDefaultLibraryName(Text.DB["PLT_AddIn_010", "Neue Bibliothek"]);
             Texts.InitAligmentTexts(Text.DB["PLT_AddIn_011", "Keine"], Text.DB["PLT_AddIn_012", "Links"], Text.DB["PLT_AddIn_013", "Rechts"]);
             try
             {
-                InitWindows(description);
+                InitWpfParts(description);
             }
             catch (Exception ex)
             {
-                // Where WPF is missing (Mono) the windows cannot open; the model and the
+                // Where WPF is missing (Mono) these parts cannot start; the model and the
                 // commands start anyway, and each command stops where it first touches WPF.
-                ExceptionLogger.logException("The windows of the add-in are not available", ex);
+                ExceptionLogger.logException("The WPF parts of the add-in are not available", ex);
             }
 
             _App.SubscribeEvents();
@@ -63,10 +61,12 @@ namespace Model.Impl.Inventor.AddIn
             }
         }
 
-        /// <summary>Message boxes and expander states of the windows: the first touch of WPF.</summary>
+        /// <summary>Asset colours, message boxes and expander states: the parts built on WPF types.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void InitWindows(AddInDescription description)
+        static void InitWpfParts(AddInDescription description)
         {
+            AssetChooser.InitDisplayNames(Text.DB["PLT_AddIn_001", "Defektes Objekt"], Text.DB["PLT_AddIn_002", "Ungültiges Objekt"],
+                Text.DB["PLT_AddIn_003", "Inaktives Objekt"], Text.DB["PLT_AddIn_004", "Aktives Objekt"], Text.DB["PLT_AddIn_005", "Ausgewähltes Objekt"]);
             GeneralMessageBoxHelper.Init(null, description.AppFullname);
             CommandVM.InitMessageBox(GeneralMessageBoxHelper.ShowMessageBox);
             CommandView.SetRegistryKey(description.RegKey);

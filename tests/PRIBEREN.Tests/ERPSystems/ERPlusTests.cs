@@ -17,6 +17,7 @@ namespace PRIBEREN.Tests.ERPSystems
     /// value TAProject\ERPlus\AppDir, which points at an ERP folder made here (the API stand-in in
     /// its bin folder, with an article and a project list beside it).
     /// </summary>
+    [Collection(nameof(PRIBEREN.Tests.ViewModels.ERPlusExportVMTests))]
     public class ERPlusTests
     {
         static readonly Lazy<string> _ErpFolder = new Lazy<string>(() =>

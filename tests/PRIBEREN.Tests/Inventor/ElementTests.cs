@@ -29,7 +29,7 @@ namespace PRIBEREN.Tests.Inventor
         readonly Application _Host = new Application();
         readonly AssemblyDocument _Assembly;
         readonly AddInServer _Server = new AddInServer();
-        readonly IApplication _App;
+        internal readonly IApplication _App;
 
         public ElementTests()
         {
@@ -42,14 +42,14 @@ namespace PRIBEREN.Tests.Inventor
 
         public void Dispose() => _Server.Deactivate();
 
-        IElement Element => _App.CurrentObject.Source;
+        internal IElement Element => _App.CurrentObject.Source;
 
-        /// <summary>A 100 cm bar along x with a hollow rectangle profile.</summary>
-        IBar AddBar()
+        /// <summary>A bar from the origin with a hollow rectangle profile, 100 cm along x unless another end is given.</summary>
+        internal IBar AddBar(Point3D? end = null)
         {
             var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
             var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", new ProfileItemNumber("4711"), PRIBEREN.Model.Definitions.Properties.Material.Alu);
-            var axis = new Axis(new Point3D(0, 0, 0), new Point3D(100, 0, 0), new UnitVector3D(0, 0, 1));
+            var axis = new Axis(new Point3D(0, 0, 0), end ?? new Point3D(100, 0, 0), new UnitVector3D(0, 0, 1));
             return Element.AddBar(axis, new BarVariantDefinition(definition));
         }
 
@@ -133,10 +133,9 @@ namespace PRIBEREN.Tests.Inventor
             Assert.True(part.Features.Count > features);
         }
 
-        [Fact]
-        public void PanelOnAFrameworkSurfaceGetsAPartPerLayer()
+        /// <summary>The top face of a framework in the element: a part of one thin plate, 100 x 100 cm.</summary>
+        internal IPlanarSurface AddFrameworkSurface()
         {
-            // a framework: a part of one thin plate, 100 x 100 cm, in the element assembly
             var geometry = _Host.TransientGeometry;
             var framework = ((PartDocument)_Host.Documents.Add(DocumentTypeEnum.kPartDocumentObject)).ComponentDefinition;
             framework.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Framework");
@@ -146,10 +145,16 @@ namespace PRIBEREN.Tests.Inventor
             var occurrence = _Assembly.ComponentDefinition.Occurrences.AddByComponentDefinition(framework, geometry.CreateMatrix());
             _App.ResetCurrentElement();
             var face = (FaceProxy)occurrence.SurfaceBodies[1].Faces.Cast<Face>().First(f => ((global::Inventor.Plane)f.Geometry).Normal.Z > 0.9);
+            return global::Model.Impl.Inventor.Topology.SurfaceInv.Create(face);
+        }
+
+        [Fact]
+        public void PanelOnAFrameworkSurfaceGetsAPartPerLayer()
+        {
             var definition = PanelDefinition.Create("Glass 8", InfillType.Glass,
                 new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1"));
 
-            var panel = Element.AddPanel(global::Model.Impl.Inventor.Topology.SurfaceInv.Create(face), definition);
+            var panel = Element.AddPanel(AddFrameworkSurface(), definition);
 
             var part = (IPanelPart)panel.GetInstances().Single();
             Assert.Equal(8, part.Thickness.Value, 6);

@@ -16,18 +16,20 @@ namespace PRIBEREN.Tests.LogiKal
     /// The link to the window program as the host's LogiApi hands it out (API V3, version check
     /// included), over a data folder made here: the starter stand-in and LogiKalData.xml with an
     /// office project (one elevation whose 3D data has two bars and a glass panel) in the top
-    /// project centre and a school project in a nested centre.
+    /// project centre and a school project in a nested centre. LogiApi keeps one link in static
+    /// state, so the LogiKal tests share the non-parallel collection of the host tests.
     /// </summary>
+    [Collection(nameof(PRIBEREN.Tests.Inventor.ElementTests))]
     public class PriviTiaV3Tests
     {
-        static readonly Guid _Office = Guid.NewGuid(), _School = Guid.NewGuid(), _Elevation = Guid.NewGuid();
+        internal static readonly Guid _Office = Guid.NewGuid(), _School = Guid.NewGuid(), _Elevation = Guid.NewGuid();
 
-        sealed class HostLogiApi : LogiApi
+        internal sealed class HostLogiApi : LogiApi
         {
             internal HostLogiApi() : base(null) { }
         }
 
-        static readonly Lazy<string> _Starter = new Lazy<string>(() =>
+        internal static readonly Lazy<string> _Starter = new Lazy<string>(() =>
         {
             var folder = Path.Combine(Path.GetTempPath(), "pribtest-logikal-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "elevations"));
@@ -37,7 +39,8 @@ namespace PRIBEREN.Tests.LogiKal
             new XElement("LogiKal",
                 new XElement("ProjectCenter", new XAttribute("Guid", Guid.NewGuid()), new XAttribute("Name", "Projects"),
                     new XElement("Project", new XAttribute("Guid", _Office), new XAttribute("Name", "Office"), new XAttribute("JobNumber", "J-1"),
-                        new XElement("Phase", new XAttribute("Guid", Guid.NewGuid()), new XAttribute("Name", "Phase 1"),
+                        // the export goes to the phase with the empty id
+                        new XElement("Phase", new XAttribute("Guid", Guid.Empty), new XAttribute("Name", "Phase 1"),
                             new XElement("Elevation", new XAttribute("Guid", _Elevation), new XAttribute("Name", "1"), new XAttribute("Amount", 2)))),
                     new XElement("ProjectCenter", new XAttribute("Guid", Guid.NewGuid()), new XAttribute("Name", "Archive"),
                         new XElement("Project", new XAttribute("Guid", _School), new XAttribute("Name", "School"), new XAttribute("JobNumber", "J-2"),

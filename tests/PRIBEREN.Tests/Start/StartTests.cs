@@ -8,7 +8,8 @@ using Xunit;
 
 namespace PRIBEREN.Tests.Start
 {
-    /// <summary>The add-in started by the Inventor stand-in, as the host starts it.</summary>
+    /// <summary>The add-in started by the Inventor stand-in, as the host starts it (one host at a time: static state).</summary>
+    [Collection("ElementTests")]
     public class StartTests
     {
         static readonly string[] _Commands =

@@ -15,6 +15,7 @@ using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Libraries;
 using PRIBEREN.Model.Machinings;
 using PRIBEREN.NetMath;
+using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.Model;
 using PRIBEREN.ViewModels.CommandVMs;
 using PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition;
@@ -75,77 +76,71 @@ namespace PRIBEREN.Tests.ViewModels
             Assert.False(vm.CmdApply.CanExecute(null));
             Assert.Equal(Text.DB["PLT_EditParametricProfile_003", "Keine Stäbe zum Bearbeiten ausgewählt"], vm.CurrentApplyMessage);
         }
+    }
 
-        /// <summary>A bar of one cut class on the given route, as the platform hands it to the cut window.</summary>
-        private static Fake<IBar> Bar(IElement parent, Point3D start, Point3D end)
-        {
-            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
-            var part = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", new ProfileItemNumber("4711"), Material.Alu).PartReferences.Single();
-            var segment = new Fake<IBarPartSegment>().Returns(nameof(IBarPartSegment.Definition), part.PartDefinition).Object;
-            var chain = new Fake<IBarPartChain>()
-                .Returns(nameof(IBarPartChain.CutClass), new CutClassData(PanelSide.Inside, CutClass.Base))
-                .Returns(nameof(IBarPartChain.Sector), PanelSide.Inside)
-                .Returns(nameof(IBarPartChain.Definition), part)
-                .Returns(nameof(IBarPartChain.Segments), new List<IBarPartSegment> { segment }.AsReadOnly());
-            return new Fake<IBar>()
-                .Returns(nameof(IBar.Route), new Axis(start, end, new UnitVector3D(0, 0, 1)))
-                .Returns(nameof(IBar.Parent), parent)
-                .Returns(nameof(IBar.PartChains), new List<IBarPartChain> { chain.Object }.AsReadOnly())
-                .Returns(nameof(IBar.GetInstances), new List<IInstanceRef> { segment })
-                .Returns(nameof(IBar.GetSegmentTransformation), Matrix2D.Identity);
-        }
+    /// <summary>
+    /// The commands that change an element, run on the program's element (the add-in activated in
+    /// the host stand-in), as the add-in's commands make them.
+    /// </summary>
+    [Collection(nameof(ElementTests))]
+    public sealed class ElementCommandVMTests : IDisposable
+    {
+        readonly ElementTests _Host = new ElementTests();
+
+        public void Dispose() => _Host.Dispose();
+
+        IApplication App => _Host._App;
 
         [Fact]
         public void MutualCutIsSetOnBothBarsOfTheJoint()
         {
-            var element = new Fake<IElement>();
-            var elementRef = new Fake<IElementRef>().Returns(nameof(IElementRef.Source), element.Object);
-            var bar = Bar(element.Object, new Point3D(0, 0, 0), new Point3D(100, 0, 0));
-            var border = Bar(element.Object, new Point3D(100, 0, 0), new Point3D(100, 100, 0));
+            var bar = _Host.AddBar();
+            var border = _Host.AddBar(new Point3D(0, 100, 0));
 
-            var vm = new CutBarsVM(elementRef.Object, bar.Object) { Border = border.Object };
+            var vm = new CutBarsVM(App.CurrentObject, null) { Bar = bar, Border = border };
+            var cutClass = vm.CutClasses.Single().CutClassData;
             // What the cut class editor writes (its selection handler runs through
             // Dispatcher.InvokeAsync, which Mono's WindowsBase lacks).
-            vm.CutParams.GetParams(vm.CutClasses.Single().CutClassData).IsMutual = true;
-            Apply(vm);
+            vm.CutParams.GetParams(cutClass).Kind = BarCutKind.PLAIN_BUTT;
+            vm.CutParams.GetParams(cutClass).IsMutual = true;
+            CommandVMTests.Apply(vm);
 
-            var cut = element.Calls.Single(c => c.Name == nameof(IElement.SetCut)).Args;
-            Assert.Same(bar.Object, cut[0]);
-            Assert.Same(border.Object, cut[1]);
-            var barKind = ((BarCutParams)cut[2]).GetParams(new CutClassData(PanelSide.Inside, CutClass.Base)).Kind;
-            var borderCut = border.Calls.Single(c => c.Name == nameof(IBar.SetCut)).Args;
-            Assert.Same(bar.Object, borderCut[0]);
-            Assert.Equal(barKind.Invert(), ((BarCutParams)borderCut[1]).GetParams(new CutClassData(PanelSide.Inside, CutClass.Base)).Kind);
+            // read back from the element assembly
+            App.ResetCurrentElement();
+            var element = App.CurrentObject.Source;
+            bar = element.GetBar(bar.Id);
+            border = element.GetBar(border.Id);
+            Assert.Equal(BarCutKind.PLAIN_BUTT, BarHelper.GetCutParams(bar, border).GetParams(cutClass).Kind);
+            Assert.Equal(BarCutKind.CONTINUOUS_PLAIN, BarHelper.GetCutParams(border, bar).GetParams(cutClass).Kind);
         }
 
         /// <summary>The create-panel window of the host program hands its picked surfaces over this way.</summary>
         private sealed class CreatePanelOnSurfaces : CreatePanelVM
         {
-            internal CreatePanelOnSurfaces(IElementRef element, ModelTestApp app, params IPlanarSurface[] surfaces)
-                : base(element, app.CurrentMaterialLib, app.CurrentPanelDefinitionLib, Path.Combine(app.Settings.DataFolder, "panels.xml"), null, false, null)
+            internal CreatePanelOnSurfaces(IApplication app, params IPlanarSurface[] surfaces)
+                : base(app.CurrentObject, app.CurrentMaterialLib, app.CurrentPanelDefinitionLib, app.Settings.PanelDefinitionLibPath, new List<IPanel>(), false, app.ERPSystem)
             {
                 _SelectedSurfaces = surfaces;
+                UpdateSelection_Surface();
             }
         }
 
         [Fact]
         public void CreatedPanelIsAddedToTheElementOnTheSelectedSurface()
         {
-            var app = new ModelTestApp(ModelTestApp.NewDescription());
-            var element = new Fake<IElement>();
-            var elementRef = new Fake<IElementRef>().Returns(nameof(IElementRef.Source), element.Object);
-            var surface = new Fake<IPlanarSurface>().Object;
+            var surface = _Host.AddFrameworkSurface();
 
-            var vm = new CreatePanelOnSurfaces(elementRef.Object, app, surface);
+            var vm = new CreatePanelOnSurfaces(App, surface);
             vm.SelectedPanelVariant = PanelVariant.DoubleGlass;
             vm.DisplayName = "Double glazing";
-            Apply(vm);
+            CommandVMTests.Apply(vm);
 
-            var added = element.Calls.Single(c => c.Name == nameof(IElement.AddPanel)).Args;
-            Assert.Same(surface, added[0]);
-            var definition = (IPanelDefinition)added[1];
-            Assert.Equal("Double glazing", definition.Name);
-            Assert.Equal(vm.PanelLayers.Count, definition.Parts.Count);
+            // read back from the element assembly
+            App.ResetCurrentElement();
+            var panel = App.CurrentObject.Source.Panels.Single();
+            Assert.Equal(surface.Id, panel.Surface.Id);
+            Assert.Equal("Double glazing", panel.Definition.Name);
+            Assert.Equal(vm.PanelLayers.Count, panel.GetInstances().Count);
         }
     }
 
