@@ -20,7 +20,7 @@ namespace PRIBEREN.Tests.ERPSystems
     [Collection(nameof(PRIBEREN.Tests.ViewModels.ERPlusExportVMTests))]
     public class ERPlusTests
     {
-        static readonly Lazy<string> _ErpFolder = new Lazy<string>(() =>
+        internal static readonly Lazy<string> ErpFolder = new Lazy<string>(() =>
         {
             var appDir = Path.Combine(Path.GetTempPath(), "pribtest-erplus-" + Guid.NewGuid().ToString("N"));
             var bin = Path.Combine(appDir, "bin");
@@ -35,7 +35,7 @@ namespace PRIBEREN.Tests.ERPSystems
 
         internal static IERPSystem Connect()
         {
-            _ = _ErpFolder.Value;
+            _ = ErpFolder.Value;
             string error;
             var erp = ERPFactory.GetClient(out error, true);
             Assert.True(erp != null, error);
@@ -64,7 +64,7 @@ namespace PRIBEREN.Tests.ERPSystems
             int orderId;
             Assert.True(erp.SendOrder(order, out orderId));
 
-            var stored = XDocument.Load(Path.Combine(_ErpFolder.Value, "orders", orderId + ".xml")).Root.Element("PROJECT");
+            var stored = XDocument.Load(Path.Combine(ErpFolder.Value, "orders", orderId + ".xml")).Root.Element("PROJECT");
             Assert.Equal("P-1001", (string)stored.Attribute("label"));
             Assert.Equal(new[] { "20001", "20002" }, stored.Elements("PROFILE").Select(p => (string)p.Attribute("item")));
             Assert.Equal("800,5", (string)stored.Elements("PROFILE").Last().Attribute("length"));

@@ -85,6 +85,8 @@ namespace PRIBEREN.Tests.ViewModels
     [Collection(nameof(ElementTests))]
     public sealed class ElementCommandVMTests : IDisposable
     {
+        // the panel window reads the application's ERP system: the ERP folder is set up before ERPFactory first looks
+        readonly string _ErpFolder = PRIBEREN.Tests.ERPSystems.ERPlusTests.ErpFolder.Value;
         readonly ElementTests _Host = new ElementTests();
 
         public void Dispose() => _Host.Dispose();
