@@ -56,14 +56,6 @@ namespace Model.Impl.Inventor
             if (initialization)
             {
                 PanelPlatformObject.DefinitionId = Definition.Id;
-                if (_Surface != null)
-                {
-                    // The surface guid is stored on the occurrence so that the panel can be
-                    // reconnected when it is loaded from an existing occurrence.
-                    if (!_Surface.IsStatic)
-                        PanelPlatformObject.SurfaceId = _Surface.Id;
-                    PanelPlatformObject.PanelId = Id;
-                }
 
                 // Parts are created before the hash is saved because CalculateDefinitionHash
                 // reads the child instances.
@@ -81,6 +73,21 @@ namespace Model.Impl.Inventor
                 _Surface = surfaceId == null ? null : Parent.Framework?.GetSurface(surfaceId);
                 Id = PanelPlatformObject.PanelId ?? (_Surface == null ? null : new PanelID(_Surface.Id.Value));
             }
+        }
+
+        public override bool Insert()
+        {
+            if (!base.Insert())
+                return false;
+            // The surface and panel ids are kept per occurrence, so they are written only once the
+            // occurrence exists; they let the panel be reconnected when it is loaded again.
+            if (_Surface != null)
+            {
+                if (!_Surface.IsStatic)
+                    PanelPlatformObject.SurfaceId = _Surface.Id;
+                PanelPlatformObject.PanelId = Id;
+            }
+            return true;
         }
 
         private IReadOnlyList<IInstance> Instances => GetInstances().Select(instance => instance.Source).ToList();

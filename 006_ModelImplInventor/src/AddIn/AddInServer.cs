@@ -7,6 +7,7 @@ using Inventor;
 using Model.Impl.Inventor.Helpers;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Libraries;
+using PRIBEREN.ViewModels.ControlVMs;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.Views.CommandViews;
 using PRIBEREN.Views.Controls;
@@ -61,7 +62,7 @@ namespace Model.Impl.Inventor.AddIn
             }
         }
 
-        /// <summary>Asset colours, message boxes and expander states: the parts built on WPF types.</summary>
+        /// <summary>Asset colours, message boxes, expander states and window settings: the parts of the windows, built on WPF types.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void InitWpfParts(AddInDescription description)
         {
@@ -70,6 +71,7 @@ namespace Model.Impl.Inventor.AddIn
             GeneralMessageBoxHelper.Init(null, description.AppFullname);
             CommandVM.InitMessageBox(GeneralMessageBoxHelper.ShowMessageBox);
             CommandView.SetRegistryKey(description.RegKey);
+            PersistentPropertyVM.SetRegistryKey(description.RegKey);
         }
 
         /// <summary>A click on a command's button; a failing command is logged, the host goes on.</summary>

@@ -91,7 +91,7 @@ namespace Model.Impl.Inventor.AddIn
                 C("LogiExport", (a, e, r) => new InvLogiExportVM(a, e), () => new V.LogiKal.LogiExportView()),
                 C("LogiElementConnect", (a, e, r) => new InvLogiElementConnectVM(a, e as IFacadeRef), () => new V.LogiKal.LogiElementConnectView()),
                 C("LogiElementUpdate", (a, e, r) => new VM.LogiKal.LogiElementUpdateVM(a.LogiKal, e), () => new V.LogiKal.LogiElementUpdateView()),
-                C("ERPlusExport", (a, e, r) => new VM.ERPlusExportVM(a.ERPSystem, e, r, a.ItemNumbersManager), () => new V.ERPlus.ERPlusExportView()),
+                C("ERPlusExport", (a, e, r) => new InvERPlusExportVM(a, e, r), () => new V.ERPlus.ERPlusExportView()),
                 C("CreateManufacturingDrawing", (a, e, r) => new InvCreateManufacturingDrawingVM(a, e, r), () => new V.CreateManufacturingDrawingView()),
                 C("DwgUpdate", (a, e, r) => new InvDwgUpdateVM(a, e, r), () => new V.DwgUpdateView()),
                 C("CreateOrEditCutClass", (a, e, r) => new PRIBEREN.ViewModels.ControlVMs.CreateOrEditCutClassVM(a.CutClassesManager, null), () => new V.CreateOrEditCutClassView()),

@@ -290,6 +290,36 @@ namespace Model.Impl.Inventor.AddIn
         }
     }
 
+    /// <summary>
+    /// The parts of the element that the export sends: all of them, or those the host shows; bar
+    /// segments ask the model requester, panels and single fasteners their occurrence.
+    /// </summary>
+    class InvERPlusExportVM : ERPlusExportVM
+    {
+        readonly ModelRequester _Requester;
+
+        internal InvERPlusExportVM(InvAddinApplication app, IElementRef elevation, ModelRequester requester)
+            : base(app.ERPSystem, elevation, requester, app.ItemNumbersManager)
+        {
+            _Requester = requester;
+            RefreshComponents(SelectionMode);
+        }
+
+        protected override void RefreshComponents(SelectionModeERP selectionMode)
+        {
+            var all = selectionMode == SelectionModeERP.All;
+            Components.Clear();
+            if (selectionMode == SelectionModeERP.None)
+                return;
+            foreach (var bar in Bars)
+                foreach (var segment in bar.Reference.Segments().Where(s => all || _Requester.IsVisible(s, bar.Context)))
+                    Components.Add(segment);
+            foreach (var item in Panels.Cast<ContextDependentInstance>().Concat(Fasteners)
+                .Where(i => i.Reference is IPart && (all || i.Context.GetNativeObjectOrProxy(i.Reference)?.Visible == true)))
+                Components.Add((IPart)item.Reference);
+        }
+    }
+
     class InvCreateManufacturingDrawingVM : CreateManufacturingDrawingVM
     {
         internal InvCreateManufacturingDrawingVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)

@@ -301,13 +301,13 @@ namespace PRIBEREN.ViewModels.CommandVMs
 
                 // A single fastener is exported only when it was selected. For a multi fastener,
                 // the line is added only when none of its instances is among Components.
-                if (fastenerReference is ISingleFastener singleFastener)
+                if (fastenerReference.Reference is ISingleFastener singleFastener)
                 {
                     if(Components.Contains(singleFastener))
                         erpProject.Pieces.Add(ERPItemFactory.AddERPlusPiece(unit, count, articleDescription, number,
                        fastenerReference.Reference.DisplayName, drawing: null, weight, material, singleFastener));
                 }
-                else if(fastenerReference is IMultiFastener multiFastener)
+                else if(fastenerReference.Reference is IMultiFastener multiFastener)
                 {
                     bool containsComponent = multiFastener.GetInstances().Any((ins) => Components.Contains<IInstanceRef>(ins));
                     if (!containsComponent)

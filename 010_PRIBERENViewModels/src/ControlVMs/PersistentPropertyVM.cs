@@ -1,3 +1,5 @@
+using DalreLor;
+using PRIBEREN.Model.Application;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.ViewModels.Persistence;
 
@@ -6,15 +8,19 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Xml;
 
 namespace PRIBEREN.ViewModels.ControlVMs
 {
     /// <summary>
     /// Keeps the values of the [Persistent] properties of a command window per command key, so the
-    /// next opening of the same command starts with the settings last applied. Saved groups live
-    /// as long as the program runs.
+    /// next opening of the same command starts with the settings last applied. With a registry key
+    /// set, the saved groups are kept under it per command and outlive the program run; without
+    /// one they live as long as the program runs.
     /// </summary>
     public class PersistentPropertyVM : BaseVM
     {
@@ -22,6 +28,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
 
         private static readonly Dictionary<string, List<PersistentPropertyGroup>> _SavedGroups = new Dictionary<string, List<PersistentPropertyGroup>>();
         private static readonly Dictionary<string, PersistentPropertyGroup> _SavedUngrouped = new Dictionary<string, PersistentPropertyGroup>();
+        private static string _RegistryKey;
 
         private readonly object _Owner;
         private readonly string _Key;
@@ -31,6 +38,9 @@ namespace PRIBEREN.ViewModels.ControlVMs
         private bool _IsLoading;
 
         public event Action<PersistentPropertyGroup> PropertyGroupLoadedEventHandler;
+
+        // set at the add-in start to the application's registry key, as for the CommandView expanders
+        public static void SetRegistryKey(string key) => _RegistryKey = key;
 
         public PersistentPropertyVM(object owner, string key)
         {
@@ -46,8 +56,8 @@ namespace PRIBEREN.ViewModels.ControlVMs
             List<PersistentPropertyGroup> saved;
             lock (_SavedGroups)
             {
-                if (!_SavedGroups.TryGetValue(key, out saved))
-                    _SavedGroups[key] = saved = new List<PersistentPropertyGroup>();
+                if (!_SavedGroups.TryGetValue(key, out saved) || !string.IsNullOrEmpty(_RegistryKey))
+                    _SavedGroups[key] = saved = ReadSaved();
                 foreach (var group in saved.OrderByDescending(group => group.AccessTime))
                     PropertyGroups.Add(group);
                 if (_SavedUngrouped.TryGetValue(key, out var ungrouped))
@@ -135,6 +145,18 @@ namespace PRIBEREN.ViewModels.ControlVMs
                 group.AccessTime = DateTime.Now;
                 _SavedUngrouped[_Key] = Capture(_Key, false, false);
                 _SelectedPropertyGroup = group;
+                if (!string.IsNullOrEmpty(_RegistryKey))
+                {
+                    // group i in the subkey i of the command, the ungrouped values in the command's key
+                    for (var i = 0; i < saved.Count; i++)
+                    {
+                        var registry = Registry(@"\" + i);
+                        registry.WriteString("GroupName", saved[i].Name);
+                        registry.WriteDateTime("AccessTime", saved[i].AccessTime);
+                        Write(registry, saved[i]);
+                    }
+                    Write(Registry(""), _SavedUngrouped[_Key]);
+                }
             }
             NotifyPropertyChanged(nameof(SelectedPropertyGroup));
             NotifyPropertyChanged(nameof(IsDefaultSelected));
@@ -154,6 +176,63 @@ namespace PRIBEREN.ViewModels.ControlVMs
                 return;
             if (_Properties.Any(item => item.Item1.Name == e.PropertyName && item.Item2.IsGroupable && item.Item2.CompareValue))
                 UpdateIsDirty();
+        }
+
+        private ApplicationRegistry Registry(string subKey) => new ApplicationRegistry(_RegistryKey + @"\" + _Key + subKey);
+
+        /// <summary>The groups saved in the registry; the ungrouped values found there are kept too.</summary>
+        private List<PersistentPropertyGroup> ReadSaved()
+        {
+            var saved = new List<PersistentPropertyGroup>();
+            if (string.IsNullOrEmpty(_RegistryKey))
+                return saved;
+            for (var i = 0; Registry(@"\" + i).ReadString("GroupName", null) is string name; i++)
+                saved.Add(Read(Registry(@"\" + i), new PersistentPropertyGroup(name, false) { AccessTime = Registry(@"\" + i).ReadDateTime("AccessTime", DateTime.MinValue) }, true));
+            var ungrouped = Read(Registry(""), new PersistentPropertyGroup(_Key, false), false);
+            if (ungrouped.Count > 0)
+                _SavedUngrouped[_Key] = ungrouped;
+            return saved;
+        }
+
+        /// <summary>Each value is kept as the XML of a DataContractSerializer of its property's type.</summary>
+        private PersistentPropertyGroup Read(ApplicationRegistry registry, PersistentPropertyGroup group, bool groupable)
+        {
+            foreach (var item in _Properties.Where(item => item.Item2.IsGroupable == groupable))
+            {
+                if (!(registry.ReadString(item.Item1.Name, null) is string xml))
+                    continue;
+                try
+                {
+                    // a collection declared by its interface is read into the owner's own collection type, not into an array
+                    var type = item.Item1.PropertyType.IsInterface ? item.Item1.GetValue(_Owner)?.GetType() ?? item.Item1.PropertyType : item.Item1.PropertyType;
+                    using (var reader = XmlReader.Create(new StringReader(xml)))
+                        group.Add(new PersistentProperty(item.Item1.Name, new DataContractSerializer(type).ReadObject(reader)));
+                }
+                catch (Exception ex)
+                {
+                    ExceptionLogger.logException(ex);
+                }
+            }
+            return group;
+        }
+
+        /// <summary>A value that cannot be serialized is logged and stays in memory only.</summary>
+        private void Write(ApplicationRegistry registry, PersistentPropertyGroup group)
+        {
+            foreach (var property in group)
+            {
+                try
+                {
+                    var text = new StringWriter();
+                    using (var writer = XmlWriter.Create(text))
+                        new DataContractSerializer(_Properties.First(item => item.Item1.Name == property.Name).Item1.PropertyType).WriteObject(writer, property.Value);
+                    registry.WriteString(property.Name, text.ToString());
+                }
+                catch (Exception ex)
+                {
+                    ExceptionLogger.logException(ex);
+                }
+            }
         }
 
         private PersistentPropertyGroup Capture(string name, bool isDefault, bool groupable)

@@ -165,5 +165,20 @@ namespace PRIBEREN.Tests.Inventor
             var box = ((PartComponentDefinition)partOccurrence.Definition).SurfaceBodies[1].RangeBox;
             Assert.Equal(new[] { 0.8, 100, 100 }, new[] { box.MaxPoint.X - box.MinPoint.X, box.MaxPoint.Y - box.MinPoint.Y, box.MaxPoint.Z - box.MinPoint.Z }.Select(d => Math.Round(d, 6)).OrderBy(d => d));
         }
+
+        [Fact]
+        public void PanelOnAStaticSurfaceKeepsItsIdWhenReadBackFromItsAssembly()
+        {
+            var definition = PanelDefinition.Create("Glass 8", InfillType.Glass,
+                new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1"));
+            // a surface outside the framework (as from LogiKal) lends the panel no id: the panel makes its own
+            var corners = new List<Point3D> { new Point3D(0, 0, 0), new Point3D(50, 0, 0), new Point3D(50, 90, 0), new Point3D(0, 90, 0) };
+            var surface = new PlanarSurface(PRIBEREN.Model.Geometry.Region3D.TryCreate(new[] { Loop3D.Create(corners, PRIBEREN.Model.Orientation.Undefined) }, new UnitVector3D(0, 0, 1)));
+            var panel = Element.AddPanel(surface, definition);
+
+            _App.ResetCurrentElement();
+
+            Assert.Equal(panel.Id, Element.Panels.Single().Id);
+        }
     }
 }

@@ -196,5 +196,26 @@ namespace PRIBEREN.Tests.ViewModels
             Assert.Equal(project.Name, (string)order.Attribute("label"));
             Assert.Equal("30002", (string)order.Element("PLATE").Attribute("item"));
         }
+
+        /// <summary>The add-in's command on its element; the host and ERP collections each run alone, so neither overlaps.</summary>
+        [Fact]
+        public void ExportCommandSendsTheShownBarsOfTheElement()
+        {
+            ConnectErp();
+            using (var host = new PRIBEREN.Tests.Inventor.ElementTests())
+            {
+                host.AddBar();
+                var command = host._App.GetCommandByName("ERPlusExport");
+                // the view model is made before the window, where Mono's missing WPF stops the command
+                Record.Exception(() => command.Show());
+                var vm = (ERPlusExportVM)command.GetType().GetField("_ViewModel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(command);
+                vm.CmdGetErpProjectNames.Execute(null);
+                var project = vm.SelectedProject = vm.ERPProjectNames.Single();
+                CommandVMTests.Apply(vm);
+
+                var order = XDocument.Load(Path.Combine(PRIBEREN.Tests.ERPSystems.ERPlusTests.ErpFolder.Value, "orders", project.OrderID + ".xml")).Root.Element("PROJECT");
+                Assert.Equal("1000", (string)order.Elements("PROFILE").Single().Attribute("length"));
+            }
+        }
     }
 }
