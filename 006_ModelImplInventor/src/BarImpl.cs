@@ -706,7 +706,7 @@ namespace Model.Impl.Inventor
     {
       // The thickness follows the thickest adjoining panel aligned to the sealing gap, or the
       // definition default when none is found.
-      this.PanelThickness = this.Parent.GetMaxPanelThickness(this.Route, GlassAlignment.TO_SEALING_GAP) ?? this.Definition.DefaultPanelThickness;
+      this.PanelThickness = this.Parent.GetMaxPanelThickness(this.Route, GlassAlignment.ToSealingGap) ?? this.Definition.DefaultPanelThickness;
       CutClassList invalidCutClasses = new CutClassList();
       foreach (IBarPartChain partChain in this.PartChains)
       {
@@ -819,11 +819,11 @@ namespace Model.Impl.Inventor
         case BarDefinitionType.Typical:
           return partRef.Alignment;
         case BarDefinitionType.AxisLeft:
-          return GlassAlignment.LEFT;
+          return GlassAlignment.Left;
         case BarDefinitionType.AxisRight:
-          return GlassAlignment.RIGHT;
+          return GlassAlignment.Right;
         default:
-          return GlassAlignment.DEFAULT;
+          return GlassAlignment.Default;
       }
     }
 
@@ -932,8 +932,8 @@ namespace Model.Impl.Inventor
         GlassAlignment alignment = partChain.Alignment;
         // A default alignment is measured to the sealing gap when finding the adjoining panel
         // thickness.
-        if (alignment == GlassAlignment.DEFAULT)
-          alignment = GlassAlignment.TO_SEALING_GAP;
+        if (alignment == GlassAlignment.Default)
+          alignment = GlassAlignment.ToSealingGap;
         foreach (BarPartSegmentImpl segment in partChain.Segments.Cast<BarPartSegmentImpl>())
         {
           Millimeter millimeter = this.Parent.GetMaxPanelThickness(segment.Route, alignment) ?? this.PanelThickness;
@@ -1025,7 +1025,7 @@ namespace Model.Impl.Inventor
         BarCutParams removedCutParams = (BarCutParams) null;
         foreach (KeyValuePair<CutClassData, PartCutParams> keyValuePair in neighbourCutParams)
         {
-          if (keyValuePair.Value.Kind != BarCutKind.NONE && !((HashSet<CutClassData>) cutClasses).Contains(keyValuePair.Key))
+          if (keyValuePair.Value.Kind != BarCutKind.None && !((HashSet<CutClassData>) cutClasses).Contains(keyValuePair.Key))
           {
             removedCutParams = removedCutParams ?? new BarCutParams((CutClassList) null);
             removedCutParams.SetParams(keyValuePair.Key, new PartCutParams());
@@ -1054,7 +1054,7 @@ namespace Model.Impl.Inventor
             flag = Axis.GetTJoinV_Aligment(this.Route, border.Route) == partChain.Alignment;
           CutClassData key = new CutClassData(partChain.Sector, cutClass);
           // A cut kind of None removes the split or the cut for that border bar.
-          if (paramsFromAxis.Kind == BarCutKind.NONE)
+          if (paramsFromAxis.Kind == BarCutKind.None)
           {
             if (flag)
             {
@@ -1216,7 +1216,7 @@ namespace Model.Impl.Inventor
       {
         switch (occ.Alignment)
         {
-          case GlassAlignment.LEFT:
+          case GlassAlignment.Left:
             int? leftCount;
             if (route == null)
             {
@@ -1230,7 +1230,7 @@ namespace Model.Impl.Inventor
             // A left or right aligned part is valid only with at least one surface on that side; a
             // missing route or surface list counts as none.
             return leftCount.GetValueOrDefault() > 0 & leftCount.HasValue;
-          case GlassAlignment.RIGHT:
+          case GlassAlignment.Right:
             int? rightCount;
             if (route == null)
             {
@@ -1458,9 +1458,9 @@ namespace Model.Impl.Inventor
     {
       IEnumerable<ISurface> GetSurfaces(Axis axis, GlassAlignment alignment)
       {
-        if (alignment == GlassAlignment.LEFT)
+        if (alignment == GlassAlignment.Left)
           return axis.LeftSurfaces;
-        if (alignment == GlassAlignment.RIGHT)
+        if (alignment == GlassAlignment.Right)
           return axis.RightSurfaces;
         if (axis.LeftSurfaces == null)
           return axis.RightSurfaces;

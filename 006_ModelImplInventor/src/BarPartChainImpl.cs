@@ -1076,7 +1076,7 @@ namespace Model.Impl.Inventor
         {
             // Alignments other than Top and Bottom use the maximum panel thickness for vertical
             // glazing.
-            bool useVerticalAlignment = Alignment != GlassAlignment.TOP && Alignment != GlassAlignment.BOTTOM;
+            bool useVerticalAlignment = Alignment != GlassAlignment.Top && Alignment != GlassAlignment.Bottom;
             var result = false;
             List<IBarPartSegment> mustReplace = new List<IBarPartSegment>();
             foreach (var tPart in Segments.Cast<IPanelDependantBarPartSegment>())
@@ -1086,7 +1086,7 @@ namespace Model.Impl.Inventor
                     continue;
                 }
                 Millimeter expectedPanelThickness = useVerticalAlignment
-                    ? Parent.Parent.GetMaxPanelThickness(tPart.Route, GlassAlignment.VERTICAL)
+                    ? Parent.Parent.GetMaxPanelThickness(tPart.Route, GlassAlignment.Vertical)
                     : Parent.Parent.GetMaxPanelThickness(tPart.Route, Alignment);
                 var variableOccurence = Parent.Definition.GetVariablePartRef(tPart.DefinitionOccurenceId) as BarPartDefinitionPanelDependantOccurence;
                 if (variableOccurence == null)

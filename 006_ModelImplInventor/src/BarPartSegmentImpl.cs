@@ -292,7 +292,7 @@ namespace Model.Impl.Inventor
 
             // The alignment suffix appears only for porch beams, and never for Select or Middle
             // alignment.
-            if (Bar.Definition.Type == BarDefinitionType.Porch_Beam && alignment != GlassAlignment.SELECT && alignment != GlassAlignment.MIDDLE)
+            if (Bar.Definition.Type == BarDefinitionType.Porch_Beam && alignment != GlassAlignment.Select && alignment != GlassAlignment.Middle)
                 alignmentStr = " - " + ModelObjectFactory.GetDisplayName(alignment);
 
             string name = Definition.Name + alignmentStr;

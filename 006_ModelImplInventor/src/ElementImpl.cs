@@ -84,7 +84,7 @@ namespace Model.Impl.Inventor
 
             // The frame face side is part of the hash, so flipping it alone counts as a definition
             // change.
-            res += FrameFaceSide == PanelSide.Inside ? "I." : "O.";
+            res += FrameFaceSide == PanelSide.inner ? "I." : "O.";
 
             foreach (var occ in occurrences)
             {
@@ -1505,11 +1505,11 @@ namespace Model.Impl.Inventor
             }
             switch (alignment)
             {
-                case GlassAlignment.LEFT_SURFACE:
+                case GlassAlignment.LeftSurface:
                     return GetMaxThickness(route.LeftSurfaces);
-                case GlassAlignment.RIGHT_SURFACE:
+                case GlassAlignment.RightSurface:
                     return GetMaxThickness(route.RightSurfaces);
-                case GlassAlignment.CENTER:
+                case GlassAlignment.Center:
                     var l = GetMaxThickness(route.LeftSurfaces);
                     var r = GetMaxThickness(route.RightSurfaces);
                     // For a centred alignment the thicker side wins, and a missing side falls back

@@ -467,7 +467,7 @@ namespace Model.Impl.Inventor
         {
             RemoveMachinings<IPartCut>(borderBarId);
 
-            if (cutParams.Kind != BarCutKind.NONE)
+            if (cutParams.Kind != BarCutKind.None)
             {
                 var machining = global::Model.Impl.Inventor.Machinings.BarPartCut.Create(this, cutParams, borderBarId);
                 SetMachining(machining);

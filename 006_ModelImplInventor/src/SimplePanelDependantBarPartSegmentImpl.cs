@@ -80,9 +80,9 @@ namespace Model.Impl.Inventor
 					return;
 				// Top and bottom alignments look up the thickness on their own side; all other
 				// alignments use the left side.
-				var pt = DefinitionOccurence.Alignment == GlassAlignment.TOP || DefinitionOccurence.Alignment == GlassAlignment.BOTTOM ?
+				var pt = DefinitionOccurence.Alignment == GlassAlignment.Top || DefinitionOccurence.Alignment == GlassAlignment.Bottom ?
 					Bar.Parent.GetMaxPanelThickness(Route, DefinitionOccurence.Alignment) :
-					Bar.Parent.GetMaxPanelThickness(Route, GlassAlignment.LEFT);
+					Bar.Parent.GetMaxPanelThickness(Route, GlassAlignment.Left);
 				// With no panel found along the route, the current thickness is kept.
 				if (pt != null) PanelThickness = pt;
 			}

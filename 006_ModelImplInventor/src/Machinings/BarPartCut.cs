@@ -180,7 +180,7 @@ internal class BarPartCut: Machining, IPartCut {
             var neighbours = chain.GetNeighbours(otherAxis);
             // With one neighbour, or an owner of unknown alignment, the first neighbour is always
             // taken.
-            if (neighbours?.Item2 == null || Owner.Alignment == GlassAlignment.UNKNOWN) {
+            if (neighbours?.Item2 == null || Owner.Alignment == GlassAlignment.Unknown) {
                 otherBarSegments.Add(neighbours.Item1);
             } else {
                 GlassAlignment sourceAlignment = Axis.GetTJoinV_Aligment(otherAxis, neighbours.Item1.Route);
@@ -250,7 +250,7 @@ internal class BarPartCut: Machining, IPartCut {
             return false;
         }
 
-        if (CutParams.Kind == BarCutKind.NONE) {
+        if (CutParams.Kind == BarCutKind.NoCut) {
             return false;
         }
 
@@ -269,9 +269,9 @@ internal class BarPartCut: Machining, IPartCut {
         PartCutParams cutParams = CutParams;
         // MyCutOther and OtherCutMy are calculated as weld cuts; the stored CutParams keep the
         // original kind.
-        if (cutParams.Kind == BarCutKind.MY_CUT_OTHER || cutParams.Kind == BarCutKind.OTHER_CUT_MY) {
+        if (cutParams.Kind == BarCutKind.MyCutOther || cutParams.Kind == BarCutKind.OtherCutMy) {
             cutParams = CutParams.Copy();
-            cutParams.Kind = (cutParams.Kind == BarCutKind.MY_CUT_OTHER) ? BarCutKind.WELD_VERTICAL : BarCutKind.WELD_RISK;
+            cutParams.Kind = (cutParams.Kind == BarCutKind.MyCutOther) ? BarCutKind.WeldVertical : BarCutKind.WeldRisk;
         }
 
 
@@ -293,7 +293,7 @@ internal class BarPartCut: Machining, IPartCut {
                 // Otherwise, if the owner ends on the other bar, the crossing axis runs from that
                 // end to the other bar's start or end, chosen by the sign of the cross product
                 // against the owner normal; Sector1 uses the opposite sign from Sector0.
-                if (Owner.Alignment == GlassAlignment.SECTOR0) {
+                if (Owner.Alignment == GlassAlignment.Sector0) {
                     if (otherBar.Route.ContainsPoint(bar.Route.End)) {
                         var test = new LineSegment3D(bar.Route.Start, otherBar.Route.Start);
                         var newPlaceDir = bar.Route.Direction.VectorProduct(test.Direction);
@@ -313,7 +313,7 @@ internal class BarPartCut: Machining, IPartCut {
                             corssingRoute = new LineSegment3D(bar.Route.Start, otherBar.Route.End);
                         }
                     }
-                } else if (Owner.Alignment == GlassAlignment.SECTOR1) {
+                } else if (Owner.Alignment == GlassAlignment.Sector1) {
                     if (otherBar.Route.ContainsPoint(bar.Route.End)) {
                         var test = new LineSegment3D(bar.Route.Start, otherBar.Route.Start);
                         var newPlaceDir = bar.Route.Direction.VectorProduct(test.Direction);
@@ -482,7 +482,7 @@ internal class BarPartCut: Machining, IPartCut {
 
             // Except for vertical welds, the closed cut outline is reduced to its open cut line
             // before being stored.
-            var cutLine3d = (cutParams.Kind != BarCutKind.WELD_VERTICAL)
+            var cutLine3d = (cutParams.Kind != BarCutKind.WeldVertical)
                 ? BarCutCalculator.GetCutlineFromClosedLine(cutLine)
                 : cutLine;
             
@@ -862,7 +862,7 @@ internal class BarPartCut: Machining, IPartCut {
     /// </summary>
     static private Millimeter CalculateExtension(IBarPartSegment owner, IBar cutBar, AxisPointType position, BarCutKind cutKind, Millimeter offset) {
         // A vertical weld never lengthens the bar.
-        if (cutKind == BarCutKind.WELD_VERTICAL) {
+        if (cutKind == BarCutKind.WeldVertical) {
             return Millimeter.Null;
         }
 
@@ -873,7 +873,7 @@ internal class BarPartCut: Machining, IPartCut {
 
         BBox2D cutBounds = new BBox2D();
         bool once = false;
-        if (cutKind != BarCutKind.AXIS_CUT) {
+        if (cutKind != BarCutKind.AxisCut) {
             foreach (IBarPartChain chain in cutBar.PartChains) {
                 if (chain.CutClass != owner.Chain.CutClass) {
                     continue;
@@ -997,7 +997,7 @@ internal class BarPartCut: Machining, IPartCut {
 
         // The computed overlap is enlarged by the lenSafty factor of 1.1 and converted from
         // centimeters to millimeters, so a 2 cm overlap gives 22 mm of extra length.
-        return PRIBEREN.Model.Data.Units.Centimeter.ToMillimeter(lenSafty * lenCm);
+        return Units.Centimeter.ToMillimeter(lenSafty * lenCm);
     }
 
     private static Matrix3D ToMatrix3D(Matrix2D mtx) {

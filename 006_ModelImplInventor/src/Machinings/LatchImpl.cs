@@ -82,7 +82,7 @@ namespace Model.Impl.Inventor.Machinings
         OwnerPartMtx = transform;
         // Conjugates the notch bar's group transformation by the notch axis system, so the group
         // move is expressed about that axis.
-        BarDefGroupMtx = notchAxis.GetCoordinateSystem() * PRIBEREN.Model.Helpers.BarHelper.GetGroupTransformation(notchBar) * notchAxis.GetCoordinateSystem().Inverted();
+        BarDefGroupMtx = notchAxis.GetCoordinateSystem() * BarHelper.GetGroupTransformation(notchBar) * notchAxis.GetCoordinateSystem().Inverted();
       }
 
       internal BarID NotchBarId { get; private set; }

@@ -631,7 +631,7 @@ namespace Model.Impl.Inventor.Machinings
                         if (Math.Abs(seg.Direction.ScalarProduct(planeNormal)) < 0.001)
                         {
                             var tiltedDir = (Vector3D)seg.Direction;
-                            var tn = orientation == Orientation.CounterClockwise
+                            var tn = orientation == Orientation.CCW
                                 ? Vector3D.ZAxis.VectorProduct(tiltedDir)
                                 : tiltedDir.VectorProduct(Vector3D.ZAxis);
                             if (!isOuter)

@@ -231,7 +231,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                     {
                         // Only a left-aligned occurrence looks for a mirrored partner. The pair is
                         // shown as one left/right VM and registered under the left reference only.
-                        if(panelDependant.Alignment == GlassAlignment.LEFT)
+                        if(panelDependant.Alignment == GlassAlignment.Left)
                         {
                             var mirroredPartner = _WorkDefinition.RoomSide.FindMirroredPartner(panelDependant) as BarPartDefinitionPanelDependantOccurence;
                             if (mirroredPartner == null)
@@ -274,7 +274,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                     var panelDependant = otherPart as BarPartDefinitionPanelDependantOccurence;
                     if (panelDependant != null)
                     {
-                        if (panelDependant.Alignment == GlassAlignment.LEFT)
+                        if (panelDependant.Alignment == GlassAlignment.Left)
                         {
                             var mirroredPartner = _WorkDefinition.WeatherSide.FindMirroredPartner(panelDependant) as BarPartDefinitionPanelDependantOccurence;
                             if (mirroredPartner == null)
@@ -864,13 +864,13 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 return;
 
             var references = _VM_PartDefinitions[barPartDefinitionVM];
-            if (alignment == GlassAlignment.LEFT)
+            if (alignment == GlassAlignment.Left)
             {
-                references = references.Where(item => item.Alignment == GlassAlignment.LEFT).ToList();
+                references = references.Where(item => item.Alignment == GlassAlignment.Left).ToList();
             }
-            else if (alignment == GlassAlignment.RIGHT)
+            else if (alignment == GlassAlignment.Right)
             {
-                references = references.Where(item => item.Alignment == GlassAlignment.RIGHT).ToList();
+                references = references.Where(item => item.Alignment == GlassAlignment.Right).ToList();
             }
             _Editor?.HighLight(_WorkDefinition, references);
         }
@@ -1096,7 +1096,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                             // On non-standard bars a sealing sits on only one side, chosen from
                             // the bar type, so no right reference is made for it.
                             var isSealing = (leftDefinition as ISealingPartDefinition != null && bardefinition.Type != BarDefinitionType.Standard);
-                            var alignment = isSealing ? bardefinition.Type.ToGlassAlignment() : GlassAlignment.LEFT;
+                            var alignment = isSealing ? bardefinition.Type.ToGlassAlignment() : GlassAlignment.Left;
                             leftRef = new BarPartDefinitionPanelDependantOccurence(injectorLeft, panelDependantVM.SecondaryDefinitions, panelDependantVM.Sector, alignment, panelDependantVM.UserDefinedPosition);
 
                             // right reference -> not for sealings
@@ -1113,7 +1113,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                                         panelDependantVM.SetSymetricRightPosition();
                                     }
 
-                                    rightRef = new BarPartDefinitionPanelDependantOccurence(injectorRight, panelDependantVM.SecondaryDefinitionsRight, panelDependantVM.Sector, GlassAlignment.RIGHT, panelDependantVM.UserDefinedPositionR);
+                                    rightRef = new BarPartDefinitionPanelDependantOccurence(injectorRight, panelDependantVM.SecondaryDefinitionsRight, panelDependantVM.Sector, GlassAlignment.Right, panelDependantVM.UserDefinedPositionR);
                                 }                                
                             }
                         }
