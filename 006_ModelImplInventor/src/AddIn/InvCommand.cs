@@ -43,15 +43,21 @@ namespace Model.Impl.Inventor.AddIn
         /// </summary>
         public void Show()
         {
-            Step = "reading the current element";
-            var element = _App.CurrentObject;
-            Step = "creating the view model";
-            _ViewModel = _CreateViewModel(_App, element, new ModelRequesterInv());
+            CreateViewModel();
             Step = "creating the view";
             var view = _CreateView();
             Step = "showing the window";
             ShowWindow(Name, view, _ViewModel, new IntPtr(_App.MainWindowHandle));
             Step = "closed";
+        }
+
+        /// <summary>The view model of the window, made from the current element as Show makes it.</summary>
+        internal object CreateViewModel()
+        {
+            Step = "reading the current element";
+            var element = _App.CurrentObject;
+            Step = "creating the view model";
+            return _ViewModel = _CreateViewModel(_App, element, new ModelRequesterInv());
         }
 
         public void Hide() => HideWindow(_ViewModel);
