@@ -79,8 +79,8 @@ namespace Model.Impl.Inventor.AddIn
 
             return new[]
             {
-                C("ChangeBarAxis", (a, e, r) => new VM.Bars.ChangeBarAxisVM(e), () => new V.Bars.ChangeBarAxisView()),
-                C("ConnectBars", (a, e, r) => new VM.Bars.ConnectBarsVM(e?.Source), () => new V.Bars.ConnectBarsView()),
+                C("ChangeBarAxis", (a, e, r) => new InvChangeBarAxisVM(a, e), () => new V.Bars.ChangeBarAxisView()),
+                C("ConnectBars", (a, e, r) => new InvConnectBarsVM(a, e), () => new V.Bars.ConnectBarsView()),
                 C("CreateBar", (a, e, r) => new InvCreateBarVM(a, e), () => new V.Bars.CreateBarView()),
                 C("CutBars", (a, e, r) => new VM.CutBar.CutBarsVM(e, null), () => new V.Bars.CutBarsView()),
                 C("SplitBar", (a, e, r) => new InvSplitBarVM(a, e, VM.SplitBar.SplitBarVM.Feature.Split), () => new V.Bars.SplitBarView()),

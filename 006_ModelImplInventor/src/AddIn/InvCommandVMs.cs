@@ -53,6 +53,23 @@ namespace Model.Impl.Inventor.AddIn
                 .Select(occ => elements.FirstOrDefault(e => e.PlatformObject.Occurrence() == occ))
                 .Where(e => e != null).Distinct().ToList();
         }
+
+        /// <summary>
+        /// The framework edges the user picked, each made into the long axis along it as the
+        /// framework makes its axes; the axis gets its id when the element takes it.
+        /// </summary>
+        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt)
+        {
+            var framework = element?.Source.Framework as ElementFrameworkImpl;
+            var axes = new List<Axis>();
+            while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kPartEdgeFilter, prompt) is EdgeProxy edge)
+            {
+                var axis = framework != null && framework.CheckEdge(edge, true) ? Topology.AxisFactory.Create(framework, edge, true, true) : null;
+                if (axis != null)
+                    axes.Add(axis);
+            }
+            return axes;
+        }
     }
 
     /// <summary>
@@ -331,5 +348,79 @@ namespace Model.Impl.Inventor.AddIn
     {
         internal InvDwgUpdateVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)
             : base(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), elementRef, requester, null) { }
+    }
+
+    /// <summary>
+    /// The bar and the framework edge of its new axis are picked in the host; the axis is picked
+    /// once the bar is chosen, and again when the user chooses another mode.
+    /// </summary>
+    class InvChangeBarAxisVM : ChangeBarAxisVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvChangeBarAxisVM(InvAddinApplication app, IElementRef element) : base(element)
+        {
+            _App = app;
+            SelectedAxes = new List<Axis>();
+        }
+
+        protected override void StartBarSelection()
+        {
+            var bar = InvPicking.PickInstances(_App, _WorkElement, Text.DB["PLT_ChangeBarAxis_004", "Stab auswählen"])
+                .FirstOrDefault(i => i.Reference is PRIBEREN.Model.IBar);
+            if (bar != null)
+                SelectedBar = new ContextDependentInstance<PRIBEREN.Model.IBar>((PRIBEREN.Model.IBar)bar.Reference, bar.Context);
+            base.StartBarSelection();
+            if (SelectedBar != null && SelectionMode != AxisSelectionMode.None)
+                StartAxisSelection(SelectionMode);
+        }
+
+        protected override void StartAxisSelection(AxisSelectionMode selectionMode)
+        {
+            SelectedAxes = InvPicking.PickAxes(_App, _WorkElement, Text.DB["PLT_CreateParametricProfile_008", "Keine Achse ausgewählt"])
+                .Select(axis => InvertAxes ? axis.InvertedCopy() : axis).ToList();
+            SelectedAxis = SelectedAxes.FirstOrDefault();
+            base.StartAxisSelection(selectionMode);
+        }
+
+        protected override void ClearBarSelection()
+        {
+            SelectedBar = null;
+            base.ClearBarSelection();
+        }
+
+        protected override void ClearAxisSelection()
+        {
+            SelectedAxes = new List<Axis>();
+            SelectedAxis = null;
+            base.ClearAxisSelection();
+        }
+    }
+
+    /// <summary>The bars to join are picked in the host; a pick ends the picking.</summary>
+    class InvConnectBarsVM : ConnectBarsVM
+    {
+        readonly InvAddinApplication _App;
+        readonly IElementRef _Element;
+
+        internal InvConnectBarsVM(InvAddinApplication app, IElementRef element) : base(element?.Source)
+        {
+            _App = app;
+            _Element = element;
+        }
+
+        protected override void StartSelection(IReadOnlyCollection<ContextDependentInstance<PRIBEREN.Model.IBar>> preselectedBars)
+        {
+            _SelectedBars = InvPicking.PickInstances(_App, _Element, Text.DB["PLT_CreateBar_039", "Stäbe auswählen"])
+                .Where(i => i.Reference is PRIBEREN.Model.IBar)
+                .Select(i => new ContextDependentInstance<PRIBEREN.Model.IBar>((PRIBEREN.Model.IBar)i.Reference, i.Context)).ToList();
+            UpdateSelection();
+        }
+
+        protected override void ClearSelection()
+        {
+            _SelectedBars = null;
+            UpdateSelection();
+        }
     }
 }

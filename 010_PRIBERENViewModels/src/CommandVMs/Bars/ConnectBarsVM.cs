@@ -114,7 +114,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
 				{
 					// Only the first bar's context is compared with the work element. Bars of a
 					// child element make this throw instead of joining.
-					if (_SelectedBars.First().Context != _WorkElement)
+					if (_SelectedBars.First().Context?.Source != _WorkElement)
 					{
 						throw new NotImplementedException("cannot connect bars of child elements");
 					}

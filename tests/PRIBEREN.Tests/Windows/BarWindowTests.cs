@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Inventor;
+using Model.Impl.Inventor;
+using Model.Impl.Inventor.AddIn;
+using Model.Impl.Inventor.Topology;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Bar;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions.Properties;
+using Material = PRIBEREN.Model.Definitions.Properties.Material;
+using PRIBEREN.NetMath;
+using PRIBEREN.ViewModels.Core;
+using Xunit;
+
+namespace PRIBEREN.Tests.Windows
+{
+    /// <summary>
+    /// The bar windows as the add-in's buttons make them on the Inventor stand-in: the user's picks
+    /// are queued in the host (null ends a picking), the window's bound commands are run.
+    /// </summary>
+    [Collection("ElementTests")]
+    public sealed class BarWindowTests : IDisposable
+    {
+        readonly Application _Host = new Application();
+        readonly AssemblyDocument _Assembly;
+        readonly AddInServer _Server = new AddInServer();
+        readonly IApplication _App;
+        readonly ComponentOccurrence _Framework;
+
+        /// <summary>
+        /// An element whose framework is a plate 100 x 100 cm, 1 cm thick; its front edge is split
+        /// at x = 50 into two edges.
+        /// </summary>
+        public BarWindowTests()
+        {
+            _Assembly = (AssemblyDocument)_Host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
+            _Assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Element");
+            _Host.ActiveDocument = _Assembly;
+            _Server.Activate(new ApplicationAddInSite(_Host), true);
+            _App = (IApplication)_Server.AutomationInterface;
+
+            var geometry = _Host.TransientGeometry;
+            var framework = ((PartDocument)_Host.Documents.Add(DocumentTypeEnum.kPartDocumentObject)).ComponentDefinition;
+            framework.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Framework");
+            var sketch = framework.Sketches.Add(framework.WorkPlanes[3]);
+            var corners = new[] { (0, 0), (50, 0), (100, 0), (100, 100), (0, 100) }.Select(c => geometry.CreatePoint2d(c.Item1, c.Item2)).ToList();
+            for (int i = 0; i < corners.Count; i++)
+                sketch.SketchLines.AddByTwoPoints(corners[i], corners[(i + 1) % corners.Count]);
+            framework.Features.ExtrudeFeatures.AddByDistanceExtent(sketch.Profiles.AddForSolid(), 1, PartFeatureExtentDirectionEnum.kPositiveExtentDirection, PartFeatureOperationEnum.kNewBodyOperation);
+            _Framework = _Assembly.ComponentDefinition.Occurrences.AddByComponentDefinition(framework, geometry.CreateMatrix());
+            _App.ResetCurrentElement();
+        }
+
+        public void Dispose() => _Server.Deactivate();
+
+        IElement Element => _App.CurrentObject.Source;
+
+        /// <summary>The framework's top edge from one point to another (z = 1 cm).</summary>
+        EdgeProxy Edge(double x0, double y0, double x1, double y1)
+            => _Framework.SurfaceBodies[1].Edges.Cast<EdgeProxy>().Single(e =>
+            {
+                var line = (LineSegment)e.Geometry;
+                bool At(Point p, double x, double y) => Math.Abs(p.X - x) < 1e-6 && Math.Abs(p.Y - y) < 1e-6 && Math.Abs(p.Z - 1) < 1e-6;
+                return At(line.StartPoint, x0, y0) && At(line.EndPoint, x1, y1) || At(line.StartPoint, x1, y1) && At(line.EndPoint, x0, y0);
+            });
+
+        static IBarVariantDefinition Definition()
+        {
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            return new BarVariantDefinition(BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", new ProfileItemNumber("4711"), Material.Alu));
+        }
+
+        /// <summary>A bar along the framework edge, on the axis the framework makes of that edge alone.</summary>
+        IBar AddBar(EdgeProxy edge) => Element.AddBar(AxisFactory.Create((ElementFrameworkImpl)Element.Framework, edge, false, true), Definition());
+
+        CommandVM ViewModel(string command) => (CommandVM)((InvCommand)_App.GetCommandByName(command)).CreateViewModel();
+
+        void Pick(params object[] picks)
+        {
+            foreach (var pick in picks)
+                _Host.CommandManager.PendingPicks().Enqueue(pick);
+        }
+
+        static void AssertAlong(Axis route, double x0, double y0, double x1, double y1)
+        {
+            var ends = new[] { route.Start, route.End }.OrderBy(p => p.X).ThenBy(p => p.Y).ToList();
+            Assert.Equal(new[] { x0, y0, x1, y1 }, new[] { ends[0].X, ends[0].Y, ends[1].X, ends[1].Y }.Select(d => Math.Round(d, 6)));
+        }
+
+        [Fact]
+        public void ChangeBarAxisMovesThePickedBarOntoThePickedEdge()
+        {
+            var bar = AddBar(Edge(0, 100, 100, 100));
+            var vm = (PRIBEREN.ViewModels.CommandVMs.Bars.ChangeBarAxisVM)ViewModel("ChangeBarAxis");
+
+            Pick(bar.PlatformObject.NativeObject, null, Edge(100, 0, 100, 100), null);
+            vm.CmdSelectBar.Execute(null);
+            Assert.True(vm.CmdApply.CanExecute(null));
+            vm.CmdApply.Execute(null);
+
+            _App.ResetCurrentElement();
+            AssertAlong(Element.Bars.Single(b => b.Id == bar.Id).Route, 100, 0, 100, 100);
+        }
+
+        [Fact]
+        public void ConnectBarsJoinsThePickedBarsIntoOne()
+        {
+            var first = AddBar(Edge(0, 0, 50, 0));
+            var second = AddBar(Edge(50, 0, 100, 0));
+            var vm = (PRIBEREN.ViewModels.CommandVMs.Bars.ConnectBarsVM)ViewModel("ConnectBars");
+
+            Pick(first.PlatformObject.NativeObject, second.PlatformObject.NativeObject, null);
+            vm.CmdSelectBars.Execute(null);
+            vm.CmdApply.Execute(null);
+
+            _App.ResetCurrentElement();
+            AssertAlong(Element.Bars.Single().Route, 0, 0, 100, 0);
+        }
+    }
+}
