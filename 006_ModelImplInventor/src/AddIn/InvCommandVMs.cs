@@ -175,12 +175,20 @@ namespace Model.Impl.Inventor.AddIn
     /// <summary>Bars along axes; the sub-dialogs of the definition choice open as windows of their own.</summary>
     class InvCreateBarVM : CreateBarVM
     {
-        internal InvCreateBarVM(InvAddinApplication app, IElementRef workElement) : base(app, workElement, PRIBEREN.Model.Theme.Light) { }
+        readonly InvAddinApplication _App;
+
+        internal InvCreateBarVM(InvAddinApplication app, IElementRef workElement) : base(app, workElement, PRIBEREN.Model.Theme.Light) => _App = app;
+
+        /// <summary>The framework edges picked in the host are added to the axes.</summary>
+        protected override void StartAxisSelection()
+        {
+            foreach (var axis in InvPicking.PickAxes(_App, _WorkElement, SelectionText))
+                SelectedAxes.Add(axis);
+        }
 
         public override void ClearSelection() => SelectedAxes.Clear();
 
-        /// <summary>The program has no window for choosing a library folder, so the folder stays.</summary>
-        public override bool CallFolderSelectionCommand(CommandVM vm) => false;
+        public override bool CallFolderSelectionCommand(CommandVM vm) => new LibraryFolderSelectionView().ShowWindow(vm, WindowHandle) > 0;
 
         public override bool CallSealingGapsCommand(CommandVM vm) => new SealingGapsView().ShowWindow(vm, WindowHandle) > 0;
 

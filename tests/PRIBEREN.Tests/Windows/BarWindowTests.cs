@@ -119,5 +119,27 @@ namespace PRIBEREN.Tests.Windows
             _App.ResetCurrentElement();
             AssertAlong(Element.Bars.Single().Route, 0, 0, 100, 0);
         }
+
+        [Fact]
+        public void CreateBarPutsABarOfTheChosenDefinitionOnEachPickedEdge()
+        {
+            var library = _App.CurrentBarDefLibrary;
+            var definition = Definition().BarDefinition;
+            library.Add(definition);
+            library.Add(definition.PartReferences.Single().PartDefinition);
+            var vm = (PRIBEREN.ViewModels.CommandVMs.Bars.CreateBarVM)ViewModel("CreateBar");
+
+            vm.BarDefinitionSelector.SelectedDefinitionID = definition.Id;
+            Pick(Edge(100, 0, 100, 100), Edge(0, 100, 100, 100), null);
+            vm.CmdSelectAxes.Execute(null);
+            vm.CmdApply.Execute(null);
+
+            _App.ResetCurrentElement();
+            var bars = Element.Bars.OrderBy(b => b.Route.Start.Y + b.Route.End.Y).ToList();
+            Assert.Equal(2, bars.Count);
+            Assert.All(bars, b => Assert.Equal("Frame", b.Definition.Name));
+            AssertAlong(bars[0].Route, 100, 0, 100, 100);
+            AssertAlong(bars[1].Route, 0, 100, 100, 100);
+        }
     }
 }

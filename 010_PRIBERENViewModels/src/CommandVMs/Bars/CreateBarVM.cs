@@ -1,5 +1,6 @@
 using PRIBEREN.Model;
 using PRIBEREN.Model.Interfaces;
+using PRIBEREN.ViewModels.CommandVMs.Interaction;
 using PRIBEREN.ViewModels.ControlVMs;
 using PRIBEREN.ViewModels.ControlVMs.Interfaces;
 using PRIBEREN.ViewModels.Core;
@@ -7,6 +8,7 @@ using PRIBEREN.ViewModels.Interaction;
 
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows.Input;
 
 namespace PRIBEREN.ViewModels.CommandVMs.Bars
 {
@@ -35,6 +37,30 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
         public bool InvertAxes { get; set; }
 
         public FolderSelectionType Type => FolderSelectionType.Bar;
+
+        /// <summary>What the field of the picked axes shows.</summary>
+        public string SelectionText => new AxisSelectionHelper().GetSelectionText(AxisSelectionMode.LongEdge, SelectedAxes.Count);
+
+        /// <summary>Picks the axes in the model into SelectedAxes.</summary>
+        public ICommand CmdSelectAxes => _CmdSelectAxes ?? (_CmdSelectAxes = new RelayCommand(param =>
+        {
+            StartAxisSelection();
+            NotifyPropertyChanged(nameof(SelectionText));
+            RefreshWindow();
+        }));
+
+        private ICommand _CmdSelectAxes;
+
+        public ICommand CmdRemoveSelection => _CmdRemoveSelection ?? (_CmdRemoveSelection = new RelayCommand(param =>
+        {
+            ClearSelection();
+            NotifyPropertyChanged(nameof(SelectionText));
+            RefreshWindow();
+        }, param => SelectedAxes.Count > 0));
+
+        private ICommand _CmdRemoveSelection;
+
+        protected abstract void StartAxisSelection();
 
         public abstract void ClearSelection();
 
@@ -90,6 +116,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
             _WorkElement.EndUpdate();
             SelectedAxes.Clear();
             ClearSelection();
+            NotifyPropertyChanged(nameof(SelectionText));
             return true;
         }
     }
