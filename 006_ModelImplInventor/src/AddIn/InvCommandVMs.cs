@@ -192,6 +192,9 @@ namespace Model.Impl.Inventor.AddIn
 
         public override bool CallSealingGapsCommand(CommandVM vm) => new SealingGapsView().ShowWindow(vm, WindowHandle) > 0;
 
+        public override bool CallBarDefinitionCommand(PRIBEREN.Model.Libraries.BarDefLibrary library, PRIBEREN.Model.Definitions.IBarDefinition definition)
+            => new PRIBEREN.Views.CommandViews.Bars.CreateBarDefinitionView().ShowWindow(new InvCreateBarDefinitionVM(library, definition), WindowHandle) > 0;
+
         public override bool Authenticate(IPriviTia logi, PRIBEREN.Model.Theme theme) => logi != null && (logi.IsLoggedIn || logi.LogIn());
     }
 
@@ -429,6 +432,24 @@ namespace Model.Impl.Inventor.AddIn
         {
             _SelectedBars = null;
             UpdateSelection();
+        }
+    }
+
+    /// <summary>
+    /// The bar definition window; the variants, panel thicknesses and library folders of its parts
+    /// are chosen in windows of their own.
+    /// </summary>
+    class InvCreateBarDefinitionVM : PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition.CreateBarDefinitionVM
+    {
+        internal InvCreateBarDefinitionVM(PRIBEREN.Model.Libraries.BarDefLibrary library, PRIBEREN.Model.Definitions.IBarDefinition definition)
+            : base(library, definition, null, PRIBEREN.Model.Theme.Light) { }
+
+        public override bool CallVariantsCommand(CommandVM vm)
+        {
+            System.Windows.Controls.UserControl view = vm is PRIBEREN.ViewModels.ControlVMs.PanelThicknessSelectionVM ? new PRIBEREN.Views.CommandViews.Panels.PanelThicknessSelectionView()
+                : vm is PRIBEREN.ViewModels.ControlVMs.VariantSelectionVM ? new VariantSelectionView()
+                : vm is PRIBEREN.ViewModels.ControlVMs.LibraryFolderSelectionVM ? new LibraryFolderSelectionView() : (System.Windows.Controls.UserControl)null;
+            return view != null && view.ShowWindow(vm, WindowHandle) > 0;
         }
     }
 }

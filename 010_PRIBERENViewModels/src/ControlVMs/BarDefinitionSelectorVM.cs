@@ -55,6 +55,8 @@ namespace PRIBEREN.ViewModels.ControlVMs
         private string _ActiveLibraryName;
         private ICommand _CmdSelectFolder;
         private ICommand _CmdLogiProfileImport;
+        private ICommand _CmdCreateDefinition;
+        private ICommand _CmdEditDefinition;
 
         public BarDefinitionSelectorVM(IBarDefinitionSelectorVM mainVM, BarDefLibrary activeLib, BarDefLibrary logiKalLib, IPriviTia logiApi, IEnumerable<IBar> preselection, bool isEditMode, Theme activeTheme)
         {
@@ -418,6 +420,36 @@ namespace PRIBEREN.ViewModels.ControlVMs
             if (MainVM.CallFolderSelectionCommand(vm))
                 Folder = vm.CurrentFolderVM.ModelFolder;
         }, parameter => true));
+
+        /// <summary>Opens the bar definition window on a new definition of the folder.</summary>
+        public ICommand CmdCreateDefinition => _CmdCreateDefinition ?? (_CmdCreateDefinition = new RelayCommand(parameter =>
+        {
+            EditDefinition(null);
+        }, parameter => Folder != null));
+
+        /// <summary>Opens the bar definition window on the selected definition.</summary>
+        public ICommand CmdEditDefinition => _CmdEditDefinition ?? (_CmdEditDefinition = new RelayCommand(parameter =>
+        {
+            EditDefinition(_SelectedDefinition);
+        }, parameter => _SelectedDefinition != null && Folder?.Bars.Contains(_SelectedDefinition) == true));
+
+        /// <summary>
+        /// The window works in the folder shown here; the definition it adds or changes is
+        /// selected once it is confirmed.
+        /// </summary>
+        private void EditDefinition(IBarDefinition definition)
+        {
+            var folder = Folder;
+            _ActiveLibrary.SetCurrentFolder(folder);
+            var known = folder.Bars.Select(b => b.Id).ToList();
+            if (!MainVM.CallBarDefinitionCommand(_ActiveLibrary, definition ?? new BarDefinition(BarDefinitionType.Standard, true, _ActiveLibrary)))
+                return;
+            var id = definition?.Id ?? folder.Bars.Select(b => b.Id).FirstOrDefault(i => !known.Contains(i));
+            Folder = null;
+            Folder = folder;
+            if (id != null)
+                SelectedDefinitionID = id;
+        }
 
         public Visibility LogiInterfaceVisibility
         {

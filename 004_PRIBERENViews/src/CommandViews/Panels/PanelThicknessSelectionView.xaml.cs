@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using PRIBEREN.ViewModels.ControlVMs;
 
 
 namespace PRIBEREN.Views.CommandViews.Panels
@@ -25,6 +27,20 @@ namespace PRIBEREN.Views.CommandViews.Panels
             if(lbi != null)
             {
                 lbi.IsSelected = true;
+            }
+        }
+
+        /// <summary>
+        /// A thickness switched on goes to the selected part, taken from any part that had it; one
+        /// switched off leaves the thicknesses chosen (SelectedThicknesses).
+        /// </summary>
+        private void ThicknessClick(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is PanelThicknessSelectionVM vm && sender is ToggleButton button && button.DataContext is PanelThicknessSelectionVM.HighlightableNumber number)
+            {
+                vm.SelectedThicknesses.Remove(number);
+                if (button.IsChecked == true)
+                    vm.SelectedThicknesses.Add(number);
             }
         }
     }

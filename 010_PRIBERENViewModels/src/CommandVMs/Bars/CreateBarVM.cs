@@ -68,6 +68,8 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
 
         public abstract bool CallSealingGapsCommand(CommandVM vm);
 
+        public abstract bool CallBarDefinitionCommand(Model.Libraries.BarDefLibrary library, Model.Definitions.IBarDefinition definition);
+
         public abstract bool Authenticate(IPriviTia logi, Theme theme);
 
         /// <summary>The selected definition changed, so the window shows its new state.</summary>

@@ -1,4 +1,6 @@
+using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Interfaces;
+using PRIBEREN.Model.Libraries;
 using PRIBEREN.ViewModels.Core;
 
 namespace PRIBEREN.ViewModels.ControlVMs.Interfaces
@@ -11,6 +13,12 @@ namespace PRIBEREN.ViewModels.ControlVMs.Interfaces
         bool CallFolderSelectionCommand(CommandVM vm);
 
         bool CallSealingGapsCommand(CommandVM vm);
+
+        /// <summary>
+        /// Shows the bar definition window on a new definition, or on one of the library's
+        /// current folder, and returns whether it was confirmed.
+        /// </summary>
+        bool CallBarDefinitionCommand(BarDefLibrary library, IBarDefinition definition);
 
         void RefreshParent();
 
