@@ -4,6 +4,7 @@ using Inventor;
 using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.PlatformObjects;
 using PRIBEREN.Model;
+using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Interfaces;
@@ -288,6 +289,32 @@ namespace Model.Impl.Inventor.AddIn
             if (_WorkPlane != null)
                 SplitPlane = GeometryFactory.Create(_WorkPlane);
         }
+
+        /// <summary>
+        /// A cut plane cuts the cut classes to be cut on each changed bar and is taken off the bars
+        /// that no longer have any; the window then shows all bars the plane cuts. A split goes as
+        /// the base makes it.
+        /// </summary>
+        protected override bool OnApply()
+        {
+            if (_CurrentFeature == Feature.Split)
+                return base.OnApply();
+            _BarCutPlaneDeleter.Update(Bars);
+            _WorkElement.BeginUpdate();
+            if (_CutPlaneTool != null)
+                foreach (var barData in Bars.Where(barData => barData.HasChanges()))
+                    barData.Bar.SetCutPlane(_CutPlaneTool, barData.SplitCutClassData.Where(cutClass => cutClass.DoSplit)
+                        .Select(cutClass => new BarCutPlaneData(cutClass.CutClassData, cutClass.Offset, barData.OnEndOrStart)).ToList());
+            _Bar0Deleted = _BarCutPlaneDeleter.Delete();
+            _WorkElement.EndUpdate();
+            if (_Bar0Deleted)
+                ClearSelection();
+            else
+                Reload();
+            return true;
+        }
+
+        protected override PRIBEREN.NetMath.Plane CalcPlaneForBarCutPlane() => _CutPlaneTool.Geometry;
     }
 
     /// <summary>

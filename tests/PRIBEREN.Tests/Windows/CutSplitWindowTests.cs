@@ -1,0 +1,86 @@
+using System;
+using System.Linq;
+using Inventor;
+using Model.Impl.Inventor.AddIn;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.NetMath;
+using PRIBEREN.Tests.Inventor;
+using PRIBEREN.Tests.ViewModels;
+using PRIBEREN.ViewModels.CommandVMs.SplitBar;
+using PRIBEREN.ViewModels.Core;
+using Xunit;
+
+namespace PRIBEREN.Tests.Windows
+{
+    /// <summary>
+    /// The cut and split windows as the add-in makes them (the add-in activated on the host stand-in),
+    /// with the user's picks queued in the host and their result read back from the element assembly.
+    /// </summary>
+    [Collection(nameof(ElementTests))]
+    public sealed class CutSplitWindowTests : IDisposable
+    {
+        readonly ElementTests _Host = new ElementTests();
+
+        public void Dispose() => _Host.Dispose();
+
+        IApplication App => _Host._App;
+
+        Application Host => ((global::Model.Impl.Inventor.InvAddinApplication)App).InventorApplication;
+
+        CommandVM ViewModel(string command) => (CommandVM)((InvCommand)App.GetCommandByName(command)).CreateViewModel();
+
+        void Pick(params object[] picks)
+        {
+            foreach (var pick in picks)
+                Host.CommandManager.PendingPicks().Enqueue(pick);
+        }
+
+        static object Occurrence(IInstanceRef instance) => instance.PlatformObject.NativeObject;
+
+        /// <summary>A work plane of the element across x at the given distance (cm).</summary>
+        WorkPlane PlaneAcrossX(double x)
+        {
+            var geometry = Host.TransientGeometry;
+            var assembly = (AssemblyDocument)Host.ActiveDocument;
+            return assembly.ComponentDefinition.WorkPlanes.AddFixed(geometry.CreatePoint(x, 0, 0), geometry.CreateUnitVector(0, 1, 0), geometry.CreateUnitVector(0, 0, 1));
+        }
+
+        [Fact]
+        public void SplitBarSplitsThePickedBarAtThePickedPlane()
+        {
+            var bar = _Host.AddBar();
+            var vm = (SplitBarVM)ViewModel("SplitBar");
+
+            Pick(Occurrence(bar));
+            vm.CmdSelectBar.Execute(null);
+            Pick(PlaneAcrossX(40));
+            vm.CmdSelectPlane.Execute(null);
+            CommandVMTests.Apply(vm);
+
+            App.ResetCurrentElement();
+            var split = App.CurrentObject.Source.GetPlaneSplits(App.CurrentObject.Source.GetBar(bar.Id)).Single();
+            Assert.Equal(bar.PartChains.Single().CutClass, split.OffsetsAndGaps.Keys.Single());
+        }
+
+        [Fact]
+        public void BarCutPlaneCutsThePickedBarWithThePickedPlane()
+        {
+            var bar = _Host.AddBar();
+            var vm = (SplitBarVM)ViewModel("BarCutPlane");
+
+            Pick(Occurrence(bar));
+            vm.CmdSelectBar.Execute(null);
+            Pick(PlaneAcrossX(90));
+            vm.CmdSelectPlane.Execute(null);
+            vm.CutClasses.Single().OffsetGui = new Millimeter(5);
+            CommandVMTests.Apply(vm);
+
+            App.ResetCurrentElement();
+            var element = App.CurrentObject.Source;
+            var cut = element.GetBar(bar.Id).GetCutPlane(element.CutPlaneTools.Single().Id).Single();
+            Assert.Equal(bar.PartChains.Single().CutClass, cut.CutClass);
+            Assert.Equal(-5, cut.Offset.Value, 6);
+        }
+    }
+}
