@@ -43,5 +43,6 @@ namespace PRIBEREN.Model.Application
         void Reset();
         CutClassInfo MarkForCreation(string name, IReadOnlyDictionary<string, string> newLanguageLabels);
         void MarkForRenaming(CutClassInfo cutClassInfo, string newName, IReadOnlyDictionary<string, string> newLanguageLabels);
+        void ApplyChanges();
     }
 }

@@ -359,4 +359,20 @@ namespace Model.Impl.Inventor.AddIn
         internal InvDwgUpdateVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)
             : base(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), elementRef, requester, null) { }
     }
+
+    /// <summary>The cut class window of the program: what it stages is written to the cut class library at once.</summary>
+    class InvCreateOrEditCutClassVM : PRIBEREN.ViewModels.ControlVMs.CreateOrEditCutClassVM
+    {
+        readonly PRIBEREN.Model.Application.ICutClassLibManager _Manager;
+
+        internal InvCreateOrEditCutClassVM(InvAddinApplication app) : base(app.CutClassesManager, null) => _Manager = app.CutClassesManager;
+
+        protected override bool OnApply()
+        {
+            if (!base.OnApply())
+                return false;
+            _Manager.ApplyChanges();
+            return true;
+        }
+    }
 }

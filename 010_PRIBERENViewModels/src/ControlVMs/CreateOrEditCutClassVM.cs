@@ -28,9 +28,9 @@ namespace PRIBEREN.ViewModels.ControlVMs
             };
 
             // Without an explicit list, every current name in the manager is forbidden, including
-            // the edited class's own name; CanApply only checks collisions when the name actually
-            // changed.
-            ForbiddenNames = forbiddenNames ?? (from existingCutClass in _CutClassesManager.CurrentItems select existingCutClass.Name).ToList();
+            // the edited class's own name and those applied since; CanApply only checks collisions
+            // when the name actually changed.
+            _ForbiddenNames = forbiddenNames;
 
             if (cutClassInfoToEdit == null)
             {
@@ -82,7 +82,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
 
         public string NewName { get; private set; }
 
-        private IReadOnlyList<string> ForbiddenNames { get; }
+        private IReadOnlyList<string> ForbiddenNames => _ForbiddenNames ?? (from existingCutClass in _CutClassesManager.CurrentItems select existingCutClass.Name).ToList();
 
         public IReadOnlyDictionary<string, string> LanguageLabels { get; private set; }
 
@@ -199,6 +199,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
         #region Fields
 
         private readonly ICutClassLibManager _CutClassesManager;
+        private readonly IReadOnlyList<string> _ForbiddenNames;
         private readonly Mode _Mode;
 
         #endregion

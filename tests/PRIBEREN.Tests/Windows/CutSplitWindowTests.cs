@@ -7,7 +7,9 @@ using PRIBEREN.Model.Data.Units;
 using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.ViewModels;
+using PRIBEREN.Model.Libraries;
 using PRIBEREN.ViewModels.CommandVMs.SplitBar;
+using PRIBEREN.ViewModels.ControlVMs;
 using PRIBEREN.ViewModels.Core;
 using Xunit;
 
@@ -81,6 +83,25 @@ namespace PRIBEREN.Tests.Windows
             var cut = element.GetBar(bar.Id).GetCutPlane(element.CutPlaneTools.Single().Id).Single();
             Assert.Equal(bar.PartChains.Single().CutClass, cut.CutClass);
             Assert.Equal(-5, cut.Offset.Value, 6);
+        }
+
+        [Fact]
+        public void CutClassWindowWritesTheNewClassToTheLibraryAndRefusesItsNameAgain()
+        {
+            var name = "Sash " + Guid.NewGuid().ToString("N");
+            var vm = (CreateOrEditCutClassVM)ViewModel("CreateOrEditCutClass");
+
+            vm.InternalName = name;
+            vm.CutClassLabels.First().UserSpecificName = "Flügel";
+            CommandVMTests.Apply(vm);
+            var again = (CreateOrEditCutClassVM)ViewModel("CreateOrEditCutClass");
+            again.InternalName = name;
+
+            Assert.False(again.CmdApply.CanExecute(null));
+            Assert.Equal("Der Name ist bereits vorhanden.", again.CurrentApplyMessage);
+            App.ResetCurrentElement();
+            var stored = CutClassLib.LoadFrom(App.Settings.DataFolder + "cutclasses.lib").Items.Single(c => c.Name == name);
+            Assert.Equal("Flügel", stored.GetDisplayName("de"));
         }
     }
 }
