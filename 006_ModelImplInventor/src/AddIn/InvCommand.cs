@@ -82,7 +82,7 @@ namespace Model.Impl.Inventor.AddIn
                 C("ChangeBarAxis", (a, e, r) => new VM.Bars.ChangeBarAxisVM(e), () => new V.Bars.ChangeBarAxisView()),
                 C("ConnectBars", (a, e, r) => new VM.Bars.ConnectBarsVM(e?.Source), () => new V.Bars.ConnectBarsView()),
                 C("CreateBar", (a, e, r) => new InvCreateBarVM(a, e), () => new V.Bars.CreateBarView()),
-                C("CutBars", (a, e, r) => new VM.CutBar.CutBarsVM(e, null), () => new V.Bars.CutBarsView()),
+                C("CutBars", (a, e, r) => new InvCutBarsVM(a, e), () => new V.Bars.CutBarsView()),
                 C("SplitBar", (a, e, r) => new InvSplitBarVM(a, e, VM.SplitBar.SplitBarVM.Feature.Split), () => new V.Bars.SplitBarView()),
                 C("BarCutPlane", (a, e, r) => new InvSplitBarVM(a, e, VM.SplitBar.SplitBarVM.Feature.BarCutPlane), () => new V.Bars.SplitBarView()),
                 C("CreatePanel", (a, e, r) => new VM.Panels.CreatePanelVM(e, a.CurrentMaterialLib, a.CurrentPanelDefinitionLib, a.Settings.PanelDefinitionLibPath,

@@ -375,4 +375,41 @@ namespace Model.Impl.Inventor.AddIn
             return true;
         }
     }
+
+    /// <summary>
+    /// Cuts bars picked in the host: in pair mode the bar and then its border, one pick each; in
+    /// multiple mode the bars until the user ends the picking. The notches open in a window of their own.
+    /// </summary>
+    class InvCutBarsVM : PRIBEREN.ViewModels.CommandVMs.CutBar.CutBarsVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvCutBarsVM(InvAddinApplication app, IElementRef element) : base(element, null) => _App = app;
+
+        PRIBEREN.Model.IBar PickBar(string prompt)
+        {
+            var picked = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAssemblyOccurrenceFilter, prompt) as ComponentOccurrence;
+            var occurrence = (picked as ComponentOccurrenceProxy)?.NativeObject ?? picked;
+            return occurrence == null ? null : ModelRequester.GetBars(_Element).Select(i => i.Reference).OfType<PRIBEREN.Model.IBar>()
+                .FirstOrDefault(bar => bar.PlatformObject.Occurrence() == occurrence);
+        }
+
+        protected override void SelectBar()
+        {
+            base.SelectBar();
+            if (SelectedMode == SelectionMode.Multiple)
+            {
+                foreach (var bar in InvPicking.PickInstances(_App, _Element, Text.DB["PLT_SplitBar_012", "Stäbe auswählen"]).Select(i => i.Reference).OfType<PRIBEREN.Model.IBar>())
+                    if (!_SelectedBars.Contains(bar))
+                        _SelectedBars.Add(bar);
+                return;
+            }
+            if (Bar == null)
+                Bar = PickBar(Text.DB["PLT_CutBars_014", "Bitte einen Stab für den Zuschnitt auswählen"]);
+            if (Bar != null && Border == null)
+                Border = PickBar(Text.DB["PLT_CutBars_015", "Bitte ein Grenzobjekt auswählen"]);
+        }
+
+        protected override void OpenNotch(PRIBEREN.ViewModels.CommandVMs.CutBar.NotchesVM notchesVM) => new NotchView().ShowWindow(notchesVM, WindowHandle);
+    }
 }

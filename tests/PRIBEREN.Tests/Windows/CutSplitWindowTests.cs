@@ -1,13 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Inventor;
 using Model.Impl.Inventor.AddIn;
 using PRIBEREN.Model;
+using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.Model.Enums;
+using PRIBEREN.Model.Geometry;
+using PRIBEREN.Model.Helpers;
 using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.ViewModels;
 using PRIBEREN.Model.Libraries;
+using PRIBEREN.ViewModels.CommandVMs.CutBar;
 using PRIBEREN.ViewModels.CommandVMs.SplitBar;
 using PRIBEREN.ViewModels.ControlVMs;
 using PRIBEREN.ViewModels.Core;
@@ -102,6 +110,48 @@ namespace PRIBEREN.Tests.Windows
             App.ResetCurrentElement();
             var stored = CutClassLib.LoadFrom(App.Settings.DataFolder + "cutclasses.lib").Items.Single(c => c.Name == name);
             Assert.Equal("Flügel", stored.GetDisplayName("de"));
+        }
+
+        /// <summary>A bar as ElementTests adds it, from the origin to the given end, whose profile has a notch contour: a drill of 2 cm across.</summary>
+        IBar AddBarWithNotchContour(Point3D end)
+        {
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Transom", new ProfileItemNumber("4712"), PRIBEREN.Model.Definitions.Properties.Material.Alu);
+            var drill = MaterialRegion.ToMaterialRegion(new List<ISegment2D> { new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), 1), new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), -1) });
+            definition.PartReferences.Single().PartDefinition.NotchContours = new MaterialRegions { drill };
+            return App.CurrentObject.Source.AddBar(new Axis(new Point3D(0, 0, 0), end, new UnitVector3D(0, 0, 1)), new BarVariantDefinition(definition));
+        }
+
+        [Fact]
+        public void CutBarsCutsThePickedBarAtItsBorderWithTheChosenKindAndNotch()
+        {
+            var bar = AddBarWithNotchContour(new Point3D(100, 0, 0));
+            var border = _Host.AddBar(new Point3D(0, 100, 0));
+            var vm = (CutBarsVM)ViewModel("CutBars");
+
+            Pick(Occurrence(bar), Occurrence(border));
+            vm.CmdSelectBar.Execute("Bar");
+            var cutClass = vm.CutClasses.Single();
+            vm.SelectedCutClasses.Add(cutClass);
+            vm.SelectedCutKind = BarCutKind.PLAIN_BUTT;
+            cutClass.IsNotch = true;
+            // "Ausklinkung..." selects the cut class in the notch window's view model and opens the
+            // window (NotchView, WPF); its bindings are set here on that view model.
+            vm.NotchesVM.SelectedCutClass = cutClass.CutClassData;
+            vm.NotchesVM.ActiveCutClassNotches.AxisGapLatch = new Millimeter(3);
+            vm.NotchesVM.ActiveCutClassNotches.SelectedNotches.Single().OffsetPerEdge.First().Value = new Millimeter(2);
+            CommandVMTests.Apply(vm.NotchesVM);
+            CommandVMTests.Apply(vm);
+
+            App.ResetCurrentElement();
+            var element = App.CurrentObject.Source;
+            bar = element.GetBar(bar.Id);
+            border = element.GetBar(border.Id);
+            Assert.Equal(BarCutKind.PLAIN_BUTT, BarHelper.GetCutParams(bar, border).GetParams(cutClass.CutClassData).Kind);
+            var notch = element.GetLNWorkParams(bar, border)[cutClass.CutClassData].Contours.Single();
+            Assert.True(notch.IsActive);
+            Assert.Equal(3, notch.AxisGapLatch.Value, 6);
+            Assert.Equal(new[] { 2.0, 0.0 }, notch.EdgesOffsets.Select(o => o.Value));
         }
     }
 }

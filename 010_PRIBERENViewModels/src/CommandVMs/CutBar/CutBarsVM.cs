@@ -525,10 +525,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
                     // The check is deferred through the dispatcher. The flag makes a burst of
                     // selection changes queue only one check, and it is reset when that check
                     // runs.
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(() => {
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => {
                         CheckDifferentCutClasses();
                         _IsSelectedCutClassesChecked = true;
-                    });
+                    }));
                     _IsSelectedCutClassesChecked = false;
                 }
             }

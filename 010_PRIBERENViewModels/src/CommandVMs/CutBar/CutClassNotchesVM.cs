@@ -298,10 +298,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
             // The notification is posted to the dispatcher of the calling thread, so several
             // changes in one pass lead to a later refresh rather than one synchronous rebuild
             // each.
-            Dispatcher.CurrentDispatcher.InvokeAsync(() =>
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 NotifyPropertyChanged(nameof(PreviewItems));
-            });
+            }));
         }
 
         private List<LNWorkParameters> GetNotchContoursData(BarPartDefinitionOccurenceID id, bool isCutClassActive)
