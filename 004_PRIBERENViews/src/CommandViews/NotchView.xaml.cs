@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using PRIBEREN.ViewModels.CommandVMs.CutBar;
 
 namespace PRIBEREN.Views.CommandViews
 {
@@ -21,6 +22,28 @@ namespace PRIBEREN.Views.CommandViews
             if (sender is ListBoxItem item)
             {
                 item.IsSelected = true;
+            }
+        }
+
+        /// <summary>
+        /// The notches chosen in the list are the ones whose axis gaps the fields show and change.
+        /// </summary>
+        private void NotchesSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!(DataContext is NotchesVM vm) || vm.ActiveCutClassNotches == null)
+            {
+                return;
+            }
+            foreach (NotchViewData item in e.RemovedItems)
+            {
+                vm.ActiveCutClassNotches.SelectedNotches.Remove(item);
+            }
+            foreach (NotchViewData item in e.AddedItems)
+            {
+                if (!vm.ActiveCutClassNotches.SelectedNotches.Contains(item))
+                {
+                    vm.ActiveCutClassNotches.SelectedNotches.Add(item);
+                }
             }
         }
     }
