@@ -11,10 +11,10 @@ using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
+using PRIBEREN.Model.Libraries;
 using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.ViewModels;
-using PRIBEREN.Model.Libraries;
 using PRIBEREN.ViewModels.CommandVMs.CutBar;
 using PRIBEREN.ViewModels.CommandVMs.SplitBar;
 using PRIBEREN.ViewModels.ControlVMs;
@@ -137,10 +137,12 @@ namespace PRIBEREN.Tests.Windows
             cutClass.IsNotch = true;
             // "Ausklinkung..." selects the cut class in the notch window's view model and opens the
             // window (NotchView, WPF); its bindings are set here on that view model.
-            vm.NotchesVM.SelectedCutClass = cutClass.CutClassData;
-            vm.NotchesVM.ActiveCutClassNotches.AxisGapLatch = new Millimeter(3);
-            vm.NotchesVM.ActiveCutClassNotches.SelectedNotches.Single().OffsetPerEdge.First().Value = new Millimeter(2);
-            CommandVMTests.Apply(vm.NotchesVM);
+            var notches = vm.NotchesVM;
+            notches.SelectedCutClass = cutClass.CutClassData;
+            notches.ActiveCutClassNotches.AxisGapLatch = new Millimeter(3);
+            notches.ActiveCutClassNotches.NotchesData.Single().CmdOpenNotch.Execute(null);
+            notches.ActiveCutClassNotches.SelectedOffsetNotch.OffsetPerEdge.First().Value = new Millimeter(2);
+            CommandVMTests.Apply(notches);
             CommandVMTests.Apply(vm);
 
             App.ResetCurrentElement();
