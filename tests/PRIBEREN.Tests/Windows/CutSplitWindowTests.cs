@@ -74,6 +74,25 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
+        public void PlaneLookedAtByTheCutPlaneWindowStillSplits()
+        {
+            var bar = _Host.AddBar();
+            var plane = PlaneAcrossX(40);
+            var cutPlane = (SplitBarVM)ViewModel("BarCutPlane");
+            Pick(Occurrence(bar));
+            cutPlane.CmdSelectBar.Execute(null);
+            var vm = (SplitBarVM)ViewModel("SplitBar");
+
+            Pick(Occurrence(bar));
+            vm.CmdSelectBar.Execute(null);
+            Pick(plane);
+            vm.CmdSelectPlane.Execute(null);
+            CommandVMTests.Apply(vm);
+
+            Assert.Single(App.CurrentObject.Source.GetPlaneSplits(bar));
+        }
+
+        [Fact]
         public void BarCutPlaneCutsThePickedBarWithThePickedPlane()
         {
             var bar = _Host.AddBar();

@@ -19,7 +19,7 @@ namespace Model.Impl.Inventor.Bar.WorkTools
         internal static CutPlaneID GetId (WorkPlane plane,
                                                 bool createIfNotExists = false)
         {
-            var genData = AttributeHelper.GetGenData (plane);
+            var genData = AttributeHelper.GetGenData (plane, false);
 
             CutPlaneID id = CutPlaneID.Get (genData);
 
