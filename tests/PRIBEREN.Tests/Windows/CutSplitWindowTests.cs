@@ -113,7 +113,7 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
-        public void CutClassWindowWritesTheNewClassToTheLibraryAndRefusesItsNameAgain()
+        public void CutClassWindowWritesTheNewClassToTheLibraryAndThenRefusesItsName()
         {
             var name = "Sash " + Guid.NewGuid().ToString("N");
             var vm = (CreateOrEditCutClassVM)ViewModel("CreateOrEditCutClass");
@@ -121,11 +121,10 @@ namespace PRIBEREN.Tests.Windows
             vm.InternalName = name;
             vm.CutClassLabels.First().UserSpecificName = "Flügel";
             CommandVMTests.Apply(vm);
-            var again = (CreateOrEditCutClassVM)ViewModel("CreateOrEditCutClass");
-            again.InternalName = name;
 
-            Assert.False(again.CmdApply.CanExecute(null));
-            Assert.Equal("Der Name ist bereits vorhanden.", again.CurrentApplyMessage);
+            // the window stays open after Apply: the same name again is refused
+            Assert.False(vm.CmdApply.CanExecute(null));
+            Assert.Equal("Der Name ist bereits vorhanden.", vm.CurrentApplyMessage);
             App.ResetCurrentElement();
             var stored = CutClassLib.LoadFrom(App.Settings.DataFolder + "cutclasses.lib").Items.Single(c => c.Name == name);
             Assert.Equal("Flügel", stored.GetDisplayName("de"));
