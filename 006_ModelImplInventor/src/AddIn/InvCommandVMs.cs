@@ -4,6 +4,7 @@ using Inventor;
 using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.PlatformObjects;
 using PRIBEREN.Model;
+using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Interfaces;
@@ -316,6 +317,32 @@ namespace Model.Impl.Inventor.AddIn
             if (_WorkPlane != null)
                 SplitPlane = GeometryFactory.Create(_WorkPlane);
         }
+
+        /// <summary>
+        /// A cut plane cuts the cut classes to be cut on each changed bar and is taken off the bars
+        /// that no longer have any; the window then shows all bars the plane cuts. A split goes as
+        /// the base makes it.
+        /// </summary>
+        protected override bool OnApply()
+        {
+            if (_CurrentFeature == Feature.Split)
+                return base.OnApply();
+            _BarCutPlaneDeleter.Update(Bars);
+            _WorkElement.BeginUpdate();
+            if (_CutPlaneTool != null)
+                foreach (var barData in Bars.Where(barData => barData.HasChanges()))
+                    barData.Bar.SetCutPlane(_CutPlaneTool, barData.SplitCutClassData.Where(cutClass => cutClass.DoSplit)
+                        .Select(cutClass => new BarCutPlaneData(cutClass.CutClassData, cutClass.Offset, barData.OnEndOrStart)).ToList());
+            _Bar0Deleted = _BarCutPlaneDeleter.Delete();
+            _WorkElement.EndUpdate();
+            if (_Bar0Deleted)
+                ClearSelection();
+            else
+                Reload();
+            return true;
+        }
+
+        protected override PRIBEREN.NetMath.Plane CalcPlaneForBarCutPlane() => _CutPlaneTool.Geometry;
     }
 
     /// <summary>
@@ -435,6 +462,22 @@ namespace Model.Impl.Inventor.AddIn
         }
     }
 
+    /// <summary>The cut class window of the program: what it stages is written to the cut class library at once.</summary>
+    class InvCreateOrEditCutClassVM : PRIBEREN.ViewModels.ControlVMs.CreateOrEditCutClassVM
+    {
+        readonly PRIBEREN.Model.Application.ICutClassLibManager _Manager;
+
+        internal InvCreateOrEditCutClassVM(InvAddinApplication app) : base(app.CutClassesManager, null) => _Manager = app.CutClassesManager;
+
+        protected override bool OnApply()
+        {
+            if (!base.OnApply())
+                return false;
+            _Manager.ApplyChanges();
+            return true;
+        }
+    }
+
     /// <summary>
     /// The bar definition window; the variants, panel thicknesses and library folders of its parts
     /// are chosen in windows of their own.
@@ -451,5 +494,42 @@ namespace Model.Impl.Inventor.AddIn
                 : vm is PRIBEREN.ViewModels.ControlVMs.LibraryFolderSelectionVM ? new LibraryFolderSelectionView() : (System.Windows.Controls.UserControl)null;
             return view != null && view.ShowWindow(vm, WindowHandle) > 0;
         }
+    }
+
+    /// <summary>
+    /// Cuts bars picked in the host: in pair mode the bar and then its border, one pick each; in
+    /// multiple mode the bars until the user ends the picking. The notches open in a window of their own.
+    /// </summary>
+    class InvCutBarsVM : PRIBEREN.ViewModels.CommandVMs.CutBar.CutBarsVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvCutBarsVM(InvAddinApplication app, IElementRef element) : base(element, null) => _App = app;
+
+        PRIBEREN.Model.IBar PickBar(string prompt)
+        {
+            var picked = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAssemblyOccurrenceFilter, prompt) as ComponentOccurrence;
+            var occurrence = (picked as ComponentOccurrenceProxy)?.NativeObject ?? picked;
+            return occurrence == null ? null : ModelRequester.GetBars(_Element).Select(i => i.Reference).OfType<PRIBEREN.Model.IBar>()
+                .FirstOrDefault(bar => bar.PlatformObject.Occurrence() == occurrence);
+        }
+
+        protected override void SelectBar()
+        {
+            base.SelectBar();
+            if (SelectedMode == SelectionMode.Multiple)
+            {
+                foreach (var bar in InvPicking.PickInstances(_App, _Element, Text.DB["PLT_SplitBar_012", "Stäbe auswählen"]).Select(i => i.Reference).OfType<PRIBEREN.Model.IBar>())
+                    if (!_SelectedBars.Contains(bar))
+                        _SelectedBars.Add(bar);
+                return;
+            }
+            if (Bar == null)
+                Bar = PickBar(Text.DB["PLT_CutBars_014", "Bitte einen Stab für den Zuschnitt auswählen"]);
+            if (Bar != null && Border == null)
+                Border = PickBar(Text.DB["PLT_CutBars_015", "Bitte ein Grenzobjekt auswählen"]);
+        }
+
+        protected override void OpenNotch(PRIBEREN.ViewModels.CommandVMs.CutBar.NotchesVM notchesVM) => new NotchView().ShowWindow(notchesVM, WindowHandle);
     }
 }

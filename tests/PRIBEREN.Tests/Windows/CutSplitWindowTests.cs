@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Inventor;
+using Model.Impl.Inventor.AddIn;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Bar;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.Model.Enums;
+using PRIBEREN.Model.Geometry;
+using PRIBEREN.Model.Helpers;
+using PRIBEREN.Model.Libraries;
+using PRIBEREN.NetMath;
+using PRIBEREN.Tests.Inventor;
+using PRIBEREN.Tests.ViewModels;
+using PRIBEREN.ViewModels.CommandVMs.CutBar;
+using PRIBEREN.ViewModels.CommandVMs.SplitBar;
+using PRIBEREN.ViewModels.ControlVMs;
+using PRIBEREN.ViewModels.Core;
+using Xunit;
+
+namespace PRIBEREN.Tests.Windows
+{
+    /// <summary>
+    /// The cut and split windows as the add-in makes them (the add-in activated on the host stand-in),
+    /// with the user's picks queued in the host and their result read back from the element assembly.
+    /// </summary>
+    [Collection(nameof(ElementTests))]
+    public sealed class CutSplitWindowTests : IDisposable
+    {
+        readonly ElementTests _Host = new ElementTests();
+
+        public void Dispose() => _Host.Dispose();
+
+        IApplication App => _Host._App;
+
+        Application Host => ((global::Model.Impl.Inventor.InvAddinApplication)App).InventorApplication;
+
+        CommandVM ViewModel(string command) => (CommandVM)((InvCommand)App.GetCommandByName(command)).CreateViewModel();
+
+        void Pick(params object[] picks)
+        {
+            foreach (var pick in picks)
+                Host.CommandManager.PendingPicks().Enqueue(pick);
+        }
+
+        static object Occurrence(IInstanceRef instance) => instance.PlatformObject.NativeObject;
+
+        /// <summary>A work plane of the element across x at the given distance (cm).</summary>
+        WorkPlane PlaneAcrossX(double x)
+        {
+            var geometry = Host.TransientGeometry;
+            var assembly = (AssemblyDocument)Host.ActiveDocument;
+            return assembly.ComponentDefinition.WorkPlanes.AddFixed(geometry.CreatePoint(x, 0, 0), geometry.CreateUnitVector(0, 1, 0), geometry.CreateUnitVector(0, 0, 1));
+        }
+
+        [Fact]
+        public void SplitBarSplitsThePickedBarAtThePickedPlane()
+        {
+            var bar = _Host.AddBar();
+            var vm = (SplitBarVM)ViewModel("SplitBar");
+
+            Pick(Occurrence(bar));
+            vm.CmdSelectBar.Execute(null);
+            Pick(PlaneAcrossX(40));
+            vm.CmdSelectPlane.Execute(null);
+            CommandVMTests.Apply(vm);
+
+            App.ResetCurrentElement();
+            var split = App.CurrentObject.Source.GetPlaneSplits(App.CurrentObject.Source.GetBar(bar.Id)).Single();
+            Assert.Equal(bar.PartChains.Single().CutClass, split.OffsetsAndGaps.Keys.Single());
+        }
+
+        [Fact]
+        public void PlaneLookedAtByTheCutPlaneWindowStillSplits()
+        {
+            var bar = _Host.AddBar();
+            var plane = PlaneAcrossX(40);
+            var cutPlane = (SplitBarVM)ViewModel("BarCutPlane");
+            Pick(Occurrence(bar));
+            cutPlane.CmdSelectBar.Execute(null);
+            var vm = (SplitBarVM)ViewModel("SplitBar");
+
+            Pick(Occurrence(bar));
+            vm.CmdSelectBar.Execute(null);
+            Pick(plane);
+            vm.CmdSelectPlane.Execute(null);
+            CommandVMTests.Apply(vm);
+
+            Assert.Single(App.CurrentObject.Source.GetPlaneSplits(bar));
+        }
+
+        [Fact]
+        public void BarCutPlaneCutsThePickedBarWithThePickedPlane()
+        {
+            var bar = _Host.AddBar();
+            var vm = (SplitBarVM)ViewModel("BarCutPlane");
+
+            Pick(Occurrence(bar));
+            vm.CmdSelectBar.Execute(null);
+            Pick(PlaneAcrossX(90));
+            vm.CmdSelectPlane.Execute(null);
+            vm.CutClasses.Single().OffsetGui = new Millimeter(5);
+            CommandVMTests.Apply(vm);
+
+            App.ResetCurrentElement();
+            var element = App.CurrentObject.Source;
+            var cut = element.GetBar(bar.Id).GetCutPlane(element.CutPlaneTools.Single().Id).Single();
+            Assert.Equal(bar.PartChains.Single().CutClass, cut.CutClass);
+            Assert.Equal(-5, cut.Offset.Value, 6);
+        }
+
+        [Fact]
+        public void CutClassWindowWritesTheNewClassToTheLibraryAndThenRefusesItsName()
+        {
+            var name = "Sash " + Guid.NewGuid().ToString("N");
+            var vm = (CreateOrEditCutClassVM)ViewModel("CreateOrEditCutClass");
+
+            vm.InternalName = name;
+            vm.CutClassLabels.First().UserSpecificName = "Flügel";
+            CommandVMTests.Apply(vm);
+
+            // the window stays open after Apply: the same name again is refused
+            Assert.False(vm.CmdApply.CanExecute(null));
+            Assert.Equal("Der Name ist bereits vorhanden.", vm.CurrentApplyMessage);
+            App.ResetCurrentElement();
+            var stored = CutClassLib.LoadFrom(App.Settings.DataFolder + "cutclasses.lib").Items.Single(c => c.Name == name);
+            Assert.Equal("Flügel", stored.GetDisplayName("de"));
+        }
+
+        /// <summary>A bar as ElementTests adds it, from the origin to the given end, whose profile has a notch contour: a drill of 2 cm across.</summary>
+        IBar AddBarWithNotchContour(Point3D end)
+        {
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Transom", new ProfileItemNumber("4712"), PRIBEREN.Model.Definitions.Properties.Material.Alu);
+            var drill = MaterialRegion.ToMaterialRegion(new List<ISegment2D> { new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), 1), new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), -1) });
+            definition.PartReferences.Single().PartDefinition.NotchContours = new MaterialRegions { drill };
+            return App.CurrentObject.Source.AddBar(new Axis(new Point3D(0, 0, 0), end, new UnitVector3D(0, 0, 1)), new BarVariantDefinition(definition));
+        }
+
+        [Fact]
+        public void CutBarsCutsThePickedBarAtItsBorderWithTheChosenKindAndNotch()
+        {
+            var bar = AddBarWithNotchContour(new Point3D(100, 0, 0));
+            var border = _Host.AddBar(new Point3D(0, 100, 0));
+            var vm = (CutBarsVM)ViewModel("CutBars");
+
+            Pick(Occurrence(bar), Occurrence(border));
+            vm.CmdSelectBar.Execute("Bar");
+            var cutClass = vm.CutClasses.Single();
+            vm.SelectedCutClasses.Add(cutClass);
+            vm.SelectedCutKind = BarCutKind.PLAIN_BUTT;
+            cutClass.IsNotch = true;
+            // "Ausklinkung..." selects the cut class in the notch window's view model and opens the
+            // window (NotchView, WPF); its bindings are set here on that view model.
+            var notches = vm.NotchesVM;
+            notches.SelectedCutClass = cutClass.CutClassData;
+            notches.ActiveCutClassNotches.AxisGapLatch = new Millimeter(3);
+            notches.ActiveCutClassNotches.NotchesData.Single().CmdOpenNotch.Execute(null);
+            notches.ActiveCutClassNotches.SelectedOffsetNotch.OffsetPerEdge.First().Value = new Millimeter(2);
+            CommandVMTests.Apply(notches);
+            CommandVMTests.Apply(vm);
+
+            App.ResetCurrentElement();
+            var element = App.CurrentObject.Source;
+            bar = element.GetBar(bar.Id);
+            border = element.GetBar(border.Id);
+            Assert.Equal(BarCutKind.PLAIN_BUTT, BarHelper.GetCutParams(bar, border).GetParams(cutClass.CutClassData).Kind);
+            var notch = element.GetLNWorkParams(bar, border)[cutClass.CutClassData].Contours.Single();
+            Assert.True(notch.IsActive);
+            Assert.Equal(3, notch.AxisGapLatch.Value, 6);
+            Assert.Equal(new[] { 2.0, 0.0 }, notch.EdgesOffsets.Select(o => o.Value));
+        }
+    }
+}
