@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Model.Impl.Inventor.Helpers;
 using PRIBEREN.Model;
+using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.Views.CommandViews;
@@ -72,6 +73,11 @@ namespace Model.Impl.Inventor.AddIn
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void HideWindow(object viewModel) => (viewModel as CommandVM)?.HideWindowAction?.Invoke();
 
+        /// <summary>The picked bars of the element whose definition is of the kind the edit takes.</summary>
+        static List<ContextDependentInstance<IBar>> PickBars(InvAddinApplication app, IElementRef element, Func<IBarDefinition, bool> isOfKind)
+            => InvPicking.PickInstances(app, element, Text.DB["PLT_EditParametricProfile_001", "Stäbe auswählen"])
+                .OfType<ContextDependentInstance<IBar>>().Where(b => isOfKind(b.Reference.Definition)).ToList();
+
         /// <summary>The commands of the program, one per window.</summary>
         internal static IEnumerable<InvCommand> CreateAll(InvAddinApplication app)
         {
@@ -104,6 +110,13 @@ namespace Model.Impl.Inventor.AddIn
                 C("EditChooser", (a, e, r) => new InvEditChooserVM(a, e), () => new V.EditChooserView()),
                 C("SplitIntersections", (a, e, r) => new VM.SplitIntersectionsVM(), () => new V.SplitIntersectionsView()),
                 C("HomeScreen", (a, e, r) => new VM.HomeScreenVM(a), () => new V.HomeScreenView()),
+                C("CreateNormBar", (a, e, r) => new InvCreateNormBarVM(a, e), () => new V.NormBarView()),
+                C("EditNormBar", (a, e, r) => new VM.NormProfileVMs.EditNormBarVM(a, e, PickBars(a, e, BarDefinition.IsNormBar)), () => new V.NormBarView()),
+                C("CreateParametricProfile", (a, e, r) => new InvCreateParametricProfileVM(a, e), () => new V.ParametricProfileView()),
+                C("EditParametricProfile", (a, e, r) => new InvEditParametricProfileVM(a, e, PickBars(a, e, BarDefinition.IsParametricProfile)), () => new V.ParametricProfileView()),
+                C("CreateFastener", (a, e, r) => new InvFastenersMainVM(a, e, null), () => new V.FastenersView()),
+                C("EditFastener", (a, e, r) => new InvFastenersMainVM(a, e,
+                    InvPicking.PickInstances(a, e, Text.DB["PLT_EditChooser_006", "Objekte auswählen"]).Select(i => i.Reference).OfType<IFastener>().ToList()), () => new V.FastenersView()),
             };
         }
     }

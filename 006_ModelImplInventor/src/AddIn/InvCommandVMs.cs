@@ -18,7 +18,15 @@ using Model.Impl.Inventor.Bar.WorkTools;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.Views.CommandViews;
 using PRIBEREN.Views.Extensions;
+using PRIBEREN.Model.Bar.WorkTools;
+using PRIBEREN.Model.Enums;
+using PRIBEREN.Model.Libraries;
+using PRIBEREN.ViewModels.CommandVMs.FastenerVM;
+using PRIBEREN.ViewModels.CommandVMs.Interaction;
+using PRIBEREN.ViewModels.CommandVMs.NormProfileVMs;
+using PRIBEREN.ViewModels.CommandVMs.ParametricProfiles;
 using Axis = PRIBEREN.Model.Axis;
+using Matrix3D = PRIBEREN.NetMath.Matrix3D;
 
 namespace Model.Impl.Inventor.AddIn
 {
@@ -52,6 +60,23 @@ namespace Model.Impl.Inventor.AddIn
             return PickOccurrences(app, prompt)
                 .Select(occ => elements.FirstOrDefault(e => e.PlatformObject.Occurrence() == occ))
                 .Where(e => e != null).Distinct().ToList();
+        }
+
+        /// <summary>
+        /// The axes along the framework edges that were picked, each made as the framework makes
+        /// its axes (the long edge through the pick, its neighbours as borders, a new axis id).
+        /// </summary>
+        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt)
+        {
+            var axes = new List<Axis>();
+            var framework = element?.Source.Framework as ElementFrameworkImpl;
+            while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAllLinearEntities, prompt) is EdgeProxy edge)
+            {
+                var axis = framework == null ? null : Topology.AxisFactory.Create(framework, edge, true, true);
+                if (axis != null)
+                    axes.Add(axis);
+            }
+            return axes;
         }
     }
 
@@ -331,5 +356,139 @@ namespace Model.Impl.Inventor.AddIn
     {
         internal InvDwgUpdateVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)
             : base(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), elementRef, requester, null) { }
+    }
+
+    /// <summary>
+    /// Norm-profile bars along the framework edges picked in the host: the picking starts as the
+    /// window opens and again in each other selection mode; in the border-face mode a work plane
+    /// picked after the edges cuts the bar.
+    /// </summary>
+    class InvCreateNormBarVM : CreateNormBarVM
+    {
+        readonly InvAddinApplication _App;
+        readonly IElementRef _Element;
+        WorkPlane _BorderPlane;
+
+        internal InvCreateNormBarVM(InvAddinApplication app, IElementRef element) : base(app, new InvGeometryEditor(app), element?.Source)
+        {
+            _App = app;
+            _Element = element;
+            StartSelection(SelectionMode);
+        }
+
+        protected override bool StartSelection(AxisSelectionMode selectionMode, IReadOnlyCollection<Axis> preselection = null)
+        {
+            // The mode's setter comes back here to pick in the new mode.
+            if (selectionMode != SelectionMode)
+                return base.StartSelection(selectionMode, preselection);
+            SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _Element, SelectionText);
+            if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
+                _BorderPlane = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPlaneFilter, SelectionText) as WorkPlane;
+            UpdateSelection();
+            return true;
+        }
+
+        public override void ClearSelection()
+        {
+            SelectedAxes = new List<Axis>();
+            base.ClearSelection();
+            NotifyPropertyChanged(nameof(SelectionText));
+        }
+
+        public override ICutPlaneTool GetLastSelectedCutTool() => _BorderPlane == null ? null : _Element.Source.CreateCutPlaneTool(_BorderPlane);
+    }
+
+    /// <summary>
+    /// Parametric-profile bars along the framework edges picked in the host, picked as for norm
+    /// bars; the profile database opens in a window of its own.
+    /// </summary>
+    class InvCreateParametricProfileVM : CreateParametricProfileVM
+    {
+        readonly InvAddinApplication _App;
+        WorkPlane _BorderPlane;
+
+        internal InvCreateParametricProfileVM(InvAddinApplication app, IElementRef element)
+            : base(app, element, new InvGeometryEditor(app), app.CurrentParametricProfileLib)
+        {
+            _App = app;
+            StartSelection(SelectionMode);
+        }
+
+        protected override bool StartSelection(AxisSelectionMode selectionMode, IReadOnlyCollection<Axis> preselection = null)
+        {
+            base.StartSelection(selectionMode, preselection);
+            _SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _WorkElement, SelectionText);
+            if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
+                _BorderPlane = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPlaneFilter, SelectionText) as WorkPlane;
+            UpdateSelection();
+            return true;
+        }
+
+        public override void ClearSelection()
+        {
+            _SelectedAxes = new List<Axis>();
+            base.ClearSelection();
+            NotifyPropertyChanged(nameof(SelectionText));
+        }
+
+        public override ICutPlaneTool GetLastSelectedCutTool() => _BorderPlane == null ? null : _WorkElement.Source.CreateCutPlaneTool(_BorderPlane);
+
+        protected override void OpenDatabase(CommandVM databaseVM) => new ParametricProfileDatabaseView().ShowWindow(databaseVM, WindowHandle);
+    }
+
+    /// <summary>Edits the parametric-profile bars picked before the window opens.</summary>
+    class InvEditParametricProfileVM : EditParametricProfileVM
+    {
+        internal InvEditParametricProfileVM(InvAddinApplication app, IElementRef element, IReadOnlyCollection<ContextDependentInstance<IBar>> bars)
+            : base(app, element, bars, app.CurrentParametricProfileLib) { }
+
+        protected override void OpenDatabase(CommandVM databaseVM) => new ParametricProfileDatabaseView().ShowWindow(databaseVM, WindowHandle);
+    }
+
+    /// <summary>
+    /// Fasteners from the norm catalogue: placed at the points (vertices, work points) picked in
+    /// the host as the window opens, or the picked fasteners edited.
+    /// </summary>
+    class InvFastenersMainVM : FastenersMainVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvFastenersMainVM(InvAddinApplication app, IElementRef element, ICollection<IFastener> selection)
+            : base(app, element, selection, new InvGeometryEditor(app), app.ERPSystem)
+        {
+            _App = app;
+            if (EditMode)
+                SetSelectedProperties();
+            else
+            {
+                Restoreselection();
+                StartSelection(PositionSelectionMode.Face);
+            }
+        }
+
+        protected override FastenerDataTree GetDefinitionsTree(IApplication app) => NormPartsLibrary.GetFastenerDefinitions(app.Settings.CurrentLanguage.ConvertToString());
+
+        /// <summary>Each picked point is a position, its axes those of the element.</summary>
+        protected override bool StartSelection(PositionSelectionMode selectionMode)
+        {
+            var positions = new List<Matrix3D>();
+            for (var picked = PickPoint(); picked != null; picked = PickPoint())
+                positions.Add(new Matrix3D(new PRIBEREN.NetMath.Point3D(picked.X, picked.Y, picked.Z), PRIBEREN.NetMath.Vector3D.XAxis, PRIBEREN.NetMath.Vector3D.YAxis, PRIBEREN.NetMath.Vector3D.ZAxis));
+            _SelectedPositions = positions;
+            UpdateSelection();
+            return true;
+        }
+
+        Point PickPoint()
+        {
+            switch (_App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAllPointEntities, Text.DB["PLT_FastenersMain_012", "Positionen wählen"]))
+            {
+                case Vertex vertex: return vertex.Point;
+                case WorkPoint workPoint: return workPoint.Point;
+                default: return null;
+            }
+        }
+
+        protected override void ClearSelection() => _SelectedPositions = new List<Matrix3D>();
     }
 }

@@ -251,8 +251,11 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs {
             this.NotifyPropertyChanged(nameof(SelectionText));
         }
 
+        /// <summary>
+        /// As when creating, null leaves the shown physical values unchanged.
+        /// </summary>
         protected override ProfileProperties GetProfileProperties(MaterialProfiles profiles, Material material) {
-            throw new System.NotImplementedException();
+            return null;
         }
 
         protected override bool CanApply(out string errorMessage) {

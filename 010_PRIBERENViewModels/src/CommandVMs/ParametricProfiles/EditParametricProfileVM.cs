@@ -551,7 +551,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.ParametricProfiles
                 {
                     if (!data.ParametricProfile.Validate())
                     {
-                        System.Windows.MessageBox.Show(Text.DB["PLT_CreateParametricProfile_010", "Ungültiger Geometrie-Parameter"]);
+                        this.MessageBox(Text.DB["PLT_CreateParametricProfile_010", "Ungültiger Geometrie-Parameter"], MessageBoxButton.OK, MessageBoxImage.Warning);
                         return null;
                     }
                     barData.Add(Tuple.Create(bar, data));
