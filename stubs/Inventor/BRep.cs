@@ -90,13 +90,35 @@ namespace Inventor
             }
         }
 
-        /// <summary>The foot of the point on the face's plane.</summary>
+        /// <summary>The foot of the point on the face's plane, or the nearest point of its edges when the foot lies outside them.</summary>
         public Point GetClosestPointTo(Point Point)
         {
             if (!(Geometry is Plane plane))
                 return PointOnFace;
             double d = plane.RootPoint.VectorTo(Point).DotProduct(plane.Normal.AsVector());
-            return new Point(Point.X - plane.Normal.X * d, Point.Y - plane.Normal.Y * d, Point.Z - plane.Normal.Z * d);
+            var foot = new Point(Point.X - plane.Normal.X * d, Point.Y - plane.Normal.Y * d, Point.Z - plane.Normal.Z * d);
+            var edges = Edges.ToList();
+            if (edges.Count == 0 || Contains(plane, edges, foot))
+                return foot;
+            return edges.Select(e => e.GetClosestPointTo(foot)).OrderBy(p => p.DistanceTo(foot)).First();
+        }
+
+        /// <summary>Whether a point of the plane lies inside the edges: a ray along the plane crosses them an odd number of times.</summary>
+        static bool Contains(Plane plane, List<Edge> edges, Point point)
+        {
+            var n = plane.Normal.AsVector();
+            var u = n.CrossProduct(Math.Abs(n.X) < 0.9 ? new Vector(1, 0, 0) : new Vector(0, 1, 0));
+            var v = n.CrossProduct(u);
+            (double, double) At(Point p) { var w = point.VectorTo(p); return (w.DotProduct(u), w.DotProduct(v)); }
+            bool inside = false;
+            foreach (var edge in edges)
+            {
+                var (x0, y0) = At(edge.StartVertex.Point);
+                var (x1, y1) = At(edge.StopVertex.Point);
+                if ((y0 > 0) != (y1 > 0) && x0 + (x1 - x0) * (0 - y0) / (y1 - y0) > 0)
+                    inside = !inside;
+            }
+            return inside;
         }
     }
 
@@ -307,6 +329,7 @@ namespace Inventor
         }
     }
 
+    /// <summary>An edge of a part seen from an assembly; its attributes belong to the assembly, as the program keeps its axes there.</summary>
     public class EdgeProxy : Edge
     {
         internal EdgeProxy(ComponentOccurrence containing, Edge native) : base(null, null, null)
@@ -318,7 +341,6 @@ namespace Inventor
 
         public ComponentOccurrence ContainingOccurrence { get; }
         public Edge NativeObject { get; }
-        public override AttributeSets AttributeSets => NativeObject.AttributeSets;
         public SurfaceBody Parent => (SurfaceBody)ContainingOccurrence.Proxy(NativeObject.Body);
         public override Vertex StartVertex => ProxyGeometry.Vertex(ContainingOccurrence, NativeObject.StartVertex);
         public override Vertex StopVertex => ProxyGeometry.Vertex(ContainingOccurrence, NativeObject.StopVertex);

@@ -63,16 +63,16 @@ namespace Model.Impl.Inventor.AddIn
         }
 
         /// <summary>
-        /// The axes along the framework edges that were picked, each made as the framework makes
-        /// its axes (the long edge through the pick, its neighbours as borders, a new axis id).
+        /// The framework edges the user picked, each made into the long axis along it as the
+        /// framework makes its axes; the axis gets its id when the element takes it.
         /// </summary>
         internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt)
         {
-            var axes = new List<Axis>();
             var framework = element?.Source.Framework as ElementFrameworkImpl;
-            while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAllLinearEntities, prompt) is EdgeProxy edge)
+            var axes = new List<Axis>();
+            while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kPartEdgeFilter, prompt) is EdgeProxy edge)
             {
-                var axis = framework == null ? null : Topology.AxisFactory.Create(framework, edge, true, true);
+                var axis = framework != null && framework.CheckEdge(edge, true) ? Topology.AxisFactory.Create(framework, edge, true, true) : null;
                 if (axis != null)
                     axes.Add(axis);
             }
