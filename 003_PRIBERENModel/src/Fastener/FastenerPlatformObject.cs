@@ -393,28 +393,37 @@ namespace PRIBEREN.Model.Fastener
         /// </summary>
         public override bool IsBodyValid => PlatformObject != null && PlatformObject.HasBody; 
 
+        /// <summary>A new definition has its body generated again by the next UpdateBody.</summary>
         public new Definitions.SingleFastenerDefinition Definition 
         {
             get => base.Definition as Definitions.SingleFastenerDefinition;
-            set => base.Definition = value;
+            set
+            {
+                base.Definition = value;
+                _DefinitionChanged = true;
+            }
         }
         IPartDefinition IPart.Definition => base.Definition;
+        bool _DefinitionChanged;
 
         public void UseDefinitionOf(ISingleFastener other)
         {
             PlatformObject.FastCopyFrom(other.PlatformObject);
             InitTagProperty();
             Definition = other.Definition;
+            // the other fastener's body is taken over with its definition
+            _DefinitionChanged = false;
             UpdateDisplayName();
             UpdateTag();
         }
 
         public override void UpdateBody()
         {
-            if (IsBodyValid)
+            if (IsBodyValid && !_DefinitionChanged)
             {
                 return;
             }
+            _DefinitionChanged = false;
             // Insert runs before GenerateBody, so the body is generated on the inserted platform
             // object.
             Insert();

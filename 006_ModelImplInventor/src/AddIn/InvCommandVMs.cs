@@ -62,6 +62,24 @@ namespace Model.Impl.Inventor.AddIn
                 .Where(e => e != null).Distinct().ToList();
         }
 
+        /// <summary>The points (vertices, work points) picked one after another, each a position with the element's axes.</summary>
+        internal static List<Matrix3D> PickPositions(InvAddinApplication app, string prompt)
+        {
+            var positions = new List<Matrix3D>();
+            while (true)
+            {
+                switch (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAllPointEntities, prompt))
+                {
+                    case Vertex vertex: positions.Add(Position(vertex.Point)); break;
+                    case WorkPoint workPoint: positions.Add(Position(workPoint.Point)); break;
+                    default: return positions;
+                }
+            }
+        }
+
+        static Matrix3D Position(Point point) => new Matrix3D(new PRIBEREN.NetMath.Point3D(point.X, point.Y, point.Z),
+            PRIBEREN.NetMath.Vector3D.XAxis, PRIBEREN.NetMath.Vector3D.YAxis, PRIBEREN.NetMath.Vector3D.ZAxis);
+
         /// <summary>
         /// The framework edges the user picked, each made into the long axis along it as the
         /// framework makes its axes; the axis gets its id when the element takes it.
@@ -457,36 +475,22 @@ namespace Model.Impl.Inventor.AddIn
             : base(app, element, selection, new InvGeometryEditor(app), app.ERPSystem)
         {
             _App = app;
-            if (EditMode)
-                SetSelectedProperties();
-            else
+            if (!EditMode)
             {
                 Restoreselection();
                 StartSelection(PositionSelectionMode.Face);
             }
+            else if (selection.Count > 0)
+                SetSelectedProperties();
         }
 
         protected override FastenerDataTree GetDefinitionsTree(IApplication app) => NormPartsLibrary.GetFastenerDefinitions(app.Settings.CurrentLanguage.ConvertToString());
 
-        /// <summary>Each picked point is a position, its axes those of the element.</summary>
         protected override bool StartSelection(PositionSelectionMode selectionMode)
         {
-            var positions = new List<Matrix3D>();
-            for (var picked = PickPoint(); picked != null; picked = PickPoint())
-                positions.Add(new Matrix3D(new PRIBEREN.NetMath.Point3D(picked.X, picked.Y, picked.Z), PRIBEREN.NetMath.Vector3D.XAxis, PRIBEREN.NetMath.Vector3D.YAxis, PRIBEREN.NetMath.Vector3D.ZAxis));
-            _SelectedPositions = positions;
+            _SelectedPositions = InvPicking.PickPositions(_App, Text.DB["PLT_FastenersMain_012", "Positionen wählen"]);
             UpdateSelection();
             return true;
-        }
-
-        Point PickPoint()
-        {
-            switch (_App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAllPointEntities, Text.DB["PLT_FastenersMain_012", "Positionen wählen"]))
-            {
-                case Vertex vertex: return vertex.Point;
-                case WorkPoint workPoint: return workPoint.Point;
-                default: return null;
-            }
         }
 
         protected override void ClearSelection() => _SelectedPositions = new List<Matrix3D>();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Inventor;
 using Model.Impl.Inventor.AddIn;
@@ -6,6 +7,8 @@ using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.Model.Libraries;
+using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.ViewModels;
 using PRIBEREN.ViewModels.CommandVMs.ParametricProfiles;
@@ -89,6 +92,111 @@ namespace PRIBEREN.Tests.Windows
                 var read = t.Element.Bars.Single();
                 Assert.Equal("Edited", read.Definition.Name);
                 Assert.Equal(60, ParametricProfileVM.TryCreateProfile(read).GetValue("width").Value, 6);
+            }
+        }
+
+        /// <summary>A bar of the norm catalogue's IPE of that size, placed at the profile's centre, as the norm bar windows' apply makes it.</summary>
+        static IBarVariantDefinition NormBar(string size)
+        {
+            var profile = new NormProfileDefinition(NormPartsLibrary.GetProfileDefinitionFamily(@"PROFILE\EN10365\IPE"), size, null, null);
+            var geometry = NormPartsLibrary.GetGeometryData(profile);
+            var points = geometry.InsertPositions.Zip(geometry.InsertionPoints, (position, point) => (position, point)).ToDictionary(p => p.position, p => p.point);
+            return new BarVariantDefinition(BarDefinition.Create(profile, Degree.D0, ProfileItemNumber.Empty, PRIBEREN.Model.Definitions.Properties.Material.Steel, NormBarInsertPosition.NullPoint, points));
+        }
+
+        static string NormSize(IBar bar) => ((NormProfileDefinitionKey)bar.Definition.PartReferences.First().PartDefinition.ProfileDefinitionKey).NominalSize;
+
+        [Fact]
+        public void CreateNormBarPutsABarOfTheNormProfileOnThePickedFrameworkEdge()
+        {
+            using (var t = new ElementTests())
+            {
+                Host(t).CommandManager.PendingPicks().Enqueue(FrameworkEdge(t));
+                StopsAtWpf(t, "CreateNormBar");
+
+                var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t._App, t._App.CurrentObject, "");
+                var definition = NormBar("120");
+                t._App.CurrentObject.BeginUpdate();
+                foreach (var axis in axes)
+                    t.Element.AddBar(axis, definition);
+                t._App.CurrentObject.EndUpdate();
+
+                t._App.ResetCurrentElement();
+                var bar = t.Element.Bars.Single();
+                Assert.Equal(100, bar.Route.Length, 6);
+                Assert.True(BarDefinition.IsNormBar(bar.Definition));
+                Assert.Equal("120", NormSize(bar));
+            }
+        }
+
+        [Fact]
+        public void EditNormBarTakesThePickedNormBarAndGivesItAnotherSize()
+        {
+            using (var t = new ElementTests())
+            {
+                var bar = t.Element.AddBar(new Axis(new Point3D(0, 0, 0), new Point3D(100, 0, 0), new UnitVector3D(0, 0, 1)), NormBar("120"));
+                var picks = Host(t).CommandManager.PendingPicks();
+                picks.Enqueue(bar.PlatformObject.NativeObject);
+                // the command picks the bars before it makes the view model
+                StopsAtWpf(t, "EditNormBar");
+                Assert.Empty(picks);
+
+                t._App.CurrentObject.BeginUpdate();
+                t.Element.UpdateBar(bar.Id, NormBar("140"), false);
+                t._App.CurrentObject.EndUpdate();
+
+                t._App.ResetCurrentElement();
+                Assert.Equal("140", NormSize(t.Element.Bars.Single()));
+            }
+        }
+
+        /// <summary>A hexagon head screw of the norm catalogue, as the fastener window makes it from its tree.</summary>
+        static FastenerDefinition Screw(double length)
+        {
+            FastenerDataTree Find(FastenerDataTree node) => node.DefinitionFamily?.Stack == @"PIECE\DIN933\DIN933" ? node : node.Nodes?.Select(Find).FirstOrDefault(n => n != null);
+            var family = Find(NormPartsLibrary.GetFastenerDefinitions()).DefinitionFamily;
+            return FastenerDefinition.Create(family, "M8", "ZN", new Millimeter(length), Millimeter.Null, PRIBEREN.Model.Definitions.Properties.Material.Steel, PieceItemNumber.Empty);
+        }
+
+        [Fact]
+        public void CreateFastenerPlacesAFastenerAtThePickedPoint()
+        {
+            using (var t = new ElementTests())
+            {
+                Host(t).CommandManager.PendingPicks().Enqueue(FrameworkEdge(t).StopVertex);
+                StopsAtWpf(t, "CreateFastener");
+
+                var positions = InvPicking.PickPositions((global::Model.Impl.Inventor.InvAddinApplication)t._App, "");
+                t._App.CurrentObject.BeginUpdate();
+                foreach (var position in positions)
+                    t.Element.AddFastener(Screw(40), position * Matrix3D.CreateXRotation(Math.PI / 2));
+                t._App.CurrentObject.EndUpdate(null);
+
+                t._App.ResetCurrentElement();
+                var fastener = t.Element.Fasteners.Single();
+                Assert.Equal(new Millimeter(40), fastener.Definition.Length);
+                Assert.Equal(positions.Single().Origin.X, fastener.Transformation.Origin.X, 6);
+            }
+        }
+
+        [Fact]
+        public void EditFastenerTakesThePickedFastenerAndGivesItAnotherLength()
+        {
+            using (var t = new ElementTests())
+            {
+                var fastener = t.Element.AddFastener(Screw(40), Matrix3D.Identity);
+                var picks = Host(t).CommandManager.PendingPicks();
+                picks.Enqueue(fastener.PlatformObject.NativeObject);
+                // the command picks the fasteners before it makes the view model
+                StopsAtWpf(t, "EditFastener");
+                Assert.Empty(picks);
+
+                t._App.CurrentObject.BeginUpdate();
+                t.Element.UpdateFasteners(new List<IFastener> { fastener }, Screw(50));
+                t._App.CurrentObject.EndUpdate(null);
+
+                t._App.ResetCurrentElement();
+                Assert.Equal(new Millimeter(50), t.Element.Fasteners.Single().Definition.Length);
             }
         }
     }
