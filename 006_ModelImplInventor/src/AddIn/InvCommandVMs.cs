@@ -62,6 +62,23 @@ namespace Model.Impl.Inventor.AddIn
                 .Where(e => e != null).Distinct().ToList();
         }
 
+        /// <summary>
+        /// The framework edges the user picked, each made into the long axis along it as the
+        /// framework makes its axes; the axis gets its id when the element takes it.
+        /// </summary>
+        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt)
+        {
+            var framework = element?.Source.Framework as ElementFrameworkImpl;
+            var axes = new List<Axis>();
+            while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kPartEdgeFilter, prompt) is EdgeProxy edge)
+            {
+                var axis = framework != null && framework.CheckEdge(edge, true) ? Topology.AxisFactory.Create(framework, edge, true, true) : null;
+                if (axis != null)
+                    axes.Add(axis);
+            }
+            return axes;
+        }
+
         /// <summary>The points (vertices, work points) picked one after another, each a position with the element's axes.</summary>
         internal static List<Matrix3D> PickPositions(InvAddinApplication app, string prompt)
         {
@@ -79,23 +96,6 @@ namespace Model.Impl.Inventor.AddIn
 
         static Matrix3D Position(Point point) => new Matrix3D(new PRIBEREN.NetMath.Point3D(point.X, point.Y, point.Z),
             PRIBEREN.NetMath.Vector3D.XAxis, PRIBEREN.NetMath.Vector3D.YAxis, PRIBEREN.NetMath.Vector3D.ZAxis);
-
-        /// <summary>
-        /// The framework edges the user picked, each made into the long axis along it as the
-        /// framework makes its axes; the axis gets its id when the element takes it.
-        /// </summary>
-        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt)
-        {
-            var framework = element?.Source.Framework as ElementFrameworkImpl;
-            var axes = new List<Axis>();
-            while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kPartEdgeFilter, prompt) is EdgeProxy edge)
-            {
-                var axis = framework != null && framework.CheckEdge(edge, true) ? Topology.AxisFactory.Create(framework, edge, true, true) : null;
-                if (axis != null)
-                    axes.Add(axis);
-            }
-            return axes;
-        }
     }
 
     /// <summary>
@@ -396,8 +396,9 @@ namespace Model.Impl.Inventor.AddIn
 
         protected override bool StartSelection(AxisSelectionMode selectionMode, IReadOnlyCollection<Axis> preselection = null)
         {
-            // The mode's setter comes back here to pick in the new mode.
-            if (selectionMode != SelectionMode)
+            // The mode's setter comes back here to pick in the new mode; a mode from the saved
+            // settings is set while the base class is made, before the picking can start.
+            if (selectionMode != SelectionMode || _App == null)
                 return base.StartSelection(selectionMode, preselection);
             SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _Element, SelectionText);
             if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
@@ -435,6 +436,9 @@ namespace Model.Impl.Inventor.AddIn
         protected override bool StartSelection(AxisSelectionMode selectionMode, IReadOnlyCollection<Axis> preselection = null)
         {
             base.StartSelection(selectionMode, preselection);
+            // a mode from the saved settings is set while the base class is made
+            if (_App == null)
+                return true;
             _SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _WorkElement, SelectionText);
             if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
                 _BorderPlane = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPlaneFilter, SelectionText) as WorkPlane;
