@@ -19,7 +19,15 @@ using Model.Impl.Inventor.Bar.WorkTools;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.Views.CommandViews;
 using PRIBEREN.Views.Extensions;
+using PRIBEREN.Model.Bar.WorkTools;
+using PRIBEREN.Model.Enums;
+using PRIBEREN.Model.Libraries;
+using PRIBEREN.ViewModels.CommandVMs.FastenerVM;
+using PRIBEREN.ViewModels.CommandVMs.Interaction;
+using PRIBEREN.ViewModels.CommandVMs.NormProfileVMs;
+using PRIBEREN.ViewModels.CommandVMs.ParametricProfiles;
 using Axis = PRIBEREN.Model.Axis;
+using Matrix3D = PRIBEREN.NetMath.Matrix3D;
 
 namespace Model.Impl.Inventor.AddIn
 {
@@ -71,6 +79,24 @@ namespace Model.Impl.Inventor.AddIn
             }
             return axes;
         }
+
+        /// <summary>The points (vertices, work points) picked one after another, each a position with the element's axes.</summary>
+        internal static List<Matrix3D> PickPositions(InvAddinApplication app, string prompt)
+        {
+            var positions = new List<Matrix3D>();
+            while (true)
+            {
+                switch (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAllPointEntities, prompt))
+                {
+                    case Vertex vertex: positions.Add(Position(vertex.Point)); break;
+                    case WorkPoint workPoint: positions.Add(Position(workPoint.Point)); break;
+                    default: return positions;
+                }
+            }
+        }
+
+        static Matrix3D Position(Point point) => new Matrix3D(new PRIBEREN.NetMath.Point3D(point.X, point.Y, point.Z),
+            PRIBEREN.NetMath.Vector3D.XAxis, PRIBEREN.NetMath.Vector3D.YAxis, PRIBEREN.NetMath.Vector3D.ZAxis);
     }
 
     /// <summary>
@@ -531,5 +557,129 @@ namespace Model.Impl.Inventor.AddIn
         }
 
         protected override void OpenNotch(PRIBEREN.ViewModels.CommandVMs.CutBar.NotchesVM notchesVM) => new NotchView().ShowWindow(notchesVM, WindowHandle);
+    }
+
+    /// <summary>
+    /// Norm-profile bars along the framework edges picked in the host: the picking starts as the
+    /// window opens and again in each other selection mode; in the border-face mode a work plane
+    /// picked after the edges cuts the bar.
+    /// </summary>
+    class InvCreateNormBarVM : CreateNormBarVM
+    {
+        readonly InvAddinApplication _App;
+        readonly IElementRef _Element;
+        WorkPlane _BorderPlane;
+
+        internal InvCreateNormBarVM(InvAddinApplication app, IElementRef element) : base(app, new InvGeometryEditor(app), element?.Source)
+        {
+            _App = app;
+            _Element = element;
+            StartSelection(SelectionMode);
+        }
+
+        protected override bool StartSelection(AxisSelectionMode selectionMode, IReadOnlyCollection<Axis> preselection = null)
+        {
+            // The mode's setter comes back here to pick in the new mode; a mode from the saved
+            // settings is set while the base class is made, before the picking can start.
+            if (selectionMode != SelectionMode || _App == null)
+                return base.StartSelection(selectionMode, preselection);
+            SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _Element, SelectionText);
+            if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
+                _BorderPlane = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPlaneFilter, SelectionText) as WorkPlane;
+            UpdateSelection();
+            return true;
+        }
+
+        public override void ClearSelection()
+        {
+            SelectedAxes = new List<Axis>();
+            base.ClearSelection();
+            NotifyPropertyChanged(nameof(SelectionText));
+        }
+
+        public override ICutPlaneTool GetLastSelectedCutTool() => _BorderPlane == null ? null : _Element.Source.CreateCutPlaneTool(_BorderPlane);
+    }
+
+    /// <summary>
+    /// Parametric-profile bars along the framework edges picked in the host, picked as for norm
+    /// bars; the profile database opens in a window of its own.
+    /// </summary>
+    class InvCreateParametricProfileVM : CreateParametricProfileVM
+    {
+        readonly InvAddinApplication _App;
+        WorkPlane _BorderPlane;
+
+        internal InvCreateParametricProfileVM(InvAddinApplication app, IElementRef element)
+            : base(app, element, new InvGeometryEditor(app), app.CurrentParametricProfileLib)
+        {
+            _App = app;
+            StartSelection(SelectionMode);
+        }
+
+        protected override bool StartSelection(AxisSelectionMode selectionMode, IReadOnlyCollection<Axis> preselection = null)
+        {
+            base.StartSelection(selectionMode, preselection);
+            // a mode from the saved settings is set while the base class is made
+            if (_App == null)
+                return true;
+            _SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _WorkElement, SelectionText);
+            if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
+                _BorderPlane = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPlaneFilter, SelectionText) as WorkPlane;
+            UpdateSelection();
+            return true;
+        }
+
+        public override void ClearSelection()
+        {
+            _SelectedAxes = new List<Axis>();
+            base.ClearSelection();
+            NotifyPropertyChanged(nameof(SelectionText));
+        }
+
+        public override ICutPlaneTool GetLastSelectedCutTool() => _BorderPlane == null ? null : _WorkElement.Source.CreateCutPlaneTool(_BorderPlane);
+
+        protected override void OpenDatabase(CommandVM databaseVM) => new ParametricProfileDatabaseView().ShowWindow(databaseVM, WindowHandle);
+    }
+
+    /// <summary>Edits the parametric-profile bars picked before the window opens.</summary>
+    class InvEditParametricProfileVM : EditParametricProfileVM
+    {
+        internal InvEditParametricProfileVM(InvAddinApplication app, IElementRef element, IReadOnlyCollection<ContextDependentInstance<IBar>> bars)
+            : base(app, element, bars, app.CurrentParametricProfileLib) { }
+
+        protected override void OpenDatabase(CommandVM databaseVM) => new ParametricProfileDatabaseView().ShowWindow(databaseVM, WindowHandle);
+    }
+
+    /// <summary>
+    /// Fasteners from the norm catalogue: placed at the points (vertices, work points) picked in
+    /// the host as the window opens, or the picked fasteners edited.
+    /// </summary>
+    class InvFastenersMainVM : FastenersMainVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvFastenersMainVM(InvAddinApplication app, IElementRef element, ICollection<IFastener> selection)
+            : base(app, element, selection, new InvGeometryEditor(app), app.ERPSystem)
+        {
+            _App = app;
+            if (!EditMode)
+            {
+                Restoreselection();
+                StartSelection(PositionSelectionMode.Face);
+            }
+            else if (selection.Count > 0)
+                SetSelectedProperties();
+        }
+
+        protected override FastenerDataTree GetDefinitionsTree(IApplication app) => NormPartsLibrary.GetFastenerDefinitions(app.Settings.CurrentLanguage.ConvertToString());
+
+        protected override bool StartSelection(PositionSelectionMode selectionMode)
+        {
+            _SelectedPositions = InvPicking.PickPositions(_App, Text.DB["PLT_FastenersMain_012", "Positionen wählen"]);
+            UpdateSelection();
+            return true;
+        }
+
+        protected override void ClearSelection() => _SelectedPositions = new List<Matrix3D>();
     }
 }

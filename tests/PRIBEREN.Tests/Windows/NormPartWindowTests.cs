@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Inventor;
+using Model.Impl.Inventor.AddIn;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.Model.Libraries;
+using PRIBEREN.NetMath;
+using PRIBEREN.Tests.Inventor;
+using PRIBEREN.Tests.ViewModels;
+using PRIBEREN.ViewModels.CommandVMs.ParametricProfiles;
+using Xunit;
+
+namespace PRIBEREN.Tests.Windows
+{
+    /// <summary>
+    /// The windows of norm bars, parametric profiles and fasteners, made by their commands after
+    /// the add-in's start on the host stand-in, with the user's picks queued in the host.
+    /// </summary>
+    [Collection(nameof(ElementTests))]
+    public sealed class NormPartWindowTests
+    {
+        static global::Inventor.Application Host(ElementTests t) => ((global::Model.Impl.Inventor.InvAddinApplication)t._App).InventorApplication;
+
+        static object CreateViewModel(ElementTests t, string command) => ((InvCommand)t._App.GetCommandByName(command)).CreateViewModel();
+
+        /// <summary>
+        /// Under Mono, where WPF does not run, the command stops while it makes its view model, at
+        /// the first WPF type the view model touches; the test then drives the model calls of its
+        /// apply.
+        /// </summary>
+        static void StopsAtWpf(ElementTests t, string command)
+        {
+            var cmd = (InvCommand)t._App.GetCommandByName(command);
+            var e = Assert.ThrowsAny<Exception>(() => cmd.CreateViewModel());
+            Assert.Contains("System.Windows", e.Message + e.StackTrace);
+            Assert.Equal("creating the view model", cmd.Step);
+        }
+
+        /// <summary>The edge of the framework's top face (see ElementTests.AddFrameworkSurface) along x at y = 0, as the host hands it out.</summary>
+        static EdgeProxy FrameworkEdge(ElementTests t)
+        {
+            t.AddFrameworkSurface();
+            var framework = ((AssemblyDocument)Host(t).ActiveDocument).ComponentDefinition.Occurrences.Cast<ComponentOccurrence>().Last();
+            var top = framework.SurfaceBodies[1].Faces.Cast<Face>().First(f => ((global::Inventor.Plane)f.Geometry).Normal.Z > 0.9);
+            return top.Edges.Cast<EdgeProxy>().First(e => Math.Abs(e.StartVertex.Point.Y) < 1e-9 && Math.Abs(e.StopVertex.Point.Y) < 1e-9);
+        }
+
+        [Fact]
+        public void CreateParametricProfilePutsABarOnThePickedFrameworkEdge()
+        {
+            using (var t = new ElementTests())
+            {
+                Host(t).CommandManager.PendingPicks().Enqueue(FrameworkEdge(t));
+                StopsAtWpf(t, "CreateParametricProfile");
+
+                // what its selection picks, then what its apply makes of the default profile
+                var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t._App, t._App.CurrentObject, "");
+                var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+                var definition = new BarVariantDefinition(BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", ProfileItemNumber.Empty, PRIBEREN.Model.Definitions.Properties.Material.Alu));
+                t._App.CurrentObject.BeginUpdate();
+                foreach (var axis in axes)
+                    t._App.CurrentObject.Source.AddBar(axis, definition);
+                t._App.CurrentObject.EndUpdate(null);
+
+                t._App.ResetCurrentElement();
+                var bar = t.Element.Bars.Single();
+                Assert.Equal(100, bar.Route.Length, 6);
+                Assert.Equal(0, bar.Route.Start.Y, 6);
+                Assert.True(BarDefinition.IsParametricProfile(bar.Definition));
+            }
+        }
+
+        [Fact]
+        public void EditParametricProfileChangesTheProfileOfThePickedBar()
+        {
+            using (var t = new ElementTests())
+            {
+                var bar = t.AddBar();
+                Host(t).CommandManager.PendingPicks().Enqueue(bar.PlatformObject.NativeObject);
+
+                var vm = (EditParametricProfileVM)CreateViewModel(t, "EditParametricProfile");
+                // the profile's width in the dimension table, and its name
+                vm.DimensionParameters["width"].Value = new Millimeter(60);
+                vm.Name = "Edited";
+                CommandVMTests.Apply(vm);
+
+                t._App.ResetCurrentElement();
+                var read = t.Element.Bars.Single();
+                Assert.Equal("Edited", read.Definition.Name);
+                Assert.Equal(60, ParametricProfileVM.TryCreateProfile(read).GetValue("width").Value, 6);
+            }
+        }
+
+        /// <summary>A bar of the norm catalogue's IPE of that size, placed at the profile's centre, as the norm bar windows' apply makes it.</summary>
+        static IBarVariantDefinition NormBar(string size)
+        {
+            var profile = new NormProfileDefinition(NormPartsLibrary.GetProfileDefinitionFamily(@"PROFILE\EN10365\IPE"), size, null, null);
+            var geometry = NormPartsLibrary.GetGeometryData(profile);
+            var points = geometry.InsertPositions.Zip(geometry.InsertionPoints, (position, point) => (position, point)).ToDictionary(p => p.position, p => p.point);
+            return new BarVariantDefinition(BarDefinition.Create(profile, Degree.D0, ProfileItemNumber.Empty, PRIBEREN.Model.Definitions.Properties.Material.Steel, NormBarInsertPosition.NullPoint, points));
+        }
+
+        static string NormSize(IBar bar) => ((NormProfileDefinitionKey)bar.Definition.PartReferences.First().PartDefinition.ProfileDefinitionKey).NominalSize;
+
+        [Fact]
+        public void CreateNormBarPutsABarOfTheNormProfileOnThePickedFrameworkEdge()
+        {
+            using (var t = new ElementTests())
+            {
+                Host(t).CommandManager.PendingPicks().Enqueue(FrameworkEdge(t));
+                StopsAtWpf(t, "CreateNormBar");
+
+                var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t._App, t._App.CurrentObject, "");
+                var definition = NormBar("120");
+                t._App.CurrentObject.BeginUpdate();
+                foreach (var axis in axes)
+                    t.Element.AddBar(axis, definition);
+                t._App.CurrentObject.EndUpdate();
+
+                t._App.ResetCurrentElement();
+                var bar = t.Element.Bars.Single();
+                Assert.Equal(100, bar.Route.Length, 6);
+                Assert.True(BarDefinition.IsNormBar(bar.Definition));
+                Assert.Equal("120", NormSize(bar));
+            }
+        }
+
+        [Fact]
+        public void EditNormBarTakesThePickedNormBarAndGivesItAnotherSize()
+        {
+            using (var t = new ElementTests())
+            {
+                var bar = t.Element.AddBar(new Axis(new Point3D(0, 0, 0), new Point3D(100, 0, 0), new UnitVector3D(0, 0, 1)), NormBar("120"));
+                var picks = Host(t).CommandManager.PendingPicks();
+                picks.Enqueue(bar.PlatformObject.NativeObject);
+                // the command picks the bars before it makes the view model
+                StopsAtWpf(t, "EditNormBar");
+                Assert.Empty(picks);
+
+                t._App.CurrentObject.BeginUpdate();
+                t.Element.UpdateBar(bar.Id, NormBar("140"), false);
+                t._App.CurrentObject.EndUpdate();
+
+                t._App.ResetCurrentElement();
+                Assert.Equal("140", NormSize(t.Element.Bars.Single()));
+            }
+        }
+
+        /// <summary>A hexagon head screw of the norm catalogue, as the fastener window makes it from its tree.</summary>
+        static FastenerDefinition Screw(double length)
+        {
+            FastenerDataTree Find(FastenerDataTree node) => node.DefinitionFamily?.Stack == @"PIECE\DIN933\DIN933" ? node : node.Nodes?.Select(Find).FirstOrDefault(n => n != null);
+            var family = Find(NormPartsLibrary.GetFastenerDefinitions()).DefinitionFamily;
+            return FastenerDefinition.Create(family, "M8", "ZN", new Millimeter(length), Millimeter.Null, PRIBEREN.Model.Definitions.Properties.Material.Steel, PieceItemNumber.Empty);
+        }
+
+        [Fact]
+        public void CreateFastenerPlacesAFastenerAtThePickedPoint()
+        {
+            using (var t = new ElementTests())
+            {
+                Host(t).CommandManager.PendingPicks().Enqueue(FrameworkEdge(t).StopVertex);
+                StopsAtWpf(t, "CreateFastener");
+
+                var positions = InvPicking.PickPositions((global::Model.Impl.Inventor.InvAddinApplication)t._App, "");
+                t._App.CurrentObject.BeginUpdate();
+                foreach (var position in positions)
+                    t.Element.AddFastener(Screw(40), position * Matrix3D.CreateXRotation(Math.PI / 2));
+                t._App.CurrentObject.EndUpdate(null);
+
+                t._App.ResetCurrentElement();
+                var fastener = t.Element.Fasteners.Single();
+                Assert.Equal(new Millimeter(40), fastener.Definition.Length);
+                Assert.Equal(positions.Single().Origin.X, fastener.Transformation.Origin.X, 6);
+            }
+        }
+
+        [Fact]
+        public void EditFastenerTakesThePickedFastenerAndGivesItAnotherLength()
+        {
+            using (var t = new ElementTests())
+            {
+                var fastener = t.Element.AddFastener(Screw(40), Matrix3D.Identity);
+                var picks = Host(t).CommandManager.PendingPicks();
+                picks.Enqueue(fastener.PlatformObject.NativeObject);
+                // the command picks the fasteners before it makes the view model
+                StopsAtWpf(t, "EditFastener");
+                Assert.Empty(picks);
+
+                t._App.CurrentObject.BeginUpdate();
+                t.Element.UpdateFasteners(new List<IFastener> { fastener }, Screw(50));
+                t._App.CurrentObject.EndUpdate(null);
+
+                t._App.ResetCurrentElement();
+                Assert.Equal(new Millimeter(50), t.Element.Fasteners.Single().Definition.Length);
+            }
+        }
+    }
+}
