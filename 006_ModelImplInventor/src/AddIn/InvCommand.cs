@@ -60,6 +60,9 @@ namespace Model.Impl.Inventor.AddIn
             return _ViewModel = _CreateViewModel(_App, element, new ModelRequesterInv());
         }
 
+        /// <summary>The view model the last Show made.</summary>
+        internal object ViewModel => _ViewModel;
+
         public void Hide() => HideWindow(_ViewModel);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -104,6 +107,7 @@ namespace Model.Impl.Inventor.AddIn
                 C("EditChooser", (a, e, r) => new InvEditChooserVM(a, e), () => new V.EditChooserView()),
                 C("SplitIntersections", (a, e, r) => new VM.SplitIntersectionsVM(), () => new V.SplitIntersectionsView()),
                 C("HomeScreen", (a, e, r) => new VM.HomeScreenVM(a), () => new V.HomeScreenView()),
+                C("Tagging", (a, e, r) => new VM.TaggingVM(new Tagging.PartComparer(), e.Source.Bars.ToList(), e.Source.Panels.ToList()), () => new V.TaggingView()),
             };
         }
     }

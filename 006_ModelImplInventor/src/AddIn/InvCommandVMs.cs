@@ -34,9 +34,16 @@ namespace Model.Impl.Inventor.AddIn
                 yield return (picked as ComponentOccurrenceProxy)?.NativeObject ?? picked;
         }
 
+        /// <summary>What a window hands on to the command it runs: the next picking takes it in place of the user's picks.</summary>
+        internal static List<ContextDependentInstance> HandedOn;
+
         /// <summary>The bars, panels and fasteners of the element whose occurrences were picked.</summary>
         internal static List<ContextDependentInstance> PickInstances(InvAddinApplication app, IElementRef element, string prompt)
         {
+            var handedOn = HandedOn;
+            HandedOn = null;
+            if (handedOn != null)
+                return handedOn;
             var instances = element == null ? new List<ContextDependentInstance>()
                 : ModelRequester.GetBars(element).Cast<ContextDependentInstance>()
                     .Concat(ModelRequester.GetPanels(element)).Concat(ModelRequester.GetFasteners(element)).ToList();
@@ -181,14 +188,17 @@ namespace Model.Impl.Inventor.AddIn
         /// <summary>The chooser changes nothing itself; its buttons run the edits.</summary>
         protected override bool OnApply() => true;
 
+        /// <summary>The command opens on the objects picked for the chooser.</summary>
         void Run(string command)
         {
             CompleteAction?.Invoke(0);
-            _App.GetCommandByName(command)?.Show();
+            InvPicking.HandedOn = _SelectedObjects.ToList();
+            try { _App.GetCommandByName(command)?.Show(); }
+            finally { InvPicking.HandedOn = null; }
         }
 
-        // Bars, norm bars, fasteners and parametric profiles have no edit window in the program;
-        // their commands are not registered, so these buttons only close the chooser.
+        // Bars have no edit window in the program; EditBar is not registered, so its button only
+        // closes the chooser.
         protected override void EditBar() => Run("EditBar");
         protected override void EditPanel() => Run("EditPanel");
         protected override void EditNormBar() => Run("EditNormBar");

@@ -761,7 +761,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 case true:
                     if (SelectedFilter == FilterCategory.None)
                     {
-                        taggingMode = TaggingMode.CutClass;
+                        taggingMode = TaggingMode.All;
                         // ppt maps each tag to a count. Each tag is inserted once with the value 1
                         // and is guarded by ContainsKey, because Dictionary.Add throws on a
                         // duplicate key.
@@ -781,7 +781,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
 
                             if (SelectedFilter == FilterCategory.None)
                             {
-                                taggingMode = TaggingMode.Category;
+                                taggingMode = TaggingMode.CutClasses;
                                 if (!ppt.ContainsKey(CutCategory.Tag)) ppt.Add(CutCategory.Tag, 1);
                             }
                         }
@@ -794,7 +794,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
             // category tags already added to ppt stay in it.
             if (SelectedFilter == FilterCategory.Material)
             {
-                taggingMode = TaggingMode.Material;
+                taggingMode = TaggingMode.ExtendedMaterial;
                 foreach (MaterialItemTagVM MaterialItem in Materials)
                 {
                     // As with the fallback handlers, only checked entries that are also visible
@@ -808,7 +808,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
             }
             else if (SelectedFilter == FilterCategory.ItemNumber)
             {
-                taggingMode = TaggingMode.ItemNumber;
+                taggingMode = TaggingMode.ExtendedItemnumber;
                 foreach (ItemNumberItemTagVM ItemNumberItem in ItemNumbers)
                 {
                     if (ItemNumberItem.ItemNumberIsChecked && ItemNumberItem.ItemNumberEntryVisibility == Visibility.Visible)
