@@ -43,7 +43,9 @@ namespace Model.Impl.Inventor.AddIn
         /// </summary>
         public void Show()
         {
-            CreateViewModel();
+            // A view model not made (the user chose nothing to work on) opens no window.
+            if (CreateViewModel() == null)
+                return;
             Step = "creating the view";
             var view = _CreateView();
             Step = "showing the window";
@@ -107,6 +109,8 @@ namespace Model.Impl.Inventor.AddIn
                 C("EditChooser", (a, e, r) => new InvEditChooserVM(a, e), () => new V.EditChooserView()),
                 C("SplitIntersections", (a, e, r) => new VM.SplitIntersectionsVM(), () => new V.SplitIntersectionsView()),
                 C("HomeScreen", (a, e, r) => new VM.HomeScreenVM(a), () => new V.HomeScreenView()),
+                C("DetachFromSurface", (a, e, r) => new InvDetachFromSurfaceVM(a, e as IFacadeRef), () => new V.Elements.DetachFromSurfaceView()),
+                C("LogiElementImport", (a, e, r) => InvLogiElementImportVM.Create(a, e as IFacadeRef), () => new V.LogiKal.LogiElementImportView()),
                 C("Tagging", (a, e, r) => new VM.TaggingVM(new Tagging.PartComparer(), e.Source.Bars.ToList(), e.Source.Panels.ToList()), () => new V.TaggingView()),
             };
         }

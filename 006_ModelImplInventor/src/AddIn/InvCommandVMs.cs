@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Windows.Input;
 using System.Linq;
 using Inventor;
 using Model.Impl.Inventor.Helpers;
@@ -6,7 +8,9 @@ using Model.Impl.Inventor.PlatformObjects;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
+using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Interfaces;
+using PRIBEREN.NetMath;
 using PRIBEREN.ViewModels.CommandVMs;
 using PRIBEREN.ViewModels.CommandVMs.Bars;
 using PRIBEREN.ViewModels.CommandVMs.EditChooser;
@@ -341,5 +345,51 @@ namespace Model.Impl.Inventor.AddIn
     {
         internal InvDwgUpdateVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)
             : base(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), elementRef, requester, null) { }
+    }
+
+    /// <summary>The elements to detach from their surface are picked in the host as the window opens.</summary>
+    class InvDetachFromSurfaceVM : DetachFromSurfaceVM
+    {
+        internal InvDetachFromSurfaceVM(InvAddinApplication app, IFacadeRef facade) : base(facade)
+            => SelectedElements = InvPicking.PickElements(app, facade, Text.DB["PLT_LogikalExport_027", "Elemente auswählen"]);
+
+        protected override void ClearSelection() => SelectedElements = new List<IElementRef>();
+    }
+
+    /// <summary>
+    /// The elevation chosen in the window program is imported into a new element of the facade; the
+    /// user picks points in the host where its copies are placed, as many as the elevation counts.
+    /// </summary>
+    class InvLogiElementImportVM : LogiElementImportVM
+    {
+        readonly InvAddinApplication _App;
+        ICommand _CmdSelectPositions;
+
+        InvLogiElementImportVM(InvAddinApplication app, IElement element, int count, IFacadeRef facade) : base(element, count, facade) => _App = app;
+
+        /// <summary>Null when there is no facade, no link or no elevation chosen: the command then opens no window.</summary>
+        internal static InvLogiElementImportVM Create(InvAddinApplication app, IFacadeRef facade)
+        {
+            var logi = app.LogiKal;
+            if (facade == null || logi == null || !(logi.IsLoggedIn || logi.LogIn()) || !logi.SelectElevation(out var projectId, out var elevationId))
+                return null;
+            var element = facade.Source.CreateElement(Text.DB["PLT_LogiElementImport_001", "LogiKal-Element"], null, new ElementID(elevationId),
+                new LogiElementDefinitionData(new LogiProjectID(projectId), 0, "", false, DateTime.MinValue, null, null));
+            return new InvLogiElementImportVM(app, element, logi.ImportElevation(element, projectId, elevationId), facade);
+        }
+
+        public string PositionsText => $"{SelectedElements.Count + AppliedElementCount} / {ElementCount}";
+
+        public ICommand CmdSelectPositions => _CmdSelectPositions ?? (_CmdSelectPositions = new RelayCommand(o => SelectPositions()));
+
+        void SelectPositions()
+        {
+            var positions = SelectedElements.ToList();
+            while (positions.Count + AppliedElementCount < ElementCount
+                && InvGeometryEditor.PickPoint(_App, Text.DB["PLT_LogiElementImport_002", "Position wählen"]) is Point point)
+                positions.Add(new Matrix3D(GeometryFactory.Create(point), Vector3D.XAxis, Vector3D.YAxis, Vector3D.ZAxis));
+            SelectedElements = positions;
+            NotifyPropertyChanged(nameof(PositionsText));
+        }
     }
 }

@@ -17,15 +17,16 @@ namespace Model.Impl.Inventor.AddIn
 
         public Millimeter GetDistance()
         {
-            var first = PickPoint(Text.DB["PLT_AddIn_014", "Ersten Punkt wählen"]);
-            var second = first == null ? null : PickPoint(Text.DB["PLT_AddIn_015", "Zweiten Punkt wählen"]);
+            var first = PickPoint(_App, Text.DB["PLT_AddIn_014", "Ersten Punkt wählen"]);
+            var second = first == null ? null : PickPoint(_App, Text.DB["PLT_AddIn_015", "Zweiten Punkt wählen"]);
             // The host measures in centimetres.
             return second == null ? Millimeter.Invalid : new Millimeter(first.DistanceTo(second) * 10);
         }
 
-        Point PickPoint(string prompt)
+        /// <summary>A vertex or work point the user picks; null when they end the picking.</summary>
+        internal static Point PickPoint(InvAddinApplication app, string prompt)
         {
-            switch (_App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAllPointEntities, prompt))
+            switch (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAllPointEntities, prompt))
             {
                 case Vertex vertex: return vertex.Point;
                 case WorkPoint workPoint: return workPoint.Point;

@@ -1,14 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using Inventor;
 using Model.Impl.Inventor;
 using Model.Impl.Inventor.AddIn;
+using Model.Impl.Inventor.Helpers;
 using PRIBEREN.Model;
+using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
+using PRIBEREN.Tests.LogiKal;
 using PRIBEREN.ViewModels.CommandVMs;
 using PRIBEREN.ViewModels.Core;
 using Xunit;
@@ -41,6 +46,14 @@ namespace PRIBEREN.Tests.Windows
 
         IPanel AddPanel() => _Start.Element.AddPanel(_Start.AddFrameworkSurface(), PanelDefinition.Create("Glass 8", InfillType.Glass,
             new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1")));
+
+        /// <summary>The current element made a facade, as the program marks the facades it saves.</summary>
+        IFacadeRef Facade()
+        {
+            ((AssemblyDocument)Host.ActiveDocument).ComponentDefinition.AttributeSets["GEN"]["ElementComponentType"].Value = "Facade";
+            App.ResetCurrentElement();
+            return (IFacadeRef)App.CurrentObject;
+        }
 
         [Fact]
         public void TaggingGivesEqualBarsOneTag()
@@ -76,6 +89,60 @@ namespace PRIBEREN.Tests.Windows
             edit.CmdApply.Execute(null);
             App.ResetCurrentElement();
             Assert.Equal("Glass edited", _Start.Element.Panels.Single().Definition.Name);
+        }
+
+        [Fact]
+        public void DetachFromSurfaceDropsThePickedElementsLinkToTheSurface()
+        {
+            var facade = Facade();
+            var placed = facade.Source.AddElement(facade.Source.CreateElement("E", null, null), Matrix3D.Identity);
+            // the link as AttachSurface stores it, read back with the facade
+            BinaryDataFactory.WriteObject(placed.OccurrenceGenData, "FrameConnector",
+                new FrameConnector(new List<SurfaceID>(), new BarID(), true, new AxisID(), true, new Dictionary<BarID, AxisID>()));
+            App.ResetCurrentElement();
+            Pick(placed);
+            var detach = Open<CommandVM>("DetachFromSurface");
+
+            detach.CmdApply.Execute(null);
+
+            App.ResetCurrentElement();
+            var read = ((IFacadeRef)App.CurrentObject).Source.Elements.Single();
+            Assert.Null(BinaryDataFactory.ReadObject<FrameConnector>(read.OccurrenceGenData, "FrameConnector"));
+        }
+
+        [Fact]
+        public void LogiKalElementImportPlacesTheChosenElevationAtThePickedPoints()
+        {
+            var logiKalPath = App.Settings.LogiKalPath;
+            var data = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(PriviTiaV3Tests._Starter.Value), "LogiKalData.xml");
+            var saved = XDocument.Load(data);
+            try
+            {
+                // the user marks the office elevation (counted twice) in the window program
+                var marked = new XDocument(saved);
+                marked.Descendants("Elevation").Single(e => (Guid)e.Attribute("Guid") == PriviTiaV3Tests._Elevation).SetAttributeValue("Selected", "true");
+                marked.Save(data);
+                App.Settings.LogiKalPath = PriviTiaV3Tests._Starter.Value;
+                var facade = Facade();
+                var points = ComponentHelper.NativeDefinition(facade.Source).WorkPoints;
+                Host.CommandManager.PendingPicks().Enqueue(points.AddFixed(Host.TransientGeometry.CreatePoint(0, 0, 0)));
+                Host.CommandManager.PendingPicks().Enqueue(points.AddFixed(Host.TransientGeometry.CreatePoint(300, 0, 0)));
+                var import = Open<CommandVM>("LogiElementImport");
+
+                ((System.Windows.Input.ICommand)import.GetType().GetProperty("CmdSelectPositions").GetValue(import)).Execute(null);
+                import.CmdApply.Execute(null);
+
+                App.ResetCurrentElement();
+                var elements = ((IFacadeRef)App.CurrentObject).Source.Elements.ToList();
+                Assert.Equal(2, elements.Count);
+                Assert.All(elements, e => Assert.Equal(new[] { "Mullion", "Transom" }, e.Source.Bars.Select(b => b.Definition.Name)));
+                Assert.Equal(300, elements[0].Transformation.Origin.DistanceTo(elements[1].Transformation.Origin), 6);
+            }
+            finally
+            {
+                saved.Save(data);
+                App.Settings.LogiKalPath = logiKalPath;
+            }
         }
     }
 }
