@@ -9,6 +9,8 @@ using PRIBEREN.Model;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Data;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Interfaces;
 using PRIBEREN.NetMath;
 using PRIBEREN.ViewModels.CommandVMs;
@@ -391,5 +393,55 @@ namespace Model.Impl.Inventor.AddIn
             SelectedElements = positions;
             NotifyPropertyChanged(nameof(PositionsText));
         }
+    }
+
+    /// <summary>
+    /// Bars picked in the host as the window opens are moved, turned and reoriented; each bar's
+    /// values start from the transformation the model holds for it and the apply writes them.
+    /// </summary>
+    class InvBarTransformationVM : BarTransformationVM
+    {
+        readonly InvAddinApplication _App;
+        readonly Dictionary<ContextDependentInstance<IBar>, (AxisTransformOrientation Orientation, Millimeter X, Millimeter Y, Radian Rotation)> _Values
+            = new Dictionary<ContextDependentInstance<IBar>, (AxisTransformOrientation, Millimeter, Millimeter, Radian)>();
+        List<ContextDependentInstance<IBar>> _SelectedBars = new List<ContextDependentInstance<IBar>>();
+
+        internal InvBarTransformationVM(InvAddinApplication app, IElementRef elevation) : base(elevation)
+        {
+            _App = app;
+            StartSelection();
+        }
+
+        protected override IReadOnlyCollection<ContextDependentInstance<IBar>> SelectedBars => _SelectedBars;
+
+        protected override void StartSelection(IReadOnlyCollection<ContextDependentInstance<IBar>> preSelection = null)
+        {
+            AllowUpdates = false;
+            _SelectedBars = (preSelection ?? InvPicking.PickInstances(_App, _Elevation, Text.DB["PLT_SplitBar_012", "Stäbe auswählen"])
+                .Where(i => i.Reference is IBar).Select(i => ContextDependentInstance.Create((IBar)i.Reference, i.Context))).ToList();
+            foreach (var bar in _SelectedBars)
+            {
+                var transformation = bar.Reference.GetTransformation();
+                _Values[bar] = (transformation == null ? AxisTransformOrientation.Normal : ModelRequester.GetTransformOrientation(bar.Reference, transformation), Millimeter.Null, Millimeter.Null, Radian.R0);
+                if (transformation != null)
+                    SetTransformationFor(bar, transformation.PlanarOffset, transformation.NormalOffset, transformation.Rotation);
+            }
+            AvailableOrientations = new HashSet<AxisTransformOrientation> { AxisTransformOrientation.Normal, AxisTransformOrientation.Surface1, AxisTransformOrientation.Surface2, GetOrientation() };
+            AllowUpdates = true;
+            foreach (var name in new[] { nameof(HasSelection), nameof(ActiveOrientation), nameof(ActiveXTranslation), nameof(ActiveYTranslation), nameof(ActiveRotation) })
+                NotifyPropertyChanged(name);
+        }
+
+        // Picking ends with the user's last pick, so no picking is left running to stop.
+        protected override void StopSelection() { }
+
+        protected override AxisTransformOrientation GetOrientationForImpl(ContextDependentInstance<IBar> bar) => _Values[bar].Orientation;
+        protected override Millimeter GetXTranslationForImpl(ContextDependentInstance<IBar> bar) => _Values[bar].X;
+        protected override Millimeter GetYTranslationForImpl(ContextDependentInstance<IBar> bar) => _Values[bar].Y;
+        protected override Radian GetRotationForImpl(ContextDependentInstance<IBar> bar) => _Values[bar].Rotation;
+        protected override void SetOrientationForImpl(ContextDependentInstance<IBar> bar, AxisTransformOrientation value) => _Values[bar] = (value, _Values[bar].X, _Values[bar].Y, _Values[bar].Rotation);
+        protected override void SetXTranslationForImpl(ContextDependentInstance<IBar> bar, Millimeter value) => _Values[bar] = (_Values[bar].Orientation, value, _Values[bar].Y, _Values[bar].Rotation);
+        protected override void SetYTranslationForImpl(ContextDependentInstance<IBar> bar, Millimeter value) => _Values[bar] = (_Values[bar].Orientation, _Values[bar].X, value, _Values[bar].Rotation);
+        protected override void SetRotationForImpl(ContextDependentInstance<IBar> bar, Radian value) => _Values[bar] = (_Values[bar].Orientation, _Values[bar].X, _Values[bar].Y, value);
     }
 }

@@ -144,5 +144,21 @@ namespace PRIBEREN.Tests.Windows
                 App.Settings.LogiKalPath = logiKalPath;
             }
         }
+
+        [Fact]
+        public void BarTransformationMovesAndTurnsThePickedBar()
+        {
+            Pick(_Start.AddBar());
+            var transformation = Open<PRIBEREN.ViewModels.CommandVMs.Bars.BarTransformationVM>("BarTransformation");
+
+            transformation.ActiveXTranslation = new Millimeter(20);
+            transformation.ActiveYTranslation = new Millimeter(-5);
+            transformation.ActiveRotation = Degree.D90.ToRadian();
+            transformation.CmdApply.Execute(null);
+
+            App.ResetCurrentElement();
+            var read = _Start.Element.Bars.Single().GetTransformation();
+            Assert.Equal(new[] { 20.0, -5.0, Math.Round(Math.PI / 2, 6) }, new[] { read.PlanarOffset.Value, read.NormalOffset.Value, read.Rotation.Value }.Select(v => Math.Round(v, 6)));
+        }
     }
 }
