@@ -112,6 +112,7 @@ namespace Model.Impl.Inventor.AddIn
                 C("DetachFromSurface", (a, e, r) => new InvDetachFromSurfaceVM(a, e as IFacadeRef), () => new V.Elements.DetachFromSurfaceView()),
                 C("LogiElementImport", (a, e, r) => InvLogiElementImportVM.Create(a, e as IFacadeRef), () => new V.LogiKal.LogiElementImportView()),
                 C("BarTransformation", (a, e, r) => new InvBarTransformationVM(a, e), () => new V.Bars.BarTransformationView()),
+                C("VisibilityFilter", (a, e, r) => new InvVisibilityFilterVM(a, e), () => new V.VisibilityFilterView()),
                 C("Tagging", (a, e, r) => new VM.TaggingVM(new Tagging.PartComparer(), e.Source.Bars.ToList(), e.Source.Panels.ToList()), () => new V.TaggingView()),
             };
         }

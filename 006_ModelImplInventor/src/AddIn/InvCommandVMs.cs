@@ -20,6 +20,7 @@ using PRIBEREN.ViewModels.CommandVMs.Elements;
 using PRIBEREN.ViewModels.CommandVMs.LogiKal;
 using PRIBEREN.ViewModels.CommandVMs.BarEdit;
 using PRIBEREN.ViewModels.CommandVMs.SplitBar;
+using PRIBEREN.ViewModels.CommandVMs.VisibilityFilter;
 using Model.Impl.Inventor.Bar.WorkTools;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.Views.CommandViews;
@@ -443,5 +444,50 @@ namespace Model.Impl.Inventor.AddIn
         protected override void SetXTranslationForImpl(ContextDependentInstance<IBar> bar, Millimeter value) => _Values[bar] = (_Values[bar].Orientation, value, _Values[bar].Y, _Values[bar].Rotation);
         protected override void SetYTranslationForImpl(ContextDependentInstance<IBar> bar, Millimeter value) => _Values[bar] = (_Values[bar].Orientation, _Values[bar].X, value, _Values[bar].Rotation);
         protected override void SetRotationForImpl(ContextDependentInstance<IBar> bar, Radian value) => _Values[bar] = (_Values[bar].Orientation, _Values[bar].X, _Values[bar].Y, value);
+    }
+
+    /// <summary>
+    /// The parts picked in the host as the window opens are shown or hidden there: a part is
+    /// visible as its occurrence is, and the apply sets the occurrences as the filter gives them.
+    /// </summary>
+    class InvVisibilityFilterVM : VisibilityFilterVM
+    {
+        readonly InvAddinApplication _App;
+        readonly IElementRef _Elevation;
+
+        internal InvVisibilityFilterVM(InvAddinApplication app, IElementRef elevation) : base(elevation)
+        {
+            _App = app;
+            _Elevation = elevation;
+            StartSelection(null);
+        }
+
+        protected override void StartSelection(IReadOnlyCollection<ContextDependentInstance> preSelection)
+        {
+            SelectedInstances = preSelection ?? InvPicking.PickInstances(_App, _Elevation, Text.DB["PLT_EditChooser_006", "Objekte auswählen"]);
+            OnSelectionChanged();
+        }
+
+        protected override void SelectAll() => SelectedInstances = AllInstances;
+
+        protected override void ClearSelection()
+        {
+            SelectedInstances = new List<ContextDependentInstance>();
+            OnSelectionChanged();
+        }
+
+        protected override IEnumerable<Tuple<ContextDependentInstance, bool>> AssignVisibilityToInstances(IEnumerable<ContextDependentInstance> instances)
+            => instances.Select(i => Tuple.Create(i, i.Context.GetNativeObjectOrProxy(i.Reference)?.Visible == true));
+
+        protected override bool OnApply()
+        {
+            foreach (var visibility in FindInstancesWithVisibility())
+            {
+                var occurrence = visibility.Item1.Context.GetNativeObjectOrProxy(visibility.Item1.Reference);
+                if (occurrence != null)
+                    occurrence.Visible = visibility.Item2;
+            }
+            return true;
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace PRIBEREN.Tests.Start
             "ChangeBarAxis", "ConnectBars", "CreateBar", "CutBars", "SplitBar", "BarCutPlane", "CreatePanel", "EditPanel", "ChangePanelSurface", "ConnectPanels",
             "SetPanelInsets", "ConnectElement", "ReplaceWithElementCopy", "LogiExport", "LogiElementConnect", "LogiElementUpdate",
             "ERPlusExport", "CreateManufacturingDrawing", "DwgUpdate", "CreateOrEditCutClass", "EditChooser", "SplitIntersections", "HomeScreen",
-            "Tagging", "DetachFromSurface", "LogiElementImport", "BarTransformation",
+            "Tagging", "DetachFromSurface", "LogiElementImport", "BarTransformation", "VisibilityFilter",
         };
 
         static (Application Host, AssemblyDocument Assembly, AddInServer Server, IApplication App) Activate()

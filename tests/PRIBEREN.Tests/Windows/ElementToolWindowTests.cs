@@ -160,5 +160,22 @@ namespace PRIBEREN.Tests.Windows
             var read = _Start.Element.Bars.Single().GetTransformation();
             Assert.Equal(new[] { 20.0, -5.0, Math.Round(Math.PI / 2, 6) }, new[] { read.PlanarOffset.Value, read.NormalOffset.Value, read.Rotation.Value }.Select(v => Math.Round(v, 6)));
         }
+
+        [Fact]
+        public void VisibilityFilterHidesThePanelsOfThePickedPartsAndShowsTheBars()
+        {
+            var bar = _Start.AddBar();
+            var panel = AddPanel();
+            Pick(bar, panel);
+            var filter = Open<PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.VisibilityFilterVM>("VisibilityFilter");
+
+            filter.Parts.Single(p => p.PartType == PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.PartType.Panel).IsVisible = false;
+            filter.CmdApply.Execute(null);
+
+            App.ResetCurrentElement();
+            Assert.False(((ComponentOccurrence)_Start.Element.Panels.Single().PlatformObject.NativeObject).Visible);
+            var segment = _Start.Element.Bars.Single().PartChains.Single().Segments.Single();
+            Assert.True(((ComponentOccurrence)segment.PlatformObject.NativeObject).Visible);
+        }
     }
 }
