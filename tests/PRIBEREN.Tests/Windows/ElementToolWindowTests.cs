@@ -79,11 +79,11 @@ namespace PRIBEREN.Tests.Windows
         {
             var panel = AddPanel();
             Pick(panel);
-            var chooser = Open<CommandVM>("EditChooser");
+            var chooser = Open<PRIBEREN.ViewModels.CommandVMs.EditChooser.EditChooserVM>("EditChooser");
             var editPanel = (InvCommand)App.GetCommandByName("EditPanel");
 
             // under Mono the edit window stops where its view first needs WPF, after its view model is made
-            Record.Exception(() => ((PRIBEREN.ViewModels.CommandVMs.EditChooser.EditChooserVM)chooser).CmdPanel.Execute(null));
+            Record.Exception(() => chooser.CmdPanel.Execute(null));
 
             var edit = (PRIBEREN.ViewModels.CommandVMs.Panels.CreatePanelVM)editPanel.ViewModel;
             Assert.True(edit.IsEditMode);
@@ -129,9 +129,9 @@ namespace PRIBEREN.Tests.Windows
                 var points = ComponentHelper.NativeDefinition(facade.Source).WorkPoints;
                 Host.CommandManager.PendingPicks().Enqueue(points.AddFixed(Host.TransientGeometry.CreatePoint(0, 0, 0)));
                 Host.CommandManager.PendingPicks().Enqueue(points.AddFixed(Host.TransientGeometry.CreatePoint(300, 0, 0)));
-                var import = Open<CommandVM>("LogiElementImport");
+                var import = Open<InvLogiElementImportVM>("LogiElementImport");
 
-                ((System.Windows.Input.ICommand)import.GetType().GetProperty("CmdSelectPositions").GetValue(import)).Execute(null);
+                import.CmdSelectPositions.Execute(null);
                 import.CmdApply.Execute(null);
 
                 App.ResetCurrentElement();
@@ -164,20 +164,24 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
-        public void VisibilityFilterHidesThePanelsOfThePickedPartsAndShowsTheBars()
+        public void VisibilityFilterShowsAndHidesThePickedPartsInTheHost()
         {
-            var bar = _Start.AddBar();
             var panel = AddPanel();
+            var bar = _Start.AddBar();
+            // the bar's part, hidden in the element (its occurrence as the element's assembly holds it)
+            var segment = App.CurrentObject.GetNativeObjectOrProxy(bar.PartChains.Single().Segments.Single());
+            segment.Visible = false;
             Pick(bar, panel);
             var filter = Open<PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.VisibilityFilterVM>("VisibilityFilter");
+            var bars = filter.Parts.OfType<PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.CutClassItem>().Single();
+            Assert.False(bars.IsVisible);
 
+            bars.IsVisible = true;
             filter.Parts.Single(p => p.PartType == PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.PartType.Panel).IsVisible = false;
             filter.CmdApply.Execute(null);
 
-            App.ResetCurrentElement();
-            Assert.False(((ComponentOccurrence)_Start.Element.Panels.Single().PlatformObject.NativeObject).Visible);
-            var segment = _Start.Element.Bars.Single().PartChains.Single().Segments.Single();
-            Assert.True(((ComponentOccurrence)segment.PlatformObject.NativeObject).Visible);
+            Assert.True(segment.Visible);
+            Assert.False(((ComponentOccurrence)panel.PlatformObject.NativeObject).Visible);
         }
     }
 }
