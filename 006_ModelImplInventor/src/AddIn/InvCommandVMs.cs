@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Input;
 using System.Linq;
+using System.Windows.Input;
 using Inventor;
 using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.PlatformObjects;
