@@ -44,7 +44,9 @@ namespace Model.Impl.Inventor.AddIn
         /// </summary>
         public void Show()
         {
-            CreateViewModel();
+            // A view model not made (the user chose nothing to work on) opens no window.
+            if (CreateViewModel() == null)
+                return;
             Step = "creating the view";
             var view = _CreateView();
             Step = "showing the window";
@@ -60,6 +62,9 @@ namespace Model.Impl.Inventor.AddIn
             Step = "creating the view model";
             return _ViewModel = _CreateViewModel(_App, element, new ModelRequesterInv());
         }
+
+        /// <summary>The view model the last Show made.</summary>
+        internal object ViewModel => _ViewModel;
 
         public void Hide() => HideWindow(_ViewModel);
 
@@ -117,6 +122,11 @@ namespace Model.Impl.Inventor.AddIn
                 C("CreateFastener", (a, e, r) => new InvFastenersMainVM(a, e, null), () => new V.FastenersView()),
                 C("EditFastener", (a, e, r) => new InvFastenersMainVM(a, e,
                     InvPicking.PickInstances(a, e, Text.DB["PLT_EditChooser_006", "Objekte auswählen"]).Select(i => i.Reference).OfType<IFastener>().ToList()), () => new V.FastenersView()),
+                C("DetachFromSurface", (a, e, r) => new InvDetachFromSurfaceVM(a, e as IFacadeRef), () => new V.Elements.DetachFromSurfaceView()),
+                C("LogiElementImport", (a, e, r) => InvLogiElementImportVM.Create(a, e as IFacadeRef), () => new V.LogiKal.LogiElementImportView()),
+                C("BarTransformation", (a, e, r) => new InvBarTransformationVM(a, e), () => new V.Bars.BarTransformationView()),
+                C("VisibilityFilter", (a, e, r) => new InvVisibilityFilterVM(a, e), () => new V.VisibilityFilterView()),
+                C("Tagging", (a, e, r) => new VM.TaggingVM(new Tagging.PartComparer(), e.Source.Bars.ToList(), e.Source.Panels.ToList()), () => new V.TaggingView()),
             };
         }
     }

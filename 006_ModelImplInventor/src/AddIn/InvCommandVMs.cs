@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Input;
 using Inventor;
 using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.PlatformObjects;
@@ -7,7 +9,11 @@ using PRIBEREN.Model;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
+using PRIBEREN.Model.Data;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Interfaces;
+using PRIBEREN.NetMath;
 using PRIBEREN.ViewModels.CommandVMs;
 using PRIBEREN.ViewModels.CommandVMs.Bars;
 using PRIBEREN.ViewModels.CommandVMs.EditChooser;
@@ -15,6 +21,7 @@ using PRIBEREN.ViewModels.CommandVMs.Elements;
 using PRIBEREN.ViewModels.CommandVMs.LogiKal;
 using PRIBEREN.ViewModels.CommandVMs.BarEdit;
 using PRIBEREN.ViewModels.CommandVMs.SplitBar;
+using PRIBEREN.ViewModels.CommandVMs.VisibilityFilter;
 using Model.Impl.Inventor.Bar.WorkTools;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.Views.CommandViews;
@@ -43,9 +50,16 @@ namespace Model.Impl.Inventor.AddIn
                 yield return (picked as ComponentOccurrenceProxy)?.NativeObject ?? picked;
         }
 
+        /// <summary>What a window hands on to the command it runs: the next picking takes it in place of the user's picks.</summary>
+        internal static List<ContextDependentInstance> HandedOn;
+
         /// <summary>The bars, panels and fasteners of the element whose occurrences were picked.</summary>
         internal static List<ContextDependentInstance> PickInstances(InvAddinApplication app, IElementRef element, string prompt)
         {
+            var handedOn = HandedOn;
+            HandedOn = null;
+            if (handedOn != null)
+                return handedOn;
             var instances = element == null ? new List<ContextDependentInstance>()
                 : ModelRequester.GetBars(element).Cast<ContextDependentInstance>()
                     .Concat(ModelRequester.GetPanels(element)).Concat(ModelRequester.GetFasteners(element)).ToList();
@@ -236,14 +250,17 @@ namespace Model.Impl.Inventor.AddIn
         /// <summary>The chooser changes nothing itself; its buttons run the edits.</summary>
         protected override bool OnApply() => true;
 
+        /// <summary>The command opens on the objects picked for the chooser.</summary>
         void Run(string command)
         {
             CompleteAction?.Invoke(0);
-            _App.GetCommandByName(command)?.Show();
+            InvPicking.HandedOn = _SelectedObjects.ToList();
+            try { _App.GetCommandByName(command)?.Show(); }
+            finally { InvPicking.HandedOn = null; }
         }
 
-        // Bars, norm bars, fasteners and parametric profiles have no edit window in the program;
-        // their commands are not registered, so these buttons only close the chooser.
+        // Bars have no edit window in the program; EditBar is not registered, so its button only
+        // closes the chooser.
         protected override void EditBar() => Run("EditBar");
         protected override void EditPanel() => Run("EditPanel");
         protected override void EditNormBar() => Run("EditNormBar");
@@ -681,5 +698,146 @@ namespace Model.Impl.Inventor.AddIn
         }
 
         protected override void ClearSelection() => _SelectedPositions = new List<Matrix3D>();
+    }
+
+    /// <summary>The elements to detach from their surface are picked in the host as the window opens.</summary>
+    class InvDetachFromSurfaceVM : DetachFromSurfaceVM
+    {
+        internal InvDetachFromSurfaceVM(InvAddinApplication app, IFacadeRef facade) : base(facade)
+            => SelectedElements = InvPicking.PickElements(app, facade, Text.DB["PLT_LogikalExport_027", "Elemente auswählen"]);
+
+        protected override void ClearSelection() => SelectedElements = new List<IElementRef>();
+    }
+
+    /// <summary>
+    /// The elevation chosen in the window program is imported into a new element of the facade; the
+    /// user picks points in the host where its copies are placed, as many as the elevation counts.
+    /// </summary>
+    class InvLogiElementImportVM : LogiElementImportVM
+    {
+        readonly InvAddinApplication _App;
+        ICommand _CmdSelectPositions;
+
+        InvLogiElementImportVM(InvAddinApplication app, IElement element, int count, IFacadeRef facade) : base(element, count, facade) => _App = app;
+
+        /// <summary>Null when there is no facade, no link or no elevation chosen: the command then opens no window.</summary>
+        internal static InvLogiElementImportVM Create(InvAddinApplication app, IFacadeRef facade)
+        {
+            var logi = app.LogiKal;
+            if (facade == null || logi == null || !(logi.IsLoggedIn || logi.LogIn()) || !logi.SelectElevation(out var projectId, out var elevationId))
+                return null;
+            var element = facade.Source.CreateElement(Text.DB["PLT_LogiElementImport_001", "LogiKal-Element"], null, new ElementID(elevationId),
+                new LogiElementDefinitionData(new LogiProjectID(projectId), 0, "", false, DateTime.MinValue, null, null));
+            return new InvLogiElementImportVM(app, element, logi.ImportElevation(element, projectId, elevationId), facade);
+        }
+
+        public string PositionsText => $"{SelectedElements.Count + AppliedElementCount} / {ElementCount}";
+
+        public ICommand CmdSelectPositions => _CmdSelectPositions ?? (_CmdSelectPositions = new RelayCommand(o => SelectPositions()));
+
+        void SelectPositions()
+        {
+            var positions = SelectedElements.ToList();
+            while (positions.Count + AppliedElementCount < ElementCount
+                && InvGeometryEditor.PickPoint(_App, Text.DB["PLT_LogiElementImport_002", "Position wählen"]) is Point point)
+                positions.Add(new Matrix3D(GeometryFactory.Create(point), Vector3D.XAxis, Vector3D.YAxis, Vector3D.ZAxis));
+            SelectedElements = positions;
+            NotifyPropertyChanged(nameof(PositionsText));
+        }
+    }
+
+    /// <summary>
+    /// Bars picked in the host as the window opens are moved, turned and reoriented; each bar's
+    /// values start from the transformation the model holds for it and the apply writes them.
+    /// </summary>
+    class InvBarTransformationVM : BarTransformationVM
+    {
+        readonly InvAddinApplication _App;
+        readonly Dictionary<ContextDependentInstance<IBar>, (AxisTransformOrientation Orientation, Millimeter X, Millimeter Y, Radian Rotation)> _Values
+            = new Dictionary<ContextDependentInstance<IBar>, (AxisTransformOrientation, Millimeter, Millimeter, Radian)>();
+        List<ContextDependentInstance<IBar>> _SelectedBars = new List<ContextDependentInstance<IBar>>();
+
+        internal InvBarTransformationVM(InvAddinApplication app, IElementRef elevation) : base(elevation)
+        {
+            _App = app;
+            StartSelection();
+        }
+
+        protected override IReadOnlyCollection<ContextDependentInstance<IBar>> SelectedBars => _SelectedBars;
+
+        protected override void StartSelection(IReadOnlyCollection<ContextDependentInstance<IBar>> preSelection = null)
+        {
+            AllowUpdates = false;
+            _SelectedBars = (preSelection ?? InvPicking.PickInstances(_App, _Elevation, Text.DB["PLT_SplitBar_012", "Stäbe auswählen"])
+                .Where(i => i.Reference is IBar).Select(i => ContextDependentInstance.Create((IBar)i.Reference, i.Context))).ToList();
+            foreach (var bar in _SelectedBars)
+            {
+                var transformation = bar.Reference.GetTransformation();
+                _Values[bar] = (transformation == null ? AxisTransformOrientation.Normal : ModelRequester.GetTransformOrientation(bar.Reference, transformation), Millimeter.Null, Millimeter.Null, Radian.R0);
+                if (transformation != null)
+                    SetTransformationFor(bar, transformation.PlanarOffset, transformation.NormalOffset, transformation.Rotation);
+            }
+            AvailableOrientations = new HashSet<AxisTransformOrientation> { AxisTransformOrientation.Normal, AxisTransformOrientation.Surface1, AxisTransformOrientation.Surface2, GetOrientation() };
+            AllowUpdates = true;
+            foreach (var name in new[] { nameof(HasSelection), nameof(ActiveOrientation), nameof(ActiveXTranslation), nameof(ActiveYTranslation), nameof(ActiveRotation) })
+                NotifyPropertyChanged(name);
+        }
+
+        // Picking ends with the user's last pick, so no picking is left running to stop.
+        protected override void StopSelection() { }
+
+        protected override AxisTransformOrientation GetOrientationForImpl(ContextDependentInstance<IBar> bar) => _Values[bar].Orientation;
+        protected override Millimeter GetXTranslationForImpl(ContextDependentInstance<IBar> bar) => _Values[bar].X;
+        protected override Millimeter GetYTranslationForImpl(ContextDependentInstance<IBar> bar) => _Values[bar].Y;
+        protected override Radian GetRotationForImpl(ContextDependentInstance<IBar> bar) => _Values[bar].Rotation;
+        protected override void SetOrientationForImpl(ContextDependentInstance<IBar> bar, AxisTransformOrientation value) => _Values[bar] = (value, _Values[bar].X, _Values[bar].Y, _Values[bar].Rotation);
+        protected override void SetXTranslationForImpl(ContextDependentInstance<IBar> bar, Millimeter value) => _Values[bar] = (_Values[bar].Orientation, value, _Values[bar].Y, _Values[bar].Rotation);
+        protected override void SetYTranslationForImpl(ContextDependentInstance<IBar> bar, Millimeter value) => _Values[bar] = (_Values[bar].Orientation, _Values[bar].X, value, _Values[bar].Rotation);
+        protected override void SetRotationForImpl(ContextDependentInstance<IBar> bar, Radian value) => _Values[bar] = (_Values[bar].Orientation, _Values[bar].X, _Values[bar].Y, value);
+    }
+
+    /// <summary>
+    /// The parts picked in the host as the window opens are shown or hidden there: a part is
+    /// visible as its occurrence is, and the apply sets the occurrences as the filter gives them.
+    /// </summary>
+    class InvVisibilityFilterVM : VisibilityFilterVM
+    {
+        readonly InvAddinApplication _App;
+        readonly IElementRef _Elevation;
+
+        internal InvVisibilityFilterVM(InvAddinApplication app, IElementRef elevation) : base(elevation)
+        {
+            _App = app;
+            _Elevation = elevation;
+            StartSelection(null);
+        }
+
+        protected override void StartSelection(IReadOnlyCollection<ContextDependentInstance> preSelection)
+        {
+            SelectedInstances = preSelection ?? InvPicking.PickInstances(_App, _Elevation, Text.DB["PLT_EditChooser_006", "Objekte auswählen"]);
+            OnSelectionChanged();
+        }
+
+        protected override void SelectAll() => SelectedInstances = AllInstances;
+
+        protected override void ClearSelection()
+        {
+            SelectedInstances = new List<ContextDependentInstance>();
+            OnSelectionChanged();
+        }
+
+        protected override IEnumerable<Tuple<ContextDependentInstance, bool>> AssignVisibilityToInstances(IEnumerable<ContextDependentInstance> instances)
+            => instances.Select(i => Tuple.Create(i, i.Context.GetNativeObjectOrProxy(i.Reference)?.Visible == true));
+
+        protected override bool OnApply()
+        {
+            foreach (var visibility in FindInstancesWithVisibility())
+            {
+                var occurrence = visibility.Item1.Context.GetNativeObjectOrProxy(visibility.Item1.Reference);
+                if (occurrence != null)
+                    occurrence.Visible = visibility.Item2;
+            }
+            return true;
+        }
     }
 }

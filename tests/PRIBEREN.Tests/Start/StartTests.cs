@@ -18,6 +18,7 @@ namespace PRIBEREN.Tests.Start
             "SetPanelInsets", "ConnectElement", "ReplaceWithElementCopy", "LogiExport", "LogiElementConnect", "LogiElementUpdate",
             "ERPlusExport", "CreateManufacturingDrawing", "DwgUpdate", "CreateOrEditCutClass", "EditChooser", "SplitIntersections", "HomeScreen",
             "CreateNormBar", "EditNormBar", "CreateParametricProfile", "EditParametricProfile", "CreateFastener", "EditFastener",
+            "Tagging", "DetachFromSurface", "LogiElementImport", "BarTransformation", "VisibilityFilter",
         };
 
         static (Application Host, AssemblyDocument Assembly, AddInServer Server, IApplication App) Activate()

@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Inventor;
+using Model.Impl.Inventor;
+using Model.Impl.Inventor.AddIn;
+using Model.Impl.Inventor.Helpers;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Data;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.NetMath;
+using PRIBEREN.Tests.Inventor;
+using PRIBEREN.Tests.LogiKal;
+using PRIBEREN.ViewModels.CommandVMs;
+using PRIBEREN.ViewModels.Core;
+using Xunit;
+
+namespace PRIBEREN.Tests.Windows
+{
+    /// <summary>
+    /// Tagging, visibility filter, bar transformation, detaching, LogiKal element import and the edit
+    /// chooser, each through its command as the add-in's start makes it on the stand-in host.
+    /// </summary>
+    [Collection(nameof(ElementTests))]
+    public sealed class ElementToolWindowTests : IDisposable
+    {
+        // the panel window reads the application's ERP system: the ERP folder is set up before ERPFactory first looks
+        readonly string _ErpFolder = PRIBEREN.Tests.ERPSystems.ERPlusTests.ErpFolder.Value;
+        readonly ElementTests _Start = new ElementTests();
+
+        public void Dispose() => _Start.Dispose();
+
+        IApplication App => _Start._App;
+
+        Application Host => ((InvAddinApplication)App).InventorApplication;
+
+        /// <summary>The view model of the command, as its button makes it.</summary>
+        T Open<T>(string command) => (T)((InvCommand)App.GetCommandByName(command)).CreateViewModel();
+
+        void Pick(params IInstanceRef[] picked)
+        {
+            foreach (var instance in picked)
+                Host.CommandManager.PendingPicks().Enqueue(instance.PlatformObject.NativeObject);
+        }
+
+        IPanel AddPanel() => _Start.Element.AddPanel(_Start.AddFrameworkSurface(), PanelDefinition.Create("Glass 8", InfillType.Glass,
+            new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1")));
+
+        /// <summary>The current element made a facade, as the program marks the facades it saves.</summary>
+        IFacadeRef Facade()
+        {
+            ((AssemblyDocument)Host.ActiveDocument).ComponentDefinition.AttributeSets["GEN"]["ElementComponentType"].Value = "Facade";
+            App.ResetCurrentElement();
+            return (IFacadeRef)App.CurrentObject;
+        }
+
+        [Fact]
+        public void TaggingGivesEqualBarsOneTag()
+        {
+            _Start.AddBar();
+            _Start.AddBar();
+            var tagging = Open<TaggingVM>("Tagging");
+
+            tagging.AllCategoriesSelectedTag = "T-";
+            tagging.CmdApply.Execute(null);
+
+            App.ResetCurrentElement();
+            var tags = _Start.Element.Bars.SelectMany(b => b.PartChains).SelectMany(c => c.Segments).Select(s => s.Tag.Value).ToList();
+            Assert.Equal(2, tags.Count);
+            Assert.All(tags, tag => Assert.StartsWith("T-", tag));
+            Assert.Single(tags.Distinct());
+        }
+
+        [Fact]
+        public void EditChooserOpensThePanelEditOnItsPicks()
+        {
+            var panel = AddPanel();
+            Pick(panel);
+            var chooser = Open<PRIBEREN.ViewModels.CommandVMs.EditChooser.EditChooserVM>("EditChooser");
+            var editPanel = (InvCommand)App.GetCommandByName("EditPanel");
+
+            // under Mono the edit window stops where its view first needs WPF, after its view model is made
+            Record.Exception(() => chooser.CmdPanel.Execute(null));
+
+            var edit = (PRIBEREN.ViewModels.CommandVMs.Panels.CreatePanelVM)editPanel.ViewModel;
+            Assert.True(edit.IsEditMode);
+            edit.DisplayName = "Glass edited";
+            edit.CmdApply.Execute(null);
+            App.ResetCurrentElement();
+            Assert.Equal("Glass edited", _Start.Element.Panels.Single().Definition.Name);
+        }
+
+        [Fact]
+        public void DetachFromSurfaceDropsThePickedElementsLinkToTheSurface()
+        {
+            var facade = Facade();
+            var placed = facade.Source.AddElement(facade.Source.CreateElement("E", null, null), Matrix3D.Identity);
+            // the link as AttachSurface stores it, read back with the facade
+            BinaryDataFactory.WriteObject(placed.OccurrenceGenData, "FrameConnector",
+                new FrameConnector(new List<SurfaceID>(), new BarID(), true, new AxisID(), true, new Dictionary<BarID, AxisID>()));
+            App.ResetCurrentElement();
+            Pick(placed);
+            var detach = Open<CommandVM>("DetachFromSurface");
+
+            detach.CmdApply.Execute(null);
+
+            App.ResetCurrentElement();
+            var read = ((IFacadeRef)App.CurrentObject).Source.Elements.Single();
+            Assert.Null(BinaryDataFactory.ReadObject<FrameConnector>(read.OccurrenceGenData, "FrameConnector"));
+        }
+
+        [Fact]
+        public void LogiKalElementImportPlacesTheChosenElevationAtThePickedPoints()
+        {
+            var logiKalPath = App.Settings.LogiKalPath;
+            var data = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(PriviTiaV3Tests._Starter.Value), "LogiKalData.xml");
+            var saved = XDocument.Load(data);
+            try
+            {
+                // the user marks the office elevation (counted twice) in the window program
+                var marked = new XDocument(saved);
+                marked.Descendants("Elevation").Single(e => (Guid)e.Attribute("Guid") == PriviTiaV3Tests._Elevation).SetAttributeValue("Selected", "true");
+                marked.Save(data);
+                App.Settings.LogiKalPath = PriviTiaV3Tests._Starter.Value;
+                var facade = Facade();
+                var points = ComponentHelper.NativeDefinition(facade.Source).WorkPoints;
+                Host.CommandManager.PendingPicks().Enqueue(points.AddFixed(Host.TransientGeometry.CreatePoint(0, 0, 0)));
+                Host.CommandManager.PendingPicks().Enqueue(points.AddFixed(Host.TransientGeometry.CreatePoint(300, 0, 0)));
+                var import = Open<InvLogiElementImportVM>("LogiElementImport");
+
+                import.CmdSelectPositions.Execute(null);
+                import.CmdApply.Execute(null);
+
+                App.ResetCurrentElement();
+                var elements = ((IFacadeRef)App.CurrentObject).Source.Elements.ToList();
+                Assert.Equal(2, elements.Count);
+                Assert.All(elements, e => Assert.Equal(new[] { "Mullion", "Transom" }, e.Source.Bars.Select(b => b.Definition.Name)));
+                Assert.Equal(300, elements[0].Transformation.Origin.DistanceTo(elements[1].Transformation.Origin), 6);
+            }
+            finally
+            {
+                saved.Save(data);
+                App.Settings.LogiKalPath = logiKalPath;
+            }
+        }
+
+        [Fact]
+        public void BarTransformationMovesAndTurnsThePickedBar()
+        {
+            Pick(_Start.AddBar());
+            var transformation = Open<PRIBEREN.ViewModels.CommandVMs.Bars.BarTransformationVM>("BarTransformation");
+
+            transformation.ActiveXTranslation = new Millimeter(20);
+            transformation.ActiveYTranslation = new Millimeter(-5);
+            transformation.ActiveRotation = Degree.D90.ToRadian();
+            transformation.CmdApply.Execute(null);
+
+            App.ResetCurrentElement();
+            var read = _Start.Element.Bars.Single().GetTransformation();
+            Assert.Equal(new[] { 20.0, -5.0, Math.Round(Math.PI / 2, 6) }, new[] { read.PlanarOffset.Value, read.NormalOffset.Value, read.Rotation.Value }.Select(v => Math.Round(v, 6)));
+        }
+
+        [Fact]
+        public void VisibilityFilterShowsAndHidesThePickedPartsInTheHost()
+        {
+            var panel = AddPanel();
+            var bar = _Start.AddBar();
+            // the bar's part, hidden in the element (its occurrence as the element's assembly holds it)
+            var segment = App.CurrentObject.GetNativeObjectOrProxy(bar.PartChains.Single().Segments.Single());
+            segment.Visible = false;
+            Pick(bar, panel);
+            var filter = Open<PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.VisibilityFilterVM>("VisibilityFilter");
+            var bars = filter.Parts.OfType<PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.CutClassItem>().Single();
+            Assert.False(bars.IsVisible);
+
+            bars.IsVisible = true;
+            filter.Parts.Single(p => p.PartType == PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.PartType.Panel).IsVisible = false;
+            filter.CmdApply.Execute(null);
+
+            Assert.True(segment.Visible);
+            Assert.False(((ComponentOccurrence)panel.PlatformObject.NativeObject).Visible);
+        }
+    }
+}
