@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Inventor;
 using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.PlatformObjects;
@@ -17,6 +18,7 @@ using PRIBEREN.ViewModels.CommandVMs.SplitBar;
 using Model.Impl.Inventor.Bar.WorkTools;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.Views.CommandViews;
+using PRIBEREN.Views.CommandViews.LogiKal;
 using PRIBEREN.Views.Extensions;
 using Axis = PRIBEREN.Model.Axis;
 
@@ -124,6 +126,27 @@ namespace Model.Impl.Inventor.AddIn
         internal InvLogiExportVM(InvAddinApplication app, IElementRef elevation) : base(app.LogiKal, elevation) => _App = app;
 
         protected override bool Authenticate(IPriviTia logiApi, PRIBEREN.Model.Theme theme) => logiApi != null && (logiApi.IsLoggedIn || logiApi.LogIn());
+
+        /// <summary>A part is visible when its occurrence (or proxy) in the element is; runs before this constructor's body.</summary>
+        protected override bool IsVisible(IElementRef elementRef, IInstanceRef instanceRef) => elementRef.GetNativeObjectOrProxy(instanceRef)?.Visible ?? false;
+
+        protected override bool ContainsInvisibleParts(IEnumerable<IElementRef> elements)
+            => elements.Any(e => e.Source.Bars.Cast<IInstanceRef>().Concat(e.Source.Panels).Any(i => !IsVisible(e, i)));
+
+        /// <summary>The warning window, unless the user asked not to see it again.</summary>
+        protected override bool ConfirmInvisibleParts(string message)
+        {
+            if (!_App.Settings.ShowLogiKalExportWarning)
+                return true;
+            var warning = new LogiExportWarningVM(message);
+            ShowWarning(warning, WindowHandle);
+            if (warning.Confirmed && warning.DoNotShowAgain)
+                _App.Settings.ShowLogiKalExportWarning = false;
+            return warning.Confirmed;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void ShowWarning(CommandVM vm, System.IntPtr parent) => new LogiExportWarningDlg().ShowWindow(vm, parent);
 
         protected override void StartInstanceSelection()
         {
@@ -318,6 +341,23 @@ namespace Model.Impl.Inventor.AddIn
                 .Where(i => i.Reference is IPart && (all || i.Context.GetNativeObjectOrProxy(i.Reference)?.Visible == true)))
                 Components.Add((IPart)item.Reference);
         }
+
+        /// <summary>The result window of the last export (its project, order, status and failing items).</summary>
+        internal ERplusExportedDataVM ExportedData { get; private set; }
+
+        /// <summary>
+        /// Shows the result of the export; once the user has seen it the project list is fetched
+        /// anew, so the next export starts a new order.
+        /// </summary>
+        protected override bool ExcecuteSendCommand(CommandVM vm, object contextParams)
+        {
+            ExportedData = (ERplusExportedDataVM)vm;
+            ShowResult(vm, WindowHandle);
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void ShowResult(CommandVM vm, System.IntPtr parent) => new PRIBEREN.Views.CommandViews.ERPlus.ERplusExportedDataView().ShowWindow(vm, parent);
     }
 
     class InvCreateManufacturingDrawingVM : CreateManufacturingDrawingVM

@@ -36,8 +36,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
              
             
             // The project list is read in the constructor, so building the dialog already calls
-            // the external system. The first project is preselected, and the selection stays null
-            // when the list is empty, which CanApply rejects.
+            // the external system, logged in first. The first project is preselected, and the
+            // selection stays null when the list is empty, which CanApply rejects.
+            Authenticate(_LogiApi, Theme.Light);
             foreach (var item in _LogiApi.GetProjectsList())
             {
                 LogiProjectNames.Add(new LogiProjectDataVM(item));
@@ -212,6 +213,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
                     _CmdSelectFolder = new RelayCommand(
                         parameter =>
                         {
+                            Authenticate(_LogiApi, Theme.Light);
                             var projectNames = _LogiApi.GetProjectsList();
                             // The list is cleared but SelectedProjectName is not reset, so it can
                             // still point to an item that is no longer in the list.
@@ -479,8 +481,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
             // The warning is based on the element selection alone, and answering No stops the
             // whole apply. Nothing gets exported in that case, not even the visible or selected
             // instances, and Changed stays set.
-            if (ContainsInvisibleParts(SelectedElements) &&
-                MessageBox(_VisibilityMessage, MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
+            if (ContainsInvisibleParts(SelectedElements) && !ConfirmInvisibleParts(_VisibilityMessage))
             {
                 return false;
             }
@@ -609,6 +610,15 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
         protected virtual bool ContainsInvisibleParts(IEnumerable<IElementRef> elements)
         {
             return false;
+        }
+
+        /// <summary>
+        /// Asks whether the elements go whole although they hide parts; the base asks with a
+        /// message box, derived classes may show their own warning.
+        /// </summary>
+        protected virtual bool ConfirmInvisibleParts(string message)
+        {
+            return MessageBox(message, MessageBoxButton.YesNo, MessageBoxImage.Asterisk) != MessageBoxResult.No;
         }
 
         #endregion

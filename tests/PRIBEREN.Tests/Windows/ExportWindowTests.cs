@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using ComponentOccurrence = Inventor.ComponentOccurrence;
+using Model.Impl.Inventor.AddIn;
+using PRIBEREN.ERPSystems;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Geometry;
+using PRIBEREN.NetMath;
+using PRIBEREN.Tests.Inventor;
+using PRIBEREN.Tests.LogiKal;
+using PRIBEREN.Tests.ViewModels;
+using PRIBEREN.ViewModels.CommandVMs;
+using PRIBEREN.ViewModels.CommandVMs.LogiKal;
+using Xunit;
+
+namespace PRIBEREN.Tests.Windows
+{
+    /// <summary>The LogiKal export window as the add-in's button makes it, on the LogiKal data folder of the LogiKal tests.</summary>
+    [Collection(nameof(ElementTests))]
+    public class LogiExportWindowTests
+    {
+        /// <summary>A glass panel on a rectangle of the element's plane (a static surface, as from LogiKal), 50 x 90 cm from x0.</summary>
+        internal static IPanel AddPanel(ElementTests host, double x0, string itemNumber = "30002")
+        {
+            var definition = PanelDefinition.Create("Glass 8", InfillType.Glass,
+                new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PRIBEREN.Model.Definitions.Properties.PlanarItemNumber(itemNumber));
+            var corners = new List<Point3D> { new Point3D(x0, 0, 0), new Point3D(x0 + 50, 0, 0), new Point3D(x0 + 50, 90, 0), new Point3D(x0, 90, 0) };
+            var surface = new PlanarSurface(PRIBEREN.Model.Geometry.Region3D.TryCreate(new[] { Loop3D.Create(corners, PRIBEREN.Model.Orientation.Undefined) }, new UnitVector3D(0, 0, 1)));
+            return host.Element.AddPanel(surface, definition);
+        }
+
+        [Fact]
+        public void ExportSendsTheShownPanelsToAProjectListedAfterLogin()
+        {
+            using (var host = new ElementTests())
+            {
+                host._App.Settings.LogiKalPath = PriviTiaV3Tests._Starter.Value;
+                try
+                {
+                    AddPanel(host, 0);
+                    var hidden = AddPanel(host, 60);
+                    host._App.ResetCurrentElement();
+                    ((ComponentOccurrence)host.Element.Panels.Single(p => p.Id == hidden.Id).PlatformObject.NativeObject).Visible = false;
+
+                    var vm = (LogiExportVM)((InvCommand)host._App.GetCommandByName("LogiExport")).CreateViewModel();
+                    Assert.Single(vm.VisibleInstances);
+                    vm.SelectedProjectName = vm.LogiProjectNames.Single(p => p.ProjGuid == PriviTiaV3Tests._Office);
+                    vm.PositionLabel = "East wall";
+                    CommandVMTests.Apply(vm);
+
+                    var folder = Path.GetDirectoryName(PriviTiaV3Tests._Starter.Value);
+                    var elevation = XDocument.Load(Path.Combine(folder, "LogiKalData.xml")).Descendants("Elevation")
+                        .Single(e => (string)e.Attribute("UserDescription") == "East wall");
+                    var data = XDocument.Load(Path.Combine(folder, (string)elevation.Attribute("File") ?? "elevations/" + (string)elevation.Attribute("Guid") + ".xml"));
+                    Assert.Single(data.Descendants("PANEL"));
+                }
+                finally
+                {
+                    host._App.Settings.LogiKalPath = "";
+                }
+            }
+        }
+    }
+
+    /// <summary>The ERP export window as the add-in's button makes it; runs in the ERP collection (one export at a time).</summary>
+    [Collection(nameof(ERPlusExportVMTests))]
+    public class ERPlusExportWindowTests
+    {
+        [Fact]
+        public void UnknownArticleIsShownInTheResultWindowAndNotSent()
+        {
+            PRIBEREN.Tests.ERPSystems.ERPlusTests.Connect();
+            using (var host = new ElementTests())
+            {
+                // an article the ERP does not know, on a panel read back from its assembly
+                LogiExportWindowTests.AddPanel(host, 0, "99999");
+                host._App.ResetCurrentElement();
+                var vm = (InvERPlusExportVM)((InvCommand)host._App.GetCommandByName("ERPlusExport")).CreateViewModel();
+                vm.CmdGetErpProjectNames.Execute(null);
+                vm.SelectedProject = vm.ERPProjectNames.Single();
+                // the result window is made where Mono's missing WPF stops the apply
+                vm.CmdApply.Execute(null);
+
+                var result = vm.ExportedData;
+                Assert.False(result.IsExportSuccess);
+                Assert.True(result.HasError);
+                Assert.Equal(ResultStatus.ItemNumberNotValid, result.ExportedItemsCombined.Single().Status);
+                Assert.Equal(0, result.OrderID);
+            }
+        }
+    }
+}
