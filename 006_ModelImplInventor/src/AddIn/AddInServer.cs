@@ -60,6 +60,34 @@ namespace Model.Impl.Inventor.AddIn
                 button.OnExecute += context => Execute(command);
                 _Buttons.Add((button, command));
             }
+            ShowNewRelease(_App.Settings);
+        }
+
+        /// <summary>
+        /// A newer release found by the settings' release check is told once a day at start; the
+        /// settings then keep the day of the report.
+        /// </summary>
+        static void ShowNewRelease(PRIBEREN.Model.Application.ApplicationSettings settings)
+        {
+            var update = settings.UpdateInfo;
+            if (update == null || settings.LastUpdateReport.Date >= DateTime.Today)
+                return;
+            try
+            {
+                new ReleaseMessageVM().MessageBox(string.Format(Text.DB["PLT_UpdateCheck_001", "Eine neue Version ({0}) ist verfügbar: {1}"], update.Version, update.DownloadLink),
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                settings.ResetUpdateCheckDate();
+            }
+            catch (Exception ex)
+            {
+                ExceptionLogger.logException("The new release could not be shown", ex);
+            }
+        }
+
+        /// <summary>The view models' message box, for the message at start.</summary>
+        sealed class ReleaseMessageVM : CommandVM
+        {
+            protected override bool OnApply() => true;
         }
 
         /// <summary>Asset colours, message boxes, expander states and window settings: the parts of the windows, built on WPF types.</summary>
