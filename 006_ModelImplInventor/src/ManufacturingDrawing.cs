@@ -22,6 +22,9 @@ namespace Model.Impl.Inventor
         private DrawingViewStyleEnum BaseDrawingViewStyle { get; set; }
 
         readonly IElementRef _ElevationRef;
+
+        /// <summary>The element the drawing shows; null when none of its sheets shows one.</summary>
+        internal IElementRef Element => _ElevationRef;
         readonly DrawingDocument _Doc;
         readonly IApplication _App;
         readonly IProgressReporter _Progress;

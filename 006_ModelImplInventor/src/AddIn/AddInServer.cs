@@ -38,6 +38,22 @@ namespace Model.Impl.Inventor.AddIn
             SketchBlockHelper.Init(_App);
             ModelObjectFactory.SetFeatureDisplayTexts(Text.DB["PLT_AddIn_006", "Schnitt"], Text.DB["PLT_AddIn_007", "Ausklinkung"],
                 Text.DB["PLT_AddIn_008", "Klinkung"], Text.DB["PLT_AddIn_009", "Schnittebene"]);
+            ManufacturingDrawing.Texts = new ManufacturingDrawingTexts(
+                new Dictionary<ManufacturingDrawingTexts.Columns, string>
+                {
+                    { ManufacturingDrawingTexts.Columns.Amount, Text.DB["PLT_ManufacturingDrawing_001", "Anzahl"] },
+                    { ManufacturingDrawingTexts.Columns.PartNumber, Text.DB["PLT_ManufacturingDrawing_002", "Artikelnummer"] },
+                    { ManufacturingDrawingTexts.Columns.Description, Text.DB["PLT_ManufacturingDrawing_003", "Bezeichnung"] },
+                    { ManufacturingDrawingTexts.Columns.Material, Text.DB["PLT_ManufacturingDrawing_004", "Material"] },
+                    { ManufacturingDrawingTexts.Columns.CutLength, Text.DB["PLT_ManufacturingDrawing_005", "Zuschnittslänge"] },
+                },
+                new Dictionary<ManufacturingDrawingTexts.States, string>
+                {
+                    { ManufacturingDrawingTexts.States.ProcessSheet, Text.DB["PLT_ManufacturingDrawing_006", "Blatt wird erstellt"] },
+                    { ManufacturingDrawingTexts.States.RemoveSheet, Text.DB["PLT_ManufacturingDrawing_007", "Blatt wird entfernt"] },
+                    { ManufacturingDrawingTexts.States.UpdateSheet, Text.DB["PLT_ManufacturingDrawing_008", "Blatt wird aktualisiert"] },
+                    { ManufacturingDrawingTexts.States.Deleted, Text.DB["PLT_ManufacturingDrawing_009", "Gelöscht"] },
+                });
             DefinitionLibrary.InitDefaultLibraryName(Text.DB["PLT_AddIn_010", "Neue Bibliothek"]);
             Texts.InitAligmentTexts(Text.DB["PLT_AddIn_011", "Keine"], Text.DB["PLT_AddIn_012", "Links"], Text.DB["PLT_AddIn_013", "Rechts"]);
             try

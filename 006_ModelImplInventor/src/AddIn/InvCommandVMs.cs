@@ -364,12 +364,24 @@ namespace Model.Impl.Inventor.AddIn
     {
         internal InvCreateManufacturingDrawingVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)
             : base(elementRef, InstanceHelper.PlatformFactory, requester, app.Settings.DataFolder) { }
+
+        /// <summary>The template folder is chosen in the folder dialog.</summary>
+        protected override string TryGetFolder(string currentFolder) => ChooseFolder(currentFolder);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static string ChooseFolder(string currentFolder)
+        {
+            using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = currentFolder })
+                return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.SelectedPath : null;
+        }
     }
 
-    /// <summary>Updates the drawing open in the host.</summary>
+    /// <summary>Updates the drawing open in the host, for the element its sheets show.</summary>
     class InvDwgUpdateVM : DwgUpdateVM
     {
-        internal InvDwgUpdateVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)
-            : base(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), elementRef, requester, null) { }
+        internal InvDwgUpdateVM(InvAddinApplication app, ModelRequester requester)
+            : this(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), requester) { }
+
+        InvDwgUpdateVM(ManufacturingDrawing drawing, ModelRequester requester) : base(drawing, drawing.Element, requester, null) { }
     }
 }

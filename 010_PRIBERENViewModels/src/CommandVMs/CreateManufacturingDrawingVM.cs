@@ -484,8 +484,8 @@ namespace PRIBEREN.ViewModels.CommandVMs
             {
                 SelectedTemplate = string.Empty;
 
-                System.Windows.MessageBox.Show(Text.DB["PLT_CreateManufacturingDrawing_026", "Dieser Ordner enthält keine unterstützten Vorlagen."],
-                                Text.DB["PLT_CreateManufacturingDrawing_035", "Keine Vorlagen"], MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox(Text.DB["PLT_CreateManufacturingDrawing_026", "Dieser Ordner enthält keine unterstützten Vorlagen."],
+                           MessageBoxButton.OK, MessageBoxImage.Information);
             }
 
             // HasTemplates is computed from the list, so it needs its own notification after every
@@ -595,11 +595,11 @@ namespace PRIBEREN.ViewModels.CommandVMs
                     var msg = string.Empty;
                     // When StepWithCheck returns true the loop ends early. The remaining cut
                     // classes get no drawing, and those already made are kept.
-                    if (progressReporter.StepWithCheck(ref msg))
+                    if (progressReporter?.StepWithCheck(ref msg) == true)
                         break;
                 }
 
-                progressReporter.Finish();
+                progressReporter?.Finish();
 
                 return res.Count > 1 ? res : null;
             }
@@ -612,7 +612,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 // segment.
                 var drawing = _PlatformObjectsFactory.CreateManufacturingDrawing(settings, null);
                 drawing.GenerateSheets(occ, settings.UseBreaks, progressReporter);
-                progressReporter.Finish();
+                progressReporter?.Finish();
                 return new List<IManufacturingDrawing> { drawing };
             }
         }
