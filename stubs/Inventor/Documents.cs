@@ -55,6 +55,9 @@ namespace Inventor
 
         readonly List<_Document> _Closed = new List<_Document>();
 
+        /// <summary>The host's recent documents: the files of the documents closed before, the last closed first.</summary>
+        public IEnumerable<string> RecentFiles => Enumerable.Reverse(_Closed).Select(d => d.FullFileName).Where(f => f != "").Distinct();
+
         internal void Closed(_Document doc)
         {
             Items.Remove(doc);
@@ -120,6 +123,9 @@ namespace Inventor
         public void Update2(bool AcceptErrorsAndContinue = false) => Update();
 
         public void ReleaseReference() => ReferenceReleased = true;
+
+        /// <summary>Makes the document the active one.</summary>
+        public void Activate() => HostApplication.ActiveDocument = this as Document;
 
         /// <summary>Closes the document: raises OnCloseDocument and drops it from the open documents.</summary>
         public void Close(bool SkipSave = false)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Windows.Input;
 using Inventor;
 using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.PlatformObjects;
@@ -383,5 +384,88 @@ namespace Model.Impl.Inventor.AddIn
             : this(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), requester) { }
 
         InvDwgUpdateVM(ManufacturingDrawing drawing, ModelRequester requester) : base(drawing, drawing.Element, requester, null) { }
+    }
+    /// <summary>
+    /// The start screen on the host: new documents from the host's templates, opening and
+    /// importing files, the host's open documents and its recent files. A document opened or
+    /// made here becomes the active one and closes the start screen.
+    /// </summary>
+    class InvHomeScreenVM : HomeScreenVM
+    {
+        readonly Application _Inventor;
+
+        internal InvHomeScreenVM(InvAddinApplication app) : base(app)
+        {
+            _Inventor = app.InventorApplication;
+            CmdPart = new RelayCommand(o => NewDocument(DocumentTypeEnum.kPartDocumentObject));
+            CmdAssembly = new RelayCommand(o => NewDocument(DocumentTypeEnum.kAssemblyDocumentObject));
+            CmdDrawing = new RelayCommand(o => NewDocument(DocumentTypeEnum.kDrawingDocumentObject));
+            CmdOpenDocument = new RelayCommand(o => OpenFile(ChooseFile("Inventor|*.ipt;*.iam;*.idw;*.dwg")));
+            CmdImportCADFile = new RelayCommand(o => OpenFile(ChooseFile("CAD|*.stp;*.step;*.igs;*.iges;*.sat")));
+            NewCommands = new List<System.Tuple<ICommand, string>>
+            {
+                System.Tuple.Create(CmdPart, DocumentTypeText(".ipt")),
+                System.Tuple.Create(CmdAssembly, DocumentTypeText(".iam")),
+                System.Tuple.Create(CmdDrawing, DocumentTypeText(".idw")),
+            };
+            OpenCommands = new List<System.Tuple<ICommand, string>>
+            {
+                System.Tuple.Create(CmdOpenDocument, Text.DB["PLT_HomeScreen_004", "Öffnen..."]),
+                System.Tuple.Create(CmdImportCADFile, Text.DB["PLT_HomeScreen_005", "CAD-Datei importieren..."]),
+            };
+            OpenDocuments = _Inventor.Documents.VisibleDocuments.Cast<_Document>()
+                .Select(doc => CreateDocument(doc, doc.FullFileName, doc.DisplayName, new RelayCommand(o => Activate(doc)))).ToList();
+            Documents = _Inventor.Documents.RecentFiles
+                .Select(file => CreateDocument(file, file, System.IO.Path.GetFileName(file), new RelayCommand(o => OpenFile(file)))).ToList();
+        }
+
+        public override ICommand CmdPart { get; }
+        public override ICommand CmdAssembly { get; }
+        public override ICommand CmdDrawing { get; }
+        public override ICommand CmdOpenDocument { get; }
+        public override ICommand CmdImportCADFile { get; }
+
+        static string DocumentTypeText(string extension)
+        {
+            switch (extension.ToLowerInvariant())
+            {
+                case ".ipt": return Text.DB["PLT_HomeScreen_001", "Bauteil"];
+                case ".iam": return Text.DB["PLT_HomeScreen_002", "Baugruppe"];
+                case ".idw":
+                case ".dwg": return Text.DB["PLT_HomeScreen_003", "Zeichnung"];
+                default: return extension;
+            }
+        }
+
+        /// <summary>A list entry for a document or file; date and size come from the file when it exists.</summary>
+        static Document CreateDocument(object item, string file, string displayName, ICommand open)
+        {
+            var info = string.IsNullOrEmpty(file) ? null : new System.IO.FileInfo(file);
+            var exists = info?.Exists == true;
+            return new Document(item, DocumentTypeText(System.IO.Path.GetExtension(file ?? "")), displayName,
+                exists ? info.LastWriteTime : System.DateTime.MinValue, exists ? info.Length : 0, null, open);
+        }
+
+        void Activate(_Document document)
+        {
+            document.Activate();
+            CompleteAction?.Invoke(0);
+        }
+
+        void NewDocument(DocumentTypeEnum type) => Activate(_Inventor.Documents.Add(type, _Inventor.FileManager.GetTemplateFile(type)));
+
+        void OpenFile(string file)
+        {
+            if (!string.IsNullOrEmpty(file))
+                Activate(_Inventor.Documents.Open(file));
+        }
+
+        /// <summary>The file chosen in the open dialog; null when cancelled.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static string ChooseFile(string filter)
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = filter };
+            return dialog.ShowDialog() == true ? dialog.FileName : null;
+        }
     }
 }

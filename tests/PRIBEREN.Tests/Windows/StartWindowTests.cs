@@ -4,9 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using Inventor;
 using Model.Impl.Inventor.AddIn;
 using PRIBEREN.Model.Application;
 using PRIBEREN.Tests.Inventor;
+using PRIBEREN.ViewModels.CommandVMs;
 using PRIBEREN.ViewModels.Core;
 using Xunit;
 
@@ -39,8 +41,8 @@ namespace PRIBEREN.Tests.Windows
         {
             var description = new AddInDescription();
             var registry = new ApplicationRegistry(description.RegKey);
-            var versions = Path.Combine(Path.GetTempPath(), "pribtest-versions-" + Guid.NewGuid().ToString("N") + ".xml");
-            File.WriteAllText(versions, $"<RELEASES><RELEASE MAINVERSION=\"{description.Version.Major}\" RELEASEVERSION=\"99.0\" LANGUAGE=\"en\" " +
+            var versions = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pribtest-versions-" + Guid.NewGuid().ToString("N") + ".xml");
+            System.IO.File.WriteAllText(versions, $"<RELEASES><RELEASE MAINVERSION=\"{description.Version.Major}\" RELEASEVERSION=\"99.0\" LANGUAGE=\"en\" " +
                 "CHANGELOG=\"file:///log/99\" DOWNLOAD=\"file:///dl/99\" /></RELEASES>");
             registry.WriteString("UpdateVersionsAddress", versions);
             registry.WriteDateTime("LastUpdateReport", DateTime.Today.AddDays(-1));
@@ -61,5 +63,29 @@ namespace PRIBEREN.Tests.Windows
                 typeof(CommandVM).GetMethod(nameof(CommandVM.InitMessageBox)).Invoke(null, new object[] { null });
             }
         }
-    }
+    
+        [Fact]
+        public void HomeScreenMakesANewPartAndOpensARecentDocument()
+        {
+            using (var host = new ElementTests())
+            {
+                var inventor = (Application)host._App.PlatformApplication;
+                var recent = inventor.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
+                recent.FullFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Facade.iam");
+                recent.Close();
+
+                var home = (HomeScreenVM)((InvCommand)host._App.GetCommandByName("HomeScreen")).CreateViewModel();
+                home.CmdPart.Execute(null);
+
+                Assert.Equal(DocumentTypeEnum.kPartDocumentObject, inventor.ActiveDocument.DocumentType);
+                // the element assembly open before
+                Assert.Single(home.OpenDocuments, d => d.Item is AssemblyDocument);
+
+                var again = (HomeScreenVM)((InvCommand)host._App.GetCommandByName("HomeScreen")).CreateViewModel();
+                again.Documents.Single(d => d.DisplayName == "Facade.iam").OpenDocumentCmd.Execute(null);
+
+                Assert.Same(recent, inventor.ActiveDocument);
+            }
+        }
+}
 }
