@@ -102,7 +102,7 @@ namespace Model.Impl.Inventor.AddIn
                 C("DwgUpdate", (a, e, r) => new InvDwgUpdateVM(a, r), () => new V.DwgUpdateView()),
                 C("CreateOrEditCutClass", (a, e, r) => new PRIBEREN.ViewModels.ControlVMs.CreateOrEditCutClassVM(a.CutClassesManager, null), () => new V.CreateOrEditCutClassView()),
                 C("EditChooser", (a, e, r) => new InvEditChooserVM(a, e), () => new V.EditChooserView()),
-                C("SplitIntersections", (a, e, r) => new VM.SplitIntersectionsVM(), () => new V.SplitIntersectionsView()),
+                C("SplitIntersections", (a, e, r) => new InvSplitIntersectionsVM(e), () => new V.SplitIntersectionsView()),
                 C("HomeScreen", (a, e, r) => new InvHomeScreenVM(a), () => new V.HomeScreenView()),
             };
         }

@@ -7,6 +7,8 @@ using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.PlatformObjects;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Geometry;
+using PRIBEREN.Model.Bar.Split;
+using PRIBEREN.NetMath;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Interfaces;
 using PRIBEREN.ViewModels.CommandVMs;
@@ -466,6 +468,103 @@ namespace Model.Impl.Inventor.AddIn
         {
             var dialog = new Microsoft.Win32.OpenFileDialog { Filter = filter };
             return dialog.ShowDialog() == true ? dialog.FileName : null;
+        }
+    }
+    /// <summary>
+    /// Finds where the bars of the element cross and splits each bar that runs through a crossing
+    /// there, at a work plane across the bar, through the model's split as the split window does;
+    /// all crossings at once or the current one.
+    /// </summary>
+    class InvSplitIntersectionsVM : SplitIntersectionsVM
+    {
+        readonly IElementRef _Element;
+        readonly List<(Point3D Point, List<PRIBEREN.Model.IBar> Bars)> _Intersections = new List<(Point3D, List<PRIBEREN.Model.IBar>)>();
+
+        internal InvSplitIntersectionsVM(IElementRef element) => _Element = element;
+
+        /// <summary>The bar runs through the point: the point is not one of its ends, and the bar is not split there yet.</summary>
+        bool RunsThrough(PRIBEREN.Model.IBar bar, Point3D point)
+        {
+            var route = bar.Route;
+            var offset = route.Start.DistanceTo(point) * 10;
+            return !route.Start.Equals(point, Axis._TolerancePointOnAxis) && !route.End.Equals(point, Axis._TolerancePointOnAxis)
+                && !_Element.Source.GetPlaneSplits(bar).Any(split => System.Math.Abs(split.OffsetFromStart.Value - offset) < Axis._TolerancePointOnAxis * 10);
+        }
+
+        protected override bool AnalyzeIntersections()
+        {
+            _Intersections.Clear();
+            var bars = _Element?.Source.Bars.Where(bar => bar.Route != null).ToList() ?? new List<PRIBEREN.Model.IBar>();
+            for (int i = 0; i < bars.Count; i++)
+                for (int j = i + 1; j < bars.Count; j++)
+                {
+                    var point = bars[i].Route.IntersectWith(bars[j].Route);
+                    var through = point.IsNull() ? null : new[] { bars[i], bars[j] }.Where(bar => RunsThrough(bar, point)).ToList();
+                    if (through?.Count > 0)
+                        _Intersections.Add((point, through));
+                }
+            UpdateNrIntersections(_Intersections.Count);
+            return true;
+        }
+
+        protected override bool FixAll() => Split(_Intersections.ToList());
+
+        protected override bool FixCurrentIntersection()
+            => _IntersectionIdx >= 0 && _IntersectionIdx < _Intersections.Count && Split(new[] { _Intersections[_IntersectionIdx] });
+
+        bool Split(IEnumerable<(Point3D Point, List<PRIBEREN.Model.IBar> Bars)> intersections)
+        {
+            var element = _Element.Source;
+            element.BeginUpdate();
+            foreach (var (point, bars) in intersections)
+                foreach (var bar in bars)
+                    SplitAt(bar, point);
+            element.EndUpdate();
+            AnalyzeIntersections();
+            ResetCurrentIntersectionIdx(-1);
+            return true;
+        }
+
+        /// <summary>A construction work plane across the bar through the point is the split's source.</summary>
+        void SplitAt(PRIBEREN.Model.IBar bar, Point3D point)
+        {
+            var route = bar.Route;
+            var across = route.Direction.VectorProduct(route.Normal.AsVector());
+            var workPlane = ComponentHelper.NativeDefinition(_Element.Source).WorkPlanes.AddFixed(GeometryFactory.Create(point),
+                GeometryFactory.Create(route.Normal), GeometryFactory.Create(across), true);
+            var tool = _Element.Source.CreateSplitTool(workPlane);
+            var plane = GeometryFactory.Create(workPlane);
+            var split = BarPlaneSplit.Create(tool.Id, plane, route, new BarEditData(bar, null).GetActiveCutClassOffsets());
+            _Element.Source.SplitBar(bar, plane, split);
+        }
+
+        protected override bool ShowNextIntersection() => Show(_IntersectionIdx + 1);
+        protected override bool ShowPrevIntersection() => Show(_IntersectionIdx - 1);
+
+        bool Show(int index)
+        {
+            if (_Intersections.Count == 0)
+                return false;
+            _IntersectionIdx = (index + _Intersections.Count) % _Intersections.Count;
+            _CurrentIntersectionNr = (_IntersectionIdx + 1).ToString();
+            NotifyPropertyChanged(nameof(CurrentIntersectionNr));
+            return true;
+        }
+
+        protected override void ResetCurrentIntersectionIdx(int oldIntersectionIdx)
+        {
+            base.ResetCurrentIntersectionIdx(oldIntersectionIdx);
+            _CurrentIntersectionNr = _CurrentIntersectionNone;
+            CmdShowNextIntersectionEnabled = CmdShowPrevIntersectionEnabled = CurrentIntersectionNrEnabled = _Intersections.Count > 0;
+            NotifyPropertyChanged(nameof(CurrentIntersectionNr));
+            NotifyPropertyChanged(nameof(CurrentIntersectionNrEnabled));
+        }
+
+        /// <summary>A typed number of a found crossing makes it the current one.</summary>
+        protected override void TrySetCurrentIntersectionInput(string value)
+        {
+            if (int.TryParse(value, out var number) && number >= 1 && number <= _Intersections.Count)
+                _IntersectionIdx = number - 1;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Model.Impl.Inventor.Bar.WorkTools
         internal static BarSplitSourceID GetId (WorkPlane splitTool,
                                                 bool createIfNotExists = false)
         {
-            var genData = AttributeHelper.GetGenData (splitTool);
+            var genData = AttributeHelper.GetGenData (splitTool, false);
 
             // Existing data is trusted as is, so a plane with data but no saved identifier returns
             // whatever BarSplitSourceID.Get yields.

@@ -1,0 +1,51 @@
+using System.Linq;
+using Model.Impl.Inventor.AddIn;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.NetMath;
+using PRIBEREN.Tests.Inventor;
+using PRIBEREN.Tests.ViewModels;
+using PRIBEREN.ViewModels.CommandVMs;
+using Xunit;
+
+namespace PRIBEREN.Tests.Windows
+{
+    /// <summary>The split intersections window as the add-in's button makes it, on the Inventor stand-in.</summary>
+    [Collection(nameof(ElementTests))]
+    public class SplitIntersectionsWindowTests
+    {
+        static IBar AddPost(ElementTests host, double x)
+        {
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Post", new ProfileItemNumber("4712"), Material.Alu);
+            return host.Element.AddBar(new Axis(new Point3D(x, -50, 0), new Point3D(x, 50, 0), new UnitVector3D(0, 0, 1)), new BarVariantDefinition(definition));
+        }
+
+        [Fact]
+        public void BarCrossingTwoPostsIsSplitAtTheCurrentCrossingThenAtAll()
+        {
+            using (var host = new ElementTests())
+            {
+                var transom = host.AddBar(new Point3D(300, 0, 0));
+                var posts = new[] { AddPost(host, 100), AddPost(host, 200) };
+                var vm = (SplitIntersectionsVM)((InvCommand)host._App.GetCommandByName("SplitIntersections")).CreateViewModel();
+
+                vm.CmdAnalyzeIntersections.Execute(null);
+                Assert.StartsWith("2 ", vm.StrNrIntersections);
+                vm.SelectedSplitMode = SplitIntersectionsVM.SplitMode.Single;
+                vm.CmdShowNextIntersection.Execute(null);
+                CommandVMTests.Apply(vm);
+                Assert.StartsWith("1 ", vm.StrNrIntersections);
+                vm.SelectedSplitMode = SplitIntersectionsVM.SplitMode.All;
+                CommandVMTests.Apply(vm);
+
+                host._App.ResetCurrentElement();
+                int Segments(IBar bar) => host.Element.Bars.Single(b => b.Id == bar.Id).PartChains.Single().Segments.Count();
+                Assert.Equal(3, Segments(transom));
+                Assert.All(posts, post => Assert.Equal(2, Segments(post)));
+            }
+        }
+    }
+}
