@@ -211,7 +211,8 @@ namespace PRIBEREN.Tests.ViewModels
                 var vm = (ERPlusExportVM)command.GetType().GetField("_ViewModel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(command);
                 vm.CmdGetErpProjectNames.Execute(null);
                 var project = vm.SelectedProject = vm.ERPProjectNames.Single();
-                CommandVMTests.Apply(vm);
+                // the order is sent before the result window, where Mono's missing WPF stops the apply
+                vm.CmdApply.Execute(null);
 
                 var order = XDocument.Load(Path.Combine(PRIBEREN.Tests.ERPSystems.ERPlusTests.ErpFolder.Value, "orders", project.OrderID + ".xml")).Root.Element("PROJECT");
                 Assert.Equal("1000", (string)order.Elements("PROFILE").Single().Attribute("length"));

@@ -47,6 +47,8 @@ namespace PRIBEREN.Tests.Windows
                     host._App.ResetCurrentElement();
                     ((ComponentOccurrence)host.Element.Panels.Single(p => p.Id == hidden.Id).PlatformObject.NativeObject).Visible = false;
 
+                    // the link as a new session finds it: not logged in
+                    host._App.LogiKal.LogOut();
                     var vm = (LogiExportVM)((InvCommand)host._App.GetCommandByName("LogiExport")).CreateViewModel();
                     Assert.Single(vm.VisibleInstances);
                     vm.SelectedProjectName = vm.LogiProjectNames.Single(p => p.ProjGuid == PriviTiaV3Tests._Office);
