@@ -38,6 +38,22 @@ namespace Model.Impl.Inventor.AddIn
             SketchBlockHelper.Init(_App);
             ModelObjectFactory.SetFeatureDisplayTexts(Text.DB["PLT_AddIn_006", "Schnitt"], Text.DB["PLT_AddIn_007", "Ausklinkung"],
                 Text.DB["PLT_AddIn_008", "Klinkung"], Text.DB["PLT_AddIn_009", "Schnittebene"]);
+            ManufacturingDrawing.Texts = new ManufacturingDrawingTexts(
+                new Dictionary<ManufacturingDrawingTexts.Columns, string>
+                {
+                    { ManufacturingDrawingTexts.Columns.Amount, Text.DB["PLT_ManufacturingDrawing_001", "Anzahl"] },
+                    { ManufacturingDrawingTexts.Columns.PartNumber, Text.DB["PLT_ManufacturingDrawing_002", "Artikelnummer"] },
+                    { ManufacturingDrawingTexts.Columns.Description, Text.DB["PLT_ManufacturingDrawing_003", "Bezeichnung"] },
+                    { ManufacturingDrawingTexts.Columns.Material, Text.DB["PLT_ManufacturingDrawing_004", "Material"] },
+                    { ManufacturingDrawingTexts.Columns.CutLength, Text.DB["PLT_ManufacturingDrawing_005", "Zuschnittslänge"] },
+                },
+                new Dictionary<ManufacturingDrawingTexts.States, string>
+                {
+                    { ManufacturingDrawingTexts.States.ProcessSheet, Text.DB["PLT_ManufacturingDrawing_006", "Blatt wird erstellt"] },
+                    { ManufacturingDrawingTexts.States.RemoveSheet, Text.DB["PLT_ManufacturingDrawing_007", "Blatt wird entfernt"] },
+                    { ManufacturingDrawingTexts.States.UpdateSheet, Text.DB["PLT_ManufacturingDrawing_008", "Blatt wird aktualisiert"] },
+                    { ManufacturingDrawingTexts.States.Deleted, Text.DB["PLT_ManufacturingDrawing_009", "Gelöscht"] },
+                });
             DefinitionLibrary.InitDefaultLibraryName(Text.DB["PLT_AddIn_010", "Neue Bibliothek"]);
             Texts.InitAligmentTexts(Text.DB["PLT_AddIn_011", "Keine"], Text.DB["PLT_AddIn_012", "Links"], Text.DB["PLT_AddIn_013", "Rechts"]);
             try
@@ -60,6 +76,34 @@ namespace Model.Impl.Inventor.AddIn
                 button.OnExecute += context => Execute(command);
                 _Buttons.Add((button, command));
             }
+            ShowNewRelease(_App.Settings);
+        }
+
+        /// <summary>
+        /// A newer release found by the settings' release check is told once a day at start; the
+        /// settings then keep the day of the report.
+        /// </summary>
+        static void ShowNewRelease(PRIBEREN.Model.Application.ApplicationSettings settings)
+        {
+            var update = settings.UpdateInfo;
+            if (update == null || settings.LastUpdateReport.Date >= DateTime.Today)
+                return;
+            try
+            {
+                new ReleaseMessageVM().MessageBox(string.Format(Text.DB["PLT_UpdateCheck_001", "Eine neue Version ({0}) ist verfügbar: {1}"], update.Version, update.DownloadLink),
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                settings.ResetUpdateCheckDate();
+            }
+            catch (Exception ex)
+            {
+                ExceptionLogger.logException("The new release could not be shown", ex);
+            }
+        }
+
+        /// <summary>The view models' message box, for the message at start.</summary>
+        sealed class ReleaseMessageVM : CommandVM
+        {
+            protected override bool OnApply() => true;
         }
 
         /// <summary>Asset colours, message boxes, expander states and window settings: the parts of the windows, built on WPF types.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Inventor;
 using Model.Impl.Inventor.Helpers;
@@ -8,6 +9,8 @@ using Model.Impl.Inventor.PlatformObjects;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Geometry;
+using PRIBEREN.Model.Bar.Split;
+using PRIBEREN.NetMath;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Data.Units;
@@ -25,6 +28,7 @@ using PRIBEREN.ViewModels.CommandVMs.VisibilityFilter;
 using Model.Impl.Inventor.Bar.WorkTools;
 using PRIBEREN.ViewModels.Core;
 using PRIBEREN.Views.CommandViews;
+using PRIBEREN.Views.CommandViews.LogiKal;
 using PRIBEREN.Views.Extensions;
 using PRIBEREN.Model.Bar.WorkTools;
 using PRIBEREN.Model.Enums;
@@ -182,6 +186,27 @@ namespace Model.Impl.Inventor.AddIn
         internal InvLogiExportVM(InvAddinApplication app, IElementRef elevation) : base(app.LogiKal, elevation) => _App = app;
 
         protected override bool Authenticate(IPriviTia logiApi, PRIBEREN.Model.Theme theme) => logiApi != null && (logiApi.IsLoggedIn || logiApi.LogIn());
+
+        /// <summary>A part is visible when its occurrence (or proxy) in the element is; runs before this constructor's body.</summary>
+        protected override bool IsVisible(IElementRef elementRef, IInstanceRef instanceRef) => elementRef.GetNativeObjectOrProxy(instanceRef)?.Visible ?? false;
+
+        protected override bool ContainsInvisibleParts(IEnumerable<IElementRef> elements)
+            => elements.Any(e => e.Source.Bars.Cast<IInstanceRef>().Concat(e.Source.Panels).Any(i => !IsVisible(e, i)));
+
+        /// <summary>The warning window, unless the user asked not to see it again.</summary>
+        protected override bool ConfirmInvisibleParts(string message)
+        {
+            if (!_App.Settings.ShowLogiKalExportWarning)
+                return true;
+            var warning = new LogiExportWarningVM(message);
+            ShowWarning(warning, WindowHandle);
+            if (warning.Confirmed && warning.DoNotShowAgain)
+                _App.Settings.ShowLogiKalExportWarning = false;
+            return warning.Confirmed;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void ShowWarning(CommandVM vm, System.IntPtr parent) => new LogiExportWarningDlg().ShowWindow(vm, parent);
 
         protected override void StartInstanceSelection()
         {
@@ -416,19 +441,228 @@ namespace Model.Impl.Inventor.AddIn
                 .Where(i => i.Reference is IPart && (all || i.Context.GetNativeObjectOrProxy(i.Reference)?.Visible == true)))
                 Components.Add((IPart)item.Reference);
         }
+
+        /// <summary>The result window of the last export (its project, order, status and failing items).</summary>
+        internal ERplusExportedDataVM ExportedData { get; private set; }
+
+        /// <summary>
+        /// Shows the result of the export; once the user has seen it the project list is fetched
+        /// anew, so the next export starts a new order.
+        /// </summary>
+        protected override bool ExcecuteSendCommand(CommandVM vm, object contextParams)
+        {
+            ExportedData = (ERplusExportedDataVM)vm;
+            ShowResult(vm, WindowHandle);
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void ShowResult(CommandVM vm, System.IntPtr parent) => new PRIBEREN.Views.CommandViews.ERPlus.ERplusExportedDataView().ShowWindow(vm, parent);
     }
 
     class InvCreateManufacturingDrawingVM : CreateManufacturingDrawingVM
     {
         internal InvCreateManufacturingDrawingVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)
             : base(elementRef, InstanceHelper.PlatformFactory, requester, app.Settings.DataFolder) { }
+
+        /// <summary>The template folder is chosen in the folder dialog.</summary>
+        protected override string TryGetFolder(string currentFolder) => ChooseFolder(currentFolder);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static string ChooseFolder(string currentFolder)
+        {
+            using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = currentFolder })
+                return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.SelectedPath : null;
+        }
     }
 
-    /// <summary>Updates the drawing open in the host.</summary>
+    /// <summary>Updates the drawing open in the host, for the element its sheets show.</summary>
     class InvDwgUpdateVM : DwgUpdateVM
     {
-        internal InvDwgUpdateVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)
-            : base(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), elementRef, requester, null) { }
+        internal InvDwgUpdateVM(InvAddinApplication app, ModelRequester requester)
+            : this(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), requester) { }
+
+        InvDwgUpdateVM(ManufacturingDrawing drawing, ModelRequester requester) : base(drawing, drawing.Element, requester, null) { }
+    }
+    /// <summary>
+    /// The start screen on the host: new documents from the host's templates, opening and
+    /// importing files, the host's open documents and its recent files. A document opened or
+    /// made here becomes the active one and closes the start screen.
+    /// </summary>
+    class InvHomeScreenVM : HomeScreenVM
+    {
+        readonly Application _Inventor;
+
+        internal InvHomeScreenVM(InvAddinApplication app) : base(app)
+        {
+            _Inventor = app.InventorApplication;
+            CmdPart = new RelayCommand(o => NewDocument(DocumentTypeEnum.kPartDocumentObject));
+            CmdAssembly = new RelayCommand(o => NewDocument(DocumentTypeEnum.kAssemblyDocumentObject));
+            CmdDrawing = new RelayCommand(o => NewDocument(DocumentTypeEnum.kDrawingDocumentObject));
+            CmdOpenDocument = new RelayCommand(o => OpenFile(ChooseFile("Inventor|*.ipt;*.iam;*.idw;*.dwg")));
+            CmdImportCADFile = new RelayCommand(o => OpenFile(ChooseFile("CAD|*.stp;*.step;*.igs;*.iges;*.sat")));
+            NewCommands = new List<System.Tuple<ICommand, string>>
+            {
+                System.Tuple.Create(CmdPart, DocumentTypeText(".ipt")),
+                System.Tuple.Create(CmdAssembly, DocumentTypeText(".iam")),
+                System.Tuple.Create(CmdDrawing, DocumentTypeText(".idw")),
+            };
+            OpenCommands = new List<System.Tuple<ICommand, string>>
+            {
+                System.Tuple.Create(CmdOpenDocument, Text.DB["PLT_HomeScreen_004", "Öffnen..."]),
+                System.Tuple.Create(CmdImportCADFile, Text.DB["PLT_HomeScreen_005", "CAD-Datei importieren..."]),
+            };
+            OpenDocuments = _Inventor.Documents.VisibleDocuments.Cast<_Document>()
+                .Select(doc => CreateDocument(doc, doc.FullFileName, doc.DisplayName, new RelayCommand(o => Activate(doc)))).ToList();
+            Documents = _Inventor.Documents.RecentFiles
+                .Select(file => CreateDocument(file, file, System.IO.Path.GetFileName(file), new RelayCommand(o => OpenFile(file)))).ToList();
+        }
+
+        public override ICommand CmdPart { get; }
+        public override ICommand CmdAssembly { get; }
+        public override ICommand CmdDrawing { get; }
+        public override ICommand CmdOpenDocument { get; }
+        public override ICommand CmdImportCADFile { get; }
+
+        static string DocumentTypeText(string extension)
+        {
+            switch (extension.ToLowerInvariant())
+            {
+                case ".ipt": return Text.DB["PLT_HomeScreen_001", "Bauteil"];
+                case ".iam": return Text.DB["PLT_HomeScreen_002", "Baugruppe"];
+                case ".idw":
+                case ".dwg": return Text.DB["PLT_HomeScreen_003", "Zeichnung"];
+                default: return extension;
+            }
+        }
+
+        /// <summary>A list entry for a document or file; date and size come from the file when it exists.</summary>
+        static Document CreateDocument(object item, string file, string displayName, ICommand open)
+        {
+            var info = string.IsNullOrEmpty(file) ? null : new System.IO.FileInfo(file);
+            var exists = info?.Exists == true;
+            return new Document(item, DocumentTypeText(System.IO.Path.GetExtension(file ?? "")), displayName,
+                exists ? info.LastWriteTime : System.DateTime.MinValue, exists ? info.Length : 0, null, open);
+        }
+
+        void Activate(_Document document)
+        {
+            document.Activate();
+            CompleteAction?.Invoke(0);
+        }
+
+        void NewDocument(DocumentTypeEnum type) => Activate(_Inventor.Documents.Add(type, _Inventor.FileManager.GetTemplateFile(type)));
+
+        void OpenFile(string file)
+        {
+            if (!string.IsNullOrEmpty(file))
+                Activate(_Inventor.Documents.Open(file));
+        }
+
+        /// <summary>The file chosen in the open dialog; null when cancelled.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static string ChooseFile(string filter)
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = filter };
+            return dialog.ShowDialog() == true ? dialog.FileName : null;
+        }
+    }
+    /// <summary>
+    /// Finds where the bars of the element cross and splits each bar that runs through a crossing
+    /// there, at a work plane across the bar, through the model's split as the split window does;
+    /// all crossings at once or the current one.
+    /// </summary>
+    class InvSplitIntersectionsVM : SplitIntersectionsVM
+    {
+        readonly IElementRef _Element;
+        readonly List<(Point3D Point, List<PRIBEREN.Model.IBar> Bars)> _Intersections = new List<(Point3D, List<PRIBEREN.Model.IBar>)>();
+
+        internal InvSplitIntersectionsVM(IElementRef element) => _Element = element;
+
+        /// <summary>The bar runs through the point: the point is not one of its ends, and the bar is not split there yet.</summary>
+        bool RunsThrough(PRIBEREN.Model.IBar bar, Point3D point)
+        {
+            var route = bar.Route;
+            var offset = route.Start.DistanceTo(point) * 10;
+            return !route.Start.Equals(point, Axis._TolerancePointOnAxis) && !route.End.Equals(point, Axis._TolerancePointOnAxis)
+                && !_Element.Source.GetPlaneSplits(bar).Any(split => System.Math.Abs(split.OffsetFromStart.Value - offset) < Axis._TolerancePointOnAxis * 10);
+        }
+
+        protected override bool AnalyzeIntersections()
+        {
+            _Intersections.Clear();
+            var bars = _Element?.Source.Bars.Where(bar => bar.Route != null).ToList() ?? new List<PRIBEREN.Model.IBar>();
+            for (int i = 0; i < bars.Count; i++)
+                for (int j = i + 1; j < bars.Count; j++)
+                {
+                    var point = bars[i].Route.IntersectWith(bars[j].Route);
+                    var through = point.IsNull() ? null : new[] { bars[i], bars[j] }.Where(bar => RunsThrough(bar, point)).ToList();
+                    if (through?.Count > 0)
+                        _Intersections.Add((point, through));
+                }
+            UpdateNrIntersections(_Intersections.Count);
+            return true;
+        }
+
+        protected override bool FixAll() => Split(_Intersections.ToList());
+
+        protected override bool FixCurrentIntersection()
+            => _IntersectionIdx >= 0 && _IntersectionIdx < _Intersections.Count && Split(new[] { _Intersections[_IntersectionIdx] });
+
+        bool Split(IEnumerable<(Point3D Point, List<PRIBEREN.Model.IBar> Bars)> intersections)
+        {
+            var element = _Element.Source;
+            element.BeginUpdate();
+            foreach (var (point, bars) in intersections)
+                foreach (var bar in bars)
+                    SplitAt(bar, point);
+            element.EndUpdate();
+            AnalyzeIntersections();
+            ResetCurrentIntersectionIdx(-1);
+            return true;
+        }
+
+        /// <summary>A construction work plane across the bar through the point is the split's source.</summary>
+        void SplitAt(PRIBEREN.Model.IBar bar, Point3D point)
+        {
+            var route = bar.Route;
+            var across = route.Direction.VectorProduct(route.Normal.AsVector());
+            var workPlane = ComponentHelper.NativeDefinition(_Element.Source).WorkPlanes.AddFixed(GeometryFactory.Create(point),
+                GeometryFactory.Create(route.Normal), GeometryFactory.Create(across), true);
+            var tool = _Element.Source.CreateSplitTool(workPlane);
+            var plane = GeometryFactory.Create(workPlane);
+            var split = BarPlaneSplit.Create(tool.Id, plane, route, new BarEditData(bar, null).GetActiveCutClassOffsets());
+            _Element.Source.SplitBar(bar, plane, split);
+        }
+
+        protected override bool ShowNextIntersection() => Show(_IntersectionIdx + 1);
+        protected override bool ShowPrevIntersection() => Show(_IntersectionIdx - 1);
+
+        bool Show(int index)
+        {
+            if (_Intersections.Count == 0)
+                return false;
+            _IntersectionIdx = (index + _Intersections.Count) % _Intersections.Count;
+            _CurrentIntersectionNr = (_IntersectionIdx + 1).ToString();
+            NotifyPropertyChanged(nameof(CurrentIntersectionNr));
+            return true;
+        }
+
+        protected override void ResetCurrentIntersectionIdx(int oldIntersectionIdx)
+        {
+            base.ResetCurrentIntersectionIdx(oldIntersectionIdx);
+            _CurrentIntersectionNr = _CurrentIntersectionNone;
+            CmdShowNextIntersectionEnabled = CmdShowPrevIntersectionEnabled = CurrentIntersectionNrEnabled = _Intersections.Count > 0;
+            NotifyPropertyChanged(nameof(CurrentIntersectionNr));
+            NotifyPropertyChanged(nameof(CurrentIntersectionNrEnabled));
+        }
+
+        /// <summary>A typed number of a found crossing makes it the current one.</summary>
+        protected override void TrySetCurrentIntersectionInput(string value)
+        {
+            if (int.TryParse(value, out var number) && number >= 1 && number <= _Intersections.Count)
+                _IntersectionIdx = number - 1;
+        }
     }
 
     /// <summary>
