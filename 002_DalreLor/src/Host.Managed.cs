@@ -213,12 +213,6 @@ namespace DalreLor
             return true;
         }
 
-        /// <summary>The layer of a material's part from the settings (*MAT*, mat, LAYER, part).</summary>
-        public static bool matLayer(string mat, string part, ref string layer)
-        {
-            return cfgGet(new object[] { "*MAT*", mat, "LAYER", part }, ref layer);
-        }
-
         /// <summary>The dash pattern of a line type: settings (*LTYPE*, name), else the standard
         /// ones; CONTINUOUS is no pattern (false).</summary>
         public static bool lineTypeGet(string name, ref double[] lt)

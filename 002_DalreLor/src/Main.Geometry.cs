@@ -28,29 +28,6 @@ namespace DalreLor
         /// <summary>Direction angle from p1 to p2 in [0, 2π).</summary>
         public static double angle(Point3d p1, Point3d p2) => Geom.Ang(p1, p2);
 
-        /// <summary>Intersection of the lines p1-p2 and p3-p4 (XY); with onSeg it must lie on both
-        /// segments. p is set only when there is one.</summary>
-        public static bool inters(Point3d p1, Point3d p2, Point3d p3, Point3d p4, bool onSeg, ref Point3d p)
-        {
-            var r = Geom.LineLine(p1, p2, p3, p4);
-            if (r == null)
-                return false;
-            if (onSeg)
-            {
-                double t = Geom.Param(p1, p2, r), u = Geom.Param(p3, p4, r);
-                if (t < -1e-9 || t > 1 + 1e-9 || u < -1e-9 || u > 1 + 1e-9)
-                    return false;
-            }
-            p = r;
-            return true;
-        }
-
-        public static Point3d inters(Point3d p1, Point3d p2, Point3d p3, Point3d p4, bool onSeg)
-        {
-            Point3d p = null;
-            return inters(p1, p2, p3, p4, onSeg, ref p) ? p : null;
-        }
-
         // ---- outlines ----------------------------------------------------------------------------
 
         /// <summary>Standard outlines: 22 a circle (parm[0] &lt; 0 its radius, &gt; 0 its diameter),

@@ -420,11 +420,9 @@ internal partial class Module1
             ListAppend(l, (void*)e);
     }
     internal unsafe static uint RegionListLength(NativeRecord24B* l) => (uint)Pl(l).Items.Count;
-    internal unsafe static uint ddw(NativeRecord24B* l) => RegionListLength(l);
     internal unsafe static uint RegionListSetLogicalLength(NativeRecord24B* l, uint n) => ListSetLength(l, n);
     internal unsafe static void RegionListRevert(NativeRecord24B* l) => Pl(l).Items.Reverse();
     internal unsafe static BravatecBuffer* RegionListAt(NativeRecord24B* l, int i) => (BravatecBuffer*)ListAt(l, i);
-    internal unsafe static BravatecBuffer* czq(NativeRecord24B* l, int i) => RegionListAt(l, i);
     internal unsafe static void RegionListInsertAt(NativeRecord24B* l, uint i, BravatecBuffer* vll)
     {
         var pl = Pl(l);
@@ -474,25 +472,6 @@ internal partial class Module1
                 num++;
             }
             while (num < ded(from));
-        }
-    }
-
-    internal unsafe static void ReadVertex3Array(ref Vertex3Array to, NativeRecord24B* from)
-    {
-        to = new Vertex3Array();
-        Vertex2Array to2 = null;
-        uint num = 0u;
-        if (0u < ddw(from))
-        {
-            do
-            {
-                to2 = null;
-                BravatecBuffer* from2 = czq(from, (int)num);
-                ReadVertex2Array(ref to2, from2);
-                to.append(to2);
-                num++;
-            }
-            while (num < ddw(from));
         }
     }
 

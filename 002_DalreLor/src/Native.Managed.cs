@@ -21,95 +21,21 @@ public struct CDtaFilePointer { }
 public struct CAteTree { }
 public struct CLibTree { }
 public struct CLobjTree { }
-public struct CMessage { }
-public struct NativeRecord24A { }
 public struct NativeRecord24B { }
 public struct NativeRecord24C { }
-public struct NativeRecord24D { }
-public struct NativeRecord24E { }
-public struct NativeRecord24H { }
-public struct NativeRecord24K { }
 public struct NativeRecord24L { }
 public struct NativeRecord24M { }
-public struct NativeRecord24N { }
-public struct NativeRecord24T { }
-public struct NativeRecord24U { }
-public struct NativePositionResult { }
-public struct NativeOffsetResult { }
-internal struct resbuf { }
-internal struct SlotBlock { }
-internal struct NrmReleaseFlags { }
-internal struct CSingleLock { }
-internal struct _Mbstatet { }
-internal struct Statics { }
-internal struct ScaleDefinition_st { }
-internal struct NamedScale_st { }
-internal struct ItemBlock { internal struct ItemInfo { } }
-internal struct PointBlock { internal struct PointInfo { } }
-internal struct MarkerBlock { internal struct MarkerInfo { } }
-internal struct ElementBlock { internal struct ElementInfo { } }
-internal struct LinkBlock { internal struct LinkInfo { } }
-internal struct ViewBlock { internal struct ViewInfo { } }
-internal struct NodeBlock { internal struct NodeInfo { } }
-
-namespace g
-{
-    internal struct LanguageSupport { }
-}
-
-namespace std
-{
-    internal struct gg { }
-    internal struct gh { }
-    internal struct gi { }
-    internal struct gk { }
-    internal struct gl { internal struct _Bxty { } }
-    internal struct gx { }
-    internal struct he { internal struct _Bxty { } }
-    internal struct hq { }
-    internal struct hr { }
-    internal struct hs { }
-    internal struct hu { }
-    internal struct ig { }
-    internal struct ii { }
-    internal struct ij { }
-    internal struct ik { }
-    internal struct il { }
-    internal struct im { }
-    internal struct io { }
-    internal struct jd { }
-}
 
 namespace priberen.@base
 {
     public struct Radians { public double value; }
     public struct Degrees { public double value; }
-    internal struct Unexpected { }
-    internal struct fg { }
-    internal struct jg { }
-    internal struct ScopeExit
-    {
-        internal struct ImplInterface { }
-        internal struct fb { }
-        internal struct fc { }
-        internal struct fd { }
-        internal struct fe { }
-    }
 }
 
 namespace priberen.data
 {
     public struct TransformationOptions { }
-    internal struct TransformationRequest { }
     internal struct TransformationSubStepOptions { }
-    internal struct OperationStepOptions { }
-    internal struct StepOptions { }
-    internal struct InputContext { }
-    internal struct EmbeddedInputContext { }
-    internal struct IsolatedInputContext { }
-    internal enum TransformationType { }
-    internal struct j { internal struct __l2 { internal struct jc { } } }
-    internal struct l { internal struct __l2 { internal struct iv { } } }
     public struct Categories
     {
         public struct Place { }
@@ -158,8 +84,6 @@ namespace BRAVATEC
 
 namespace DalreLor
 {
-    internal struct data_st { }
-
     /// <summary>Drawing units, numbered as the host's insertion units; the aliases are the names
     /// the callers use for the same unit.</summary>
     public enum lUnit : int

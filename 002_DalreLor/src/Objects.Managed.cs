@@ -69,8 +69,6 @@ namespace DalreLor
             Module1.dfm(p);
         }
 
-        public unsafe void setRGB(byte r, byte g, byte b) => Module1.eig(this.m_pColor, r, g, b);
-
         public override int GetHashCode() => color() ^ (ColorIndex << 24);
 
         public override string ToString() => isByLayer() ? "BYLAYER" : isByBlock() ? "BYBLOCK" : isByACI() ? ColorIndex.ToString() : string.Format("{0},{1},{2}", Red, Green, Blue);
@@ -250,7 +248,6 @@ namespace DalreLor
         public string name() => Data.Name;
         public string lineType() => Data.LineType;
         public unsafe Color color() => new Color((CBravatecColor*)Data.Color);
-        public double lineWeight() => Data.LineWeight;
     }
 
     public partial class HatchProp
@@ -372,7 +369,6 @@ internal partial class Module1
     {
         public string Name = "0", LineType = "CONTINUOUS";
         public IntPtr Color;
-        public double LineWeight = -3;
         public bool Off, Frozen, Locked;
     }
 
@@ -391,7 +387,6 @@ internal partial class Module1
         var d = Layer(p);
         d.Name = "0";
         d.LineType = "CONTINUOUS";
-        d.LineWeight = -3;
         d.Off = d.Frozen = d.Locked = false;
         if (d.Color != IntPtr.Zero)
             dfi((CBravatecColor*)d.Color, 7);

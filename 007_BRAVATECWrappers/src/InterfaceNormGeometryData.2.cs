@@ -8,14 +8,6 @@ namespace BRAVATEC.Wrappers
     public partial class InterfaceNormGeometryData
     {
         /// <summary>
-        /// Reads the geometry catalogue of the folder, once.
-        /// </summary>
-        public static void InitDB(string folder)
-        {
-            NormDex.Load(folder);
-        }
-
-        /// <summary>
         /// Contour (all loops in one list), insertion points and their positions of one profile
         /// size, in millimetres; empty lists for an unknown stack or size.
         /// </summary>

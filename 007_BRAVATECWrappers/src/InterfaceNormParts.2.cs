@@ -21,22 +21,13 @@ namespace BRAVATEC.Wrappers
         public static NormDataTree GetFastenerDefinitions(string folder, string languageAlias)
         {
             NormDex.Language = languageAlias ?? "";
-            return BuildNode(NormDex.Load(folder).Element("Fasteners"), NormDex.Language, true, true, true);
+            return BuildNode(NormDex.Load(folder).Element("Fasteners"), NormDex.Language, true);
         }
 
         public static NormDataTree GetProfileDefinitions(string folder, string languageAlias)
         {
             NormDex.Language = languageAlias ?? "";
-            return BuildNode(NormDex.Load(folder).Element("Profiles"), NormDex.Language, false, true, true);
-        }
-
-        /// <summary>
-        /// Fastener tree with every filter code; sets (chains) only with showChains, obsolete parts
-        /// and parts without material only with showOldAndErrorParts.
-        /// </summary>
-        public static NormDataTree GetNormPartsDebug(string folder, bool showChains, bool showOldAndErrorParts)
-        {
-            return BuildNode(NormDex.Load(folder).Element("Fasteners"), NormDex.Language, false, showChains, showOldAndErrorParts);
+            return BuildNode(NormDex.Load(folder).Element("Profiles"), NormDex.Language, false);
         }
 
         /// <summary>
@@ -87,7 +78,7 @@ namespace BRAVATEC.Wrappers
             return variant == null ? variantInternalName : NormDex.Text(variant, NormDex.Language);
         }
 
-        private static NormDataTree BuildNode(XElement element, string language, bool useOnlyDIN_EN_ISO_MANUFACTURER, bool showChains, bool showOldAndErrorParts)
+        private static NormDataTree BuildNode(XElement element, string language, bool useOnlyDIN_EN_ISO_MANUFACTURER)
         {
             string type = (string)element.Attribute("type") ?? "";
             var metaData = new DataContainerMetaData
@@ -132,13 +123,7 @@ namespace BRAVATEC.Wrappers
 
             var node = new NormDataTree(metaData, variants, nominalSizes);
             foreach (XElement child in element.Elements("Node"))
-            {
-                if (!showChains && (bool?)child.Attribute("scord") == true)
-                    continue;
-                if (!showOldAndErrorParts && (string)child.Attribute("type") == "NORM" && ((bool?)child.Attribute("obsolete") == true || string.IsNullOrEmpty((string)child.Attribute("material"))))
-                    continue;
-                node.Add(BuildNode(child, language, useOnlyDIN_EN_ISO_MANUFACTURER, showChains, showOldAndErrorParts));
-            }
+                node.Add(BuildNode(child, language, useOnlyDIN_EN_ISO_MANUFACTURER));
             return node;
         }
 

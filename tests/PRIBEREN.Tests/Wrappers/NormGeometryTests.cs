@@ -12,7 +12,6 @@ namespace PRIBEREN.Tests.Wrappers
         [Fact]
         public void ProfileGeometryHasContourAndInsertionPoints()
         {
-            InterfaceNormGeometryData.InitDB(Folder);
             var ipe = InterfaceNormGeometryData.GetProfileGeometryData(Folder, "PROFILE\\EN10365\\IPE", "100", "", 0);
 
             // 12 straight edges and the 4 root radii r = 7.

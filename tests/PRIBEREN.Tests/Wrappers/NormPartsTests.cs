@@ -51,12 +51,6 @@ namespace PRIBEREN.Tests.Wrappers
         {
             const string chinese = "PIECE\\GB5783\\GB5783";
             Assert.Equal(NORM_FILTER.NORM_FILTER_NONE, Norm(InterfaceNormParts.GetFastenerDefinitions(Folder, "en"), chinese)._MetaData._NormFilter);
-
-            var debug = InterfaceNormParts.GetNormPartsDebug(Folder, false, false);
-            Assert.Equal(NORM_FILTER.CHINA, Norm(debug, chinese)._MetaData._NormFilter);
-            // Without chains the sets are left out.
-            Assert.DoesNotContain(All(debug), n => n._MetaData.IsScord);
-            Assert.Contains(All(InterfaceNormParts.GetNormPartsDebug(Folder, true, false)), n => n._MetaData.IsScord);
         }
 
         [Fact]

@@ -42,11 +42,6 @@ namespace PRIBEREN.NetMath
             Max = new Point3D(Math.Max(Max.X, p.X), Math.Max(Max.Y, p.Y), Math.Max(Max.Z, p.Z));
             return this;
         }
-        public BBox3D Add(BBox3D other)
-        {
-            if (other != null && other.Min.X <= other.Max.X) { Add(other.Min); Add(other.Max); }
-            return this;
-        }
         public bool Contains(Point3D p) => p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z;
     }
 

@@ -29,19 +29,6 @@ namespace PRIBEREN.NetMath
             Normal.VectorProduct(other.Normal).Length <= tolerance && AbsoluteDistanceTo(other.RootPoint) <= tolerance;
     }
 
-    /// <summary>点と方向で決まる2次元の直線。</summary>
-    public class Line2D
-    {
-        public Line2D(Point2D point, Vector2D direction) { Point = point; Direction = direction.Normalized(); }
-        public Point2D Point { get; }
-        public Vector2D Direction { get; }
-        public double DistanceTo(Point2D p)
-        {
-            var v = Point.VectorTo(p);
-            return Math.Abs(Direction.X * v.Y - Direction.Y * v.X);
-        }
-    }
-
     /// <summary>2点を通る3次元の直線。</summary>
     public class Line3D
     {

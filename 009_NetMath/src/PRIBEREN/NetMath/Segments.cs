@@ -142,7 +142,6 @@ namespace PRIBEREN.NetMath
         public double Length => StartPoint.DistanceTo(EndPoint);
 
         public void SwapDirection() { var s = StartPoint; StartPoint = EndPoint; EndPoint = s; }
-        public void Swap() => SwapDirection();
         public ISegment3D Copy() => new LineSegment3D(StartPoint, EndPoint);
         public void Transform(Matrix3D matrix) { StartPoint = StartPoint.Transformed(matrix); EndPoint = EndPoint.Transformed(matrix); }
         public LineSegment3D Transformed(Matrix3D matrix) => new LineSegment3D(StartPoint.Transformed(matrix), EndPoint.Transformed(matrix));
