@@ -13,35 +13,26 @@ namespace ERPlusNET.App
     }
 
     /// <summary>
-    /// The ERP here has no window; the window calls only keep its state.
+    /// The ERP here has no window; the window calls do nothing, closing ends the connection.
     /// </summary>
     internal class CurrentAppService : ICurrentAppService
     {
-        internal bool IsMainWindowVisible { get; private set; } = true;
-
-        internal bool IsInFront { get; private set; }
-
         internal bool IsClosed { get; private set; }
 
         public void HideMainWindow()
         {
-            IsMainWindowVisible = false;
         }
 
         public void ShowMainWindow()
         {
-            IsMainWindowVisible = true;
         }
 
         public void BringToFront()
         {
-            IsInFront = true;
         }
 
         public void CloseERPlusSilent()
         {
-            IsMainWindowVisible = false;
-            IsInFront = false;
             IsClosed = true;
         }
     }

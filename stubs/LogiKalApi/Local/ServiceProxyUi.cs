@@ -200,17 +200,11 @@ namespace Ofcas.Lk.Api.Client.Local
             }
 
             File.Copy(runnable.File, (string)target, true);
-            return new SynchronizedOperationResult(new ProgramRun(runnable));
+            return new SynchronizedOperationResult(new ProgramRun());
         }
 
         private class ProgramRun : ISynchronizedOperation
         {
-            internal ProgramRun(RunnableProgram program)
-            {
-                Program = program;
-            }
-
-            internal RunnableProgram Program { get; }
         }
     }
 }
