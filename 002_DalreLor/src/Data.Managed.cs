@@ -359,8 +359,6 @@ namespace DalreLor
             return k;
         }
 
-        public int len() => Parts.Count;
-
         public override int GetHashCode() => string.Join("\u001f", Parts).ToUpperInvariant().GetHashCode();
 
         public override string ToString() => "(" + string.Join(" ", Parts.Select(p => "\"" + p + "\"")) + ")";
@@ -430,15 +428,6 @@ namespace DalreLor
         /// <summary>The names of the entries under key.</summary>
         public bool getKeyList(ref object[] keyLst) => dir(null, ref keyLst);
 
-        public bool getKeyList(ref string[] keyLst)
-        {
-            object[] l = null;
-            if (!dir(null, ref l))
-                return false;
-            keyLst = l.Cast<string>().ToArray();
-            return true;
-        }
-
         public bool dir(object key, ref object[] keyLst)
         {
             var n = Node.Find(Data.Path(key));
@@ -446,12 +435,6 @@ namespace DalreLor
                 return false;
             keyLst = n.Children.Select(c => (object)c.Key).ToArray();
             return true;
-        }
-
-        public int len()
-        {
-            var n = Node;
-            return n.IsDir ? n.Children.Count : 0;
         }
 
         public override string ToString() => Data.ToXml(null, Node)?.ToString() ?? "";

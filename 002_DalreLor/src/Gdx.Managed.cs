@@ -82,12 +82,6 @@ namespace DalreLor
             }
             return this;
         }
-
-        public GdxInterface clear()
-        {
-            Data.Items.Clear();
-            return this;
-        }
     }
 }
 

@@ -139,8 +139,6 @@ namespace DalreLor
             viewMax = new Point3d(b).transformBy(viewMtx);
             return true;
         }
-
-        public int len() => Data.Items.Count;
     }
 
     public unsafe partial class Main

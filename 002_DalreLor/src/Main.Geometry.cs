@@ -14,13 +14,7 @@ namespace DalreLor
     /// </summary>
     public partial class Main
     {
-        public static int X = 0;
-        public static int Y = 1;
         public static int Z = 2;
-
-        /// <summary>The point at distance dist from p in the direction ang (radians, XY plane).</summary>
-        public static Point3d polar(Point3d p, double ang, double dist)
-            => new Point3d(p.x + dist * Math.Cos(ang), p.y + dist * Math.Sin(ang), p.z);
 
         /// <summary>The vector of length dist in the direction ang.</summary>
         public static Vector3d polar(double ang, double dist) => new Vector3d(dist * Math.Cos(ang), dist * Math.Sin(ang));

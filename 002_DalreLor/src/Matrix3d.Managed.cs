@@ -52,8 +52,6 @@ namespace DalreLor
             return this;
         }
 
-        public double this[int row, int col] => Values()[row * 4 + col];
-
         /// <summary>Sets the translation part, keeping the rest.</summary>
         public Matrix3d setTranslation(Vector3d v)
         {

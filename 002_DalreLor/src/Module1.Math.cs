@@ -194,7 +194,5 @@ namespace DalreLor
             _tol = null;
             Module1.dfm(p);
         }
-
-        public double tolerance() => _tol == null ? 0.0 : *(double*)_tol;
     }
 }

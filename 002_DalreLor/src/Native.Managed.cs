@@ -28,8 +28,8 @@ public struct NativeRecord24M { }
 
 namespace priberen.@base
 {
-    public struct Radians { public double value; }
-    public struct Degrees { public double value; }
+    public struct Radians { }
+    public struct Degrees { }
 }
 
 namespace priberen.data

@@ -17,12 +17,6 @@ namespace DalreLor
             set { PartLow = value; }
         }
 
-        public long e1
-        {
-            get { return PartHigh; }
-            set { PartHigh = value; }
-        }
-
         public unsafe Ename set(long* e)
         {
             if (e != null)
@@ -216,11 +210,6 @@ namespace DalreLor
 
     public partial class AttributeMgr
     {
-        public unsafe AttributeMgr()
-        {
-            m_pData = (CBravatecAttributeMgr*)Module1.Bind(Module1.NewNative(16), new Dictionary<string, string>());
-        }
-
         private unsafe void ReleaseData()
         {
             var p = m_pData;
@@ -244,8 +233,6 @@ namespace DalreLor
         }
 
         internal unsafe Module1.LayerData Data => Module1.Layer(this.m_pLprop);
-
-        public string name() => Data.Name;
         public string lineType() => Data.LineType;
         public unsafe Color color() => new Color((CBravatecColor*)Data.Color);
     }
@@ -397,7 +384,6 @@ internal partial class Module1
         public string Pattern = "SOLID";
         public double Scale = 1.0, Angle;
         public bool Double;
-        public double Space = 1.0;
     }
 
     internal unsafe static HatchData Hatch(BRAVATEC.CHatchProp* p) => Obj<HatchData>(p) ?? new HatchData();
