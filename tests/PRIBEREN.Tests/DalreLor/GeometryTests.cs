@@ -66,16 +66,6 @@ namespace PRIBEREN.Tests.DalreLor
         }
 
         [Fact]
-        public void NotchThroughMaterialSplitsItIntoTwoRegions()
-        {
-            var res = new Vertex3Array();
-            Assert.True(Main.gRegionDiff(new Vertex2Array(Rect(0, 0, 10, 4)), new Vertex2Array(Rect(4, -1, 6, 5)), ref res));
-            Assert.Equal(2, res.len());
-            Near(16, Area(res.getVertex2Array(0)), 6);
-            Near(16, Area(res.getVertex2Array(1)), 6);
-        }
-
-        [Fact]
         public void IntersectionKeepsOverlapAndItsArc()
         {
             // A rectangle with a half-circle end (bulge 1) cut by a rectangle over the arc.

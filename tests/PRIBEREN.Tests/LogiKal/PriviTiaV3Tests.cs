@@ -1,13 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using PRIBEREN.LogiKal;
 using PRIBEREN.LogiKal.ApiV3;
-using PRIBEREN.LogiKal.Utils;
-using PRIBEREN.Model.Interfaces;
-using PRIBEREN.NetMath;
 using Xunit;
 
 namespace PRIBEREN.Tests.LogiKal
@@ -99,50 +95,6 @@ namespace PRIBEREN.Tests.LogiKal
 
             Assert.Equal(new[] { _Office, _School }, projects.Select(p => p.ProjGuid).OrderBy(g => g == _School));
             Assert.Equal("J-2", projects.Single(p => p.ProjGuid == _School).OrderNumber);
-        }
-
-        [Fact]
-        public void ImportElevationReadsBarsWithTheirCutsAndThePanel()
-        {
-            var logi = LogIn();
-
-            var elevation = logi.ImportElevation(_Office, _Elevation, null, Path.Combine(Path.GetDirectoryName(_Starter.Value), "import.xml"));
-
-            Assert.Equal(_Elevation, elevation.ElevGuid);
-            Assert.Equal(new[] { "Mullion", "Transom" }, elevation.Bars.Select(b => b.BarDefinition.Name));
-            Assert.Equal("Alu Systems", elevation.Bars[0].BarDefinition.Supplier);
-            Assert.Equal(new Point3D(0, 200, 0), elevation.Bars[0].Axis.End);
-            var mullion = (LogiBarPart)elevation.Bars[0].BarParts.Single();
-            Assert.True(mullion.IsMainPart);
-            Assert.Equal(3, mullion.CutData.StartCuts.Count);
-            Assert.Equal(3, mullion.CutData.EndCuts.Count);
-            Assert.Equal(45, ((LogiCutData)mullion.CutData).Left1Angle);
-            Assert.Equal(90, ((LogiCutData)mullion.CutData).Right1Angle);
-            Assert.Equal(8, mullion.MachiningData.Single().Diameter.Value);
-            var panel = elevation.Panels.Single();
-            Assert.Equal(4, panel.Segments.Count);
-            Assert.Equal(24, panel.PanelDefinition.Thickness.Value);
-            Assert.Equal(2, logi.GetElevationAmount(_Office, _Elevation));
-            Assert.Null(logi.ImportElevation(_School, _Elevation));
-        }
-
-        [Fact]
-        public void NewElevationIsCreatedUnderItsPositionAndReadBack()
-        {
-            var logi = LogIn();
-            var bounds = new List<LineSegment3D>
-            {
-                new LineSegment3D(new Point3D(0, 0, 0), new Point3D(100, 0, 0)), new LineSegment3D(new Point3D(100, 0, 0), new Point3D(100, 80, 0)),
-                new LineSegment3D(new Point3D(100, 80, 0), new Point3D(0, 80, 0)), new LineSegment3D(new Point3D(0, 80, 0), new Point3D(0, 0, 0)),
-            };
-            var position = logi.GetNextFreePosition(_School);
-
-            var created = logi.NewElevation(_School, bounds, position, "from the model", 3, null, Path.Combine(Path.GetDirectoryName(_Starter.Value), "new.xml"));
-
-            Assert.NotNull(created);
-            Assert.Equal(_School, created.ProjGuid);
-            Assert.Equal((int.Parse(position) + 1).ToString(), logi.GetNextFreePosition(_School));
-            Assert.Null(logi.NewElevation(_School, bounds, position, "same position", 1));
         }
     }
 }

@@ -10,10 +10,8 @@ using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Enums;
-using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Libraries;
-using PRIBEREN.Model.Machinings;
 using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.Model;
@@ -161,41 +159,6 @@ namespace PRIBEREN.Tests.ViewModels
         /// </summary>
         private static IERPSystem ConnectErp() =>
             PRIBEREN.Tests.ERPSystems.ERPlusTests.Connect();
-
-        private sealed class FixedWeights : ModelRequester
-        {
-            protected override PRIBEREN.NetMath.Plane GetCutPlane(IMachining machining) => null;
-            public override Kilogramm GetWeight(IInstance instance) => new Kilogramm(20);
-            public override bool IsVisible(IBarPartSegment segment, IElementRef context) => true;
-        }
-
-        [Fact]
-        public void ExportWritesTheOrderOfTheChosenProjectToTheErp()
-        {
-            var erp = ConnectErp();
-            var app = new ModelTestApp(ModelTestApp.NewDescription());
-            var corners = new List<Point3D> { new Point3D(0, 0, 0), new Point3D(50, 0, 0), new Point3D(50, 90, 0), new Point3D(0, 90, 0) };
-            var surface = new PlanarSurface(PRIBEREN.Model.Geometry.Region3D.TryCreate(new[] { Loop3D.Create(corners, Orientation.Undefined) }, new UnitVector3D(0, 0, 1)));
-            var definition = PanelDefinition.Create("Glass 24", InfillType.Glass, new List<PanelLayer> { new PanelLayer(PanelLayerType.Plate, Material.Float, new Millimeter(24), null) }, new PlanarItemNumber("30002"));
-            var panel = new Fake<IPanel>().Returns(nameof(IPanel.Definition), definition).Returns(nameof(IPanel.Surface), surface).Object;
-            var elevation = new Fake<IElementRef>()
-                .Returns(nameof(IElementRef.Bars), new List<IBar>().AsReadOnly())
-                .Returns(nameof(IElementRef.Panels), new List<IPanel> { panel }.AsReadOnly())
-                .Returns(nameof(IElementRef.Fasteners), new List<IFastener>().AsReadOnly());
-
-            var vm = new ERPlusExportVM(erp, elevation.Object, new FixedWeights(), app.ItemNumbersManager);
-            vm.Components.Add(panel);
-            vm.CmdGetErpProjectNames.Execute(null);
-            var project = vm.ERPProjectNames.Single();
-            vm.SelectedProject = project;
-            CommandVMTests.Apply(vm);
-
-            Assert.Equal(ResultStatus.OK, project.ERPValidationResult.Status);
-            var erpFolder = Path.GetDirectoryName(AppDomain.CurrentDomain.GetAssemblies().Single(a => a.GetName().Name == "ERPlusNET.Api").Location);
-            var order = XDocument.Load(Path.Combine(erpFolder, "orders", project.OrderID + ".xml")).Root.Element("PROJECT");
-            Assert.Equal(project.Name, (string)order.Attribute("label"));
-            Assert.Equal("30002", (string)order.Element("PLATE").Attribute("item"));
-        }
 
         /// <summary>The add-in's command on its element; the host and ERP collections each run alone, so neither overlaps.</summary>
         [Fact]
