@@ -211,7 +211,7 @@ namespace DalreLor
             return vl;
         }
 
-        // ---- persistence ------------------------------------------------------------------------
+        #region Persistence
 
         public static XElement ToXml(string name, DNode n)
         {
@@ -312,6 +312,8 @@ namespace DalreLor
             }
             return null;
         }
+
+        #endregion
     }
 
     public unsafe partial class DataKey

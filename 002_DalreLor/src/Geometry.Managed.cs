@@ -160,7 +160,7 @@ namespace DalreLor
             return inside;
         }
 
-        // ---- intersection of underlying curves --------------------------------------------
+        #region Intersection of underlying curves
 
         /// <summary>Intersections of the lines or circles carrying two segments.</summary>
         public static List<Point3d> CurveInters(Vertex a, Vertex b)
@@ -298,7 +298,9 @@ namespace DalreLor
             return d < 1e-9;
         }
 
-        // ---- offset -------------------------------------------------------------------------
+        #endregion
+
+        #region Offset
 
         /// <summary>One segment moved sideways by d: to the right of its direction for d &gt; 0
         /// (outwards on a counter-clockwise loop). An arc keeps its centre and angle.</summary>
@@ -391,6 +393,8 @@ namespace DalreLor
             }
             return res;
         }
+
+        #endregion
     }
 
     public partial class Point3d

@@ -167,7 +167,7 @@ namespace DalreLor
                 option == kRegOptionVolatile ? RegistryOptions.Volatile : RegistryOptions.None);
         }
 
-        // ---- layers, materials, line types --------------------------------------------------------
+        #region Layers, materials, line types
 
         private static readonly Dictionary<string, LayerProp> s_layers = new Dictionary<string, LayerProp>(StringComparer.OrdinalIgnoreCase);
 
@@ -232,7 +232,9 @@ namespace DalreLor
             return false;
         }
 
-        // ---- pictures ----------------------------------------------------------------------
+        #endregion
+
+        #region Pictures
 
         /// <summary>A picture of the drawing block: a display item for each outline it holds.</summary>
         public static GdxInterface gdx_image_blk(string blockName, Matrix3d mtx)
@@ -290,6 +292,8 @@ namespace DalreLor
                 return false;
             }
         }
+
+        #endregion
     }
 }
 

@@ -22,7 +22,7 @@ namespace DalreLor
         /// <summary>Direction angle from p1 to p2 in [0, 2π).</summary>
         public static double angle(Point3d p1, Point3d p2) => Geom.Ang(p1, p2);
 
-        // ---- outlines ----------------------------------------------------------------------------
+        #region Outlines
 
         /// <summary>Standard outlines: 22 a circle (parm[0] &lt; 0 its radius, &gt; 0 its diameter),
         /// 19 an arrow along +x from the origin (parm: length, head width). An unknown kind gives
@@ -60,7 +60,9 @@ namespace DalreLor
             return vl;
         }
 
-        // ---- splitting, measuring ----------------------------------------------------------------
+        #endregion
+
+        #region Splitting, measuring
 
         /// <summary>Number of straight pieces an arc needs so that none leaves it by more than dif
         /// (1 for a straight segment).</summary>
@@ -223,7 +225,9 @@ namespace DalreLor
             return res;
         }
 
-        // ---- orientation, inside -------------------------------------------------------------
+        #endregion
+
+        #region Orientation, inside
 
         /// <summary>Turns a closed polyline counter-clockwise.</summary>
         public static bool gVlOrientSet(ref VertexArray vl)
@@ -263,7 +267,9 @@ namespace DalreLor
         /// <summary>Is the point inside the closed polyline (XY)?</summary>
         public static bool gVlPtInside(VertexArray vl, Point3d pt) => Geom.Inside(vl.Items, pt);
 
-        // ---- offsets ---------------------------------------------------------------------------
+        #endregion
+
+        #region Offsets
 
         /// <summary>Moves each segment by its own distance (to the right of its direction for a
         /// positive one, i.e. outwards on a counter-clockwise loop) and joins the neighbours again.</summary>
@@ -305,7 +311,9 @@ namespace DalreLor
 
         public static VertexArray gVlNormal(VertexArray vl, bool keepStartp) => new VertexArray(vl).norm(keepStartp);
 
-        // ---- extents ---------------------------------------------------------------------------
+        #endregion
+
+        #region Extents
 
         private static ArrayList Box(Point3d min, Point3d max, double add)
         {
@@ -343,7 +351,9 @@ namespace DalreLor
             return Box(new Point3d(l.Min(p => p.x), l.Min(p => p.y), l.Min(p => p.z)), new Point3d(l.Max(p => p.x), l.Max(p => p.y), l.Max(p => p.z)), add);
         }
 
-        // ---- view ------------------------------------------------------------------------------
+        #endregion
+
+        #region View
 
         /// <summary>World to view: the view direction becomes the z axis, vctr the origin.</summary>
         public static Matrix3d gMtxView(Vector3d vdir, Point3d vctr, bool wcs)
@@ -354,7 +364,9 @@ namespace DalreLor
             return m.SetValues(v).invert();
         }
 
-        // ---- regions ---------------------------------------------------------------------------
+        #endregion
+
+        #region Regions
 
         private const int kPrecision = 6;
         private const double kStep = Math.PI / 360.0;
@@ -576,7 +588,9 @@ namespace DalreLor
             return res;
         }
 
-        // ---- punching -------------------------------------------------------------------------
+        #endregion
+
+        #region Punching
 
         /// <summary>The pieces of vl inside the region (inside true) or outside it.</summary>
         public static Vertex2Array gVlPunchReg(VertexArray vl, Vertex2Array reg, bool inside)
@@ -646,7 +660,9 @@ namespace DalreLor
             return d * v.radius();
         }
 
-        // ---- text ------------------------------------------------------------------------------
+        #endregion
+
+        #region Text
 
         /// <summary>Outlines of the text of obj (entries TEXT, HEIGHT, ALIGN "BL".."TR") as
         /// regions; arcs of the glyphs are split finer than height/div. False where there is no
@@ -702,5 +718,7 @@ namespace DalreLor
                 return false;
             }
         }
+
+        #endregion
     }
 }

@@ -10,7 +10,7 @@ namespace DalreLor
 {
     public unsafe partial class Main
     {
-        // ---- messages ---------------------------------------------------------------------------
+        #region Messages
 
         private static Dictionary<string, string> s_messages;
 
@@ -65,7 +65,9 @@ namespace DalreLor
             return text;
         }
 
-        // ---- settings ---------------------------------------------------------------------------
+        #endregion
+
+        #region Settings
 
         private static DNode s_cfg;
         private static readonly object s_cfgLock = new object();
@@ -156,7 +158,9 @@ namespace DalreLor
             return item != null && item.dir(null, ref keyLst);
         }
 
-        // ---- units and numbers ------------------------------------------------------------------
+        #endregion
+
+        #region Units and numbers
 
         /// <summary>Millimetres per unit of each length unit.</summary>
         internal static double UnitMm(lUnit u)
@@ -269,7 +273,9 @@ namespace DalreLor
             return num == 0 ? whole.ToString(CultureInfo.InvariantCulture) : whole + " " + num + "/" + den;
         }
 
-        // ---- names, objects and files of the drawing ---------------------------------------------
+        #endregion
+
+        #region Names, objects and files of the drawing
 
         private static readonly Dictionary<string, Ename> s_dict = new Dictionary<string, Ename>(StringComparer.OrdinalIgnoreCase);
         private static readonly Dictionary<Ename, DNode> s_objects = new Dictionary<Ename, DNode>();
@@ -463,6 +469,8 @@ namespace DalreLor
             refData = found;
             return true;
         }
+
+        #endregion
     }
 
     /// <summary>Records exceptions in the program's log file (log.txt in the data folder).</summary>

@@ -105,7 +105,7 @@ internal partial class Module1
     /// <summary>Hands a native item on as a wrapper pointer of its own.</summary>
     internal unsafe static CBravatecDataItem* bravatec_item(CBravatecDataItem* p) => p;
 
-    // ---- data files -----------------------------------------------------------------------
+    #region Data files
 
     internal sealed class FileData
     {
@@ -143,7 +143,9 @@ internal partial class Module1
         return f == null ? null : NodeRef(f.Root);
     }
 
-    // ---- colours ----------------------------------------------------------------------------
+    #endregion
+
+    #region Colours
 
     /// <summary>Colour record: by layer (0), by block (1), by colour index (2), by true colour (3).</summary>
     [StructLayout(LayoutKind.Sequential)]
@@ -273,4 +275,6 @@ internal partial class Module1
         }
         return best;
     }
+
+    #endregion
 }

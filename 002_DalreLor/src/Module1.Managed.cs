@@ -53,7 +53,7 @@ internal partial class Module1
         }
     }
 
-    // ---- memory ---------------------------------------------------------------------------
+    #region Memory
 
     internal unsafe static void* NewNative(int size)
     {
@@ -103,7 +103,9 @@ internal partial class Module1
 
     internal static double fabs(double d) => Math.Abs(d);
 
-    // ---- points, vectors ------------------------------------------------------------------
+    #endregion
+
+    #region Points, vectors
 
     [ThreadStatic] private static IntPtr[] t_ring;
     [ThreadStatic] private static int t_ringPos;
@@ -145,7 +147,9 @@ internal partial class Module1
     internal unsafe static void dao(BravatecHandle* obj) { }
     internal unsafe static void dln(CBravatecLineParm* dest, CBravatecLineParm* src) => Buffer.MemoryCopy(src, dest, 8, 8);
 
-    // ---- vertex arrays ----------------------------------------------------------------------
+    #endregion
+
+    #region Vertex arrays
 
     internal unsafe static CBravatecVertexArray* dls(CBravatecVertexArray* mem)
         => (CBravatecVertexArray*)Bind(mem, new VlData());
@@ -284,7 +288,9 @@ internal partial class Module1
         to = new VertexArrayEx(from);
     }
 
-    // ---- lists of vertex arrays, region lists -----------------------------------------------
+    #endregion
+
+    #region Lists of vertex arrays, region lists
 
     private unsafe static PtrList NewVlList()
     {
@@ -492,7 +498,9 @@ internal partial class Module1
         }
     }
 
-    // ---- point arrays ---------------------------------------------------------------------
+    #endregion
+
+    #region Point arrays
 
     internal unsafe static PtListData Pts(CBravatecPoint3dArray* p) => Obj<PtListData>(p) ?? new PtListData();
 
@@ -558,7 +566,9 @@ internal partial class Module1
     internal unsafe static void dco(CBravatecString* dest, CBravatecString* src) => Bind(dest, Obj<string>(src));
     internal unsafe static void dfs(CBravatecString* obj) { }
 
-    // ---- strings ----------------------------------------------------------------------------
+    #endregion
+
+    #region Strings
 
     internal unsafe static void ReadStringArray(ref string[] to, NativeRecord24L* from)
     {
@@ -585,4 +595,6 @@ internal partial class Module1
             return (char*)p;
         }
     }
+
+    #endregion
 }

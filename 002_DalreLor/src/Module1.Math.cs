@@ -73,7 +73,7 @@ internal partial class Module1
         return Math.Round(val / prec) * prec;
     }
 
-    // ---- generators -------------------------------------------------------------------------
+    #region Generators
 
     private static readonly object s_genLock = new object();
 
@@ -177,6 +177,8 @@ internal partial class Module1
             return true;
         return Main.cfgSet(section, new DataItem());
     }
+
+    #endregion
 }
 
 namespace DalreLor

@@ -295,7 +295,7 @@ internal partial class Module1
     internal unsafe static double dko(BRAVATEC.CDimensionStyle* p) => Style(p).Gap;
     internal unsafe static int dkl(BRAVATEC.CDimensionStyle* p) => Style(p).Tfill;
 
-    // ---- solids ---------------------------------------------------------------------------------
+    #region Solids
 
     internal sealed class SolidData
     {
@@ -307,7 +307,9 @@ internal partial class Module1
     internal unsafe static CBravatec_Solid* eie(CBravatec_Solid* mem) => (CBravatec_Solid*)Bind(mem, new SolidData());
     internal unsafe static void eif(CBravatec_Solid* p) { }
 
-    // ---- attributes -------------------------------------------------------------------------
+    #endregion
+
+    #region Attributes
 
     private unsafe static Dictionary<string, string> Attrs(CBravatecAttributeMgr* p) => Obj<Dictionary<string, string>>(p) ?? new Dictionary<string, string>();
     private static Dictionary<string, string> s_savedAttrs = new Dictionary<string, string>();
@@ -325,7 +327,9 @@ internal partial class Module1
     internal unsafe static void ecx(CBravatecAttributeMgr* p) => s_savedAttrs = new Dictionary<string, string>(Attrs(p));
     internal unsafe static void ecw(CBravatecAttributeMgr* p, long what) => Attrs(p).Clear();
 
-    // ---- library trees ------------------------------------------------------------------------
+    #endregion
+
+    #region Library trees
 
     internal sealed class TreeData
     {
@@ -350,7 +354,9 @@ internal partial class Module1
         return true;
     }
 
-    // ---- layers and hatches ---------------------------------------------------------------------
+    #endregion
+
+    #region Layers and hatches
 
     internal sealed class LayerData
     {
@@ -388,4 +394,6 @@ internal partial class Module1
 
     internal unsafe static HatchData Hatch(BRAVATEC.CHatchProp* p) => Obj<HatchData>(p) ?? new HatchData();
     internal unsafe static BRAVATEC.CHatchProp* ConstructHatchProp(BRAVATEC.CHatchProp* mem) => (BRAVATEC.CHatchProp*)Bind(mem, new HatchData());
+
+    #endregion
 }
