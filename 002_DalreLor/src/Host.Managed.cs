@@ -139,8 +139,6 @@ namespace DalreLor
             viewMax = new Point3d(b).transformBy(viewMtx);
             return true;
         }
-
-        public int len() => Data.Items.Count;
     }
 
     public unsafe partial class Main
@@ -169,7 +167,7 @@ namespace DalreLor
                 option == kRegOptionVolatile ? RegistryOptions.Volatile : RegistryOptions.None);
         }
 
-        // ---- layers, materials, line types --------------------------------------------------------
+        #region Layers, materials, line types
 
         private static readonly Dictionary<string, LayerProp> s_layers = new Dictionary<string, LayerProp>(StringComparer.OrdinalIgnoreCase);
 
@@ -213,12 +211,6 @@ namespace DalreLor
             return true;
         }
 
-        /// <summary>The layer of a material's part from the settings (*MAT*, mat, LAYER, part).</summary>
-        public static bool matLayer(string mat, string part, ref string layer)
-        {
-            return cfgGet(new object[] { "*MAT*", mat, "LAYER", part }, ref layer);
-        }
-
         /// <summary>The dash pattern of a line type: settings (*LTYPE*, name), else the standard
         /// ones; CONTINUOUS is no pattern (false).</summary>
         public static bool lineTypeGet(string name, ref double[] lt)
@@ -240,7 +232,9 @@ namespace DalreLor
             return false;
         }
 
-        // ---- pictures ----------------------------------------------------------------------
+        #endregion
+
+        #region Pictures
 
         /// <summary>A picture of the drawing block: a display item for each outline it holds.</summary>
         public static GdxInterface gdx_image_blk(string blockName, Matrix3d mtx)
@@ -298,6 +292,8 @@ namespace DalreLor
                 return false;
             }
         }
+
+        #endregion
     }
 }
 

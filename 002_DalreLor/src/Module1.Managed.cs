@@ -53,7 +53,7 @@ internal partial class Module1
         }
     }
 
-    // ---- memory ---------------------------------------------------------------------------
+    #region Memory
 
     internal unsafe static void* NewNative(int size)
     {
@@ -103,7 +103,9 @@ internal partial class Module1
 
     internal static double fabs(double d) => Math.Abs(d);
 
-    // ---- points, vectors ------------------------------------------------------------------
+    #endregion
+
+    #region Points, vectors
 
     [ThreadStatic] private static IntPtr[] t_ring;
     [ThreadStatic] private static int t_ringPos;
@@ -145,7 +147,9 @@ internal partial class Module1
     internal unsafe static void dao(BravatecHandle* obj) { }
     internal unsafe static void dln(CBravatecLineParm* dest, CBravatecLineParm* src) => Buffer.MemoryCopy(src, dest, 8, 8);
 
-    // ---- vertex arrays ----------------------------------------------------------------------
+    #endregion
+
+    #region Vertex arrays
 
     internal unsafe static CBravatecVertexArray* dls(CBravatecVertexArray* mem)
         => (CBravatecVertexArray*)Bind(mem, new VlData());
@@ -284,7 +288,9 @@ internal partial class Module1
         to = new VertexArrayEx(from);
     }
 
-    // ---- lists of vertex arrays, region lists -----------------------------------------------
+    #endregion
+
+    #region Lists of vertex arrays, region lists
 
     private unsafe static PtrList NewVlList()
     {
@@ -420,11 +426,9 @@ internal partial class Module1
             ListAppend(l, (void*)e);
     }
     internal unsafe static uint RegionListLength(NativeRecord24B* l) => (uint)Pl(l).Items.Count;
-    internal unsafe static uint ddw(NativeRecord24B* l) => RegionListLength(l);
     internal unsafe static uint RegionListSetLogicalLength(NativeRecord24B* l, uint n) => ListSetLength(l, n);
     internal unsafe static void RegionListRevert(NativeRecord24B* l) => Pl(l).Items.Reverse();
     internal unsafe static BravatecBuffer* RegionListAt(NativeRecord24B* l, int i) => (BravatecBuffer*)ListAt(l, i);
-    internal unsafe static BravatecBuffer* czq(NativeRecord24B* l, int i) => RegionListAt(l, i);
     internal unsafe static void RegionListInsertAt(NativeRecord24B* l, uint i, BravatecBuffer* vll)
     {
         var pl = Pl(l);
@@ -477,25 +481,6 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void ReadVertex3Array(ref Vertex3Array to, NativeRecord24B* from)
-    {
-        to = new Vertex3Array();
-        Vertex2Array to2 = null;
-        uint num = 0u;
-        if (0u < ddw(from))
-        {
-            do
-            {
-                to2 = null;
-                BravatecBuffer* from2 = czq(from, (int)num);
-                ReadVertex2Array(ref to2, from2);
-                to.append(to2);
-                num++;
-            }
-            while (num < ddw(from));
-        }
-    }
-
     internal unsafe static void ReadVertex2ArrayEx(ref Vertex2ArrayEx to, NativeRecord24M* from)
     {
         to = new Vertex2ArrayEx();
@@ -513,7 +498,9 @@ internal partial class Module1
         }
     }
 
-    // ---- point arrays ---------------------------------------------------------------------
+    #endregion
+
+    #region Point arrays
 
     internal unsafe static PtListData Pts(CBravatecPoint3dArray* p) => Obj<PtListData>(p) ?? new PtListData();
 
@@ -579,7 +566,9 @@ internal partial class Module1
     internal unsafe static void dco(CBravatecString* dest, CBravatecString* src) => Bind(dest, Obj<string>(src));
     internal unsafe static void dfs(CBravatecString* obj) { }
 
-    // ---- strings ----------------------------------------------------------------------------
+    #endregion
+
+    #region Strings
 
     internal unsafe static void ReadStringArray(ref string[] to, NativeRecord24L* from)
     {
@@ -606,4 +595,6 @@ internal partial class Module1
             return (char*)p;
         }
     }
+
+    #endregion
 }

@@ -73,7 +73,7 @@ internal partial class Module1
         return Math.Round(val / prec) * prec;
     }
 
-    // ---- generators -------------------------------------------------------------------------
+    #region Generators
 
     private static readonly object s_genLock = new object();
 
@@ -177,6 +177,8 @@ internal partial class Module1
             return true;
         return Main.cfgSet(section, new DataItem());
     }
+
+    #endregion
 }
 
 namespace DalreLor
@@ -194,7 +196,5 @@ namespace DalreLor
             _tol = null;
             Module1.dfm(p);
         }
-
-        public double tolerance() => _tol == null ? 0.0 : *(double*)_tol;
     }
 }

@@ -17,12 +17,6 @@ namespace DalreLor
             set { PartLow = value; }
         }
 
-        public long e1
-        {
-            get { return PartHigh; }
-            set { PartHigh = value; }
-        }
-
         public unsafe Ename set(long* e)
         {
             if (e != null)
@@ -68,8 +62,6 @@ namespace DalreLor
             this.m_pColor = null;
             Module1.dfm(p);
         }
-
-        public unsafe void setRGB(byte r, byte g, byte b) => Module1.eig(this.m_pColor, r, g, b);
 
         public override int GetHashCode() => color() ^ (ColorIndex << 24);
 
@@ -218,11 +210,6 @@ namespace DalreLor
 
     public partial class AttributeMgr
     {
-        public unsafe AttributeMgr()
-        {
-            m_pData = (CBravatecAttributeMgr*)Module1.Bind(Module1.NewNative(16), new Dictionary<string, string>());
-        }
-
         private unsafe void ReleaseData()
         {
             var p = m_pData;
@@ -246,11 +233,8 @@ namespace DalreLor
         }
 
         internal unsafe Module1.LayerData Data => Module1.Layer(this.m_pLprop);
-
-        public string name() => Data.Name;
         public string lineType() => Data.LineType;
         public unsafe Color color() => new Color((CBravatecColor*)Data.Color);
-        public double lineWeight() => Data.LineWeight;
     }
 
     public partial class HatchProp
@@ -311,7 +295,7 @@ internal partial class Module1
     internal unsafe static double dko(BRAVATEC.CDimensionStyle* p) => Style(p).Gap;
     internal unsafe static int dkl(BRAVATEC.CDimensionStyle* p) => Style(p).Tfill;
 
-    // ---- solids ---------------------------------------------------------------------------------
+    #region Solids
 
     internal sealed class SolidData
     {
@@ -323,7 +307,9 @@ internal partial class Module1
     internal unsafe static CBravatec_Solid* eie(CBravatec_Solid* mem) => (CBravatec_Solid*)Bind(mem, new SolidData());
     internal unsafe static void eif(CBravatec_Solid* p) { }
 
-    // ---- attributes -------------------------------------------------------------------------
+    #endregion
+
+    #region Attributes
 
     private unsafe static Dictionary<string, string> Attrs(CBravatecAttributeMgr* p) => Obj<Dictionary<string, string>>(p) ?? new Dictionary<string, string>();
     private static Dictionary<string, string> s_savedAttrs = new Dictionary<string, string>();
@@ -341,7 +327,9 @@ internal partial class Module1
     internal unsafe static void ecx(CBravatecAttributeMgr* p) => s_savedAttrs = new Dictionary<string, string>(Attrs(p));
     internal unsafe static void ecw(CBravatecAttributeMgr* p, long what) => Attrs(p).Clear();
 
-    // ---- library trees ------------------------------------------------------------------------
+    #endregion
+
+    #region Library trees
 
     internal sealed class TreeData
     {
@@ -366,13 +354,14 @@ internal partial class Module1
         return true;
     }
 
-    // ---- layers and hatches ---------------------------------------------------------------------
+    #endregion
+
+    #region Layers and hatches
 
     internal sealed class LayerData
     {
         public string Name = "0", LineType = "CONTINUOUS";
         public IntPtr Color;
-        public double LineWeight = -3;
         public bool Off, Frozen, Locked;
     }
 
@@ -391,7 +380,6 @@ internal partial class Module1
         var d = Layer(p);
         d.Name = "0";
         d.LineType = "CONTINUOUS";
-        d.LineWeight = -3;
         d.Off = d.Frozen = d.Locked = false;
         if (d.Color != IntPtr.Zero)
             dfi((CBravatecColor*)d.Color, 7);
@@ -402,9 +390,10 @@ internal partial class Module1
         public string Pattern = "SOLID";
         public double Scale = 1.0, Angle;
         public bool Double;
-        public double Space = 1.0;
     }
 
     internal unsafe static HatchData Hatch(BRAVATEC.CHatchProp* p) => Obj<HatchData>(p) ?? new HatchData();
     internal unsafe static BRAVATEC.CHatchProp* ConstructHatchProp(BRAVATEC.CHatchProp* mem) => (BRAVATEC.CHatchProp*)Bind(mem, new HatchData());
+
+    #endregion
 }
