@@ -36,7 +36,8 @@ namespace PRIBEREN.Tests.Windows
         {
             var cmd = (InvCommand)t._App.GetCommandByName(command);
             var e = Assert.ThrowsAny<Exception>(() => cmd.CreateViewModel());
-            Assert.Contains("System.Windows", e.Message + e.StackTrace);
+            // a WPF type Mono lacks, or Mono's Dispatcher.InvokeAsync, which is not implemented (its frame may be inlined away)
+            Assert.True(e is NotImplementedException || (e.Message + e.StackTrace).Contains("System.Windows"), e.ToString());
             Assert.Equal("creating the view model", cmd.Step);
         }
 
