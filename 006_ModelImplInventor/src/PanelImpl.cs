@@ -192,10 +192,19 @@ namespace Model.Impl.Inventor
                 base.Definition = value;
                 DefinitionID = Definition?.Id;
 
-                // definition id from parts should match the one in my own
-                for (int i = 0; i < Instances.Count; i++)
+                // definition id from parts should match the one in my own; the layer parts
+                // follow the definition's layers: parts beyond them are removed, missing ones added
+                foreach (var extra in GetInstances().Skip(Definition.Parts.Count).ToList())
                 {
-                    if (Instances[i] is PanelPartImpl part)
+                    Remove(extra);
+                }
+                for (int i = 0; i < Definition.Parts.Count; i++)
+                {
+                    if (i >= Instances.Count)
+                    {
+                        ModelObjectFactory.CreatePanelPart(Definition.Parts[i], this);
+                    }
+                    else if (Instances[i] is PanelPartImpl part)
                     {
                         part.Definition = Definition.Parts[i];
                     }

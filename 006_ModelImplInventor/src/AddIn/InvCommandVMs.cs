@@ -3,6 +3,7 @@ using System.Linq;
 using Inventor;
 using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.PlatformObjects;
+using Model.Impl.Inventor.Topology;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
@@ -53,6 +54,26 @@ namespace Model.Impl.Inventor.AddIn
                 .Select(occ => elements.FirstOrDefault(e => e.PlatformObject.Occurrence() == occ))
                 .Where(e => e != null).Distinct().ToList();
         }
+
+        /// <summary>The faces the user picks, one after another until they end the picking.</summary>
+        internal static IEnumerable<FaceProxy> PickFaces(InvAddinApplication app, string prompt)
+        {
+            while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kPartFaceFilter, prompt) is FaceProxy picked)
+                yield return picked;
+        }
+
+        /// <summary>The picked faces as the model's surfaces: one per face, or one of all faces when combined.</summary>
+        internal static List<IPlanarSurface> PickSurfaces(InvAddinApplication app, string prompt, bool combined = false)
+        {
+            var faces = PickFaces(app, prompt).ToList();
+            if (combined)
+                return faces.Count == 0 ? new List<IPlanarSurface>() : new List<IPlanarSurface> { SurfaceInv.Create(faces) };
+            return faces.Select(face => (IPlanarSurface)SurfaceInv.Create(face)).Where(s => s != null).ToList();
+        }
+
+        /// <summary>The panels of the element whose occurrences were picked.</summary>
+        internal static List<IPanel> PickPanels(InvAddinApplication app, IElementRef element, string prompt)
+            => PickInstances(app, element, prompt).Select(i => i.Reference).OfType<IPanel>().ToList();
     }
 
     /// <summary>
@@ -331,5 +352,145 @@ namespace Model.Impl.Inventor.AddIn
     {
         internal InvDwgUpdateVM(InvAddinApplication app, IElementRef elementRef, ModelRequester requester)
             : base(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), elementRef, requester, null) { }
+    }
+
+    /// <summary>
+    /// Panels on faces picked in the host, or, in edit mode, the picked panels changed; the
+    /// database of panel definitions opens as a window of its own.
+    /// </summary>
+    class InvCreatePanelVM : PRIBEREN.ViewModels.CommandVMs.Panels.CreatePanelVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvCreatePanelVM(InvAddinApplication app, IElementRef element, ICollection<IPanel> selectedPanels, bool isEditMode)
+            : base(element, app.CurrentMaterialLib, app.CurrentPanelDefinitionLib, app.Settings.PanelDefinitionLibPath, selectedPanels, isEditMode, app.ERPSystem)
+        {
+            _App = app;
+            var imperial = ComponentHelper.IsImperial(ComponentHelper.CurrentUnitsType);
+            DefaultThicknesses = imperial ? DefaultThicknessesImperial : DefaultThicknessesMetric;
+            DefaultTrims = imperial ? DefaultTrimsImperial : DefaultTrimsMetric;
+            if (IsEditMode)
+                UpdatePanelSelectionParamter();
+        }
+
+        /// <summary>The view model of the database window last opened.</summary>
+        internal CommandVM DatabaseVM { get; private set; }
+
+        protected override void OpenDatabase(CommandVM databaseVM)
+        {
+            DatabaseVM = databaseVM;
+            ShowDatabase(databaseVM, WindowHandle);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void ShowDatabase(CommandVM databaseVM, System.IntPtr parent)
+            => new PRIBEREN.Views.CommandViews.Panels.PanelDefinitionDatabaseView().ShowWindow(databaseVM, parent);
+
+        protected override void StartSelection_Surface()
+        {
+            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_CreatePanel_011", "Fläche selektieren"],
+                SelectedMode == PRIBEREN.ViewModels.CommandVMs.Interaction.SurfaceSelectionMode.CombinedNeighbors);
+            _SelectedSurfaces = SelectedMode == PRIBEREN.ViewModels.CommandVMs.Interaction.SurfaceSelectionMode.Single ? surfaces.Take(1).ToList() : surfaces;
+            UpdateSelection_Surface();
+        }
+
+        protected override void ClearSelection_Surface()
+        {
+            _SelectedSurfaces = new List<IPlanarSurface>();
+            base.ClearSelection_Surface();
+        }
+
+        protected override void StartSelection_Instance(ICollection<IPanel> preselection = null)
+        {
+            foreach (var panel in InvPicking.PickPanels(_App, _WorkElement, Text.DB["PLT_CreatePanel_009", "Füllung selektieren"]))
+                _SelectedPanels.Add(panel);
+            UpdatePanelSelectionParamter();
+        }
+
+        protected override void ClearSelection_Instance()
+        {
+            _SelectedPanels.Clear();
+            UpdatePanelSelectionParamter();
+        }
+
+        /// <summary>A panel picked in the host lends its definition to the window.</summary>
+        protected override void ActivateClickMode()
+        {
+            var panel = InvPicking.PickPanels(_App, _WorkElement, Text.DB["PLT_CreatePanel_009", "Füllung selektieren"]).FirstOrDefault();
+            if (panel != null)
+                ApplyDefinitionToUI(panel.Definition);
+            DeactivateClickMode();
+        }
+    }
+
+    /// <summary>A panel picked in the host is moved to a face picked there.</summary>
+    class InvChangePanelSurfaceVM : PRIBEREN.ViewModels.CommandVMs.Panels.ChangePanelSurfaceVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvChangePanelSurfaceVM(InvAddinApplication app, IElementRef element) : base(element) => _App = app;
+
+        protected override void StartPanelSelection()
+        {
+            SelectedPanel = InvPicking.PickPanels(_App, _WorkElement, Text.DB["PLT_CreatePanel_009", "Füllung selektieren"]).FirstOrDefault() ?? SelectedPanel;
+            UpdateSelection();
+        }
+
+        protected override void StartSurfaceSelection()
+        {
+            SelectedSurface = InvPicking.PickSurfaces(_App, Text.DB["PLT_CreatePanel_011", "Fläche selektieren"]).FirstOrDefault() ?? SelectedSurface;
+            UpdateSelection();
+        }
+
+        protected override void ClearSurfaceSelection()
+        {
+            SelectedSurface = null;
+            base.ClearSurfaceSelection();
+        }
+    }
+
+    /// <summary>The panels to join are picked in the host.</summary>
+    class InvConnectPanelsVM : PRIBEREN.ViewModels.CommandVMs.Panels.ConnectPanelsVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvConnectPanelsVM(InvAddinApplication app, IElementRef element) : base(element) => _App = app;
+
+        protected override void StartSelection()
+        {
+            _SelectedPanels = InvPicking.PickPanels(_App, _WorkElement, Text.DB["PLT_CreatePanel_009", "Füllung selektieren"]);
+            UpdateSelection();
+        }
+    }
+
+    /// <summary>The panel sides are picked in the host as side faces of the panels' layer parts.</summary>
+    class InvSetPanelInsetsVM : PRIBEREN.ViewModels.CommandVMs.Panels.SetPanelInsetsVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvSetPanelInsetsVM(InvAddinApplication app, IElementRef element) : base(element)
+        {
+            _App = app;
+            DefaultTrims = ComponentHelper.IsImperial(ComponentHelper.CurrentUnitsType) ? DefaultTrimsImperial : DefaultTrimsMetric;
+        }
+
+        protected override void StartSelection()
+        {
+            var panels = WorkElement == null ? new List<IPanel>() : ModelRequester.GetPanels(WorkElement).Select(p => p.Reference).OfType<IPanel>().ToList();
+            SelectedPanelFaces = InvPicking.PickFaces(_App, Text.DB["PLT_SetPanelInsets_003", "Füllungsseiten auswählen"])
+                .Select(face => new PRIBEREN.ViewModels.CommandVMs.Panels.PanelFaceSelection
+                {
+                    Panel = panels.FirstOrDefault(p => p.GetInstances().Any(part => part.PlatformObject.Occurrence() == ((face.ContainingOccurrence as ComponentOccurrenceProxy)?.NativeObject ?? face.ContainingOccurrence))),
+                    FaceId = ModelRequesterInv.GetPanelEdgeId(face),
+                })
+                .Where(selection => selection.Panel != null && selection.FaceId != null).ToList();
+            UpdateSelection();
+        }
+
+        protected override void ClearSelection()
+        {
+            SelectedPanelFaces = new List<PRIBEREN.ViewModels.CommandVMs.Panels.PanelFaceSelection>();
+            base.ClearSelection();
+        }
     }
 }

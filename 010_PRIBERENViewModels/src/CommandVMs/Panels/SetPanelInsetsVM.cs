@@ -162,6 +162,28 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
             }
         }
 
+        ICommand _CmdSelectPanelFaces = null;
+        public ICommand CmdSelectPanelFaces
+        {
+            get
+            {
+                if (_CmdSelectPanelFaces == null)
+                {
+                    _CmdSelectPanelFaces = new RelayCommand(
+                         o => StartSelection());
+                }
+
+                return _CmdSelectPanelFaces;
+            }
+        }
+
+        /// <summary>
+        /// Picks the panel sides into SelectedPanelFaces; subclasses supply the picking.
+        /// </summary>
+        protected virtual void StartSelection()
+        {
+        }
+
         ICommand _CmdRemovePanelFacess = null;
         public ICommand CmdRemovePanelFaces
         {

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Inventor;
+using Model.Impl.Inventor.AddIn;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.ViewModels.CommandVMs.Interaction;
+using PRIBEREN.ViewModels.CommandVMs.Panels;
+using PRIBEREN.ViewModels.ControlVMs;
+using Xunit;
+
+namespace PRIBEREN.Tests.Windows
+{
+    /// <summary>The add-in activated on an element assembly of the stand-in host, its windows' view models made as the buttons make them.</summary>
+    internal sealed class WindowHost : IDisposable
+    {
+        internal readonly Application Host = new Application();
+        internal readonly AssemblyDocument Assembly;
+        readonly AddInServer _Server = new AddInServer();
+        internal readonly IApplication App;
+
+        internal WindowHost()
+        {
+            Assembly = (AssemblyDocument)Host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
+            Assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Element");
+            Host.ActiveDocument = Assembly;
+            _Server.Activate(new ApplicationAddInSite(Host), true);
+            App = (IApplication)_Server.AutomationInterface;
+        }
+
+        public void Dispose() => _Server.Deactivate();
+
+        internal IElement Element => App.CurrentObject.Source;
+
+        /// <summary>The view model of the command's window, as its button makes it.</summary>
+        internal T ViewModel<T>(string command) => (T)((InvCommand)App.GetCommandByName(command)).CreateViewModel();
+
+        /// <summary>The user's picks in the host, in order.</summary>
+        internal void Pick(params object[] entities)
+        {
+            foreach (var entity in entities)
+                Host.CommandManager.PendingPicks().Enqueue(entity);
+        }
+
+        /// <summary>A framework part of one thin plate, 100 x 100 cm, placed at x in the element; its top face.</summary>
+        internal FaceProxy AddFrameworkFace(double x)
+        {
+            var geometry = Host.TransientGeometry;
+            var framework = ((PartDocument)Host.Documents.Add(DocumentTypeEnum.kPartDocumentObject)).ComponentDefinition;
+            framework.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Framework");
+            var sketch = framework.Sketches.Add(framework.WorkPlanes[3]);
+            sketch.SketchLines.AddAsTwoPointRectangle(geometry.CreatePoint2d(0, 0), geometry.CreatePoint2d(100, 100));
+            framework.Features.ExtrudeFeatures.AddByDistanceExtent(sketch.Profiles.AddForSolid(), 0.1, PartFeatureExtentDirectionEnum.kPositiveExtentDirection, PartFeatureOperationEnum.kNewBodyOperation);
+            var matrix = geometry.CreateMatrix();
+            matrix.SetTranslation(geometry.CreateVector(x, 0, 0));
+            var occurrence = Assembly.ComponentDefinition.Occurrences.AddByComponentDefinition(framework, matrix);
+            App.ResetCurrentElement();
+            return (FaceProxy)occurrence.SurfaceBodies[1].Faces.Cast<Face>().First(f => ((global::Inventor.Plane)f.Geometry).Normal.Z > 0.9);
+        }
+
+        /// <summary>The occurrence of a panel in the element, as the user picks it.</summary>
+        internal static ComponentOccurrence Occurrence(IPanel panel) => (ComponentOccurrence)panel.PlatformObject.NativeObject;
+    }
+
+    /// <summary>The panel windows on the stand-in host: the user's picks queued, what the view binds set, applied, read back.</summary>
+    [Collection("ElementTests")]
+    public sealed class PanelWindowTests : IDisposable
+    {
+        readonly WindowHost _Host = new WindowHost();
+
+        public void Dispose() => _Host.Dispose();
+
+        static readonly Func<IPanel, int> LayerCount = panel => panel.GetInstances().Count;
+
+        IList<IPanel> ReadPanels()
+        {
+            _Host.App.ResetCurrentElement();
+            return _Host.Element.Panels.ToList();
+        }
+
+        /// <summary>Two panels of double glass on two framework faces side by side, made through the window.</summary>
+        List<IPanel> AddTwoPanels()
+        {
+            var faces = new[] { _Host.AddFrameworkFace(0), _Host.AddFrameworkFace(100) };
+            var vm = _Host.ViewModel<CreatePanelVM>("CreatePanel");
+            vm.SelectedMode = SurfaceSelectionMode.Multiple;
+            _Host.Pick(faces);
+            vm.CmdSelectEntities.Execute(null);
+            vm.SelectedPanelVariant = PanelVariant.DoubleGlass;
+            vm.CmdApply.Execute(null);
+            return _Host.Element.Panels.ToList();
+        }
+
+        [Fact]
+        public void CreatePanelPutsAPanelOfTheChosenLayersOnEachPickedFace()
+        {
+            var faces = new[] { _Host.AddFrameworkFace(0), _Host.AddFrameworkFace(200) };
+            var vm = _Host.ViewModel<CreatePanelVM>("CreatePanel");
+            vm.SelectedMode = SurfaceSelectionMode.Multiple;
+            _Host.Pick(faces);
+
+            vm.CmdSelectEntities.Execute(null);
+            vm.SelectedPanelVariant = PanelVariant.DoubleGlass;
+            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
+            vm.CmdApply.Execute(null);
+
+            var panels = ReadPanels();
+            Assert.Equal(2, panels.Count);
+            Assert.All(panels, panel => Assert.Equal(3, LayerCount(panel)));
+            Assert.Equal(new[] { 0.0, 200.0 }, panels.Select(p => Math.Round(p.Surface.Geometry.OuterLoop.Min(s => s.StartPoint.X))).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void CreatePanelTakesTheDefinitionChosenInTheDatabase()
+        {
+            var face = _Host.AddFrameworkFace(0);
+            var layers = new List<PanelLayer>
+            {
+                new PanelLayer(PanelLayerType.Plate, PRIBEREN.Model.Definitions.Properties.Material.Float, new Millimeter(8), new Millimeter(0)),
+                new PanelLayer(PanelLayerType.Spacer, PRIBEREN.Model.Definitions.Properties.Material.Ins_Thermix_TX_Pro, new Millimeter(16), new Millimeter(0)),
+                new PanelLayer(PanelLayerType.Plate, PRIBEREN.Model.Definitions.Properties.Material.Float, new Millimeter(10), new Millimeter(0)),
+            };
+            var lib = ((global::Model.Impl.Inventor.InvAddinApplication)_Host.App).CurrentPanelDefinitionLib;
+            lib.Add("Glass 8-16-10", InfillType.Glass, layers, new PRIBEREN.Model.Definitions.Properties.PlanarItemNumber("G81610"));
+            var vm = _Host.ViewModel<InvCreatePanelVM>("CreatePanel");
+            _Host.Pick(face);
+            vm.CmdSelectEntities.Execute(null);
+
+            // the database window itself needs WPF, which Mono lacks: its view model is driven as the window would
+            try { vm.CmdOpenDatabase.Execute(null); } catch (Exception) { }
+            var database = (PanelDefinitionDatabaseVM)vm.DatabaseVM;
+            database.SelectedEntry = database.PanelDefinitionCategories.SelectMany(c => c.LibraryEntries).Single(e => e.Name == "Glass 8-16-10");
+            database.CmdOk.Execute(null);
+            vm.CmdApply.Execute(null);
+
+            var panel = ReadPanels().Single();
+            Assert.Equal("Glass 8-16-10", panel.Definition.Name);
+            Assert.Equal(new[] { 8.0, 16, 10 }, panel.GetInstances().Cast<IPanelPart>().Select(p => p.Thickness.Value));
+        }
+
+        [Theory]
+        [InlineData(PanelVariant.TripleGlass, 5)]
+        [InlineData(PanelVariant.SingleGlass, 1)]
+        public void EditPanelGivesThePickedPanelsTheChosenLayers(PanelVariant variant, int layers)
+        {
+            var panels = AddTwoPanels();
+            _Host.Pick(panels.Select(WindowHost.Occurrence).ToArray());
+            var vm = _Host.ViewModel<CreatePanelVM>("EditPanel");
+            Assert.Equal(PanelVariant.DoubleGlass, vm.SelectedPanelVariant);
+            Assert.Equal(3, vm.PanelLayers.Count);
+
+            vm.SelectedPanelVariant = variant;
+            vm.CmdApply.Execute(null);
+
+            var read = ReadPanels();
+            Assert.Equal(2, read.Count);
+            Assert.All(read, panel => Assert.Equal(layers, LayerCount(panel)));
+            Assert.All(read, panel => Assert.Equal(layers, panel.Definition.Parts.Count));
+        }
+
+        [Fact]
+        public void ChangePanelSurfaceMovesThePickedPanelToThePickedFace()
+        {
+            var panel = AddTwoPanels().First();
+            var other = _Host.AddFrameworkFace(400);
+            var vm = _Host.ViewModel<ChangePanelSurfaceVM>("ChangePanelSurface");
+
+            _Host.Pick(WindowHost.Occurrence(panel));
+            vm.CmdSelectPanel.Execute(null);
+            _Host.Pick(other);
+            vm.CmdSelectSurface.Execute(null);
+            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
+            vm.CmdApply.Execute(null);
+
+            var moved = ReadPanels().Single(p => p.Id.Equals(panel.Id));
+            Assert.Equal(400, moved.Surface.Geometry.OuterLoop.Min(s => s.StartPoint.X), 6);
+        }
+
+        [Fact]
+        public void ConnectPanelsJoinsThePickedPanels()
+        {
+            var panels = AddTwoPanels();
+            var vm = _Host.ViewModel<ConnectPanelsVM>("ConnectPanels");
+
+            _Host.Pick(panels.Select(WindowHost.Occurrence).ToArray());
+            vm.CmdSelectEntities.Execute(null);
+            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
+            vm.CmdApply.Execute(null);
+
+            var joined = ReadPanels().Single();
+            Assert.Equal(200, joined.Surface.Geometry.OuterLoop.Max(s => s.StartPoint.X), 6);
+        }
+
+        [Fact]
+        public void SetPanelInsetsSetsTheTrimOfEveryLayerOnThePickedSide()
+        {
+            var panel = AddTwoPanels().First();
+            var part = (ComponentOccurrence)WindowHost.Occurrence(panel).SubOccurrences[1];
+            // a side face of the layer part: one across the panel's plane
+            var side = part.SurfaceBodies[1].Faces.Cast<Face>().First(f => f.Geometry is global::Inventor.Plane plane && Math.Abs(plane.Normal.Z) < 0.1);
+            var vm = _Host.ViewModel<SetPanelInsetsVM>("SetPanelInsets");
+
+            _Host.Pick(side);
+            vm.CmdSelectPanelFaces.Execute(null);
+            Assert.Equal("1 Füllungsseite", vm.SelectionText);
+            foreach (var layer in vm.PanelLayers)
+                layer.SelectedTrim = new Millimeter(5);
+            vm.CmdApply.Execute(null);
+
+            var read = ReadPanels().Single(p => p.Id.Equals(panel.Id)).GetInstances().Cast<IPanelPart>().ToList();
+            var edge = global::Model.Impl.Inventor.Helpers.ModelRequesterInv.GetPanelEdgeId((FaceProxy)side);
+            Assert.Equal(3, read.Count);
+            Assert.All(read, layer => Assert.Equal(5, layer.GetInset(edge).Value, 6));
+        }
+    }
+}
