@@ -210,7 +210,10 @@ namespace Inventor
                 }
         }
 
-        /// <summary>The prism swept by a closed polygon along a vector: bottom, top and one side face per polygon edge.</summary>
+        /// <summary>
+        /// The prism swept by a closed polygon along a vector: bottom, top and one side face per polygon edge;
+        /// a sweep of no length gives the planar patch of the polygon (a sheet of one face, as a framework surface).
+        /// </summary>
         internal static SurfaceBody Prism(ComponentDefinition definition, IList<Point> polygon, Vector sweep)
         {
             var body = new SurfaceBody(definition);
@@ -218,6 +221,15 @@ namespace Inventor
             if (n < 3)
                 return body;
             var bottom = polygon.Select(p => new Vertex(p.Copy())).ToList();
+            if (sweep.Length == 0)
+            {
+                body.VertexList.AddRange(bottom);
+                var edges = Enumerable.Range(0, n).Select(i => new Edge(body, bottom[i], bottom[(i + 1) % n])).ToList();
+                body.EdgeList.AddRange(edges);
+                var normal = bottom[0].Point.VectorTo(bottom[1].Point).CrossProduct(bottom[0].Point.VectorTo(bottom[2].Point)).AsUnitVector();
+                body.FaceList.Add(new Face(body, new Plane(bottom[0].Point.Copy(), normal)) { EdgeList = edges });
+                return body;
+            }
             var top = polygon.Select(p => { var q = p.Copy(); q.TranslateBy(sweep); return new Vertex(q); }).ToList();
             body.VertexList.AddRange(bottom.Concat(top));
             var bottomEdges = Enumerable.Range(0, n).Select(i => new Edge(body, bottom[i], bottom[(i + 1) % n])).ToList();
@@ -307,6 +319,7 @@ namespace Inventor
         }
     }
 
+    /// <summary>An edge of a part seen from an assembly; its attributes are the assembly's own, as the host keeps them per context.</summary>
     public class EdgeProxy : Edge
     {
         internal EdgeProxy(ComponentOccurrence containing, Edge native) : base(null, null, null)
@@ -318,7 +331,6 @@ namespace Inventor
 
         public ComponentOccurrence ContainingOccurrence { get; }
         public Edge NativeObject { get; }
-        public override AttributeSets AttributeSets => NativeObject.AttributeSets;
         public SurfaceBody Parent => (SurfaceBody)ContainingOccurrence.Proxy(NativeObject.Body);
         public override Vertex StartVertex => ProxyGeometry.Vertex(ContainingOccurrence, NativeObject.StartVertex);
         public override Vertex StopVertex => ProxyGeometry.Vertex(ContainingOccurrence, NativeObject.StopVertex);

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace Inventor
 {
-    public enum SelectionFilterEnum { kAssemblyOccurrenceFilter, kAssemblyLeafOccurrenceFilter, kPartFaceFilter, kWorkPlaneFilter, kAllPlanarEntities, kAllPointEntities }
+    public enum SelectionFilterEnum { kAssemblyOccurrenceFilter, kAssemblyLeafOccurrenceFilter, kPartFaceFilter, kPartEdgeFilter, kWorkPlaneFilter, kAllPlanarEntities, kAllPointEntities }
 
     /// <summary>
     /// The user's picks: Pick hands out the next queued entity, or null (the user ended the

@@ -287,7 +287,7 @@ namespace PRIBEREN.Model.Helpers
 
         private static IEnumerable<(LineSegment3D, LineSegment3D)> FindExternalCorners(IElement elem)
         {
-            var planarSurfaceInfos = elem.Framework.GetOccupiedSurface().PlanarSurfaces;
+            var planarSurfaceInfos = elem.Framework?.GetOccupiedSurface()?.PlanarSurfaces;
 
             List<Region3D> surfaces;
             // Falls back to the element regions when the framework reports no occupied planar

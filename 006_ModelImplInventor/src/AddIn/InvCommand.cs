@@ -91,7 +91,7 @@ namespace Model.Impl.Inventor.AddIn
                 C("ConnectPanels", (a, e, r) => new InvConnectPanelsVM(a, e), () => new V.Panels.ConnectPanelsView()),
                 C("SetPanelInsets", (a, e, r) => new InvSetPanelInsetsVM(a, e), () => new V.Panels.SetPanelInsetsView()),
                 C("ConnectElement", (a, e, r) => new InvConnectElementVM(a, e as IFacadeRef), () => new V.Elements.ConnectElementView()),
-                C("ReplaceWithElementCopy", (a, e, r) => new InvReplaceWithElementCopyVM(e as IFacadeRef), () => new V.Elements.ReplaceWithElementCopyView()),
+                C("ReplaceWithElementCopy", (a, e, r) => new InvReplaceWithElementCopyVM(a, e as IFacadeRef), () => new V.Elements.ReplaceWithElementCopyView()),
                 C("LogiExport", (a, e, r) => new InvLogiExportVM(a, e), () => new V.LogiKal.LogiExportView()),
                 C("LogiElementConnect", (a, e, r) => new InvLogiElementConnectVM(a, e as IFacadeRef), () => new V.LogiKal.LogiElementConnectView()),
                 C("LogiElementUpdate", (a, e, r) => new VM.LogiKal.LogiElementUpdateVM(a.LogiKal, e), () => new V.LogiKal.LogiElementUpdateView()),

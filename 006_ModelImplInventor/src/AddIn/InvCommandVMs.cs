@@ -71,6 +71,21 @@ namespace Model.Impl.Inventor.AddIn
             return faces.Select(face => (IPlanarSurface)SurfaceInv.Create(face)).Where(s => s != null).ToList();
         }
 
+        /// <summary>
+        /// The framework edges picked in the host as the model's axes, made by the element's
+        /// framework as it makes its own.
+        /// </summary>
+        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt)
+        {
+            var axes = new List<Axis>();
+            while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kPartEdgeFilter, prompt) is EdgeProxy edge)
+            {
+                if (element?.Source.Framework is ElementFrameworkImpl framework && AxisFactory.Create(framework, edge, true, true) is Axis axis)
+                    axes.Add(axis);
+            }
+            return axes;
+        }
+
         /// <summary>The panels of the element whose occurrences were picked.</summary>
         internal static List<IPanel> PickPanels(InvAddinApplication app, IElementRef element, string prompt)
             => PickInstances(app, element, prompt).Select(i => i.Reference).OfType<IPanel>().ToList();
@@ -110,31 +125,96 @@ namespace Model.Impl.Inventor.AddIn
         }
     }
 
+    /// <summary>The element, the faces it goes on and the first edge there are picked in the host, one after another.</summary>
     class InvConnectElementVM : ConnectElementVM
     {
         readonly InvConnectSupport _Support = new InvConnectSupport();
+        readonly InvAddinApplication _App;
 
-        internal InvConnectElementVM(InvAddinApplication app, IFacadeRef facade) : base(facade) { }
+        internal InvConnectElementVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _App = app;
 
         protected override void RemoveRestrictedFaces(IElementRef elementRef) => _Support.RemoveRestrictedFaces(elementRef);
         protected override void AddRestrictedFaces(IElementRef elementRef) => _Support.AddRestrictedFaces(elementRef);
         protected override void CreatePreview(Axis axis) => _Support.CreatePreview(Facade, axis);
+
+        protected override void StartElementSelection()
+        {
+            var element = InvPicking.PickElements(_App, Facade, Text.DB["PLT_LogiElementConnect_002", "Kein Basiselement verfügbar"]).FirstOrDefault();
+            if (element != null)
+                SelectedElement = element;
+        }
+
+        protected override void StartSurfaceSelection(IReadOnlyCollection<IPlanarSurface> preselection = null)
+        {
+            base.StartSurfaceSelection(preselection);
+            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_001", "Fläche nicht selektiert"]);
+            if (surfaces.Count > 0)
+                UpdateSelectedSurfaces(surfaces);
+        }
+
+        protected override void StartAxisSelection()
+        {
+            base.StartAxisSelection();
+            var axes = InvPicking.PickAxes(_App, Facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"]);
+            if (axes.Count > 0)
+                UpdateSelectedAxis(axes);
+        }
     }
 
+    /// <summary>The element, the faces it goes on and the first edge there are picked in the host, one after another.</summary>
     class InvLogiElementConnectVM : LogiElementConnectVM
     {
         readonly InvConnectSupport _Support = new InvConnectSupport();
+        readonly InvAddinApplication _App;
 
-        internal InvLogiElementConnectVM(InvAddinApplication app, IFacadeRef facade) : base(facade) { }
+        internal InvLogiElementConnectVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _App = app;
 
         protected override void RemoveRestrictedFaces(IElementRef elementRef) => _Support.RemoveRestrictedFaces(elementRef);
         protected override void AddRestrictedFaces(IElementRef elementRef) => _Support.AddRestrictedFaces(elementRef);
         protected override void CreatePreview(Axis axis) => _Support.CreatePreview(Facade, axis);
+
+        protected override void StartElementSelection()
+        {
+            var element = InvPicking.PickElements(_App, Facade, Text.DB["PLT_LogiElementConnect_002", "Kein Basiselement verfügbar"]).FirstOrDefault();
+            if (element != null)
+                SelectedElement = element;
+        }
+
+        protected override void StartSurfaceSelection(IReadOnlyCollection<IPlanarSurface> preselection = null)
+        {
+            base.StartSurfaceSelection(preselection);
+            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_001", "Fläche nicht selektiert"]);
+            if (surfaces.Count > 0)
+                UpdateSelectedSurfaces(surfaces);
+        }
+
+        protected override void StartAxisSelection()
+        {
+            base.StartAxisSelection();
+            var axes = InvPicking.PickAxes(_App, Facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"]);
+            if (axes.Count > 0)
+                UpdateSelectedAxis(axes);
+        }
     }
 
+    /// <summary>The element to replace is picked in the host.</summary>
     class InvReplaceWithElementCopyVM : ReplaceWithElementCopyVM
     {
-        internal InvReplaceWithElementCopyVM(IFacadeRef facade) : base(facade) { }
+        readonly InvAddinApplication _App;
+
+        internal InvReplaceWithElementCopyVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _App = app;
+
+        protected override void StartSelection()
+        {
+            SelectedElementRef = InvPicking.PickElements(_App, Facade, Text.DB["PLT_ReplaceDefinitionByCopy_001", "Keine Element-Referenz ausgewählt."]).FirstOrDefault() ?? SelectedElementRef;
+            ElementName = SelectedElementRef?.DisplayName ?? string.Empty;
+        }
+
+        protected override void ClearSelection()
+        {
+            SelectedElementRef = null;
+            base.ClearSelection();
+        }
     }
 
     /// <summary>Parts and elements for the export are picked in the host; a pick ends the picking.</summary>

@@ -21,10 +21,11 @@ namespace PRIBEREN.Tests.Windows
         readonly AddInServer _Server = new AddInServer();
         internal readonly IApplication App;
 
-        internal WindowHost()
+        /// <summary>The active assembly is an element, or a facade when so named.</summary>
+        internal WindowHost(string componentType = "Element")
         {
             Assembly = (AssemblyDocument)Host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
-            Assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Element");
+            Assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, componentType);
             Host.ActiveDocument = Assembly;
             _Server.Activate(new ApplicationAddInSite(Host), true);
             App = (IApplication)_Server.AutomationInterface;

@@ -19,6 +19,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
         #region Fields (3) 
 
         private ICommand _CmdClearSelection;
+        private ICommand _CmdSelectElement;
         private string _ElementName = string.Empty;
         private string _NewName = string.Empty;
 
@@ -40,6 +41,18 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
         protected IFacadeRef Facade { get; }
 
         public IElementRef SelectedElementRef { get; protected set; }
+
+        public ICommand CmdSelectElement
+        {
+            get
+            {
+                if (_CmdSelectElement == null)
+                {
+                    _CmdSelectElement = new RelayCommand(o => StartSelection());
+                }
+                return _CmdSelectElement;
+            }
+        }
 
         public ICommand CmdClearSelection
         {
@@ -67,6 +80,13 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
         #endregion Properties 
 
         #region Methods (4) 
+
+        /// <summary>
+        /// Picks the element into SelectedElementRef; subclasses supply the picking.
+        /// </summary>
+        protected virtual void StartSelection()
+        {
+        }
 
         protected virtual void ClearSelection()
         {
