@@ -371,12 +371,16 @@ namespace PRIBEREN.Model
             {
                 case GlassAlignment.BOTH:
                     return Normal;
+                // A surface's loop names the side it lies on as TOP (left of the axis) or BOTTOM
+                // (right of it).
                 case GlassAlignment.LEFT:
+                case GlassAlignment.TOP:
                     if (LeftNormal.HasValue)
                         return LeftNormal.Value.AsUnitVector();
                     return  Normal;
                    
                 case GlassAlignment.RIGHT:
+                case GlassAlignment.BOTTOM:
                     if (RightNormal.HasValue)
                         return RightNormal.Value.AsUnitVector();
                     return Normal;

@@ -90,13 +90,34 @@ namespace Inventor
             }
         }
 
-        /// <summary>The foot of the point on the face's plane.</summary>
+        /// <summary>The foot of the point on the face's plane, or the nearest point of its edges when the foot lies outside them.</summary>
         public Point GetClosestPointTo(Point Point)
         {
             if (!(Geometry is Plane plane))
                 return PointOnFace;
             double d = plane.RootPoint.VectorTo(Point).DotProduct(plane.Normal.AsVector());
-            return new Point(Point.X - plane.Normal.X * d, Point.Y - plane.Normal.Y * d, Point.Z - plane.Normal.Z * d);
+            var foot = new Point(Point.X - plane.Normal.X * d, Point.Y - plane.Normal.Y * d, Point.Z - plane.Normal.Z * d);
+            var edges = Edges.ToList();
+            if (edges.Count == 0 || Encloses(plane, edges, foot))
+                return foot;
+            return edges.Select(e => e.GetClosestPointTo(Point)).OrderBy(p => p.DistanceTo(Point)).First();
+        }
+
+        /// <summary>Whether the point of the plane lies inside the edges: a ray along the plane crosses them an odd number of times.</summary>
+        static bool Encloses(Plane plane, List<Edge> edges, Point p)
+        {
+            var n = plane.Normal.AsVector();
+            var u = n.CrossProduct(Math.Abs(n.X) < 0.9 ? new Vector(1, 0, 0) : new Vector(0, 1, 0));
+            var v = n.CrossProduct(u);
+            int crossings = 0;
+            foreach (var e in edges)
+            {
+                Vector a = p.VectorTo(e.StartVertex.Point), b = p.VectorTo(e.StopVertex.Point);
+                double au = a.DotProduct(u), av = a.DotProduct(v), bu = b.DotProduct(u), bv = b.DotProduct(v);
+                if ((av > 0) != (bv > 0) && au + (bu - au) * (0 - av) / (bv - av) > 0)
+                    crossings++;
+            }
+            return crossings % 2 == 1;
         }
     }
 

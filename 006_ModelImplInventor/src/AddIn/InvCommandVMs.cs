@@ -92,8 +92,9 @@ namespace Model.Impl.Inventor.AddIn
     }
 
     /// <summary>
-    /// What the element connecting windows do in the host: the restriction on the surface an
-    /// element occupies is lifted while it is turned and laid on again after; the preview of the second axis is a
+    /// What the element connecting windows do in the host: the temporary restriction marks of an
+    /// element are dropped while it is turned and its restriction laid on again after (the surface
+    /// it occupies stays, as the turning reads it); the preview of the second axis is a
     /// construction work axis in the facade.
     /// </summary>
     sealed class InvConnectSupport
@@ -105,7 +106,7 @@ namespace Model.Impl.Inventor.AddIn
         {
             var framework = elementRef?.Source.Framework;
             _Restricted = framework != null && framework.IsRestricted ? framework.GetOccupiedSurface()?.PlanarSurfaces.Select(s => s.Item1).ToList() : null;
-            framework?.ClearRestriction(false);
+            framework?.ClearRestriction(true);
         }
 
         internal void AddRestrictedFaces(IElementRef elementRef)

@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Inventor;
+using Model.Impl.Inventor.AddIn;
+using PRIBEREN.Model;
+using PRIBEREN.Model.Bar;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.NetMath;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace PRIBEREN.Tests.Windows
+{
+    [Collection("ElementTests")]
+    public sealed class ElementWindowTests : IDisposable
+    {
+        readonly WindowHost _Host = new WindowHost("Facade");
+        readonly ITestOutputHelper _Out;
+
+        public ElementWindowTests(ITestOutputHelper output) => _Out = output;
+
+        public void Dispose() => _Host.Dispose();
+
+        IFacade Facade => (IFacade)_Host.Element;
+
+        /// <summary>The facade's framework: one part of sheets of 100 x 100 cm at the given x; their faces.</summary>
+        List<FaceProxy> AddFramework(params double[] xs)
+        {
+            var geometry = _Host.Host.TransientGeometry;
+            var framework = ((PartDocument)_Host.Host.Documents.Add(DocumentTypeEnum.kPartDocumentObject)).ComponentDefinition;
+            framework.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Framework");
+            foreach (var x in xs)
+            {
+                var sketch = framework.Sketches.Add(framework.WorkPlanes[3]);
+                sketch.SketchLines.AddAsTwoPointRectangle(geometry.CreatePoint2d(x, 0), geometry.CreatePoint2d(x + 100, 100));
+                framework.Features.ExtrudeFeatures.AddByDistanceExtent(sketch.Profiles.AddForSolid(), 0.0, PartFeatureExtentDirectionEnum.kPositiveExtentDirection, PartFeatureOperationEnum.kNewBodyOperation);
+            }
+            var occurrence = _Host.Assembly.ComponentDefinition.Occurrences.AddByComponentDefinition(framework, geometry.CreateMatrix());
+            _Host.App.ResetCurrentElement();
+            return occurrence.SurfaceBodies.Cast<SurfaceBody>().Select(b => (FaceProxy)b.Faces[1]).ToList();
+        }
+
+        /// <summary>An element of the facade on the face, with a bar along each of its framework axes.</summary>
+        IElementRef AddElement(FaceProxy face)
+        {
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", new PRIBEREN.Model.Definitions.Properties.ProfileItemNumber("4711"), PRIBEREN.Model.Definitions.Properties.Material.Alu);
+            var element = Facade.CreateElement("E", new[] { global::Model.Impl.Inventor.Topology.SurfaceInv.Create(face) }, new ElementID());
+            element.BeginUpdate();
+            foreach (var axis in ((global::Model.Impl.Inventor.ElementFrameworkImpl)element.Framework).Axes)
+                element.AddBar(axis, new BarVariantDefinition(definition));
+            element.EndUpdate(null);
+            return Facade.AddElement(element, Matrix3D.Identity);
+        }
+
+        static ComponentOccurrence Occurrence(IElementRef element) => (ComponentOccurrence)element.PlatformObject.NativeObject;
+
+        /// <summary>
+        /// The facade of two framework sheets at x 0 and 200, its element on the first; the
+        /// facade's framework has its axes along the second, as its elements and bars give it.
+        /// </summary>
+        (IElementRef Element, FaceProxy Target) AddElementAndTarget()
+        {
+            var faces = AddFramework(0, 200);
+            var element = AddElement(faces[0]);
+            var frame = (global::Model.Impl.Inventor.ElementFrameworkImpl)Facade.Framework;
+            foreach (EdgeProxy edge in faces[1].Edges)
+                frame.AddAxis(global::Model.Impl.Inventor.Topology.AxisFactory.Create(frame, edge, true, true));
+            return (element, faces[1]);
+        }
+
+        /// <summary>The ends of the bars of the facade's one element as they lie in the facade, read back from it.</summary>
+        IEnumerable<double> BarXs()
+        {
+            _Host.App.ResetCurrentElement();
+            var element = Facade.Elements.Single();
+            return element.Source.Bars.SelectMany(bar => new[] { bar.Route.Transformed(element.Transformation).Start.X, bar.Route.Transformed(element.Transformation).End.X });
+        }
+
+        [Fact]
+        public void ConnectElementPutsThePickedElementOnThePickedFace()
+        {
+            var (element, target) = AddElementAndTarget();
+            var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.Elements.ConnectElementVM>("ConnectElement");
+            Exception failure = null;
+            vm.ExceptionAction = e => failure = e;
+
+            // the element, then the face it goes on, then the edge there for its first bar; each picking ended by the user
+            _Host.Pick(Occurrence(element), null, target, null, target.Edges[1], null);
+            vm.CmdSelectElement.Execute(null);
+            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
+            vm.CmdApply.Execute(null);
+
+            Assert.Null(failure);
+            Assert.All(BarXs(), x => Assert.InRange(x, 200 - 1e-6, 300 + 1e-6));
+        }
+
+        [Fact]
+        public void LogiElementConnectPutsThePickedElementOnThePickedFace()
+        {
+            var (element, target) = AddElementAndTarget();
+            var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.LogiKal.LogiElementConnectVM>("LogiElementConnect");
+            Exception failure = null;
+            vm.ExceptionAction = e => failure = e;
+
+            _Host.Pick(Occurrence(element), null, target, null, target.Edges[1], null);
+            vm.CmdSelectElement.Execute(null);
+            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
+            vm.CmdApply.Execute(null);
+
+            Assert.Null(failure);
+            Assert.All(BarXs(), x => Assert.InRange(x, 200 - 1e-6, 300 + 1e-6));
+        }
+
+        [Fact]
+        public void ReplaceWithElementCopyPutsANewElementOfTheNameInThePickedOnesPlace()
+        {
+            var element = AddElement(AddFramework(0, 200)[0]);
+            var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.Elements.ReplaceWithElementCopyVM>("ReplaceWithElementCopy");
+
+            _Host.Pick(Occurrence(element));
+            vm.CmdSelectElement.Execute(null);
+            vm.NewName = "Copy";
+            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
+            Exception failure = null;
+            vm.ExceptionAction = e => failure = e;
+            vm.CmdApply.Execute(null);
+            Assert.Null(failure);
+
+            _Host.App.ResetCurrentElement();
+            var copy = Facade.Elements.Single();
+            _Out.WriteLine(copy.DisplayName + " " + copy.Source.Bars.Count + " " + copy.Source.Id + " " + element.Source.Id);
+            Assert.NotEqual(element.Source.Id, copy.Source.Id);
+            Assert.Equal(4, copy.Source.Bars.Count);
+        }
+
+    }
+}
