@@ -84,8 +84,7 @@ namespace PRIBEREN.Model
                 _Id = PlatformObject.Id;
                 _VersionId = PlatformObject.VersionId;
 
-                if (!_Framework.IsEmpty)
-                    _Framework.InitDynamicAxis();
+                _Framework.InitDynamicAxis();
 
                 _Library.ReadBuffer(DefinitionGenData.Get(LIBRARY, ""));
                 _ExternalData = BinaryDataFactory.ReadObject<LogiElementDefinitionData>(

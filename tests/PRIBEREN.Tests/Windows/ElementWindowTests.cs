@@ -9,17 +9,14 @@ using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.NetMath;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace PRIBEREN.Tests.Windows
 {
+    /// <summary>The element windows on a facade of the stand-in host: the user's picks queued, what the view binds set, applied, read back.</summary>
     [Collection("ElementTests")]
     public sealed class ElementWindowTests : IDisposable
     {
         readonly WindowHost _Host = new WindowHost("Facade");
-        readonly ITestOutputHelper _Out;
-
-        public ElementWindowTests(ITestOutputHelper output) => _Out = output;
 
         public void Dispose() => _Host.Dispose();
 
@@ -42,7 +39,7 @@ namespace PRIBEREN.Tests.Windows
             return occurrence.SurfaceBodies.Cast<SurfaceBody>().Select(b => (FaceProxy)b.Faces[1]).ToList();
         }
 
-        /// <summary>An element of the facade on the face, with a bar along each of its framework axes.</summary>
+        /// <summary>An element of the facade on the face, with a bar along each of its framework axes and a panel.</summary>
         IElementRef AddElement(FaceProxy face)
         {
             var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
@@ -51,6 +48,7 @@ namespace PRIBEREN.Tests.Windows
             element.BeginUpdate();
             foreach (var axis in ((global::Model.Impl.Inventor.ElementFrameworkImpl)element.Framework).Axes)
                 element.AddBar(axis, new BarVariantDefinition(definition));
+            element.AddPanel(element.Framework.GetOccupiedSurface().PlanarSurfaces.Single().surface, PanelDefinition.DefaultSingleGlass);
             element.EndUpdate(null);
             return Facade.AddElement(element, Matrix3D.Identity);
         }
@@ -77,6 +75,19 @@ namespace PRIBEREN.Tests.Windows
             _Host.App.ResetCurrentElement();
             var element = Facade.Elements.Single();
             return element.Source.Bars.SelectMany(bar => new[] { bar.Route.Transformed(element.Transformation).Start.X, bar.Route.Transformed(element.Transformation).End.X });
+        }
+
+        [Fact]
+        public void ElementMadeOnTheFacadesFrameworkKeepsItsAxesAndOccupiedSurfaceWhenReadBack()
+        {
+            AddElement(AddFramework(0, 200)[0]);
+
+            _Host.App.ResetCurrentElement();
+            var framework = Facade.Elements.Single().Source.Framework;
+
+            Assert.Equal(4, ((global::Model.Impl.Inventor.ElementFrameworkImpl)framework).Axes.Count);
+            var occupied = framework.GetOccupiedSurface().PlanarSurfaces.Single().surface;
+            Assert.Equal(new[] { 0.0, 100 }, occupied.Geometry.OuterLoop.Select(segment => segment.StartPoint.X).Distinct().OrderBy(x => x));
         }
 
         [Fact]
@@ -117,7 +128,10 @@ namespace PRIBEREN.Tests.Windows
         [Fact]
         public void ReplaceWithElementCopyPutsANewElementOfTheNameInThePickedOnesPlace()
         {
-            var element = AddElement(AddFramework(0, 200)[0]);
+            AddElement(AddFramework(0, 200)[0]);
+            // the facade as the window finds it: read from its assembly
+            _Host.App.ResetCurrentElement();
+            var element = Facade.Elements.Single();
             var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.Elements.ReplaceWithElementCopyVM>("ReplaceWithElementCopy");
 
             _Host.Pick(Occurrence(element));
@@ -131,10 +145,9 @@ namespace PRIBEREN.Tests.Windows
 
             _Host.App.ResetCurrentElement();
             var copy = Facade.Elements.Single();
-            _Out.WriteLine(copy.DisplayName + " " + copy.Source.Bars.Count + " " + copy.Source.Id + " " + element.Source.Id);
+            Assert.StartsWith("Copy", copy.DisplayName);
             Assert.NotEqual(element.Source.Id, copy.Source.Id);
             Assert.Equal(4, copy.Source.Bars.Count);
         }
-
     }
 }
