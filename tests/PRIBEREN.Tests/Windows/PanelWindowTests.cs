@@ -90,6 +90,7 @@ namespace PRIBEREN.Tests.Windows
             _Host.Pick(faces);
             vm.CmdSelectEntities.Execute(null);
             vm.SelectedPanelVariant = PanelVariant.DoubleGlass;
+            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
             vm.CmdApply.Execute(null);
             return _Host.Element.Panels.ToList();
         }
@@ -97,20 +98,12 @@ namespace PRIBEREN.Tests.Windows
         [Fact]
         public void CreatePanelPutsAPanelOfTheChosenLayersOnEachPickedFace()
         {
-            var faces = new[] { _Host.AddFrameworkFace(0), _Host.AddFrameworkFace(200) };
-            var vm = _Host.ViewModel<CreatePanelVM>("CreatePanel");
-            vm.SelectedMode = SurfaceSelectionMode.Multiple;
-            _Host.Pick(faces);
-
-            vm.CmdSelectEntities.Execute(null);
-            vm.SelectedPanelVariant = PanelVariant.DoubleGlass;
-            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
-            vm.CmdApply.Execute(null);
+            AddTwoPanels();
 
             var panels = ReadPanels();
             Assert.Equal(2, panels.Count);
             Assert.All(panels, panel => Assert.Equal(3, LayerCount(panel)));
-            Assert.Equal(new[] { 0.0, 200.0 }, panels.Select(p => Math.Round(p.Surface.Geometry.OuterLoop.Min(s => s.StartPoint.X))).OrderBy(x => x));
+            Assert.Equal(new[] { 0.0, 100.0 }, panels.Select(p => Math.Round(p.Surface.Geometry.OuterLoop.Min(s => s.StartPoint.X))).OrderBy(x => x));
         }
 
         [Fact]
@@ -151,6 +144,12 @@ namespace PRIBEREN.Tests.Windows
             var vm = _Host.ViewModel<CreatePanelVM>("EditPanel");
             Assert.Equal(PanelVariant.DoubleGlass, vm.SelectedPanelVariant);
             Assert.Equal(3, vm.PanelLayers.Count);
+            // removed and picked again in the window
+            vm.CmdRemovePanels.Execute(null);
+            Assert.Equal("Füllung selektieren", vm.SelectionText);
+            _Host.Pick(panels.Select(WindowHost.Occurrence).ToArray());
+            vm.CmdSelectEntities.Execute(null);
+            Assert.Equal("2 Füllungen ausgewählt", vm.SelectionText);
 
             vm.SelectedPanelVariant = variant;
             vm.CmdApply.Execute(null);
