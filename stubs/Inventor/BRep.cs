@@ -232,7 +232,10 @@ namespace Inventor
                 }
         }
 
-        /// <summary>The prism swept by a closed polygon along a vector: bottom, top and one side face per polygon edge.</summary>
+        /// <summary>
+        /// The prism swept by a closed polygon along a vector: bottom, top and one side face per polygon edge;
+        /// a sweep of no length gives the planar patch of the polygon (a sheet of one face, as a framework surface).
+        /// </summary>
         internal static SurfaceBody Prism(ComponentDefinition definition, IList<Point> polygon, Vector sweep)
         {
             var body = new SurfaceBody(definition);
@@ -240,6 +243,15 @@ namespace Inventor
             if (n < 3)
                 return body;
             var bottom = polygon.Select(p => new Vertex(p.Copy())).ToList();
+            if (sweep.Length == 0)
+            {
+                body.VertexList.AddRange(bottom);
+                var edges = Enumerable.Range(0, n).Select(i => new Edge(body, bottom[i], bottom[(i + 1) % n])).ToList();
+                body.EdgeList.AddRange(edges);
+                var normal = bottom[0].Point.VectorTo(bottom[1].Point).CrossProduct(bottom[0].Point.VectorTo(bottom[2].Point)).AsUnitVector();
+                body.FaceList.Add(new Face(body, new Plane(bottom[0].Point.Copy(), normal)) { EdgeList = edges });
+                return body;
+            }
             var top = polygon.Select(p => { var q = p.Copy(); q.TranslateBy(sweep); return new Vertex(q); }).ToList();
             body.VertexList.AddRange(bottom.Concat(top));
             var bottomEdges = Enumerable.Range(0, n).Select(i => new Edge(body, bottom[i], bottom[(i + 1) % n])).ToList();

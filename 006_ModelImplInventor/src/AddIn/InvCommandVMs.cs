@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Inventor;
 using Model.Impl.Inventor.Helpers;
 using Model.Impl.Inventor.PlatformObjects;
+using Model.Impl.Inventor.Topology;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Geometry;
@@ -16,7 +17,6 @@ using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Interfaces;
-using PRIBEREN.NetMath;
 using PRIBEREN.ViewModels.CommandVMs;
 using PRIBEREN.ViewModels.CommandVMs.Bars;
 using PRIBEREN.ViewModels.CommandVMs.EditChooser;
@@ -31,7 +31,6 @@ using PRIBEREN.Views.CommandViews;
 using PRIBEREN.Views.CommandViews.LogiKal;
 using PRIBEREN.Views.Extensions;
 using PRIBEREN.Model.Bar.WorkTools;
-using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Libraries;
 using PRIBEREN.ViewModels.CommandVMs.FastenerVM;
 using PRIBEREN.ViewModels.CommandVMs.Interaction;
@@ -81,6 +80,22 @@ namespace Model.Impl.Inventor.AddIn
                 .Where(e => e != null).Distinct().ToList();
         }
 
+        /// <summary>The faces the user picks, one after another until they end the picking.</summary>
+        internal static IEnumerable<FaceProxy> PickFaces(InvAddinApplication app, string prompt)
+        {
+            while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kPartFaceFilter, prompt) is FaceProxy picked)
+                yield return picked;
+        }
+
+        /// <summary>The picked faces as the model's surfaces: one per face, or one of all faces when combined.</summary>
+        internal static List<IPlanarSurface> PickSurfaces(InvAddinApplication app, string prompt, bool combined = false)
+        {
+            var faces = PickFaces(app, prompt).ToList();
+            if (combined)
+                return faces.Count == 0 ? new List<IPlanarSurface>() : new List<IPlanarSurface> { SurfaceInv.Create(faces) };
+            return faces.Select(face => (IPlanarSurface)SurfaceInv.Create(face)).Where(s => s != null).ToList();
+        }
+
         /// <summary>
         /// The framework edges the user picked, each made into the long axis along it as the
         /// framework makes its axes; the axis gets its id when the element takes it.
@@ -115,11 +130,16 @@ namespace Model.Impl.Inventor.AddIn
 
         static Matrix3D Position(Point point) => new Matrix3D(new PRIBEREN.NetMath.Point3D(point.X, point.Y, point.Z),
             PRIBEREN.NetMath.Vector3D.XAxis, PRIBEREN.NetMath.Vector3D.YAxis, PRIBEREN.NetMath.Vector3D.ZAxis);
+
+        /// <summary>The panels of the element whose occurrences were picked.</summary>
+        internal static List<IPanel> PickPanels(InvAddinApplication app, IElementRef element, string prompt)
+            => PickInstances(app, element, prompt).Select(i => i.Reference).OfType<IPanel>().ToList();
     }
 
     /// <summary>
-    /// What the element connecting windows do in the host: the restriction on the surface an
-    /// element occupies is lifted while it is turned and laid on again after; the preview of the second axis is a
+    /// What the element connecting windows do in the host: the temporary restriction marks of an
+    /// element are dropped while it is turned and its restriction laid on again after (the surface
+    /// it occupies stays, as the turning reads it); the preview of the second axis is a
     /// construction work axis in the facade.
     /// </summary>
     sealed class InvConnectSupport
@@ -131,7 +151,7 @@ namespace Model.Impl.Inventor.AddIn
         {
             var framework = elementRef?.Source.Framework;
             _Restricted = framework != null && framework.IsRestricted ? framework.GetOccupiedSurface()?.PlanarSurfaces.Select(s => s.Item1).ToList() : null;
-            framework?.ClearRestriction(false);
+            framework?.ClearRestriction(true);
         }
 
         internal void AddRestrictedFaces(IElementRef elementRef)
@@ -151,31 +171,96 @@ namespace Model.Impl.Inventor.AddIn
         }
     }
 
+    /// <summary>The element, the faces it goes on and the first edge there are picked in the host, one after another.</summary>
     class InvConnectElementVM : ConnectElementVM
     {
         readonly InvConnectSupport _Support = new InvConnectSupport();
+        readonly InvAddinApplication _App;
 
-        internal InvConnectElementVM(InvAddinApplication app, IFacadeRef facade) : base(facade) { }
+        internal InvConnectElementVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _App = app;
 
         protected override void RemoveRestrictedFaces(IElementRef elementRef) => _Support.RemoveRestrictedFaces(elementRef);
         protected override void AddRestrictedFaces(IElementRef elementRef) => _Support.AddRestrictedFaces(elementRef);
         protected override void CreatePreview(Axis axis) => _Support.CreatePreview(Facade, axis);
+
+        protected override void StartElementSelection()
+        {
+            var element = InvPicking.PickElements(_App, Facade, Text.DB["PLT_LogiElementConnect_002", "Kein Basiselement verfügbar"]).FirstOrDefault();
+            if (element != null)
+                SelectedElement = element;
+        }
+
+        protected override void StartSurfaceSelection(IReadOnlyCollection<IPlanarSurface> preselection = null)
+        {
+            base.StartSurfaceSelection(preselection);
+            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_001", "Fläche nicht selektiert"]);
+            if (surfaces.Count > 0)
+                UpdateSelectedSurfaces(surfaces);
+        }
+
+        protected override void StartAxisSelection()
+        {
+            base.StartAxisSelection();
+            var axes = InvPicking.PickAxes(_App, Facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"]);
+            if (axes.Count > 0)
+                UpdateSelectedAxis(axes);
+        }
     }
 
+    /// <summary>The element, the faces it goes on and the first edge there are picked in the host, one after another.</summary>
     class InvLogiElementConnectVM : LogiElementConnectVM
     {
         readonly InvConnectSupport _Support = new InvConnectSupport();
+        readonly InvAddinApplication _App;
 
-        internal InvLogiElementConnectVM(InvAddinApplication app, IFacadeRef facade) : base(facade) { }
+        internal InvLogiElementConnectVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _App = app;
 
         protected override void RemoveRestrictedFaces(IElementRef elementRef) => _Support.RemoveRestrictedFaces(elementRef);
         protected override void AddRestrictedFaces(IElementRef elementRef) => _Support.AddRestrictedFaces(elementRef);
         protected override void CreatePreview(Axis axis) => _Support.CreatePreview(Facade, axis);
+
+        protected override void StartElementSelection()
+        {
+            var element = InvPicking.PickElements(_App, Facade, Text.DB["PLT_LogiElementConnect_002", "Kein Basiselement verfügbar"]).FirstOrDefault();
+            if (element != null)
+                SelectedElement = element;
+        }
+
+        protected override void StartSurfaceSelection(IReadOnlyCollection<IPlanarSurface> preselection = null)
+        {
+            base.StartSurfaceSelection(preselection);
+            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_001", "Fläche nicht selektiert"]);
+            if (surfaces.Count > 0)
+                UpdateSelectedSurfaces(surfaces);
+        }
+
+        protected override void StartAxisSelection()
+        {
+            base.StartAxisSelection();
+            var axes = InvPicking.PickAxes(_App, Facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"]);
+            if (axes.Count > 0)
+                UpdateSelectedAxis(axes);
+        }
     }
 
+    /// <summary>The element to replace is picked in the host.</summary>
     class InvReplaceWithElementCopyVM : ReplaceWithElementCopyVM
     {
-        internal InvReplaceWithElementCopyVM(IFacadeRef facade) : base(facade) { }
+        readonly InvAddinApplication _App;
+
+        internal InvReplaceWithElementCopyVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _App = app;
+
+        protected override void StartSelection()
+        {
+            SelectedElementRef = InvPicking.PickElements(_App, Facade, Text.DB["PLT_ReplaceDefinitionByCopy_001", "Keine Element-Referenz ausgewählt."]).FirstOrDefault() ?? SelectedElementRef;
+            ElementName = SelectedElementRef?.DisplayName ?? string.Empty;
+        }
+
+        protected override void ClearSelection()
+        {
+            SelectedElementRef = null;
+            base.ClearSelection();
+        }
     }
 
     /// <summary>Parts and elements for the export are picked in the host; a pick ends the picking.</summary>
@@ -1072,6 +1157,146 @@ namespace Model.Impl.Inventor.AddIn
                     occurrence.Visible = visibility.Item2;
             }
             return true;
+        }
+    }
+
+    /// <summary>
+    /// Panels on faces picked in the host, or, in edit mode, the picked panels changed; the
+    /// database of panel definitions opens as a window of its own.
+    /// </summary>
+    class InvCreatePanelVM : PRIBEREN.ViewModels.CommandVMs.Panels.CreatePanelVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvCreatePanelVM(InvAddinApplication app, IElementRef element, ICollection<IPanel> selectedPanels, bool isEditMode)
+            : base(element, app.CurrentMaterialLib, app.CurrentPanelDefinitionLib, app.Settings.PanelDefinitionLibPath, selectedPanels, isEditMode, app.ERPSystem)
+        {
+            _App = app;
+            var imperial = ComponentHelper.IsImperial(ComponentHelper.CurrentUnitsType);
+            DefaultThicknesses = imperial ? DefaultThicknessesImperial : DefaultThicknessesMetric;
+            DefaultTrims = imperial ? DefaultTrimsImperial : DefaultTrimsMetric;
+            if (IsEditMode)
+                UpdatePanelSelectionParamter();
+        }
+
+        /// <summary>The view model of the database window last opened.</summary>
+        internal CommandVM DatabaseVM { get; private set; }
+
+        protected override void OpenDatabase(CommandVM databaseVM)
+        {
+            DatabaseVM = databaseVM;
+            ShowDatabase(databaseVM, WindowHandle);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void ShowDatabase(CommandVM databaseVM, System.IntPtr parent)
+            => new PRIBEREN.Views.CommandViews.Panels.PanelDefinitionDatabaseView().ShowWindow(databaseVM, parent);
+
+        protected override void StartSelection_Surface()
+        {
+            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_CreatePanel_011", "Fläche selektieren"],
+                SelectedMode == PRIBEREN.ViewModels.CommandVMs.Interaction.SurfaceSelectionMode.CombinedNeighbors);
+            _SelectedSurfaces = SelectedMode == PRIBEREN.ViewModels.CommandVMs.Interaction.SurfaceSelectionMode.Single ? surfaces.Take(1).ToList() : surfaces;
+            UpdateSelection_Surface();
+        }
+
+        protected override void ClearSelection_Surface()
+        {
+            _SelectedSurfaces = new List<IPlanarSurface>();
+            base.ClearSelection_Surface();
+        }
+
+        protected override void StartSelection_Instance(ICollection<IPanel> preselection = null)
+        {
+            foreach (var panel in InvPicking.PickPanels(_App, _WorkElement, Text.DB["PLT_CreatePanel_009", "Füllung selektieren"]))
+                _SelectedPanels.Add(panel);
+            UpdatePanelSelectionParamter();
+        }
+
+        protected override void ClearSelection_Instance()
+        {
+            _SelectedPanels.Clear();
+            UpdatePanelSelectionParamter();
+        }
+
+        /// <summary>A panel picked in the host lends its definition to the window.</summary>
+        protected override void ActivateClickMode()
+        {
+            var panel = InvPicking.PickPanels(_App, _WorkElement, Text.DB["PLT_CreatePanel_009", "Füllung selektieren"]).FirstOrDefault();
+            if (panel != null)
+                ApplyDefinitionToUI(panel.Definition);
+            DeactivateClickMode();
+        }
+    }
+
+    /// <summary>A panel picked in the host is moved to a face picked there.</summary>
+    class InvChangePanelSurfaceVM : PRIBEREN.ViewModels.CommandVMs.Panels.ChangePanelSurfaceVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvChangePanelSurfaceVM(InvAddinApplication app, IElementRef element) : base(element) => _App = app;
+
+        protected override void StartPanelSelection()
+        {
+            SelectedPanel = InvPicking.PickPanels(_App, _WorkElement, Text.DB["PLT_CreatePanel_009", "Füllung selektieren"]).FirstOrDefault() ?? SelectedPanel;
+            UpdateSelection();
+        }
+
+        protected override void StartSurfaceSelection()
+        {
+            SelectedSurface = InvPicking.PickSurfaces(_App, Text.DB["PLT_CreatePanel_011", "Fläche selektieren"]).FirstOrDefault() ?? SelectedSurface;
+            UpdateSelection();
+        }
+
+        protected override void ClearSurfaceSelection()
+        {
+            SelectedSurface = null;
+            base.ClearSurfaceSelection();
+        }
+    }
+
+    /// <summary>The panels to join are picked in the host.</summary>
+    class InvConnectPanelsVM : PRIBEREN.ViewModels.CommandVMs.Panels.ConnectPanelsVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvConnectPanelsVM(InvAddinApplication app, IElementRef element) : base(element) => _App = app;
+
+        protected override void StartSelection()
+        {
+            _SelectedPanels = InvPicking.PickPanels(_App, _WorkElement, Text.DB["PLT_CreatePanel_009", "Füllung selektieren"]);
+            UpdateSelection();
+        }
+    }
+
+    /// <summary>The panel sides are picked in the host as side faces of the panels' layer parts.</summary>
+    class InvSetPanelInsetsVM : PRIBEREN.ViewModels.CommandVMs.Panels.SetPanelInsetsVM
+    {
+        readonly InvAddinApplication _App;
+
+        internal InvSetPanelInsetsVM(InvAddinApplication app, IElementRef element) : base(element)
+        {
+            _App = app;
+            DefaultTrims = ComponentHelper.IsImperial(ComponentHelper.CurrentUnitsType) ? DefaultTrimsImperial : DefaultTrimsMetric;
+        }
+
+        protected override void StartSelection()
+        {
+            var panels = WorkElement == null ? new List<IPanel>() : ModelRequester.GetPanels(WorkElement).Select(p => p.Reference).OfType<IPanel>().ToList();
+            SelectedPanelFaces = InvPicking.PickFaces(_App, Text.DB["PLT_SetPanelInsets_003", "Füllungsseiten auswählen"])
+                .Select(face => new PRIBEREN.ViewModels.CommandVMs.Panels.PanelFaceSelection
+                {
+                    Panel = panels.FirstOrDefault(p => p.GetInstances().Any(part => part.PlatformObject.Occurrence() == ((face.ContainingOccurrence as ComponentOccurrenceProxy)?.NativeObject ?? face.ContainingOccurrence))),
+                    FaceId = ModelRequesterInv.GetPanelEdgeId(face),
+                })
+                .Where(selection => selection.Panel != null && selection.FaceId != null).ToList();
+            UpdateSelection();
+        }
+
+        protected override void ClearSelection()
+        {
+            SelectedPanelFaces = new List<PRIBEREN.ViewModels.CommandVMs.Panels.PanelFaceSelection>();
+            base.ClearSelection();
         }
     }
 }

@@ -47,7 +47,7 @@ namespace PRIBEREN.Tests.Windows
         }
 
         IPanel AddPanel() => _Start.Element.AddPanel(_Start.AddFrameworkSurface(), PanelDefinition.Create("Glass 8", InfillType.Glass,
-            new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1")));
+            new List<PanelLayer> { new PanelLayer(PanelLayerType.Plate, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1")));
 
         /// <summary>The current element made a facade, as the program marks the facades it saves.</summary>
         IFacadeRef Facade()
