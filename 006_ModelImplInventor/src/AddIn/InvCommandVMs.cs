@@ -97,16 +97,17 @@ namespace Model.Impl.Inventor.AddIn
         }
 
         /// <summary>
-        /// The framework edges the user picked, each made into the long axis along it as the
-        /// framework makes its axes; the axis gets its id when the element takes it.
+        /// The framework edges the user picked, each made into the long axis along it (or, unless
+        /// asLongAxis, into an axis of that edge alone) as the framework makes its axes; the axis
+        /// gets its id when the element takes it.
         /// </summary>
-        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt)
+        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt, bool asLongAxis = true)
         {
             var framework = element?.Source.Framework as ElementFrameworkImpl;
             var axes = new List<Axis>();
             while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kPartEdgeFilter, prompt) is EdgeProxy edge)
             {
-                var axis = framework != null && framework.CheckEdge(edge, true) ? Topology.AxisFactory.Create(framework, edge, true, true) : null;
+                var axis = framework != null && framework.CheckEdge(edge, true) ? Topology.AxisFactory.Create(framework, edge, asLongAxis, true) : null;
                 if (axis != null)
                     axes.Add(axis);
             }
@@ -777,7 +778,7 @@ namespace Model.Impl.Inventor.AddIn
 
         protected override void StartAxisSelection(AxisSelectionMode selectionMode)
         {
-            SelectedAxes = InvPicking.PickAxes(_App, _WorkElement, Text.DB["PLT_CreateParametricProfile_008", "Keine Achse ausgewählt"])
+            SelectedAxes = InvPicking.PickAxes(_App, _WorkElement, Text.DB["PLT_CreateParametricProfile_008", "Keine Achse ausgewählt"], selectionMode != AxisSelectionMode.Edge)
                 .Select(axis => InvertAxes ? axis.InvertedCopy() : axis).ToList();
             SelectedAxis = SelectedAxes.FirstOrDefault();
             base.StartAxisSelection(selectionMode);
@@ -919,7 +920,7 @@ namespace Model.Impl.Inventor.AddIn
             // settings is set while the base class is made, before the picking can start.
             if (selectionMode != SelectionMode || _App == null)
                 return base.StartSelection(selectionMode, preselection);
-            SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _Element, SelectionText);
+            SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _Element, SelectionText, selectionMode != AxisSelectionMode.Edge);
             if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
                 _BorderPlane = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPlaneFilter, SelectionText) as WorkPlane;
             UpdateSelection();
@@ -958,7 +959,7 @@ namespace Model.Impl.Inventor.AddIn
             // a mode from the saved settings is set while the base class is made
             if (_App == null)
                 return true;
-            _SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _WorkElement, SelectionText);
+            _SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _WorkElement, SelectionText, selectionMode != AxisSelectionMode.Edge);
             if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
                 _BorderPlane = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPlaneFilter, SelectionText) as WorkPlane;
             UpdateSelection();
