@@ -154,9 +154,9 @@ namespace PRIBEREN.Tests.Windows
             vm.SelectedCutKind = BarCutKind.PLAIN_BUTT;
             cutClass.IsNotch = true;
             // "Ausklinkung..." selects the cut class in the notch window's view model and opens the
-            // window (NotchView, WPF); its bindings are set here on that view model.
+            // window (NotchView), which stops under Mono; its bindings are set here on that view model.
+            Record.Exception(() => cutClass.CmdopenNotch.Execute(null));
             var notches = vm.NotchesVM;
-            notches.SelectedCutClass = cutClass.CutClassData;
             notches.ActiveCutClassNotches.AxisGapLatch = new Millimeter(3);
             notches.ActiveCutClassNotches.NotchesData.Single().CmdOpenNotch.Execute(null);
             notches.ActiveCutClassNotches.SelectedOffsetNotch.OffsetPerEdge.First().Value = new Millimeter(2);
