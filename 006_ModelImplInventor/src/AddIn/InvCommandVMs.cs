@@ -97,20 +97,29 @@ namespace Model.Impl.Inventor.AddIn
         }
 
         /// <summary>
-        /// The framework edges the user picked, each made into the long axis along it (or, unless
-        /// asLongAxis, into an axis of that edge alone) as the framework makes its axes; the axis
-        /// gets its id when the element takes it.
+        /// The framework edges the user picked, made into axes as the framework makes its axes, as
+        /// the window's mode says: each into the long axis along it (LongEdge), into an axis of that
+        /// edge alone (Edge), or all into one axis (AdjacentEdges); the axis gets its id when the
+        /// element takes it.
         /// </summary>
-        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt, bool asLongAxis = true)
+        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt, AxisSelectionMode mode = AxisSelectionMode.LongEdge)
         {
             var framework = element?.Source.Framework as ElementFrameworkImpl;
             var axes = new List<Axis>();
+            var adjacent = new List<EdgeProxy>();
             while (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kPartEdgeFilter, prompt) is EdgeProxy edge)
             {
-                var axis = framework != null && framework.CheckEdge(edge, true) ? Topology.AxisFactory.Create(framework, edge, asLongAxis, true) : null;
+                if (mode == AxisSelectionMode.AdjacentEdges)
+                {
+                    adjacent.Add(edge);
+                    continue;
+                }
+                var axis = framework != null && framework.CheckEdge(edge, true) ? Topology.AxisFactory.Create(framework, edge, mode != AxisSelectionMode.Edge, true) : null;
                 if (axis != null)
                     axes.Add(axis);
             }
+            if (Topology.AxisFactory.Create(framework, adjacent) is Axis joined)
+                axes.Add(joined);
             return axes;
         }
 
@@ -778,7 +787,7 @@ namespace Model.Impl.Inventor.AddIn
 
         protected override void StartAxisSelection(AxisSelectionMode selectionMode)
         {
-            SelectedAxes = InvPicking.PickAxes(_App, _WorkElement, Text.DB["PLT_CreateParametricProfile_008", "Keine Achse ausgewählt"], selectionMode != AxisSelectionMode.Edge)
+            SelectedAxes = InvPicking.PickAxes(_App, _WorkElement, Text.DB["PLT_CreateParametricProfile_008", "Keine Achse ausgewählt"], selectionMode)
                 .Select(axis => InvertAxes ? axis.InvertedCopy() : axis).ToList();
             SelectedAxis = SelectedAxes.FirstOrDefault();
             base.StartAxisSelection(selectionMode);
@@ -920,7 +929,7 @@ namespace Model.Impl.Inventor.AddIn
             // settings is set while the base class is made, before the picking can start.
             if (selectionMode != SelectionMode || _App == null)
                 return base.StartSelection(selectionMode, preselection);
-            SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _Element, SelectionText, selectionMode != AxisSelectionMode.Edge);
+            SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _Element, SelectionText, selectionMode);
             if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
                 _BorderPlane = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPlaneFilter, SelectionText) as WorkPlane;
             UpdateSelection();
@@ -959,7 +968,7 @@ namespace Model.Impl.Inventor.AddIn
             // a mode from the saved settings is set while the base class is made
             if (_App == null)
                 return true;
-            _SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _WorkElement, SelectionText, selectionMode != AxisSelectionMode.Edge);
+            _SelectedAxes = preselection ?? InvPicking.PickAxes(_App, _WorkElement, SelectionText, selectionMode);
             if (selectionMode == AxisSelectionMode.BorderFace && preselection == null)
                 _BorderPlane = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPlaneFilter, SelectionText) as WorkPlane;
             UpdateSelection();

@@ -106,6 +106,21 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
+        public void ChangeBarAxisInShortEdgeModeTakesThePickedEdgeAlone()
+        {
+            var bar = AddBar(Edge(0, 100, 100, 100));
+            var vm = (PRIBEREN.ViewModels.CommandVMs.Bars.ChangeBarAxisVM)ViewModel("ChangeBarAxis");
+
+            vm.SelectionMode = PRIBEREN.ViewModels.CommandVMs.AxisSelectionMode.Edge;
+            Pick(bar.PlatformObject.NativeObject, null, Edge(0, 0, 50, 0), null);
+            vm.CmdSelectBar.Execute(null);
+            vm.CmdApply.Execute(null);
+
+            _App.ResetCurrentElement();
+            AssertAlong(Element.Bars.Single(b => b.Id == bar.Id).Route, 0, 0, 50, 0);
+        }
+
+        [Fact]
         public void ConnectBarsJoinsThePickedBarsIntoOne()
         {
             var first = AddBar(Edge(0, 0, 50, 0));
