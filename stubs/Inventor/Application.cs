@@ -41,9 +41,6 @@ namespace Inventor
         public SoftwareVersion SoftwareVersion { get; } = new SoftwareVersion { DisplayVersion = "stand-in" };
         public int MainFrameHWND { get; set; }
 
-        /// <summary>Folder the template names point into; templates are only names here.</summary>
-        public string TemplatesPath { get; set; } = "Templates";
-
         /// <summary>Setting the active document raises OnActivateDocument before and after.</summary>
         public Document ActiveDocument
         {
@@ -71,13 +68,7 @@ namespace Inventor
             string ext = DocumentType == DocumentTypeEnum.kAssemblyDocumentObject ? ".iam"
                 : DocumentType == DocumentTypeEnum.kDrawingDocumentObject ? ".idw" : ".ipt";
             string unit = SystemOfMeasure == SystemOfMeasureEnum.kEnglishSystemOfMeasure ? "English" : "Metric";
-            return System.IO.Path.Combine(TemplatesPath, unit, "Standard" + ext);
-        }
-
-        /// <summary>Raises OnQuit before and after.</summary>
-        public void Quit()
-        {
-            ApplicationEvents.RaiseQuit();
+            return System.IO.Path.Combine("Templates", unit, "Standard" + ext);
         }
     }
 
@@ -104,9 +95,7 @@ namespace Inventor
     public delegate void TransactionEventsSink_OnUndoEventHandler(Transaction TransactionObject, NameValueMap Context, EventTimingEnum BeforeOrAfter, out HandlingCodeEnum HandlingCode);
     public delegate void TransactionEventsSink_OnRedoEventHandler(Transaction TransactionObject, NameValueMap Context, EventTimingEnum BeforeOrAfter, out HandlingCodeEnum HandlingCode);
     public delegate void AssemblyEventsSink_OnAssemblyLoadStateChangeEventHandler(_AssemblyDocument DocumentObject, DocumentLoadStateEnum NewLoadState, EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode);
-    public delegate void AssemblyEventsSink_OnOccurrenceChangeEventHandler(_AssemblyDocument DocumentObject, ComponentOccurrence Occurrence, EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode);
     public delegate void DocumentEventsSink_OnDeleteEventHandler(object Entity, EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode);
-    public delegate void DocumentEventsSink_OnChangeEventHandler(CommandTypesEnum ReasonsForChange, EventTimingEnum BeforeOrAfter, NameValueMap Context, out HandlingCodeEnum HandlingCode);
 
     /// <summary>Keeps the handlers of one event; raising calls them before and after the change.</summary>
     public class EventSink
@@ -130,9 +119,6 @@ namespace Inventor
         public event ApplicationEventsSink_OnActivateDocumentEventHandler OnActivateDocument;
         public event ApplicationEventsSink_OnCloseDocumentEventHandler OnCloseDocument;
 
-        internal void RaiseQuit()
-            => Raise((d, t, c) => { ((ApplicationEventsSink_OnQuitEventHandler)d)(t, c, out var code); return code; }, () => List(OnQuit), () => { });
-
         internal void RaiseNewEditObject(object editObject, Action change)
             => Raise((d, t, c) => { ((ApplicationEventsSink_OnNewEditObjectEventHandler)d)(editObject, t, c, out var code); return code; },
                 () => List(OnNewEditObject), change);
@@ -150,38 +136,23 @@ namespace Inventor
     {
         public event TransactionEventsSink_OnUndoEventHandler OnUndo;
         public event TransactionEventsSink_OnRedoEventHandler OnRedo;
-
-        internal void RaiseUndo(Transaction t, Action change)
-            => Raise((d, timing, c) => { ((TransactionEventsSink_OnUndoEventHandler)d)(t, c, timing, out var code); return code; }, () => List(OnUndo), change);
-
-        internal void RaiseRedo(Transaction t, Action change)
-            => Raise((d, timing, c) => { ((TransactionEventsSink_OnRedoEventHandler)d)(t, c, timing, out var code); return code; }, () => List(OnRedo), change);
     }
 
     public class AssemblyEvents : EventSink
     {
         public event AssemblyEventsSink_OnAssemblyLoadStateChangeEventHandler OnAssemblyLoadStateChange;
-        public event AssemblyEventsSink_OnOccurrenceChangeEventHandler OnOccurrenceChange;
 
         internal void RaiseLoadStateChange(_AssemblyDocument doc, DocumentLoadStateEnum state)
             => Raise((d, t, c) => { ((AssemblyEventsSink_OnAssemblyLoadStateChangeEventHandler)d)(doc, state, t, c, out var code); return code; },
                 () => List(OnAssemblyLoadStateChange), () => { });
-
-        internal void RaiseOccurrenceChange(_AssemblyDocument doc, ComponentOccurrence occurrence, Action change)
-            => Raise((d, t, c) => { ((AssemblyEventsSink_OnOccurrenceChangeEventHandler)d)(doc, occurrence, t, c, out var code); return code; },
-                () => List(OnOccurrenceChange), change);
     }
 
     public class DocumentEvents : EventSink
     {
         public event DocumentEventsSink_OnDeleteEventHandler OnDelete;
-        public event DocumentEventsSink_OnChangeEventHandler OnChange;
 
         internal void RaiseDelete(object entity, Action change)
             => Raise((d, t, c) => { ((DocumentEventsSink_OnDeleteEventHandler)d)(entity, t, c, out var code); return code; }, () => List(OnDelete), change);
-
-        internal void RaiseChange(CommandTypesEnum reasons, Action change)
-            => Raise((d, t, c) => { ((DocumentEventsSink_OnChangeEventHandler)d)(reasons, t, c, out var code); return code; }, () => List(OnChange), change);
     }
 
     #endregion
@@ -193,17 +164,13 @@ namespace Inventor
     {
         readonly TransactionManager _Manager;
 
-        internal Transaction(TransactionManager manager, _Document document, string displayName, bool global)
+        internal Transaction(TransactionManager manager, _Document document)
         {
             _Manager = manager;
             Document = document;
-            DisplayName = displayName;
-            IsGlobal = global;
         }
 
         public _Document Document { get; }
-        public string DisplayName { get; }
-        public bool IsGlobal { get; }
         /// <summary>Open, Ended or Aborted.</summary>
         public string State { get; private set; } = "Open";
 
@@ -224,44 +191,23 @@ namespace Inventor
     {
         readonly Application _App;
         readonly List<Transaction> _Open = new List<Transaction>();
-        readonly List<Transaction> _Undone = new List<Transaction>();
 
         internal TransactionManager(Application app) => _App = app;
 
         public TransactionEvents TransactionEvents { get; } = new TransactionEvents();
 
-        /// <summary>Every transaction started, in order.</summary>
-        public List<Transaction> History { get; } = new List<Transaction>();
-
         public Transaction CurrentTransaction => _Open.LastOrDefault();
 
-        public Transaction _StartUnidentifiedTransaction() => Start(_App.ActiveDocument, null, false);
+        public Transaction _StartUnidentifiedTransaction() => Start(_App.ActiveDocument);
 
-        public Transaction StartTransaction(_Document DocumentObject, string DisplayName) => Start(DocumentObject, DisplayName, false);
+        public Transaction StartTransaction(_Document DocumentObject, string DisplayName) => Start(DocumentObject);
 
-        public Transaction StartGlobalTransaction(_Document DocumentObject, string DisplayName) => Start(DocumentObject, DisplayName, true);
+        public Transaction StartGlobalTransaction(_Document DocumentObject, string DisplayName) => Start(DocumentObject);
 
-        /// <summary>Undoes the last ended transaction: raises OnUndo before and after.</summary>
-        public void UndoTransaction()
+        Transaction Start(_Document document)
         {
-            var last = History.LastOrDefault(t => t.State == "Ended" && !_Undone.Contains(t));
-            if (last != null)
-                TransactionEvents.RaiseUndo(last, () => _Undone.Add(last));
-        }
-
-        /// <summary>Redoes the last undone transaction: raises OnRedo before and after.</summary>
-        public void RedoTransaction()
-        {
-            var last = _Undone.LastOrDefault();
-            if (last != null)
-                TransactionEvents.RaiseRedo(last, () => _Undone.Remove(last));
-        }
-
-        Transaction Start(_Document document, string name, bool global)
-        {
-            var t = new Transaction(this, document, name, global);
+            var t = new Transaction(this, document);
             _Open.Add(t);
-            History.Add(t);
             return t;
         }
 
@@ -291,24 +237,18 @@ namespace Inventor
     public class ApplicationAddIn
     {
         public string ClassIdString { get; set; }
-        public string DisplayName { get; set; }
     }
 
-    /// <summary>A translator writes a document to another format; the stand-in records each save.</summary>
+    /// <summary>A translator writes a document to another format; the stand-in writes nothing.</summary>
     public class TranslatorAddIn : ApplicationAddIn
     {
-        public List<(object Document, string FileName)> Saved { get; } = new List<(object, string)>();
-
         public bool get_HasSaveCopyAsOptions(object SourceObject, TranslationContext Context, NameValueMap Options) => true;
 
-        public void SaveCopyAs(object SourceObject, TranslationContext Context, NameValueMap Options, DataMedium TargetData)
-            => Saved.Add((SourceObject, TargetData.FileName));
+        public void SaveCopyAs(object SourceObject, TranslationContext Context, NameValueMap Options, DataMedium TargetData) { }
     }
 
     public class ApplicationAddIns : ItemList<ApplicationAddIn>
     {
-        public void Add(ApplicationAddIn addIn) => Items.Add(addIn);
-
         public ApplicationAddIn get_ItemById(string ClassIdString)
             => Items.FirstOrDefault(a => string.Equals(a.ClassIdString, ClassIdString, StringComparison.OrdinalIgnoreCase));
     }
@@ -320,16 +260,13 @@ namespace Inventor
 
     public delegate void ButtonDefinitionSink_OnExecuteEventHandler(NameValueMap Context);
 
-    /// <summary>A command button; Execute stands for the user's click.</summary>
+    /// <summary>A command button.</summary>
     public class ButtonDefinition
     {
         internal ControlDefinitions Owner;
         public string DisplayName { get; set; }
         public string InternalName { get; set; }
-        public string DescriptionText { get; set; }
         public event ButtonDefinitionSink_OnExecuteEventHandler OnExecute;
-
-        public void Execute() => OnExecute?.Invoke(new NameValueMap());
 
         public void Delete() => Owner?.Items.Remove(this);
     }
@@ -342,7 +279,7 @@ namespace Inventor
         {
             if (Items.Any(b => b.InternalName == InternalName))
                 throw new ArgumentException("A control definition named " + InternalName + " already exists.");
-            var button = new ButtonDefinition { Owner = this, DisplayName = DisplayName, InternalName = InternalName, DescriptionText = DescriptionText };
+            var button = new ButtonDefinition { Owner = this, DisplayName = DisplayName, InternalName = InternalName };
             Items.Add(button);
             return button;
         }

@@ -178,7 +178,6 @@ namespace Inventor
         public bool Visible { get; set; } = true;
         public double Volume { get; set; }
         public double Area { get; set; }
-        public RenderStyle RenderStyle { get; private set; }
         public virtual Faces Faces => new Faces(FaceList);
         public virtual Edges Edges => new Edges(EdgeList);
         public virtual Vertices Vertices => new Vertices(VertexList);
@@ -186,8 +185,7 @@ namespace Inventor
 
         public SurfaceBody get_AlternateBody(object BodyType) => this;
 
-        public void SetRenderStyle(StyleSourceTypeEnum StyleSourceType, RenderStyle RenderStyle = null, bool ApplyToAllFaces = false)
-            => this.RenderStyle = RenderStyle;
+        public void SetRenderStyle(StyleSourceTypeEnum StyleSourceType, RenderStyle RenderStyle = null, bool ApplyToAllFaces = false) { }
 
         public void Delete() => ComponentDefinition?.SurfaceBodies.Items.Remove(this);
 

@@ -73,8 +73,6 @@ namespace Inventor
     public class ObjectCollection : ItemList<object>
     {
         public void Add(object Item) => Items.Add(Item);
-        public void Remove(object Index) => Items.RemoveAt(Convert.ToInt32(Index) - 1);
-        public void Clear() => Items.Clear();
     }
 
     public class ObjectsEnumerator : ItemList<object>
@@ -86,7 +84,6 @@ namespace Inventor
     {
         readonly List<KeyValuePair<string, object>> _Items = new List<KeyValuePair<string, object>>();
 
-        public int Count => _Items.Count;
         public IEnumerable<string> Names => _Items.Select(i => i.Key);
 
         public void Add(string Name, object Value) => _Items.Add(new KeyValuePair<string, object>(Name, Value));

@@ -93,7 +93,6 @@ namespace Inventor
         public bool Suppressed { get; set; }
         public Asset Appearance { get; set; }
         public AppearanceSourceTypeEnum AppearanceSourceType { get; set; } = AppearanceSourceTypeEnum.kPartAppearance;
-        public bool IsDeleted { get; private set; }
 
         /// <summary>The top assembly's definition this occurrence is seen from.</summary>
         public virtual ComponentDefinition ContextDefinition => Parent;
@@ -104,14 +103,7 @@ namespace Inventor
         public virtual Matrix Transformation
         {
             get => _Transformation.Copy();
-            set
-            {
-                var doc = Parent?.OwnerDocument as _AssemblyDocument;
-                if (doc != null)
-                    doc.HostApplication.AssemblyEvents.RaiseOccurrenceChange(doc, this, () => _Transformation = value.Copy());
-                else
-                    _Transformation = value.Copy();
-            }
+            set => _Transformation = value.Copy();
         }
 
         /// <summary>The occurrences from the top assembly down to this one.</summary>
@@ -151,14 +143,8 @@ namespace Inventor
         public void Delete2(bool SkipDocumentSave = false)
         {
             var doc = Parent.OwnerDocument;
-            doc.DocumentEvents.RaiseDelete(this, () =>
-            {
-                Parent.Occurrences.Items.Remove(this);
-                IsDeleted = true;
-            });
+            doc.DocumentEvents.RaiseDelete(this, () => Parent.Occurrences.Items.Remove(this));
         }
-
-        public void Delete() => Delete2();
 
         /// <summary>Gives the object of this occurrence's definition as seen from the assembly: one proxy per object.</summary>
         public void CreateGeometryProxy(object Geometry, out object Result) => Result = Proxy(Geometry);
@@ -284,7 +270,6 @@ namespace Inventor
         }
 
         public double ModelValue => _Value;
-        public object Value { get => _Value; set => _Value = Convert.ToDouble(value); }
     }
 
     public class ModelParameter : Parameter { }
@@ -292,7 +277,6 @@ namespace Inventor
     public class UserParameter : Parameter
     {
         public bool ExposedAsProperty { get; set; }
-        public UnitsTypeEnum Units { get; set; }
     }
 
     public class ModelParameters : ItemList<ModelParameter>
@@ -323,7 +307,7 @@ namespace Inventor
         public UserParameter AddByValue(string Name, object Value, object UnitsSpecifier)
         {
             var units = UnitsSpecifier is UnitsTypeEnum u ? u : UnitsTypeEnum.kCentimeterLengthUnits;
-            var p = new UserParameter { Owner = _Owner, Name = Name, Units = units, _Value = Convert.ToDouble(Value) * Centimeters(units) };
+            var p = new UserParameter { Owner = _Owner, Name = Name, _Value = Convert.ToDouble(Value) * Centimeters(units) };
             Items.Add(p);
             return p;
         }
@@ -419,7 +403,6 @@ namespace Inventor
 
         public string Name { get; set; }
         public bool Visible { get; set; } = true;
-        public bool IsDeleted { get; private set; }
         public ObjectsEnumerator DrivenBy { get; }
 
         public virtual Plane Plane
@@ -441,11 +424,7 @@ namespace Inventor
             YAxis = _Flipped ? new UnitVector(-y.X, -y.Y, -y.Z) : y.Copy();
         }
 
-        public void Delete(bool RetainDependents = false)
-        {
-            Owner.WorkPlanes.Items.Remove(this);
-            IsDeleted = true;
-        }
+        public void Delete(bool RetainDependents = false) => Owner.WorkPlanes.Items.Remove(this);
     }
 
     /// <summary>A work plane of a component seen from the assembly: its plane is moved by the occurrence.</summary>
@@ -527,15 +506,6 @@ namespace Inventor
             var n = p1.VectorTo(p2).CrossProduct(p1.VectorTo(p3)).AsUnitVector();
             return Add(new WorkPlane(_Owner, p1, x, n.CrossProduct(x), Point1, Point2, Point3) { Visible = !Construction });
         }
-
-        /// <summary>The plane through the line, turned by the angle about the line from the given plane.</summary>
-        public WorkPlane AddByLinePlaneAndAngle(object Line, object Plane, object Angle, bool Construction = false)
-        {
-            var line = Geo.LineOf(Line);
-            var n = Geo.PlaneOf(Plane).Normal.Rotated(line.Direction, Convert.ToDouble(Angle));
-            var x = line.Direction.Copy();
-            return Add(new WorkPlane(_Owner, line.RootPoint.Copy(), x, n.CrossProduct(x), Line, Plane) { Visible = !Construction });
-        }
     }
 
     public class WorkAxis : InvObject
@@ -551,7 +521,6 @@ namespace Inventor
 
         public string Name { get; set; }
         public Line Line { get; private set; }
-        public bool Visible { get; set; } = true;
         public ObjectsEnumerator DrivenBy { get; private set; }
 
         public void SetFixed(object Point, object Direction)
@@ -578,12 +547,12 @@ namespace Inventor
         }
 
         public WorkAxis AddFixed(Point Point, UnitVector Axis, bool Construction = false)
-            => Add(new WorkAxis(_Owner, new Line(Point.Copy(), Axis.Copy())) { Visible = !Construction });
+            => Add(new WorkAxis(_Owner, new Line(Point.Copy(), Axis.Copy())));
 
         public WorkAxis AddByTwoPoints(object Point1, object Point2, bool Construction = false)
         {
             Point p1 = Geo.PointOf(Point1), p2 = Geo.PointOf(Point2);
-            return Add(new WorkAxis(_Owner, new Line(p1, p1.VectorTo(p2).AsUnitVector()), Point1, Point2) { Visible = !Construction });
+            return Add(new WorkAxis(_Owner, new Line(p1, p1.VectorTo(p2).AsUnitVector()), Point1, Point2));
         }
     }
 
@@ -599,7 +568,6 @@ namespace Inventor
 
         public string Name { get; set; }
         public Point Point { get; private set; }
-        public bool Visible { get; set; } = true;
 
         public void SetFixed(Point Point) => this.Point = Point.Copy();
 
@@ -620,7 +588,7 @@ namespace Inventor
             return point;
         }
 
-        public WorkPoint AddFixed(Point Point, bool Construction = false) => Add(new WorkPoint(_Owner, Point.Copy()) { Visible = !Construction });
+        public WorkPoint AddFixed(Point Point, bool Construction = false) => Add(new WorkPoint(_Owner, Point.Copy()));
     }
 
     public class WorkSurface
@@ -633,7 +601,6 @@ namespace Inventor
 
     public class WorkSurfaces : ItemList<WorkSurface>
     {
-        public void Add(WorkSurface surface) => Items.Add(surface);
     }
 
     #endregion

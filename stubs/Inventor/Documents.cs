@@ -100,9 +100,6 @@ namespace Inventor
         public bool Open { get; internal set; } = true;
         public bool Visible { get; set; }
         public bool RequiresUpdate { get; set; }
-        /// <summary>How many times Update or Update2 ran.</summary>
-        public int UpdateCount { get; private set; }
-        public bool ReferenceReleased { get; private set; }
         public DocumentTypeEnum DocumentType { get; protected set; }
         public AttributeManager AttributeManager { get; } = new AttributeManager();
         public PropertySets PropertySets { get; } = new PropertySets();
@@ -112,17 +109,12 @@ namespace Inventor
         public Views Views { get; }
         public DocumentEvents DocumentEvents { get; } = new DocumentEvents();
 
-        /// <summary>Brings the document up to date: OnChange is raised before and after.</summary>
-        public void Update()
-            => DocumentEvents.RaiseChange(default, () =>
-            {
-                RequiresUpdate = false;
-                UpdateCount++;
-            });
+        /// <summary>Brings the document up to date.</summary>
+        public void Update() => RequiresUpdate = false;
 
         public void Update2(bool AcceptErrorsAndContinue = false) => Update();
 
-        public void ReleaseReference() => ReferenceReleased = true;
+        public void ReleaseReference() { }
 
         /// <summary>Makes the document the active one.</summary>
         public void Activate() => HostApplication.ActiveDocument = this as Document;
@@ -257,23 +249,17 @@ namespace Inventor
         public string Name { get; set; }
         public string InternalName { get; set; }
         public double Opacity { get; set; } = 1;
-        public byte[] Ambient { get; set; } = { 0, 0, 0 };
-        public byte[] Diffuse { get; set; } = { 0, 0, 0 };
-        public byte[] Emissive { get; set; } = { 0, 0, 0 };
-        public byte[] Specular { get; set; } = { 0, 0, 0 };
 
-        public void GetAmbientColor(out byte Red, out byte Green, out byte Blue) => Get(Ambient, out Red, out Green, out Blue);
-        public void GetDiffuseColor(out byte Red, out byte Green, out byte Blue) => Get(Diffuse, out Red, out Green, out Blue);
-        public void GetEmissiveColor(out byte Red, out byte Green, out byte Blue) => Get(Emissive, out Red, out Green, out Blue);
-        public void GetSpecularColor(out byte Red, out byte Green, out byte Blue) => Get(Specular, out Red, out Green, out Blue);
-
-        static void Get(byte[] c, out byte r, out byte g, out byte b) { r = c[0]; g = c[1]; b = c[2]; }
+        /// <summary>The stand-in's styles are black.</summary>
+        public void GetAmbientColor(out byte Red, out byte Green, out byte Blue) => Red = Green = Blue = 0;
+        public void GetDiffuseColor(out byte Red, out byte Green, out byte Blue) => Red = Green = Blue = 0;
+        public void GetEmissiveColor(out byte Red, out byte Green, out byte Blue) => Red = Green = Blue = 0;
+        public void GetSpecularColor(out byte Red, out byte Green, out byte Blue) => Red = Green = Blue = 0;
     }
 
     public class RenderStyles : ItemList<RenderStyle>
     {
         protected override string NameOf(RenderStyle item) => item.Name;
-        public void Add(RenderStyle style) => Items.Add(style);
     }
 
     public class Material
@@ -287,7 +273,6 @@ namespace Inventor
     public class Materials : ItemList<Material>
     {
         protected override string NameOf(Material item) => item.Name;
-        public void Add(Material material) => Items.Add(material);
     }
 
     public class Asset
@@ -346,7 +331,6 @@ namespace Inventor
         }
 
         public string Name { get; }
-        public int UpdateCount { get; private set; }
 
         public BrowserNode TopNode => new BrowserNode(_Definition.Document, () => _Definition.Features.Items.Select(f => new BrowserNode(f, null)));
 
@@ -364,7 +348,7 @@ namespace Inventor
             items.InsertRange(at, moving);
         }
 
-        public void Update() => UpdateCount++;
+        public void Update() { }
     }
 
     public class BrowserPanes : ItemList<BrowserPane>

@@ -51,11 +51,8 @@ namespace Inventor
     public class TitleBlock
     {
         public TitleBlockLocationEnum Location { get; set; }
-        public double Width { get; set; } = 18;
-        public double Height { get; set; } = 4;
-        internal Sheet Sheet { get; set; }
 
-        public Box2d RangeBox => new Box2d(new Point2d(0, 0), new Point2d(Width, Height));
+        public Box2d RangeBox => new Box2d(new Point2d(0, 0), new Point2d(18, 4));
     }
 
     public class DrawingView
@@ -75,7 +72,6 @@ namespace Inventor
 
         public Sheet Parent { get; }
         public DocumentDescriptor ReferencedDocumentDescriptor { get; }
-        public DrawingView BaseView { get; internal set; }
         public Point2d Position { get; set; }
         public Point2d Center => Position.Copy();
         public double Scale { get; set; }
@@ -86,7 +82,6 @@ namespace Inventor
         public BreakOperations BreakOperations { get; }
         /// <summary>The stand-in has no model extents: a view's size is taken as its scale times ten.</summary>
         public double Width => Scale * 10;
-        public double Height => Scale * 10;
 
         public bool GetVisibility(object Object) => !_Visibility.TryGetValue(Object, out var v) || v;
         public void SetVisibility(object Object, bool Visible) => _Visibility[Object] = Visible;
@@ -110,7 +105,7 @@ namespace Inventor
         public DrawingView AddProjectedView(DrawingView ParentView, Point2d Position, DrawingViewStyleEnum ViewStyle, object Scale = null)
         {
             var view = new DrawingView(_Sheet, (_Document)ParentView.ReferencedDocumentDescriptor.ReferencedDocument, Position,
-                Scale == null ? ParentView.Scale : Convert.ToDouble(Scale), ViewStyle, null) { BaseView = ParentView, ScaleFromBase = Scale == null, InheritBreak = true };
+                Scale == null ? ParentView.Scale : Convert.ToDouble(Scale), ViewStyle, null) { ScaleFromBase = Scale == null, InheritBreak = true };
             Items.Add(view);
             return view;
         }
@@ -118,12 +113,6 @@ namespace Inventor
 
     public class BreakOperation
     {
-        public BreakOrientationEnum Orientation { get; internal set; }
-        public Point2d StartPoint { get; internal set; }
-        public Point2d EndPoint { get; internal set; }
-        public BreakStyleEnum BreakStyle { get; internal set; }
-        public double DisplayLevel { get; internal set; }
-        public double Gap { get; internal set; }
     }
 
     public class BreakOperations : ItemList<BreakOperation>
@@ -133,7 +122,7 @@ namespace Inventor
         public BreakOperation Add(BreakOrientationEnum Orientation, Point2d StartPoint, Point2d EndPoint, BreakStyleEnum BreakStyle = BreakStyleEnum.kStructuralBreakStyle,
             double DisplayLevel = 5, object Gap = null, object SymbolCount = null, object AdditionalOptions = null)
         {
-            var b = new BreakOperation { Orientation = Orientation, StartPoint = StartPoint.Copy(), EndPoint = EndPoint.Copy(), BreakStyle = BreakStyle, DisplayLevel = DisplayLevel, Gap = Gap == null ? 0 : Convert.ToDouble(Gap) };
+            var b = new BreakOperation();
             Items.Add(b);
             return b;
         }
@@ -157,7 +146,6 @@ namespace Inventor
 
     public class Column
     {
-        public string Title { get; set; }
         public double Width { get; set; } = 2;
     }
 
@@ -169,7 +157,6 @@ namespace Inventor
     /// <summary>A table of text: titled columns and rows of cells; its box is the sum of the column widths by the row heights.</summary>
     public class CustomTable
     {
-        public string Title { get; set; }
         public Point2d Position { get; set; }
         public bool ShowTitle { get; set; } = true;
         public TextStyle DataTextStyle { get; set; } = new TextStyle();
@@ -191,11 +178,10 @@ namespace Inventor
         public CustomTable Add(string Title, Point2d PlacementPoint, int NumberOfColumns, int NumberOfRows, object ColumnTitles = null, object Contents = null,
             object ColumnWidths = null, object RowHeights = null, object MoreInfo = null)
         {
-            var table = new CustomTable { Title = Title, Position = PlacementPoint.Copy() };
-            var titles = (ColumnTitles as System.Collections.IEnumerable)?.Cast<object>().Select(o => o?.ToString()).ToList() ?? new List<string>();
+            var table = new CustomTable { Position = PlacementPoint.Copy() };
             var contents = (Contents as System.Collections.IEnumerable)?.Cast<object>().Select(o => o?.ToString()).ToList() ?? new List<string>();
             for (int c = 0; c < NumberOfColumns; c++)
-                table.Columns.Add(new Column { Title = c < titles.Count ? titles[c] : "" });
+                table.Columns.Add(new Column());
             for (int r = 0; r < NumberOfRows; r++)
                 table.Rows.Add(new Row(Enumerable.Range(0, NumberOfColumns).Select(c => new Cell { Value = r * NumberOfColumns + c < contents.Count ? contents[r * NumberOfColumns + c] : "" })));
             Items.Add(table);
@@ -206,8 +192,6 @@ namespace Inventor
     public class GeneralNote
     {
         internal GeneralNotes Owner;
-        public string Text { get; internal set; }
-        public Point2d Position { get; internal set; }
         /// <summary>The stand-in measures a text as its length times the font size by six tenths.</summary>
         public double FittedTextWidth { get; internal set; }
         public void Delete() => Owner.Items.Remove(this);
@@ -218,7 +202,7 @@ namespace Inventor
         public GeneralNote AddFitted(Point2d PlacementPoint, string FormattedText, object TextStyle = null)
         {
             double size = (TextStyle as TextStyle)?.FontSize ?? 0.35;
-            var note = new GeneralNote { Owner = this, Text = FormattedText, Position = PlacementPoint.Copy(), FittedTextWidth = (FormattedText ?? "").Length * size * 0.6 };
+            var note = new GeneralNote { Owner = this, FittedTextWidth = (FormattedText ?? "").Length * size * 0.6 };
             Items.Add(note);
             return note;
         }

@@ -6,7 +6,6 @@ namespace Inventor
     public enum BooleanTypeEnum { kBooleanTypeUnion }
     public enum BreakOrientationEnum { kHorizontalBreakOrientation }
     public enum BreakStyleEnum { kStructuralBreakStyle }
-    public enum CommandTypesEnum { }
     public enum DocumentLoadStateEnum { kDocumentLoadState_FullyLoaded }
     public enum DocumentTypeEnum { kPartDocumentObject, kAssemblyDocumentObject, kDrawingDocumentObject }
     public enum DraftingStandardEnum { kDefault_DraftingStandard, kANSI_DraftingStandard }

@@ -20,7 +20,6 @@ namespace Inventor
         public PartFeatureOperationEnum Operation { get; }
         public bool Suppressed { get; set; }
         public HealthStatusEnum HealthStatus { get; set; } = HealthStatusEnum.kUpToDateHealth;
-        public bool IsDeleted { get; private set; }
         public object Parent => Owner;
         public virtual ObjectTypeEnum Type => ObjectTypeEnum.kPartFeatureObject;
         public Faces Faces => new Faces(Created.SelectMany(b => b.FaceList));
@@ -34,7 +33,6 @@ namespace Inventor
             var features = (Features)(Owner as PartComponentDefinition)?.Features ?? (Owner as AssemblyComponentDefinition)?.Features;
             features.Items.Remove(this);
             features.Changes++;
-            IsDeleted = true;
         }
 
         /// <summary>Puts the result into the definition's bodies: a new body, or joined into the first.</summary>
@@ -104,17 +102,10 @@ namespace Inventor
         public SplitFeatures SplitFeatures { get; }
         public SweepFeatures SweepFeatures { get; }
 
-        /// <summary>The feature the end-of-part marker stands at, and whether after it.</summary>
-        public (PartFeature Feature, bool After) EndOfPart { get; internal set; }
-
-        public Path CreateSpecifiedPath(object Entities) => new Path(((IEnumerable<object>)Entities).ToList());
+        public Path CreateSpecifiedPath(object Entities) => new Path();
     }
 
-    public class Path
-    {
-        internal Path(List<object> entities) => Entities = entities;
-        public IReadOnlyList<object> Entities { get; }
-    }
+    public class Path { }
 
     #region Extrude
 
@@ -152,12 +143,6 @@ namespace Inventor
         {
             ExtentType = PartFeatureExtentEnum.kDistanceExtent;
             this.Distance = Distance is string ? Distance : Convert.ToDouble(Distance);
-            Direction = ExtentDirection;
-        }
-
-        public void SetThroughAllExtent(PartFeatureExtentDirectionEnum ExtentDirection)
-        {
-            ExtentType = PartFeatureExtentEnum.kThroughAllExtent;
             Direction = ExtentDirection;
         }
 
@@ -200,8 +185,6 @@ namespace Inventor
     {
         readonly Features _Features;
         internal ExtrudeFeatures(Features features) => _Features = features;
-
-        public int Count => this.Count();
 
         public ExtrudeDefinition CreateExtrudeDefinition(Profile Profile, PartFeatureOperationEnum Operation)
             => new ExtrudeDefinition(Profile, Operation);
@@ -298,14 +281,7 @@ namespace Inventor
 
     public class RevolveFeature : PartFeature
     {
-        internal RevolveFeature(ComponentDefinition owner, Profile profile, object axis, PartFeatureOperationEnum operation) : base(owner, operation)
-        {
-            Profile = profile;
-            AxisEntity = axis;
-        }
-
-        public Profile Profile { get; }
-        public object AxisEntity { get; }
+        internal RevolveFeature(ComponentDefinition owner, PartFeatureOperationEnum operation) : base(owner, operation) { }
     }
 
     public class RevolveFeatures
@@ -316,7 +292,7 @@ namespace Inventor
         /// <summary>Records a full revolution; its body is an empty record (no kernel to make the surface).</summary>
         public RevolveFeature AddFull(Profile Profile, object AxisEntity, PartFeatureOperationEnum Operation)
         {
-            var f = _Features.Add(new RevolveFeature(_Features.Owner, Profile, AxisEntity, Operation), "Revolution");
+            var f = _Features.Add(new RevolveFeature(_Features.Owner, Operation), "Revolution");
             f.Place(new SurfaceBody(null));
             return f;
         }
@@ -324,17 +300,7 @@ namespace Inventor
 
     public class SweepFeature : PartFeature
     {
-        internal SweepFeature(ComponentDefinition owner, Profile profile, Path path, PartFeatureOperationEnum operation, SweepProfileOrientationEnum orientation)
-            : base(owner, operation)
-        {
-            Profile = profile;
-            Path = path;
-            ProfileOrientation = orientation;
-        }
-
-        public Profile Profile { get; }
-        public Path Path { get; }
-        public SweepProfileOrientationEnum ProfileOrientation { get; }
+        internal SweepFeature(ComponentDefinition owner, PartFeatureOperationEnum operation) : base(owner, operation) { }
     }
 
     public class SweepFeatures
@@ -345,7 +311,7 @@ namespace Inventor
         /// <summary>Records the sweep; its body is an empty record (no kernel to make the surface).</summary>
         public SweepFeature AddUsingPath(Profile Profile, Path Path, PartFeatureOperationEnum Operation, SweepProfileOrientationEnum ProfileOrientation = SweepProfileOrientationEnum.kNormalToPath)
         {
-            var f = _Features.Add(new SweepFeature(_Features.Owner, Profile, Path, Operation, ProfileOrientation), "Sweep");
+            var f = _Features.Add(new SweepFeature(_Features.Owner, Operation), "Sweep");
             f.Place(new SurfaceBody(null));
             return f;
         }
@@ -353,16 +319,7 @@ namespace Inventor
 
     public class SplitFeature : PartFeature
     {
-        internal SplitFeature(ComponentDefinition owner, object tool, SurfaceBody body, bool removePositive) : base(owner, PartFeatureOperationEnum.kCutOperation)
-        {
-            SplitTool = tool;
-            Body = body;
-            RemovePositiveSide = removePositive;
-        }
-
-        public object SplitTool { get; }
-        public SurfaceBody Body { get; }
-        public bool RemovePositiveSide { get; }
+        internal SplitFeature(ComponentDefinition owner) : base(owner, PartFeatureOperationEnum.kCutOperation) { }
     }
 
     public class SplitFeatures
@@ -372,22 +329,12 @@ namespace Inventor
 
         /// <summary>Records the trim of the body by the tool; the body's records are kept as they are.</summary>
         public SplitFeature TrimSolid(object SplittingEntity, SurfaceBody SolidBody, bool RemovePositiveSide)
-            => _Features.Add(new SplitFeature(_Features.Owner, SplittingEntity, SolidBody, RemovePositiveSide), "Split");
+            => _Features.Add(new SplitFeature(_Features.Owner), "Split");
     }
 
     public class CombineFeature : PartFeature
     {
-        internal CombineFeature(ComponentDefinition owner, SurfaceBody baseBody, List<SurfaceBody> tools, PartFeatureOperationEnum operation, bool keepTools)
-            : base(owner, operation)
-        {
-            BaseBody = baseBody;
-            ToolBodies = tools;
-            KeepToolBodies = keepTools;
-        }
-
-        public SurfaceBody BaseBody { get; }
-        public IReadOnlyList<SurfaceBody> ToolBodies { get; }
-        public bool KeepToolBodies { get; }
+        internal CombineFeature(ComponentDefinition owner, PartFeatureOperationEnum operation) : base(owner, operation) { }
     }
 
     public class CombineFeatures
@@ -405,7 +352,7 @@ namespace Inventor
             if (!KeepToolBodies)
                 foreach (var t in tools)
                     _Features.Owner.SurfaceBodies.Items.Remove(t);
-            return _Features.Add(new CombineFeature(_Features.Owner, BaseBody, tools, Operation, KeepToolBodies), "Combine");
+            return _Features.Add(new CombineFeature(_Features.Owner, Operation), "Combine");
         }
     }
 
@@ -440,8 +387,7 @@ namespace Inventor
 
     public class MoveFeature : PartFeature
     {
-        internal MoveFeature(ComponentDefinition owner, MoveDefinition definition) : base(owner, PartFeatureOperationEnum.kJoinOperation) => Definition = definition;
-        public MoveDefinition Definition { get; }
+        internal MoveFeature(ComponentDefinition owner) : base(owner, PartFeatureOperationEnum.kJoinOperation) { }
     }
 
     public class MoveFeatures
@@ -457,7 +403,7 @@ namespace Inventor
             foreach (var m in Definition.Moves)
                 foreach (var b in Definition.Bodies)
                     b.TransformBy(m);
-            return _Features.Add(new MoveFeature(_Features.Owner, Definition), "Move");
+            return _Features.Add(new MoveFeature(_Features.Owner), "Move");
         }
     }
 
@@ -507,23 +453,17 @@ namespace Inventor
         public bool HighlightClientGraphicsWithFeature { get; set; }
         public bool IsCustomSolved { get; set; }
         public ClientFeatureElements ClientFeatureElements { get; } = new ClientFeatureElements();
-        public object Inputs { get; set; }
     }
 
     /// <summary>A named group of features and other elements, standing in the feature list.</summary>
     public class ClientFeature : PartFeature
     {
-        internal ClientFeature(ComponentDefinition owner, ClientFeatureDefinition definition, string clientId) : base(owner, PartFeatureOperationEnum.kJoinOperation)
-        {
-            Definition = definition;
-            ClientId = clientId;
-        }
+        internal ClientFeature(ComponentDefinition owner, ClientFeatureDefinition definition) : base(owner, PartFeatureOperationEnum.kJoinOperation) => Definition = definition;
 
         public ClientFeatureDefinition Definition { get; }
-        public string ClientId { get; }
 
-        /// <summary>Puts the end-of-part marker before or after this feature.</summary>
-        public void SetEndOfPart(bool Before) => ((PartFeatures)((PartComponentDefinition)Owner).Features).EndOfPart = (this, !Before);
+        /// <summary>Puts the end-of-part marker before or after this feature; the stand-in keeps no marker.</summary>
+        public void SetEndOfPart(bool Before) { }
     }
 
     public class ClientFeatures : IEnumerable<ClientFeature>
@@ -534,7 +474,7 @@ namespace Inventor
         /// <summary>A definition whose elements are the features from start to end, in their order.</summary>
         public ClientFeatureDefinition CreateDefinition(string Name, object StartElement = null, object StopElement = null, object Inputs = null)
         {
-            var def = new ClientFeatureDefinition { Name = Name, Inputs = Inputs };
+            var def = new ClientFeatureDefinition { Name = Name };
             if (StartElement is PartFeature start)
             {
                 var items = _Features.Items;
@@ -547,7 +487,7 @@ namespace Inventor
 
         public ClientFeature Add(ClientFeatureDefinition Definition, string ClientId)
         {
-            var f = new ClientFeature(_Features.Owner, Definition, ClientId) { Name = Definition.Name };
+            var f = new ClientFeature(_Features.Owner, Definition) { Name = Definition.Name };
             _Features.Items.Add(f);
             return f;
         }

@@ -43,8 +43,6 @@ namespace Inventor
         public double Z { get; set; }
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
-        public Vector Copy() => new Vector(X, Y, Z);
-
         public UnitVector AsUnitVector() => new UnitVector(X, Y, Z);
 
         public Vector CrossProduct(Vector Vector) => new Vector(Y * Vector.Z - Z * Vector.Y, Z * Vector.X - X * Vector.Z, X * Vector.Y - Y * Vector.X);
@@ -356,19 +354,11 @@ namespace Inventor
 
         public bool Contains(Point Point) => Point.X >= MinPoint.X && Point.X <= MaxPoint.X && Point.Y >= MinPoint.Y && Point.Y <= MaxPoint.Y && Point.Z >= MinPoint.Z && Point.Z <= MaxPoint.Z;
 
-        public void Extend(Point Point)
-        {
-            MinPoint = new Point(Math.Min(MinPoint.X, Point.X), Math.Min(MinPoint.Y, Point.Y), Math.Min(MinPoint.Z, Point.Z));
-            MaxPoint = new Point(Math.Max(MaxPoint.X, Point.X), Math.Max(MaxPoint.Y, Point.Y), Math.Max(MaxPoint.Z, Point.Z));
-        }
-
         internal static Box Of(IEnumerable<Point> points)
         {
-            var list = points.ToList();
-            if (list.Count == 0) return new Box();
-            var box = new Box(list[0].Copy(), list[0].Copy());
-            foreach (var p in list) box.Extend(p);
-            return box;
+            var l = points.ToList();
+            if (l.Count == 0) return new Box();
+            return new Box(new Point(l.Min(p => p.X), l.Min(p => p.Y), l.Min(p => p.Z)), new Point(l.Max(p => p.X), l.Max(p => p.Y), l.Max(p => p.Z)));
         }
 
         internal static Box Union(IEnumerable<Box> boxes) => Of(boxes.SelectMany(b => new[] { b.MinPoint, b.MaxPoint }));

@@ -12,21 +12,14 @@ namespace Inventor
         internal SketchEntity(Sketch sketch) : base(sketch?.OwnerDocument) => Sketch = sketch;
 
         internal Sketch Sketch { get; }
-        public object Parent => Sketch;
         public bool Construction { get; set; }
-        public SketchBlock ContainingSketchBlock { get; internal set; }
+        public SketchBlock ContainingSketchBlock { get; }
         public Layer Layer { get; set; }
         public Color OverrideColor { get; set; }
-        public bool IsDeleted { get; private set; }
 
-        internal virtual IEnumerable<SketchPoint> Points => new SketchPoint[0];
         internal virtual void Replace(SketchPoint old, SketchPoint by) { }
 
-        public void Delete()
-        {
-            Sketch.Entities.Remove(this);
-            IsDeleted = true;
-        }
+        public void Delete() => Sketch.Entities.Remove(this);
     }
 
     public class SketchPoint : SketchEntity
@@ -34,7 +27,6 @@ namespace Inventor
         internal SketchPoint(Sketch sketch, Point2d geometry) : base(sketch) => Geometry = geometry.Copy();
 
         public Point2d Geometry { get; private set; }
-        public bool HolePoint { get; set; }
         public Point Geometry3d => Sketch.ToModel(Geometry);
 
         public void MoveTo(Point2d Point) => Geometry = Point.Copy();
@@ -55,10 +47,7 @@ namespace Inventor
 
         public SketchPoint StartSketchPoint { get; private set; }
         public SketchPoint EndSketchPoint { get; private set; }
-        public double Length => StartSketchPoint.Geometry.DistanceTo(EndSketchPoint.Geometry);
         public LineSegment Geometry3d => new LineSegment(StartSketchPoint.Geometry3d, EndSketchPoint.Geometry3d);
-
-        internal override IEnumerable<SketchPoint> Points => new[] { StartSketchPoint, EndSketchPoint };
 
         internal override void Replace(SketchPoint old, SketchPoint by)
         {
@@ -93,8 +82,6 @@ namespace Inventor
                 return new Arc2d(c.Copy(), c.DistanceTo(s), a0, sweep);
             }
         }
-
-        internal override IEnumerable<SketchPoint> Points => new[] { StartSketchPoint, EndSketchPoint };
 
         internal override void Replace(SketchPoint old, SketchPoint by)
         {
@@ -158,10 +145,10 @@ namespace Inventor
         internal Point ToModel(Point2d p)
             => new Point(Origin.X + XAxis.X * p.X + YAxis.X * p.Y, Origin.Y + XAxis.Y * p.X + YAxis.Y * p.Y, Origin.Z + XAxis.Z * p.X + YAxis.Z * p.Y);
 
-        internal SketchPoint PointOf(object p, bool hole = false)
+        internal SketchPoint PointOf(object p)
         {
             if (p is SketchPoint sp) return sp;
-            var point = new SketchPoint(this, (Point2d)p) { HolePoint = hole };
+            var point = new SketchPoint(this, (Point2d)p);
             Entities.Add(point);
             return point;
         }
@@ -189,7 +176,6 @@ namespace Inventor
                 YAxis = plane.Normal.CrossProduct(XAxis);
             }
             Profiles = new Profiles(this);
-            SketchBlocks = new SketchBlocks(this);
             GeometricConstraints = new GeometricConstraints();
         }
 
@@ -201,10 +187,7 @@ namespace Inventor
         public bool AxisIsX { get; set; } = true;
         public bool NaturalAxisDirection { get; set; } = true;
         public bool Visible { get; set; } = true;
-        public bool IsDeleted { get; private set; }
-        public int SolveCount { get; private set; }
         public Profiles Profiles { get; }
-        public SketchBlocks SketchBlocks { get; }
         public GeometricConstraints GeometricConstraints { get; }
 
         public Matrix SketchToModelTransform
@@ -224,13 +207,9 @@ namespace Inventor
             return new Point2d(v.DotProduct(XAxis.AsVector()), v.DotProduct(YAxis.AsVector()));
         }
 
-        public void Solve() => SolveCount++;
+        public void Solve() { }
 
-        public void Delete()
-        {
-            Definition.Sketches.Items.Remove(this);
-            IsDeleted = true;
-        }
+        public void Delete() => Definition.Sketches.Items.Remove(this);
     }
 
     public class PlanarSketches : ItemList<PlanarSketch>
@@ -253,8 +232,7 @@ namespace Inventor
         readonly Sketch _Sketch;
         internal SketchPoints(Sketch sketch) => _Sketch = sketch;
 
-        public int Count => this.Count();
-        public SketchPoint Add(Point2d Point, bool HolePoint = false) => _Sketch.PointOf(Point, HolePoint);
+        public SketchPoint Add(Point2d Point, bool HolePoint = false) => _Sketch.PointOf(Point);
 
         public IEnumerator<SketchPoint> GetEnumerator() => _Sketch.Entities.OfType<SketchPoint>().ToList().GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -299,8 +277,6 @@ namespace Inventor
         readonly Sketch _Sketch;
         internal SketchArcs(Sketch sketch) => _Sketch = sketch;
 
-        public int Count => this.Count();
-
         public SketchArc AddByCenterStartEndPoint(object CenterPoint, object StartPoint, object EndPoint, bool CounterClockwise = true)
             => _Sketch.Add(new SketchArc(_Sketch, _Sketch.PointOf(CenterPoint), _Sketch.PointOf(StartPoint), _Sketch.PointOf(EndPoint), CounterClockwise));
 
@@ -312,8 +288,6 @@ namespace Inventor
     {
         readonly Sketch _Sketch;
         internal SketchCircles(Sketch sketch) => _Sketch = sketch;
-
-        public int Count => this.Count();
 
         public SketchCircle AddByCenterRadius(object CenterPoint, double Radius)
             => _Sketch.Add(new SketchCircle(_Sketch, _Sketch.PointOf(CenterPoint), Radius));
@@ -371,70 +345,14 @@ namespace Inventor
         }
     }
 
-    /// <summary>A placed block: a copy of each definition entity moved into the sketch.</summary>
+    /// <summary>A placed block; the stand-in places none.</summary>
     public class SketchBlock
     {
-        readonly Dictionary<SketchEntity, SketchEntity> _Copies = new Dictionary<SketchEntity, SketchEntity>();
-
-        internal SketchBlock(PlanarSketch sketch, SketchBlockDefinition definition, Matrix2d position)
-        {
-            Definition = definition;
-            var points = new Dictionary<SketchPoint, SketchPoint>();
-            SketchPoint P(SketchPoint p)
-            {
-                if (!points.TryGetValue(p, out var copy))
-                {
-                    var g = p.Geometry.Copy();
-                    g.TransformBy(position);
-                    points[p] = copy = sketch.Add(new SketchPoint(sketch, g) { ContainingSketchBlock = this });
-                    _Copies[p] = copy;
-                }
-                return copy;
-            }
-            foreach (var e in definition.Entities.ToList())
-            {
-                SketchEntity copy;
-                switch (e)
-                {
-                    case SketchLine l: copy = new SketchLine(sketch, P(l.StartSketchPoint), P(l.EndSketchPoint)); break;
-                    case SketchArc a: copy = new SketchArc(sketch, P(a.CenterSketchPoint), P(a.StartSketchPoint), P(a.EndSketchPoint), a.CounterClockwise); break;
-                    case SketchCircle c: copy = new SketchCircle(sketch, P(c.CenterSketchPoint), c.Radius); break;
-                    case SketchPoint p: P(p); continue;
-                    default: continue;
-                }
-                copy.ContainingSketchBlock = this;
-                copy.Construction = e.Construction;
-                _Copies[e] = sketch.Add(copy);
-            }
-        }
-
         public SketchBlockDefinition Definition { get; }
         public Color Color { get; set; }
 
         /// <summary>The entity in the sketch that stands for the given definition entity.</summary>
-        public object GetObject(object Object) => Object is SketchEntity e && _Copies.TryGetValue(e, out var copy) ? copy : null;
-    }
-
-    public class SketchBlocks : IEnumerable<SketchBlock>
-    {
-        readonly PlanarSketch _Sketch;
-        readonly List<SketchBlock> _Blocks = new List<SketchBlock>();
-        internal SketchBlocks(PlanarSketch sketch) => _Sketch = sketch;
-
-        public int Count => _Blocks.Count;
-
-        /// <summary>Places the block at a point (moved there) or by a 2D matrix.</summary>
-        public SketchBlock AddByDefinition(SketchBlockDefinition Definition, object Position)
-        {
-            var m = Position as Matrix2d ?? new Matrix2d();
-            if (Position is Point2d p) { m.set_Cell(1, 3, p.X); m.set_Cell(2, 3, p.Y); }
-            var block = new SketchBlock(_Sketch, Definition, m);
-            _Blocks.Add(block);
-            return block;
-        }
-
-        public IEnumerator<SketchBlock> GetEnumerator() => _Blocks.ToList().GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        public object GetObject(object Object) => null;
     }
 
     #endregion
