@@ -18,7 +18,6 @@ namespace PRIBEREN.ViewModels.CommandVMs
         private readonly IPlattformFunctionality _Platform;
         private readonly IObjectPreviewFactory _PreviewFactory;
         private GdxInterface _Preview;
-        private ViewDirection _PreviewDirection = ViewDirection.FrontView;
 
         protected EditObjectVM(DefinitionObject dataObject, IPlattformFunctionality platform, IObjectPreviewFactory previewFactory)
         {
@@ -60,20 +59,6 @@ namespace PRIBEREN.ViewModels.CommandVMs
             }
         }
 
-        public ViewDirection PreviewDirection
-        {
-            get => _PreviewDirection;
-            set
-            {
-                if (_PreviewDirection != value)
-                {
-                    _PreviewDirection = value;
-                    NotifyPropertyChanged();
-                    UpdatePreview();
-                }
-            }
-        }
-
         /// <summary>Raises a change for every property after the data object was replaced or reloaded.</summary>
         protected abstract void NotifyAll();
 
@@ -86,7 +71,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
         protected void UpdatePreview()
         {
             if (_PreviewFactory != null && DataObject != null)
-                Preview = _PreviewFactory.CreatePreview(DataObject, _PreviewDirection, null);
+                Preview = _PreviewFactory.CreatePreview(DataObject, ViewDirection.FrontView, null);
         }
 
         /// <summary>The item number follows material and dimensions, so the platform reads it anew.</summary>

@@ -38,14 +38,5 @@ namespace PRIBEREN.ViewModels.Core
         {
             return !HasValidationErrors;
         }
-
-        /// <summary>
-        /// True when the new value differs from the current one, so a setter only assigns and
-        /// notifies on a real change.
-        /// </summary>
-        public static bool CanSetValue<T>(T currentValue, T newValue)
-        {
-            return !Equals(currentValue, newValue);
-        }
     }
 }

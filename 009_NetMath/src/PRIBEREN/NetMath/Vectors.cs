@@ -31,18 +31,6 @@ namespace PRIBEREN.NetMath
         public override int GetHashCode() => X.GetHashCode() * 397 ^ Y.GetHashCode();
         public override string ToString() => $"({X}, {Y})";
 
-        /// <summary>
-        /// この点と方向で決まる直線と、他の直線との交点を返します。平行なら座標はNaNです。
-        /// </summary>
-        public Point2D LineLineIntersection(Vector2D direction, Point2D otherPoint, Vector2D otherDirection)
-        {
-            double det = direction.X * otherDirection.Y - direction.Y * otherDirection.X;
-            if (Math.Abs(det) < 1e-12) return new Point2D(double.NaN, double.NaN);
-            var d = VectorTo(otherPoint);
-            double t = (d.X * otherDirection.Y - d.Y * otherDirection.X) / det;
-            return Moved(direction * t);
-        }
-
         public static Point2D operator +(Point2D p, Vector2D v) => p.Moved(v);
         public static Point2D operator -(Point2D p, Vector2D v) => new Point2D(p.X - v.X, p.Y - v.Y);
         public static Vector2D operator -(Point2D p1, Point2D p2) => p2.VectorTo(p1);
@@ -84,17 +72,6 @@ namespace PRIBEREN.NetMath
         public override bool Equals(object obj) => obj is Point3D p && Equals(p);
         public override int GetHashCode() => (X.GetHashCode() * 397 ^ Y.GetHashCode()) * 397 ^ Z.GetHashCode();
         public override string ToString() => $"({X}, {Y}, {Z})";
-
-        /// <summary>
-        /// この点と方向で決まる直線と平面の交点を返します。平行ならNullです。
-        /// </summary>
-        public Point3D LinePlaneIntersection(UnitVector3D direction, Plane plane)
-        {
-            double den = direction.AsVector().ScalarProduct(plane.Normal);
-            if (Math.Abs(den) < 1e-12) return Null;
-            double t = -plane.SignedDistanceTo(this) / den;
-            return Moved(direction * t);
-        }
 
         public static Vector3D operator -(Point3D p1, Point3D p2) => p2.VectorTo(p1);
         public static Point3D operator +(Point3D p, Vector3D v) => p.Moved(v);
