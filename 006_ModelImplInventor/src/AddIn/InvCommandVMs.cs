@@ -140,12 +140,15 @@ namespace Model.Impl.Inventor.AddIn
     /// What the element connecting windows do in the host: the temporary restriction marks of an
     /// element are dropped while it is turned and its restriction laid on again after (the surface
     /// it occupies stays, as the turning reads it); the preview of the second axis is a
-    /// construction work axis in the facade.
+    /// construction work axis in the facade; element, faces and first edge are picked in the host.
     /// </summary>
     sealed class InvConnectSupport
     {
+        readonly InvAddinApplication _App;
         IReadOnlyCollection<IPlanarSurface> _Restricted;
         WorkAxis _Preview;
+
+        internal InvConnectSupport(InvAddinApplication app) => _App = app;
 
         internal void RemoveRestrictedFaces(IElementRef elementRef)
         {
@@ -169,77 +172,76 @@ namespace Model.Impl.Inventor.AddIn
             if (axis != null && ComponentHelper.NativeDefinition(facade.Source) is AssemblyComponentDefinition definition)
                 _Preview = definition.WorkAxes.AddFixed(GeometryFactory.Create(axis.Start), GeometryFactory.Create(axis.Direction), true);
         }
+
+        internal void PickElement(IFacadeRef facade, Action<IElementRef> select)
+        {
+            var element = InvPicking.PickElements(_App, facade, Text.DB["PLT_LogiElementConnect_002", "Kein Basiselement verfügbar"]).FirstOrDefault();
+            if (element != null)
+                select(element);
+        }
+
+        internal void PickSurfaces(Action<List<IPlanarSurface>> update)
+        {
+            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_001", "Fläche nicht selektiert"]);
+            if (surfaces.Count > 0)
+                update(surfaces);
+        }
+
+        internal void PickAxes(IFacadeRef facade, Action<List<Axis>> update)
+        {
+            var axes = InvPicking.PickAxes(_App, facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"]);
+            if (axes.Count > 0)
+                update(axes);
+        }
     }
 
     /// <summary>The element, the faces it goes on and the first edge there are picked in the host, one after another.</summary>
     class InvConnectElementVM : ConnectElementVM
     {
-        readonly InvConnectSupport _Support = new InvConnectSupport();
-        readonly InvAddinApplication _App;
+        readonly InvConnectSupport _Support;
 
-        internal InvConnectElementVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _App = app;
+        internal InvConnectElementVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _Support = new InvConnectSupport(app);
 
         protected override void RemoveRestrictedFaces(IElementRef elementRef) => _Support.RemoveRestrictedFaces(elementRef);
         protected override void AddRestrictedFaces(IElementRef elementRef) => _Support.AddRestrictedFaces(elementRef);
         protected override void CreatePreview(Axis axis) => _Support.CreatePreview(Facade, axis);
-
-        protected override void StartElementSelection()
-        {
-            var element = InvPicking.PickElements(_App, Facade, Text.DB["PLT_LogiElementConnect_002", "Kein Basiselement verfügbar"]).FirstOrDefault();
-            if (element != null)
-                SelectedElement = element;
-        }
+        protected override void StartElementSelection() => _Support.PickElement(Facade, element => SelectedElement = element);
 
         protected override void StartSurfaceSelection(IReadOnlyCollection<IPlanarSurface> preselection = null)
         {
             base.StartSurfaceSelection(preselection);
-            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_001", "Fläche nicht selektiert"]);
-            if (surfaces.Count > 0)
-                UpdateSelectedSurfaces(surfaces);
+            _Support.PickSurfaces(UpdateSelectedSurfaces);
         }
 
         protected override void StartAxisSelection()
         {
             base.StartAxisSelection();
-            var axes = InvPicking.PickAxes(_App, Facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"]);
-            if (axes.Count > 0)
-                UpdateSelectedAxis(axes);
+            _Support.PickAxes(Facade, UpdateSelectedAxis);
         }
     }
 
     /// <summary>The element, the faces it goes on and the first edge there are picked in the host, one after another.</summary>
     class InvLogiElementConnectVM : LogiElementConnectVM
     {
-        readonly InvConnectSupport _Support = new InvConnectSupport();
-        readonly InvAddinApplication _App;
+        readonly InvConnectSupport _Support;
 
-        internal InvLogiElementConnectVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _App = app;
+        internal InvLogiElementConnectVM(InvAddinApplication app, IFacadeRef facade) : base(facade) => _Support = new InvConnectSupport(app);
 
         protected override void RemoveRestrictedFaces(IElementRef elementRef) => _Support.RemoveRestrictedFaces(elementRef);
         protected override void AddRestrictedFaces(IElementRef elementRef) => _Support.AddRestrictedFaces(elementRef);
         protected override void CreatePreview(Axis axis) => _Support.CreatePreview(Facade, axis);
-
-        protected override void StartElementSelection()
-        {
-            var element = InvPicking.PickElements(_App, Facade, Text.DB["PLT_LogiElementConnect_002", "Kein Basiselement verfügbar"]).FirstOrDefault();
-            if (element != null)
-                SelectedElement = element;
-        }
+        protected override void StartElementSelection() => _Support.PickElement(Facade, element => SelectedElement = element);
 
         protected override void StartSurfaceSelection(IReadOnlyCollection<IPlanarSurface> preselection = null)
         {
             base.StartSurfaceSelection(preselection);
-            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_001", "Fläche nicht selektiert"]);
-            if (surfaces.Count > 0)
-                UpdateSelectedSurfaces(surfaces);
+            _Support.PickSurfaces(UpdateSelectedSurfaces);
         }
 
         protected override void StartAxisSelection()
         {
             base.StartAxisSelection();
-            var axes = InvPicking.PickAxes(_App, Facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"]);
-            if (axes.Count > 0)
-                UpdateSelectedAxis(axes);
+            _Support.PickAxes(Facade, UpdateSelectedAxis);
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Inventor;
-using Model.Impl.Inventor.AddIn;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Data.Units;
@@ -11,6 +10,7 @@ using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Machinings;
 using PRIBEREN.NetMath;
+using PRIBEREN.Tests.Windows;
 using Xunit;
 
 namespace PRIBEREN.Tests.Inventor
@@ -24,25 +24,9 @@ namespace PRIBEREN.Tests.Inventor
     /// an element assembly, which the model reads as its current element.
     /// </summary>
     [Collection(nameof(ElementTests))]
-    public sealed class ElementTests : IDisposable
+    public sealed class ElementTests : WindowHost
     {
-        readonly Application _Host = new Application();
-        readonly AssemblyDocument _Assembly;
-        readonly AddInServer _Server = new AddInServer();
-        internal readonly IApplication _App;
-
-        public ElementTests()
-        {
-            _Assembly = (AssemblyDocument)_Host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
-            _Assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Element");
-            _Host.ActiveDocument = _Assembly;
-            _Server.Activate(new ApplicationAddInSite(_Host), true);
-            _App = (IApplication)_Server.AutomationInterface;
-        }
-
-        public void Dispose() => _Server.Deactivate();
-
-        internal IElement Element => _App.CurrentObject.Source;
+        internal IApplication _App => App;
 
         /// <summary>A bar from the origin with a hollow rectangle profile, 100 cm along x unless another end is given.</summary>
         internal IBar AddBar(Point3D? end = null)
@@ -64,7 +48,7 @@ namespace PRIBEREN.Tests.Inventor
             var bar = AddBar();
 
             var barOccurrence = (ComponentOccurrence)bar.PlatformObject.NativeObject;
-            Assert.Same(_Assembly.ComponentDefinition, barOccurrence.Parent);
+            Assert.Same(Assembly.ComponentDefinition, barOccurrence.Parent);
             var part = PartOf(SegmentOf(bar));
             var sketch = part.Sketches.Cast<PlanarSketch>().Single();
             Assert.NotEmpty(sketch.SketchLines.Cast<SketchLine>());
@@ -101,8 +85,8 @@ namespace PRIBEREN.Tests.Inventor
             var bar = AddBar();
             var part = PartOf(SegmentOf(bar));
             int features = part.Features.Count;
-            var geometry = _Host.TransientGeometry;
-            var plane = _Assembly.ComponentDefinition.WorkPlanes.AddFixed(geometry.CreatePoint(90, 0, 0), geometry.CreateUnitVector(0, 1, 0), geometry.CreateUnitVector(0, 0, 1));
+            var geometry = Host.TransientGeometry;
+            var plane = Assembly.ComponentDefinition.WorkPlanes.AddFixed(geometry.CreatePoint(90, 0, 0), geometry.CreateUnitVector(0, 1, 0), geometry.CreateUnitVector(0, 0, 1));
 
             var tool = Element.CreateCutPlaneTool(plane);
             var cutClass = bar.PartChains.Single().CutClass;
@@ -134,19 +118,7 @@ namespace PRIBEREN.Tests.Inventor
         }
 
         /// <summary>The top face of a framework in the element: a part of one thin plate, 100 x 100 cm.</summary>
-        internal IPlanarSurface AddFrameworkSurface()
-        {
-            var geometry = _Host.TransientGeometry;
-            var framework = ((PartDocument)_Host.Documents.Add(DocumentTypeEnum.kPartDocumentObject)).ComponentDefinition;
-            framework.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Framework");
-            var sketch = framework.Sketches.Add(framework.WorkPlanes[3]);
-            sketch.SketchLines.AddAsTwoPointRectangle(geometry.CreatePoint2d(0, 0), geometry.CreatePoint2d(100, 100));
-            framework.Features.ExtrudeFeatures.AddByDistanceExtent(sketch.Profiles.AddForSolid(), 0.1, PartFeatureExtentDirectionEnum.kPositiveExtentDirection, PartFeatureOperationEnum.kNewBodyOperation);
-            var occurrence = _Assembly.ComponentDefinition.Occurrences.AddByComponentDefinition(framework, geometry.CreateMatrix());
-            _App.ResetCurrentElement();
-            var face = (FaceProxy)occurrence.SurfaceBodies[1].Faces.Cast<Face>().First(f => ((global::Inventor.Plane)f.Geometry).Normal.Z > 0.9);
-            return global::Model.Impl.Inventor.Topology.SurfaceInv.Create(face);
-        }
+        internal IPlanarSurface AddFrameworkSurface() => global::Model.Impl.Inventor.Topology.SurfaceInv.Create(AddFrameworkFace(0));
 
         [Fact]
         public void PanelOnAFrameworkSurfaceGetsAPartPerLayer()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Inventor;
 using Model.Impl.Inventor;
-using Model.Impl.Inventor.AddIn;
 using Model.Impl.Inventor.Topology;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Bar;
@@ -24,10 +23,7 @@ namespace PRIBEREN.Tests.Windows
     [Collection("ElementTests")]
     public sealed class BarWindowTests : IDisposable
     {
-        readonly Application _Host = new Application();
-        readonly AssemblyDocument _Assembly;
-        readonly AddInServer _Server = new AddInServer();
-        readonly IApplication _App;
+        readonly WindowHost _Start = new WindowHost();
         readonly ComponentOccurrence _Framework;
 
         /// <summary>
@@ -36,27 +32,21 @@ namespace PRIBEREN.Tests.Windows
         /// </summary>
         public BarWindowTests()
         {
-            _Assembly = (AssemblyDocument)_Host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
-            _Assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Element");
-            _Host.ActiveDocument = _Assembly;
-            _Server.Activate(new ApplicationAddInSite(_Host), true);
-            _App = (IApplication)_Server.AutomationInterface;
-
-            var geometry = _Host.TransientGeometry;
-            var framework = ((PartDocument)_Host.Documents.Add(DocumentTypeEnum.kPartDocumentObject)).ComponentDefinition;
+            var geometry = _Start.Host.TransientGeometry;
+            var framework = ((PartDocument)_Start.Host.Documents.Add(DocumentTypeEnum.kPartDocumentObject)).ComponentDefinition;
             framework.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Framework");
             var sketch = framework.Sketches.Add(framework.WorkPlanes[3]);
             var corners = new[] { (0, 0), (50, 0), (100, 0), (100, 100), (0, 100) }.Select(c => geometry.CreatePoint2d(c.Item1, c.Item2)).ToList();
             for (int i = 0; i < corners.Count; i++)
                 sketch.SketchLines.AddByTwoPoints(corners[i], corners[(i + 1) % corners.Count]);
             framework.Features.ExtrudeFeatures.AddByDistanceExtent(sketch.Profiles.AddForSolid(), 1, PartFeatureExtentDirectionEnum.kPositiveExtentDirection, PartFeatureOperationEnum.kNewBodyOperation);
-            _Framework = _Assembly.ComponentDefinition.Occurrences.AddByComponentDefinition(framework, geometry.CreateMatrix());
-            _App.ResetCurrentElement();
+            _Framework = _Start.Assembly.ComponentDefinition.Occurrences.AddByComponentDefinition(framework, geometry.CreateMatrix());
+            _Start.App.ResetCurrentElement();
         }
 
-        public void Dispose() => _Server.Deactivate();
+        public void Dispose() => _Start.Dispose();
 
-        IElement Element => _App.CurrentObject.Source;
+        IElement Element => _Start.Element;
 
         /// <summary>The framework's top edge from one point to another (z = 1 cm).</summary>
         EdgeProxy Edge(double x0, double y0, double x1, double y1)
@@ -76,14 +66,6 @@ namespace PRIBEREN.Tests.Windows
         /// <summary>A bar along the framework edge, on the axis the framework makes of that edge alone.</summary>
         IBar AddBar(EdgeProxy edge) => Element.AddBar(AxisFactory.Create((ElementFrameworkImpl)Element.Framework, edge, false, true), Definition());
 
-        CommandVM ViewModel(string command) => (CommandVM)((InvCommand)_App.GetCommandByName(command)).CreateViewModel();
-
-        void Pick(params object[] picks)
-        {
-            foreach (var pick in picks)
-                _Host.CommandManager.PendingPicks().Enqueue(pick);
-        }
-
         static void AssertAlong(Axis route, double x0, double y0, double x1, double y1)
         {
             var ends = new[] { route.Start, route.End }.OrderBy(p => p.X).ThenBy(p => p.Y).ToList();
@@ -94,14 +76,14 @@ namespace PRIBEREN.Tests.Windows
         public void ChangeBarAxisMovesThePickedBarOntoThePickedEdge()
         {
             var bar = AddBar(Edge(0, 100, 100, 100));
-            var vm = (PRIBEREN.ViewModels.CommandVMs.Bars.ChangeBarAxisVM)ViewModel("ChangeBarAxis");
+            var vm = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.ChangeBarAxisVM>("ChangeBarAxis");
 
-            Pick(bar.PlatformObject.NativeObject, null, Edge(100, 0, 100, 100), null);
+            _Start.Pick(bar.PlatformObject.NativeObject, null, Edge(100, 0, 100, 100), null);
             vm.CmdSelectBar.Execute(null);
             Assert.True(vm.CmdApply.CanExecute(null));
             vm.CmdApply.Execute(null);
 
-            _App.ResetCurrentElement();
+            _Start.App.ResetCurrentElement();
             AssertAlong(Element.Bars.Single(b => b.Id == bar.Id).Route, 100, 0, 100, 100);
         }
 
@@ -110,31 +92,31 @@ namespace PRIBEREN.Tests.Windows
         {
             var first = AddBar(Edge(0, 0, 50, 0));
             var second = AddBar(Edge(50, 0, 100, 0));
-            var vm = (PRIBEREN.ViewModels.CommandVMs.Bars.ConnectBarsVM)ViewModel("ConnectBars");
+            var vm = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.ConnectBarsVM>("ConnectBars");
 
-            Pick(first.PlatformObject.NativeObject, second.PlatformObject.NativeObject, null);
+            _Start.Pick(first.PlatformObject.NativeObject, second.PlatformObject.NativeObject, null);
             vm.CmdSelectBars.Execute(null);
             vm.CmdApply.Execute(null);
 
-            _App.ResetCurrentElement();
+            _Start.App.ResetCurrentElement();
             AssertAlong(Element.Bars.Single().Route, 0, 0, 100, 0);
         }
 
         [Fact]
         public void CreateBarPutsABarOfTheChosenDefinitionOnEachPickedEdge()
         {
-            var library = _App.CurrentBarDefLibrary;
+            var library = _Start.App.CurrentBarDefLibrary;
             var definition = Definition().BarDefinition;
             library.Add(definition);
             library.Add(definition.PartReferences.Single().PartDefinition);
-            var vm = (PRIBEREN.ViewModels.CommandVMs.Bars.CreateBarVM)ViewModel("CreateBar");
+            var vm = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.CreateBarVM>("CreateBar");
 
             vm.BarDefinitionSelector.SelectedDefinitionID = definition.Id;
-            Pick(Edge(100, 0, 100, 100), Edge(0, 100, 100, 100), null);
+            _Start.Pick(Edge(100, 0, 100, 100), Edge(0, 100, 100, 100), null);
             vm.CmdSelectAxes.Execute(null);
             vm.CmdApply.Execute(null);
 
-            _App.ResetCurrentElement();
+            _Start.App.ResetCurrentElement();
             var bars = Element.Bars.OrderBy(b => b.Route.Start.Y + b.Route.End.Y).ToList();
             Assert.Equal(2, bars.Count);
             Assert.All(bars, b => Assert.Equal("Frame", b.Definition.Name));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Inventor;
-using Model.Impl.Inventor.AddIn;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Data.Units;
@@ -36,23 +35,13 @@ namespace PRIBEREN.Tests.Windows
 
         IApplication App => _Host._App;
 
-        Application Host => ((global::Model.Impl.Inventor.InvAddinApplication)App).InventorApplication;
-
-        CommandVM ViewModel(string command) => (CommandVM)((InvCommand)App.GetCommandByName(command)).CreateViewModel();
-
-        void Pick(params object[] picks)
-        {
-            foreach (var pick in picks)
-                Host.CommandManager.PendingPicks().Enqueue(pick);
-        }
-
         static object Occurrence(IInstanceRef instance) => instance.PlatformObject.NativeObject;
 
         /// <summary>A work plane of the element across x at the given distance (cm).</summary>
         WorkPlane PlaneAcrossX(double x)
         {
-            var geometry = Host.TransientGeometry;
-            var assembly = (AssemblyDocument)Host.ActiveDocument;
+            var geometry = _Host.Host.TransientGeometry;
+            var assembly = (AssemblyDocument)_Host.Host.ActiveDocument;
             return assembly.ComponentDefinition.WorkPlanes.AddFixed(geometry.CreatePoint(x, 0, 0), geometry.CreateUnitVector(0, 1, 0), geometry.CreateUnitVector(0, 0, 1));
         }
 
@@ -60,11 +49,11 @@ namespace PRIBEREN.Tests.Windows
         public void SplitBarSplitsThePickedBarAtThePickedPlane()
         {
             var bar = _Host.AddBar();
-            var vm = (SplitBarVM)ViewModel("SplitBar");
+            var vm = _Host.ViewModel<SplitBarVM>("SplitBar");
 
-            Pick(Occurrence(bar));
+            _Host.Pick(Occurrence(bar));
             vm.CmdSelectBar.Execute(null);
-            Pick(PlaneAcrossX(40));
+            _Host.Pick(PlaneAcrossX(40));
             vm.CmdSelectPlane.Execute(null);
             CommandVMTests.Apply(vm);
 
@@ -78,14 +67,14 @@ namespace PRIBEREN.Tests.Windows
         {
             var bar = _Host.AddBar();
             var plane = PlaneAcrossX(40);
-            var cutPlane = (SplitBarVM)ViewModel("BarCutPlane");
-            Pick(Occurrence(bar));
+            var cutPlane = _Host.ViewModel<SplitBarVM>("BarCutPlane");
+            _Host.Pick(Occurrence(bar));
             cutPlane.CmdSelectBar.Execute(null);
-            var vm = (SplitBarVM)ViewModel("SplitBar");
+            var vm = _Host.ViewModel<SplitBarVM>("SplitBar");
 
-            Pick(Occurrence(bar));
+            _Host.Pick(Occurrence(bar));
             vm.CmdSelectBar.Execute(null);
-            Pick(plane);
+            _Host.Pick(plane);
             vm.CmdSelectPlane.Execute(null);
             CommandVMTests.Apply(vm);
 
@@ -96,11 +85,11 @@ namespace PRIBEREN.Tests.Windows
         public void BarCutPlaneCutsThePickedBarWithThePickedPlane()
         {
             var bar = _Host.AddBar();
-            var vm = (SplitBarVM)ViewModel("BarCutPlane");
+            var vm = _Host.ViewModel<SplitBarVM>("BarCutPlane");
 
-            Pick(Occurrence(bar));
+            _Host.Pick(Occurrence(bar));
             vm.CmdSelectBar.Execute(null);
-            Pick(PlaneAcrossX(90));
+            _Host.Pick(PlaneAcrossX(90));
             vm.CmdSelectPlane.Execute(null);
             vm.CutClasses.Single().OffsetGui = new Millimeter(5);
             CommandVMTests.Apply(vm);
@@ -116,7 +105,7 @@ namespace PRIBEREN.Tests.Windows
         public void CutClassWindowWritesTheNewClassToTheLibraryAndThenRefusesItsName()
         {
             var name = "Sash " + Guid.NewGuid().ToString("N");
-            var vm = (CreateOrEditCutClassVM)ViewModel("CreateOrEditCutClass");
+            var vm = _Host.ViewModel<CreateOrEditCutClassVM>("CreateOrEditCutClass");
 
             vm.InternalName = name;
             vm.CutClassLabels.First().UserSpecificName = "Flügel";
@@ -145,9 +134,9 @@ namespace PRIBEREN.Tests.Windows
         {
             var bar = AddBarWithNotchContour(new Point3D(100, 0, 0));
             var border = _Host.AddBar(new Point3D(0, 100, 0));
-            var vm = (CutBarsVM)ViewModel("CutBars");
+            var vm = _Host.ViewModel<CutBarsVM>("CutBars");
 
-            Pick(Occurrence(bar), Occurrence(border));
+            _Host.Pick(Occurrence(bar), Occurrence(border));
             vm.CmdSelectBar.Execute("Bar");
             var cutClass = vm.CutClasses.Single();
             vm.SelectedCutClasses.Add(cutClass);

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Inventor;
-using Model.Impl.Inventor.AddIn;
 using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.ViewModels;
@@ -26,7 +25,7 @@ namespace PRIBEREN.Tests.Windows
                 host.AddBar(new Point3D(0, 100, 0));
                 var inventor = (Application)host._App.PlatformApplication;
 
-                var create = (CreateManufacturingDrawingVM)((InvCommand)host._App.GetCommandByName("CreateManufacturingDrawing")).CreateViewModel();
+                var create = host.ViewModel<CreateManufacturingDrawingVM>("CreateManufacturingDrawing");
                 create.Name = "Frame";
                 CommandVMTests.Apply(create);
 
@@ -36,7 +35,7 @@ namespace PRIBEREN.Tests.Windows
 
                 host.AddBar(new Point3D(0, -100, 0));
                 inventor.ActiveDocument = drawing;
-                var update = (DwgUpdateVM)((InvCommand)host._App.GetCommandByName("DwgUpdate")).CreateViewModel();
+                var update = host.ViewModel<DwgUpdateVM>("DwgUpdate");
                 CommandVMTests.Apply(update);
 
                 Assert.Equal(3, drawing.Sheets.Count);

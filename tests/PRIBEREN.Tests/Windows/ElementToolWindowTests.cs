@@ -35,16 +35,7 @@ namespace PRIBEREN.Tests.Windows
 
         IApplication App => _Start._App;
 
-        Application Host => ((InvAddinApplication)App).InventorApplication;
-
-        /// <summary>The view model of the command, as its button makes it.</summary>
-        T Open<T>(string command) => (T)((InvCommand)App.GetCommandByName(command)).CreateViewModel();
-
-        void Pick(params IInstanceRef[] picked)
-        {
-            foreach (var instance in picked)
-                Host.CommandManager.PendingPicks().Enqueue(instance.PlatformObject.NativeObject);
-        }
+        void Pick(params IInstanceRef[] picked) => _Start.Pick(picked.Select(i => i.PlatformObject.NativeObject).ToArray());
 
         IPanel AddPanel() => _Start.Element.AddPanel(_Start.AddFrameworkSurface(), PanelDefinition.Create("Glass 8", InfillType.Glass,
             new List<PanelLayer> { new PanelLayer(PanelLayerType.Plate, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1")));
@@ -52,7 +43,7 @@ namespace PRIBEREN.Tests.Windows
         /// <summary>The current element made a facade, as the program marks the facades it saves.</summary>
         IFacadeRef Facade()
         {
-            ((AssemblyDocument)Host.ActiveDocument).ComponentDefinition.AttributeSets["GEN"]["ElementComponentType"].Value = "Facade";
+            ((AssemblyDocument)_Start.Host.ActiveDocument).ComponentDefinition.AttributeSets["GEN"]["ElementComponentType"].Value = "Facade";
             App.ResetCurrentElement();
             return (IFacadeRef)App.CurrentObject;
         }
@@ -62,7 +53,7 @@ namespace PRIBEREN.Tests.Windows
         {
             _Start.AddBar();
             _Start.AddBar();
-            var tagging = Open<TaggingVM>("Tagging");
+            var tagging = _Start.ViewModel<TaggingVM>("Tagging");
 
             tagging.AllCategoriesSelectedTag = "T-";
             tagging.CmdApply.Execute(null);
@@ -79,7 +70,7 @@ namespace PRIBEREN.Tests.Windows
         {
             var panel = AddPanel();
             Pick(panel);
-            var chooser = Open<PRIBEREN.ViewModels.CommandVMs.EditChooser.EditChooserVM>("EditChooser");
+            var chooser = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.EditChooser.EditChooserVM>("EditChooser");
             var editPanel = (InvCommand)App.GetCommandByName("EditPanel");
 
             // under Mono the edit window stops where its view first needs WPF, after its view model is made
@@ -103,7 +94,7 @@ namespace PRIBEREN.Tests.Windows
                 new FrameConnector(new List<SurfaceID>(), new BarID(), true, new AxisID(), true, new Dictionary<BarID, AxisID>()));
             App.ResetCurrentElement();
             Pick(placed);
-            var detach = Open<CommandVM>("DetachFromSurface");
+            var detach = _Start.ViewModel<CommandVM>("DetachFromSurface");
 
             detach.CmdApply.Execute(null);
 
@@ -127,9 +118,9 @@ namespace PRIBEREN.Tests.Windows
                 App.Settings.LogiKalPath = PriviTiaV3Tests._Starter.Value;
                 var facade = Facade();
                 var points = ComponentHelper.NativeDefinition(facade.Source).WorkPoints;
-                Host.CommandManager.PendingPicks().Enqueue(points.AddFixed(Host.TransientGeometry.CreatePoint(0, 0, 0)));
-                Host.CommandManager.PendingPicks().Enqueue(points.AddFixed(Host.TransientGeometry.CreatePoint(300, 0, 0)));
-                var import = Open<InvLogiElementImportVM>("LogiElementImport");
+                _Start.Pick(points.AddFixed(_Start.Host.TransientGeometry.CreatePoint(0, 0, 0)));
+                _Start.Pick(points.AddFixed(_Start.Host.TransientGeometry.CreatePoint(300, 0, 0)));
+                var import = _Start.ViewModel<InvLogiElementImportVM>("LogiElementImport");
 
                 import.CmdSelectPositions.Execute(null);
                 import.CmdApply.Execute(null);
@@ -151,7 +142,7 @@ namespace PRIBEREN.Tests.Windows
         public void BarTransformationMovesAndTurnsThePickedBar()
         {
             Pick(_Start.AddBar());
-            var transformation = Open<PRIBEREN.ViewModels.CommandVMs.Bars.BarTransformationVM>("BarTransformation");
+            var transformation = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.BarTransformationVM>("BarTransformation");
 
             transformation.ActiveXTranslation = new Millimeter(20);
             transformation.ActiveYTranslation = new Millimeter(-5);
@@ -172,7 +163,7 @@ namespace PRIBEREN.Tests.Windows
             var segment = App.CurrentObject.GetNativeObjectOrProxy(bar.PartChains.Single().Segments.Single());
             segment.Visible = false;
             Pick(bar, panel);
-            var filter = Open<PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.VisibilityFilterVM>("VisibilityFilter");
+            var filter = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.VisibilityFilterVM>("VisibilityFilter");
             var bars = filter.Parts.OfType<PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.CutClassItem>().Single();
             Assert.False(bars.IsVisible);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Inventor;
-using Model.Impl.Inventor.AddIn;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Data.Units;
@@ -90,34 +89,20 @@ namespace PRIBEREN.Tests.Windows
             Assert.Equal(new[] { 0.0, 100 }, occupied.Geometry.OuterLoop.Select(segment => segment.StartPoint.X).Distinct().OrderBy(x => x));
         }
 
-        [Fact]
-        public void ConnectElementPutsThePickedElementOnThePickedFace()
+        [Theory]
+        [InlineData("ConnectElement")]
+        [InlineData("LogiElementConnect")]
+        public void ConnectingWindowPutsThePickedElementOnThePickedFace(string command)
         {
             var (element, target) = AddElementAndTarget();
-            var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.Elements.ConnectElementVM>("ConnectElement");
+            var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.Core.CommandVM>(command);
             Exception failure = null;
             vm.ExceptionAction = e => failure = e;
 
             // the element, then the face it goes on, then the edge there for its first bar; each picking ended by the user
             _Host.Pick(Occurrence(element), null, target, null, target.Edges[1], null);
-            vm.CmdSelectElement.Execute(null);
-            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
-            vm.CmdApply.Execute(null);
-
-            Assert.Null(failure);
-            Assert.All(BarXs(), x => Assert.InRange(x, 200 - 1e-6, 300 + 1e-6));
-        }
-
-        [Fact]
-        public void LogiElementConnectPutsThePickedElementOnThePickedFace()
-        {
-            var (element, target) = AddElementAndTarget();
-            var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.LogiKal.LogiElementConnectVM>("LogiElementConnect");
-            Exception failure = null;
-            vm.ExceptionAction = e => failure = e;
-
-            _Host.Pick(Occurrence(element), null, target, null, target.Edges[1], null);
-            vm.CmdSelectElement.Execute(null);
+            ((vm as global::PRIBEREN.ViewModels.CommandVMs.Elements.ConnectElementVM)?.CmdSelectElement
+                ?? ((global::PRIBEREN.ViewModels.CommandVMs.LogiKal.LogiElementConnectVM)vm).CmdSelectElement).Execute(null);
             Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
             vm.CmdApply.Execute(null);
 

@@ -49,7 +49,7 @@ namespace PRIBEREN.Tests.Windows
 
                     // the link as a new session finds it: not logged in
                     host._App.LogiKal.LogOut();
-                    var vm = (LogiExportVM)((InvCommand)host._App.GetCommandByName("LogiExport")).CreateViewModel();
+                    var vm = host.ViewModel<LogiExportVM>("LogiExport");
                     Assert.Single(vm.VisibleInstances);
                     vm.SelectedProjectName = vm.LogiProjectNames.Single(p => p.ProjGuid == PriviTiaV3Tests._Office);
                     vm.PositionLabel = "East wall";
@@ -82,7 +82,7 @@ namespace PRIBEREN.Tests.Windows
                 // an article the ERP does not know, on a panel read back from its assembly
                 LogiExportWindowTests.AddPanel(host, 0, "99999");
                 host._App.ResetCurrentElement();
-                var vm = (InvERPlusExportVM)((InvCommand)host._App.GetCommandByName("ERPlusExport")).CreateViewModel();
+                var vm = host.ViewModel<InvERPlusExportVM>("ERPlusExport");
                 vm.CmdGetErpProjectNames.Execute(null);
                 vm.SelectedProject = vm.ERPProjectNames.Single();
                 // the result window is made where Mono's missing WPF stops the apply

@@ -23,10 +23,6 @@ namespace PRIBEREN.Tests.Windows
     [Collection(nameof(ElementTests))]
     public sealed class NormPartWindowTests
     {
-        static global::Inventor.Application Host(ElementTests t) => ((global::Model.Impl.Inventor.InvAddinApplication)t._App).InventorApplication;
-
-        static object CreateViewModel(ElementTests t, string command) => ((InvCommand)t._App.GetCommandByName(command)).CreateViewModel();
-
         /// <summary>
         /// Under Mono, where WPF does not run, the command stops while it makes its view model, at
         /// the first WPF type the view model touches; the test then drives the model calls of its
@@ -41,21 +37,16 @@ namespace PRIBEREN.Tests.Windows
             Assert.Equal("creating the view model", cmd.Step);
         }
 
-        /// <summary>The edge of the framework's top face (see ElementTests.AddFrameworkSurface) along x at y = 0, as the host hands it out.</summary>
+        /// <summary>The edge of the framework's top face (see WindowHost.AddFrameworkFace) along x at y = 0, as the host hands it out.</summary>
         static EdgeProxy FrameworkEdge(ElementTests t)
-        {
-            t.AddFrameworkSurface();
-            var framework = ((AssemblyDocument)Host(t).ActiveDocument).ComponentDefinition.Occurrences.Cast<ComponentOccurrence>().Last();
-            var top = framework.SurfaceBodies[1].Faces.Cast<Face>().First(f => ((global::Inventor.Plane)f.Geometry).Normal.Z > 0.9);
-            return top.Edges.Cast<EdgeProxy>().First(e => Math.Abs(e.StartVertex.Point.Y) < 1e-9 && Math.Abs(e.StopVertex.Point.Y) < 1e-9);
-        }
+            => t.AddFrameworkFace(0).Edges.Cast<EdgeProxy>().First(e => Math.Abs(e.StartVertex.Point.Y) < 1e-9 && Math.Abs(e.StopVertex.Point.Y) < 1e-9);
 
         [Fact]
         public void CreateParametricProfilePutsABarOnThePickedFrameworkEdge()
         {
             using (var t = new ElementTests())
             {
-                Host(t).CommandManager.PendingPicks().Enqueue(FrameworkEdge(t));
+                t.Pick(FrameworkEdge(t));
                 StopsAtWpf(t, "CreateParametricProfile");
 
                 // what its selection picks, then what its apply makes of the default profile
@@ -81,9 +72,9 @@ namespace PRIBEREN.Tests.Windows
             using (var t = new ElementTests())
             {
                 var bar = t.AddBar();
-                Host(t).CommandManager.PendingPicks().Enqueue(bar.PlatformObject.NativeObject);
+                t.Pick(bar.PlatformObject.NativeObject);
 
-                var vm = (EditParametricProfileVM)CreateViewModel(t, "EditParametricProfile");
+                var vm = t.ViewModel<EditParametricProfileVM>("EditParametricProfile");
                 // the profile's width in the dimension table, and its name
                 vm.DimensionParameters["width"].Value = new Millimeter(60);
                 vm.Name = "Edited";
@@ -112,7 +103,7 @@ namespace PRIBEREN.Tests.Windows
         {
             using (var t = new ElementTests())
             {
-                Host(t).CommandManager.PendingPicks().Enqueue(FrameworkEdge(t));
+                t.Pick(FrameworkEdge(t));
                 StopsAtWpf(t, "CreateNormBar");
 
                 var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t._App, t._App.CurrentObject, "");
@@ -136,7 +127,7 @@ namespace PRIBEREN.Tests.Windows
             using (var t = new ElementTests())
             {
                 var bar = t.Element.AddBar(new Axis(new Point3D(0, 0, 0), new Point3D(100, 0, 0), new UnitVector3D(0, 0, 1)), NormBar("120"));
-                var picks = Host(t).CommandManager.PendingPicks();
+                var picks = t.Host.CommandManager.PendingPicks();
                 picks.Enqueue(bar.PlatformObject.NativeObject);
                 // the command picks the bars before it makes the view model
                 StopsAtWpf(t, "EditNormBar");
@@ -164,7 +155,7 @@ namespace PRIBEREN.Tests.Windows
         {
             using (var t = new ElementTests())
             {
-                Host(t).CommandManager.PendingPicks().Enqueue(FrameworkEdge(t).StopVertex);
+                t.Pick(FrameworkEdge(t).StopVertex);
                 StopsAtWpf(t, "CreateFastener");
 
                 var positions = InvPicking.PickPositions((global::Model.Impl.Inventor.InvAddinApplication)t._App, "");
@@ -186,7 +177,7 @@ namespace PRIBEREN.Tests.Windows
             using (var t = new ElementTests())
             {
                 var fastener = t.Element.AddFastener(Screw(40), Matrix3D.Identity);
-                var picks = Host(t).CommandManager.PendingPicks();
+                var picks = t.Host.CommandManager.PendingPicks();
                 picks.Enqueue(fastener.PlatformObject.NativeObject);
                 // the command picks the fasteners before it makes the view model
                 StopsAtWpf(t, "EditFastener");

@@ -14,7 +14,7 @@ using Xunit;
 namespace PRIBEREN.Tests.Windows
 {
     /// <summary>The add-in activated on an element assembly of the stand-in host, its windows' view models made as the buttons make them.</summary>
-    internal sealed class WindowHost : IDisposable
+    public class WindowHost : IDisposable
     {
         /// <summary>The ERP factory keeps what it first finds (the panel windows ask it): its folder is set before.</summary>
         readonly string _ErpFolder = PRIBEREN.Tests.ERPSystems.ERPlusTests.ErpFolder.Value;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Model.Impl.Inventor.AddIn;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
@@ -30,7 +29,7 @@ namespace PRIBEREN.Tests.Windows
             {
                 var transom = host.AddBar(new Point3D(300, 0, 0));
                 var posts = new[] { AddPost(host, 100), AddPost(host, 200) };
-                var vm = (SplitIntersectionsVM)((InvCommand)host._App.GetCommandByName("SplitIntersections")).CreateViewModel();
+                var vm = host.ViewModel<SplitIntersectionsVM>("SplitIntersections");
 
                 vm.CmdAnalyzeIntersections.Execute(null);
                 Assert.StartsWith("2 ", vm.StrNrIntersections);

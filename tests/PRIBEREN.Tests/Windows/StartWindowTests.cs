@@ -74,14 +74,14 @@ namespace PRIBEREN.Tests.Windows
                 recent.FullFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Facade.iam");
                 recent.Close();
 
-                var home = (HomeScreenVM)((InvCommand)host._App.GetCommandByName("HomeScreen")).CreateViewModel();
+                var home = host.ViewModel<HomeScreenVM>("HomeScreen");
                 home.CmdPart.Execute(null);
 
                 Assert.Equal(DocumentTypeEnum.kPartDocumentObject, inventor.ActiveDocument.DocumentType);
                 // the element assembly open before
                 Assert.Single(home.OpenDocuments, d => d.Item is AssemblyDocument);
 
-                var again = (HomeScreenVM)((InvCommand)host._App.GetCommandByName("HomeScreen")).CreateViewModel();
+                var again = host.ViewModel<HomeScreenVM>("HomeScreen");
                 again.Documents.Single(d => d.DisplayName == "Facade.iam").OpenDocumentCmd.Execute(null);
 
                 Assert.Same(recent, inventor.ActiveDocument);
