@@ -4,21 +4,15 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
-using PRIBEREN.ERPSystems;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
-using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Libraries;
-using PRIBEREN.NetMath;
-using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.Model;
 using PRIBEREN.ViewModels.CommandVMs;
 using PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition;
-using PRIBEREN.ViewModels.CommandVMs.CutBar;
-using PRIBEREN.ViewModels.CommandVMs.Panels;
 using PRIBEREN.ViewModels.CommandVMs.ParametricProfiles;
 using PRIBEREN.ViewModels.Core;
 using Xunit;
@@ -73,74 +67,6 @@ namespace PRIBEREN.Tests.ViewModels
             vm.Name = "Frame 50";
             Assert.False(vm.CmdApply.CanExecute(null));
             Assert.Equal(Text.DB["PLT_EditParametricProfile_003", "Keine Stäbe zum Bearbeiten ausgewählt"], vm.CurrentApplyMessage);
-        }
-    }
-
-    /// <summary>
-    /// The commands that change an element, run on the program's element (the add-in activated in
-    /// the host stand-in), as the add-in's commands make them.
-    /// </summary>
-    [Collection(nameof(ElementTests))]
-    public sealed class ElementCommandVMTests : IDisposable
-    {
-        // the panel window reads the application's ERP system: the ERP folder is set up before ERPFactory first looks
-        readonly string _ErpFolder = PRIBEREN.Tests.ERPSystems.ERPlusTests.ErpFolder.Value;
-        readonly ElementTests _Host = new ElementTests();
-
-        public void Dispose() => _Host.Dispose();
-
-        IApplication App => _Host._App;
-
-        [Fact]
-        public void MutualCutIsSetOnBothBarsOfTheJoint()
-        {
-            var bar = _Host.AddBar();
-            var border = _Host.AddBar(new Point3D(0, 100, 0));
-
-            var vm = new CutBarsVM(App.CurrentObject, null) { Bar = bar, Border = border };
-            var cutClass = vm.CutClasses.Single().CutClassData;
-            // What the cut class editor writes (its selection handler runs through
-            // Dispatcher.InvokeAsync, which Mono's WindowsBase lacks).
-            vm.CutParams.GetParams(cutClass).Kind = BarCutKind.PLAIN_BUTT;
-            vm.CutParams.GetParams(cutClass).IsMutual = true;
-            CommandVMTests.Apply(vm);
-
-            // read back from the element assembly
-            App.ResetCurrentElement();
-            var element = App.CurrentObject.Source;
-            bar = element.GetBar(bar.Id);
-            border = element.GetBar(border.Id);
-            Assert.Equal(BarCutKind.PLAIN_BUTT, BarHelper.GetCutParams(bar, border).GetParams(cutClass).Kind);
-            Assert.Equal(BarCutKind.CONTINUOUS_PLAIN, BarHelper.GetCutParams(border, bar).GetParams(cutClass).Kind);
-        }
-
-        /// <summary>The create-panel window of the host program hands its picked surfaces over this way.</summary>
-        private sealed class CreatePanelOnSurfaces : CreatePanelVM
-        {
-            internal CreatePanelOnSurfaces(IApplication app, params IPlanarSurface[] surfaces)
-                : base(app.CurrentObject, app.CurrentMaterialLib, app.CurrentPanelDefinitionLib, app.Settings.PanelDefinitionLibPath, new List<IPanel>(), false, app.ERPSystem)
-            {
-                _SelectedSurfaces = surfaces;
-                UpdateSelection_Surface();
-            }
-        }
-
-        [Fact]
-        public void CreatedPanelIsAddedToTheElementOnTheSelectedSurface()
-        {
-            var surface = _Host.AddFrameworkSurface();
-
-            var vm = new CreatePanelOnSurfaces(App, surface);
-            vm.SelectedPanelVariant = PanelVariant.DoubleGlass;
-            vm.DisplayName = "Double glazing";
-            CommandVMTests.Apply(vm);
-
-            // read back from the element assembly
-            App.ResetCurrentElement();
-            var panel = App.CurrentObject.Source.Panels.Single();
-            Assert.Equal(surface.Id, panel.Surface.Id);
-            Assert.Equal("Double glazing", panel.Definition.Name);
-            Assert.Equal(vm.PanelLayers.Count, panel.GetInstances().Count);
         }
     }
 

@@ -130,7 +130,7 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
-        public void CutBarsCutsThePickedBarAtItsBorderWithTheChosenKindAndNotch()
+        public void CutBarsCutsThePickedBarAtItsBorderWithTheChosenKindMutuallyAndNotch()
         {
             var bar = AddBarWithNotchContour(new Point3D(100, 0, 0));
             var border = _Host.AddBar(new Point3D(0, 100, 0));
@@ -141,6 +141,7 @@ namespace PRIBEREN.Tests.Windows
             var cutClass = vm.CutClasses.Single();
             vm.SelectedCutClasses.Add(cutClass);
             vm.SelectedCutKind = BarCutKind.PLAIN_BUTT;
+            vm.Mutual = true;
             cutClass.IsNotch = true;
             // "Ausklinkung..." selects the cut class in the notch window's view model and opens the
             // window (NotchView, WPF); its bindings are set here on that view model.
@@ -157,6 +158,7 @@ namespace PRIBEREN.Tests.Windows
             bar = element.GetBar(bar.Id);
             border = element.GetBar(border.Id);
             Assert.Equal(BarCutKind.PLAIN_BUTT, BarHelper.GetCutParams(bar, border).GetParams(cutClass.CutClassData).Kind);
+            Assert.Equal(BarCutKind.CONTINUOUS_PLAIN, BarHelper.GetCutParams(border, bar).GetParams(cutClass.CutClassData).Kind);
             var notch = element.GetLNWorkParams(bar, border)[cutClass.CutClassData].Contours.Single();
             Assert.True(notch.IsActive);
             Assert.Equal(3, notch.AxisGapLatch.Value, 6);
