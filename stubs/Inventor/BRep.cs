@@ -174,7 +174,6 @@ namespace Inventor
         internal SurfaceBody(ComponentDefinition definition) : base(definition?.OwnerDocument) => ComponentDefinition = definition;
 
         public ComponentDefinition ComponentDefinition { get; internal set; }
-        public string Name { get; set; }
         public bool Visible { get; set; } = true;
         public double Volume { get; set; }
         public double Area { get; set; }
@@ -201,7 +200,7 @@ namespace Inventor
 
         internal SurfaceBody CopyTo(ComponentDefinition definition)
         {
-            var copy = new SurfaceBody(definition) { Name = Name, Volume = Volume, Area = Area };
+            var copy = new SurfaceBody(definition) { Volume = Volume, Area = Area };
             var vmap = VertexList.ToDictionary(v => v, v => new Vertex(v.Point.Copy()));
             var emap = EdgeList.ToDictionary(e => e, e => new Edge(copy, vmap[e.StartVertex], vmap[e.StopVertex]));
             copy.VertexList.AddRange(vmap.Values);

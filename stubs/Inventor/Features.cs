@@ -46,7 +46,6 @@ namespace Inventor
             {
                 body.ComponentDefinition = Owner;
                 body.OwnerDocument = Owner.OwnerDocument;
-                body.Name = "Solid" + (bodies.Count + 1);
                 bodies.Add(body);
                 Created.Add(body);
             }

@@ -367,7 +367,6 @@ namespace Inventor
         public void PrincipalMomentsOfInertia(out double I1, out double I2, out double I3) { I1 = I2 = I3 = 0; }
     }
 
-    /// <summary>One closed loop of the profile, as the points along it.</summary>
     /// <summary>One closed loop of a profile: its sketch entities in path order.</summary>
     public class ProfilePath : ItemList<ProfileEntity>
     {
@@ -375,7 +374,7 @@ namespace Inventor
         {
             Parent = parent;
             Points = points;
-            Items.AddRange(entities.Select(e => new ProfileEntity(this, e)));
+            Items.AddRange(entities.Select(e => new ProfileEntity(e)));
         }
 
         public Profile Parent { get; }
@@ -389,9 +388,8 @@ namespace Inventor
 
     public class ProfileEntity
     {
-        internal ProfileEntity(ProfilePath parent, SketchEntity entity) { Parent = parent; SketchEntity = entity; }
+        internal ProfileEntity(SketchEntity entity) => SketchEntity = entity;
 
-        public ProfilePath Parent { get; }
         public SketchEntity SketchEntity { get; }
     }
 
