@@ -174,11 +174,9 @@ namespace Inventor
         internal SurfaceBody(ComponentDefinition definition) : base(definition?.OwnerDocument) => ComponentDefinition = definition;
 
         public ComponentDefinition ComponentDefinition { get; internal set; }
-        public string Name { get; set; }
         public bool Visible { get; set; } = true;
         public double Volume { get; set; }
         public double Area { get; set; }
-        public RenderStyle RenderStyle { get; private set; }
         public virtual Faces Faces => new Faces(FaceList);
         public virtual Edges Edges => new Edges(EdgeList);
         public virtual Vertices Vertices => new Vertices(VertexList);
@@ -186,8 +184,7 @@ namespace Inventor
 
         public SurfaceBody get_AlternateBody(object BodyType) => this;
 
-        public void SetRenderStyle(StyleSourceTypeEnum StyleSourceType, RenderStyle RenderStyle = null, bool ApplyToAllFaces = false)
-            => this.RenderStyle = RenderStyle;
+        public void SetRenderStyle(StyleSourceTypeEnum StyleSourceType, RenderStyle RenderStyle = null, bool ApplyToAllFaces = false) { }
 
         public void Delete() => ComponentDefinition?.SurfaceBodies.Items.Remove(this);
 
@@ -203,7 +200,7 @@ namespace Inventor
 
         internal SurfaceBody CopyTo(ComponentDefinition definition)
         {
-            var copy = new SurfaceBody(definition) { Name = Name, Volume = Volume, Area = Area };
+            var copy = new SurfaceBody(definition) { Volume = Volume, Area = Area };
             var vmap = VertexList.ToDictionary(v => v, v => new Vertex(v.Point.Copy()));
             var emap = EdgeList.ToDictionary(e => e, e => new Edge(copy, vmap[e.StartVertex], vmap[e.StopVertex]));
             copy.VertexList.AddRange(vmap.Values);
