@@ -91,14 +91,14 @@ namespace PRIBEREN.Tests.Windows
         public void ChangeBarAxisInShortEdgeModeTakesThePickedEdgeAlone()
         {
             var bar = AddBar(Edge(0, 100, 100, 100));
-            var vm = (PRIBEREN.ViewModels.CommandVMs.Bars.ChangeBarAxisVM)ViewModel("ChangeBarAxis");
+            var vm = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.ChangeBarAxisVM>("ChangeBarAxis");
 
             vm.SelectionMode = PRIBEREN.ViewModels.CommandVMs.AxisSelectionMode.Edge;
-            Pick(bar.PlatformObject.NativeObject, null, Edge(0, 0, 50, 0), null);
+            _Start.Pick(bar.PlatformObject.NativeObject, null, Edge(0, 0, 50, 0), null);
             vm.CmdSelectBar.Execute(null);
             vm.CmdApply.Execute(null);
 
-            _App.ResetCurrentElement();
+            _Start.App.ResetCurrentElement();
             AssertAlong(Element.Bars.Single(b => b.Id == bar.Id).Route, 0, 0, 50, 0);
         }
 
