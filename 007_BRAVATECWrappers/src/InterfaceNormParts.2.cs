@@ -39,12 +39,13 @@ namespace BRAVATEC.Wrappers
         {
             var result = new List<DataContainerScordPart>();
             XElement root = NormDex.Load(folder);
-            XElement size = NormDex.FindSize(NormDex.FindNorm(root, stack), nominalSize);
+            XElement norm = NormDex.FindNorm(root, stack);
+            XElement size = NormDex.FindSize(norm, nominalSize);
             if (size == null)
                 return result;
 
             var variables = NormDex.Variables(size, length, 0, 0);
-            foreach (XElement scordPart in NormDex.FindNorm(root, stack).Elements("ScordPart"))
+            foreach (XElement scordPart in norm.Elements("ScordPart"))
             {
                 string partStack = (string)scordPart.Attribute("stack");
                 XElement partNorm = NormDex.FindNorm(root, partStack);

@@ -328,26 +328,15 @@ namespace priberen.norm_parts
         {
             XElement norm = NormDex.FindNorm(NormDex.Load(folder), stack);
             XElement size = NormDex.FindSize(norm, nominalSize);
-            var loops = new List<List<Vertex>>();
+            XElement contour = size == null ? null : norm.Element("Contour");
+            self->_Contour = LayoutBlock24.Hold(contour == null ? new List<List<Vertex>>() : NormDex.Loops(contour, NormDex.Variables(size, 0, 0, radius)));
             var points = new List<Tuple<InsertionPositions, double, double>>();
-            if (size != null && norm.Element("Contour") != null)
+            if (contour != null)
             {
-                loops = NormDex.Loops(norm.Element("Contour"), NormDex.Variables(size, 0, 0, radius));
-
                 // The nine points of the contour's bounding box, then the profile origin.
-                var box = new BBox2D();
-                foreach (var loop in loops)
-                {
-                    for (int i = 0; i < loop.Count; i++)
-                    {
-                        var start = new Point2D(loop[i].X, loop[i].Y);
-                        var end = new Point2D(loop[(i + 1) % loop.Count].X, loop[(i + 1) % loop.Count].Y);
-                        if (loop[i].Bulge != 0)
-                            new Arc2D(start, end, loop[i].Bulge).ExtendBBox(box);
-                        else
-                            box.Add(start);
-                    }
-                }
+                var segments = new List<List<ISegment2D>>();
+                BRAVATEC.Wrappers.TypeConverter.convert(segments, &self->_Contour);
+                BBox2D box = segments.SelectMany(loop => loop).ExtendBBox(new BBox2D());
                 double[] xs = { box.Min.X, (box.Min.X + box.Max.X) / 2, box.Max.X };
                 double[] ys = { box.Min.Y, (box.Min.Y + box.Max.Y) / 2, box.Max.Y };
                 for (int row = 0; row < 3; row++)
@@ -355,7 +344,6 @@ namespace priberen.norm_parts
                         points.Add(Tuple.Create((InsertionPositions)(row * 3 + column), xs[column], ys[row]));
                 points.Add(Tuple.Create(InsertionPositions.ORIGIN, 0.0, 0.0));
             }
-            self->_Contour = LayoutBlock24.Hold(loops);
             self->_InsertionPoints = GCHandle.ToIntPtr(GCHandle.Alloc(points));
         }
 
