@@ -8,8 +8,6 @@ namespace PRIBEREN.Model
         Spacer,
         SpacerWithInsulation,
         Different,
-        Glass,
-        GlassSpacer,
         Pane,
         Infill,
         Outer,

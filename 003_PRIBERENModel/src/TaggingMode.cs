@@ -7,9 +7,5 @@ namespace PRIBEREN.Model
         CutClasses,
         ExtendedItemnumber,
         ExtendedMaterial,
-        CutClass,
-        Category,
-        Material,
-        ItemNumber,
     }
 }

@@ -4,6 +4,5 @@ namespace PRIBEREN.Model.DB
     {
         bool Add(I part);
         bool Remove(I part);
-        void Clear();
     }
 }

@@ -4,7 +4,6 @@ namespace PRIBEREN.Model.DB
 {
     public interface IItemNumbersDBReadrer<I>
     {
-        bool HasItemNumber(String value);
         bool IsItemNumberValid(I part);
         String GetItemNumberValue(I part);
     }

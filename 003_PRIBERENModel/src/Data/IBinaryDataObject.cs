@@ -3,11 +3,10 @@ using System;
 namespace PRIBEREN.Model.Data
 {
     /// <summary>
-    /// An object stored as bytes under a key of an IGenData; the bytes start with TypeId.
+    /// An object stored as bytes under a key of an IGenData; the bytes start with its type id.
     /// </summary>
     public interface IBinaryDataObject
     {
-        String TypeId { get; }
         Byte[] ToBytes();
         void InitFrom(Byte[] bytes);
     }
@@ -17,7 +16,6 @@ namespace PRIBEREN.Model.Data
     /// </summary>
     public interface IBinaryDataObject<T>
     {
-        String TypeId { get; }
         Byte[] ToBytes();
         void InitFrom(Byte[] bytes, T initializer);
     }

@@ -20,6 +20,5 @@ namespace PRIBEREN.Model.Definitions
         Post,
         Profile,
         Frame,
-        Termination,
     }
 }

@@ -21,7 +21,6 @@ namespace PRIBEREN.Model.Definitions
         void ClearParts();
         IBarDefinition Clone();
         IBarDefinition Copy(string newLabel, bool copyID = false, IBarDefinition destination = null);
-        IBarDefinition Copy(string newLabel, bool copyID, IBarDefinition destination, bool copyOccurrences);
         Millimeter DefaultPanelThickness { get; set; }
         GlassAlignment GetAlignment(IBarPartDefinitionVariableReference partRef);
         IBarPartDefinitionConstReference GetConstPartReference(BarPartDefinitionVariantOccurence occ, IBarVariantDefinition barVariant);

@@ -16,12 +16,9 @@ namespace PRIBEREN.Model.Enums
         T_JOIN_H,
         T_JOIN_V,
         AUTO,
-        AXIS_CUT,
         EXTERNAL_CUT,
         MY_CUT_OTHER,
-        OTHER_CUT_MY,
         WELD_VERTICAL,
-        WELD_RISK,
         VAPA,
     }
 }

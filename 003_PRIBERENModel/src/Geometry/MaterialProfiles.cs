@@ -32,15 +32,7 @@ namespace PRIBEREN.Model.Geometry
 			return result;
 		}
 
-		public BBox2D GetBBox()
-		{
-			var bbox = new BBox2D();
-			foreach (var profile in this)
-			{
-				bbox = profile.ExtendBBox(bbox);
-			}
-			return bbox;
-		}
+		public BBox2D GetBBox() => this.ExtendBBox(new BBox2D());
 
 		public bool HasInvalidRegion()
 		{

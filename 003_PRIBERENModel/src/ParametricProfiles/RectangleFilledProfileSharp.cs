@@ -120,7 +120,7 @@ namespace PRIBEREN.Model.ParametricProfiles
             new AxisAlignmentConstraint(0, Vector2D.YAxis),
             new ParallelismConstraint(0, 2),
             new ParallelismConstraint(1, 3),
-            new SignedAngleConstraint(0, 1, new Radian(-Radian.K_PIby2)),
+            new SignedAngleConstraint(0, 1, -Radian.K_PIby2),
         });
 
         internal static IReadOnlyList<Type> Pattern { get; } = new List<Type>

@@ -16,6 +16,8 @@ using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Interfaces;
 using PRIBEREN.NetMath;
+using Plane = PRIBEREN.NetMath.Plane;
+using Region3D = PRIBEREN.Model.Geometry.Region3D;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -754,7 +756,7 @@ namespace PRIBEREN.LogiKal.ApiV3
             return true;
         }
 
-        public PRIBEREN.Model.Interfaces.EditResult EditElevation(IElement elevation, Model.Geometry.Region3D newBounds)
+        public PRIBEREN.Model.Interfaces.EditResult EditElevation(IElement elevation, Region3D newBounds)
         {
             // Returns different failure kinds: Fail for bad input or rejected edits, NotLogiKalApi
             // when the project is missing, ElementDefinition when the elevation is missing.
@@ -1026,7 +1028,7 @@ namespace PRIBEREN.LogiKal.ApiV3
                         loops.Add(Loop3D.Create(steps));
                         // TryCreate may fail for a degenerate loop. The resulting region is passed
                         // to PlanarSurface without a check.
-                        var region = Model.Geometry.Region3D.TryCreate(loops, panel.Normal);
+                        var region = Region3D.TryCreate(loops, panel.Normal);
                         PlanarSurface surface = new PlanarSurface(panel.Normal, region);
                         PanelMapping(elevation, panel, surface, oldPanelOriginIds, panelOriginIds);
                     }
@@ -1075,7 +1077,7 @@ namespace PRIBEREN.LogiKal.ApiV3
                 // The normal is (p2 − p1) × (p3 − p1). The order of the three points decides which
                 // side of the plane the normal points to.
                 var planeNormal = ((p2.AsVector() - p1.AsVector()).VectorProduct(p3.AsVector() - p1.AsVector())).AsUnitVector();
-                var startCutPBP = new NetMath.Plane(startCutCenterPoint, planeNormal);
+                var startCutPBP = new Plane(startCutCenterPoint, planeNormal);
 
                 var startCutPlane = elevation.CreateCutPlaneTool(startCutPBP);
                 // The start cut keeps its side only when the profile axis is inverted, and the end
@@ -1097,7 +1099,7 @@ namespace PRIBEREN.LogiKal.ApiV3
                 var p2End = cutData.EndCuts[1].EndPoint.Transformed(translationMtx);
                 var p3End = cutData.EndCuts[2].EndPoint.Transformed(translationMtx);
                 var planeNormalEnd = ((p2End.AsVector() - p1End.AsVector()).VectorProduct(p3End.AsVector() - p1End.AsVector())).AsUnitVector();
-                NetMath.Plane endCutPlane = new NetMath.Plane(cutCenterPoint, planeNormalEnd);
+                Plane endCutPlane = new Plane(cutCenterPoint, planeNormalEnd);
                 var endCutPlaneBP = elevation.CreateCutPlaneTool(endCutPlane);
                 if (part.IsProfileAxisInverted)
                 {
@@ -1461,7 +1463,7 @@ namespace PRIBEREN.LogiKal.ApiV3
                     steps.Add(segment.Transformed(Matrix3D.CreateTranslation(new Vector3D(0, 0, logiElevation.InsertionPoint.Z / 10))));
                 }
                 var loop = Loop3D.Create(steps);
-                var region = Model.Geometry.Region3D.TryCreate(new List<Loop3D>() { loop }, panel.Normal);
+                var region = Region3D.TryCreate(new List<Loop3D>() { loop }, panel.Normal);
                 PlanarSurface surface2 = new PlanarSurface(panel.Normal, region);
                 var plat_panel = elevation.AddPanel(surface2, panel.PanelDefinition);
                 newPanelOriginIds.Add(plat_panel.Id, Tuple.Create(panel.Guid, panel.PanelXmlHash));
@@ -2027,7 +2029,7 @@ namespace PRIBEREN.LogiKal.ApiV3
         /// Then it is always shown a second time for interactive editing. Any non-success step
         /// returns false.
         /// </summary>
-        internal bool EditLogiElevation(IElevationUi logiElevUi, Model.Geometry.Region3D bounds)
+        internal bool EditLogiElevation(IElevationUi logiElevUi, Region3D bounds)
         {
             if (bounds != null)
             {

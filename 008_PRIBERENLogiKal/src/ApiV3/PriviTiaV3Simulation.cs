@@ -12,6 +12,7 @@ using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Interfaces;
 using PRIBEREN.NetMath;
+using Region3D = PRIBEREN.Model.Geometry.Region3D;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -288,7 +289,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 		/// than bars the remaining bars keep their old route. Panels are always replaced by one
 		/// panel over the whole new bounds.
 		/// </summary>
-		public EditResult EditElevation(IElement elevation, Model.Geometry.Region3D newBounds)
+		public EditResult EditElevation(IElement elevation, Region3D newBounds)
 		{
 			if (elevation == null || !elevation.IsLogiKalElement())
 				return EditResult.PositionOrProjectNotFound;
@@ -354,7 +355,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 				new LineSegment3D(new Point3D(100, 0, 0), new Point3D(0, 0, 0)) };
 			// Tolerance for joining the four segments into one closed loop.
 			var loop3D = Loop3D.Create(threeDBoundsLines, 0.0001);
-			var region3D = Model.Geometry.Region3D.TryCreate(new[] { loop3D }, normal);
+			var region3D = Region3D.TryCreate(new[] { loop3D }, normal);
 			var surfaceAdded = new PlanarSurface(normal, region3D);
 
 			elevation.AddPanel(surfaceAdded, PanelDefinition.DefaultDoubleGlass);
