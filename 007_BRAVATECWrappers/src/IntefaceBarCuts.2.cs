@@ -101,8 +101,8 @@ namespace BRAVATEC.Wrappers
                 return planes;
             normal = normal.Normalized();
 
-            Vector3D side1 = axis1.VectorProduct(Rotated(barNormal.AsVector(), axis1, barFacadeAngle)).Normalized();
-            Vector3D side2 = axis2.VectorProduct(Rotated(otherNormal.AsVector(), axis2, otherFacadeAngle)).Normalized();
+            Vector3D side1 = axis1.VectorProduct(barNormal.AsVector().Transformed(Matrix3D.CreateRotation(barFacadeAngle, axis1))).Normalized();
+            Vector3D side2 = axis2.VectorProduct(otherNormal.AsVector().Transformed(Matrix3D.CreateRotation(otherFacadeAngle, axis2))).Normalized();
             Point3D outer = joint, inner = joint;
             if (bisector.Length > Eps)
             {
@@ -245,14 +245,6 @@ namespace BRAVATEC.Wrappers
             var xs = (contours ?? new List<List<ISegment2D>>()).SelectMany(c => c).SelectMany(Chords).Select(p => p.X).ToList();
             min = xs.Count > 0 ? xs.Min() : 0;
             max = xs.Count > 0 ? xs.Max() : 0;
-        }
-
-        /// <summary>
-        /// Rodrigues' rotation of v about the unit axis k.
-        /// </summary>
-        private static Vector3D Rotated(Vector3D v, Vector3D k, double angle)
-        {
-            return v * Math.Cos(angle) + k.VectorProduct(v) * Math.Sin(angle) + k * (k.ScalarProduct(v) * (1 - Math.Cos(angle)));
         }
 
         /// <summary>
