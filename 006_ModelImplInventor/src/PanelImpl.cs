@@ -1,7 +1,6 @@
 using Model.Impl.Inventor.PlatformObjects;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
@@ -72,7 +71,7 @@ namespace Model.Impl.Inventor
             {
                 base.Definition = Parent.GetDefinition(PanelPlatformObject);
                 var surfaceId = PanelPlatformObject.SurfaceId;
-                _Surface = surfaceId == null ? ReadStaticSurface(DefinitionGenData.Get(_StaticSurfaceKey, "")) : Parent.Framework?.GetSurface(surfaceId);
+                _Surface = surfaceId == null ? DefinitionGenData.Get(_StaticSurfaceKey, (PlanarSurface)null) : Parent.Framework?.GetSurface(surfaceId);
                 Id = PanelPlatformObject.PanelId ?? (_Surface == null ? null : new PanelID(_Surface.Id.Value));
             }
         }
@@ -88,7 +87,7 @@ namespace Model.Impl.Inventor
                 if (!_Surface.IsStatic)
                     PanelPlatformObject.SurfaceId = _Surface.Id;
                 else
-                    DefinitionGenData.Set(_StaticSurfaceKey, WriteStaticSurface(_Surface));
+                    DefinitionGenData.Set(_StaticSurfaceKey, _Surface);
                 PanelPlatformObject.PanelId = Id;
             }
             return true;
@@ -131,41 +130,15 @@ namespace Model.Impl.Inventor
                 {
                     PanelPlatformObject.SurfaceId = value.IsStatic ? null : value.Id;
                     if (value.IsStatic)
-                        DefinitionGenData.Set(_StaticSurfaceKey, WriteStaticSurface(value));
+                        DefinitionGenData.Set(_StaticSurfaceKey, value);
                 }
             }
         }
 
         /// <summary>
-        /// A static surface (outside the framework, e.g. from LogiKal) is kept with the panel:
-        /// its normal, then each loop (outer loop first) as its corners, separated by '|'.
+        /// A static surface (outside the framework, e.g. from LogiKal) is kept with the panel.
         /// </summary>
         private const string _StaticSurfaceKey = "StaticSurface";
-
-        private static string WriteStaticSurface(IPlanarSurface surface)
-        {
-            string Point(Point3D p) => string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
-            var loops = new[] { surface.Geometry.OuterLoop }.Concat(surface.Geometry.InnerLoops)
-                .Select(loop => string.Join(";", loop.Select(segment => Point(segment.StartPoint))));
-            return string.Join("|", new[] { Point(new Point3D(surface.Normal.X, surface.Normal.Y, surface.Normal.Z)) }.Concat(loops));
-        }
-
-        private static IPlanarSurface ReadStaticSurface(string text)
-        {
-            if (string.IsNullOrEmpty(text))
-                return null;
-            Point3D Point(string p)
-            {
-                var v = p.Split(' ').Select(c => double.Parse(c, CultureInfo.InvariantCulture)).ToArray();
-                return new Point3D(v[0], v[1], v[2]);
-            }
-            var parts = text.Split('|');
-            var n = Point(parts[0]);
-            var normal = new UnitVector3D(n.X, n.Y, n.Z);
-            var loops = parts.Skip(1).Select(loop => Loop3D.Create(loop.Split(';').Select(Point).ToList(), Orientation.Undefined));
-            var region = PRIBEREN.Model.Geometry.Region3D.TryCreate(loops, normal);
-            return region == null ? null : new PlanarSurface(normal, region);
-        }
 
         public SurfaceID SurfaceId => PanelPlatformObject?.SurfaceId ?? (_Surface?.IsStatic == false ? _Surface.Id : null);
 
