@@ -263,7 +263,7 @@ namespace Model.Impl.Inventor
 
             foreach ((var face, var panelEdgeID) in faceIDPairs)
             {
-                panelEdgeID.Save(face.GetGenData(createIfNull: true));
+                panelEdgeID.Save(face.GetGenData(true));
             }
         }
 

@@ -109,7 +109,7 @@ namespace Model.Impl.Inventor.Helpers
         => GetGenSet(Object, Object?.AttributeSets, addIfNotExists)?.Item2;
         static Inventor.AttributeSet GetAttributeSet(Inventor.FaceProxy Object, bool addIfNotExists)
         => GetGenSet(Object, Object?.AttributeSets, addIfNotExists)?.Item2;
-        internal static Inventor.AttributeSet GetAttributeSet(Inventor.EdgeProxy Object, bool addIfNotExists)
+        internal static Inventor.AttributeSet GetAttributeSet(this Inventor.EdgeProxy Object, bool addIfNotExists = false)
         => GetGenSet(Object, Object?.AttributeSets, addIfNotExists)?.Item2;
         static Inventor.AttributeSet GetAttributeSet(Inventor.ComponentOccurrence Object, bool addIfNotExists)
         => GetGenSet(Object, Object?.AttributeSets, addIfNotExists)?.Item2;
@@ -147,16 +147,16 @@ namespace Model.Impl.Inventor.Helpers
 
             return Get(Object, Object?.AttributeSets, createIfnotExists);
         }
-        internal static Model.IGenData GetGenData(Inventor.ClientFeature Object, bool createIfnotExists = true)
+        internal static Model.IGenData GetGenData(this Inventor.ClientFeature Object, bool createIfnotExists = true)
         => Get(Object, Object?.AttributeSets, createIfnotExists);
 
-        internal static Model.IGenData GetGenData(Inventor.EdgeProxy Object, bool createIfnotExists = true)
+        internal static Model.IGenData GetGenData(this Inventor.EdgeProxy Object, bool createIfnotExists = true)
         => Get(Object, Object?.AttributeSets, createIfnotExists);
 
-        internal static Model.IGenData GetGenData(Inventor.Face Object, bool createIfnotExists = true)
+        internal static Model.IGenData GetGenData(this Inventor.Face Object, bool createIfnotExists = true)
         => Get(Object, Object?.AttributeSets, createIfnotExists);
 
-        internal static Model.IGenData GetGenData(Inventor.FaceProxy Object, bool createIfnotExists = true)
+        internal static Model.IGenData GetGenData(this Inventor.FaceProxy Object, bool createIfnotExists = true)
         => Get(Object, Object?.AttributeSets, createIfnotExists);
 
 
@@ -169,11 +169,11 @@ namespace Model.Impl.Inventor.Helpers
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
         internal static void DeleteAttributeSet(Inventor.WorkPlane Object, bool onlyIfEmpty = false)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
-        internal static void DeleteAttributeSet(Inventor.EdgeProxy Object, bool onlyIfEmpty)
+        internal static void DeleteAttributeSet(this Inventor.EdgeProxy Object, bool onlyIfEmpty)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
         internal static void DeleteAttributeSet(Inventor.Face Object, bool onlyIfEmpty)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
-        internal static void DeleteAttributeSet(Inventor.FaceProxy Object, bool onlyIfEmpty)
+        internal static void DeleteAttributeSet(this Inventor.FaceProxy Object, bool onlyIfEmpty)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);
         internal static void DeleteAttributeSet(Inventor.PlanarSketch Object, bool onlyIfEmpty = false)
         => Delete(Object, Helpers.AttributeHelper.GetAttributeSet(Object, false), onlyIfEmpty);

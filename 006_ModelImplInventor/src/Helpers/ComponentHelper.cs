@@ -433,7 +433,7 @@ namespace Model.Impl.Inventor.Helpers
         /// <param name="componentDefinition"> componentDefinition.Document - должен быть PartDocument, т.к. componentDefinition.Document.Materials возращает пустую коллецию для деталей</param>
         /// <param name="family"></param>
         /// <returns></returns>
-        public static Material GetMaterial(PartComponentDefinition componentDefinition, MaterialFamily family)
+        public static Material GetMaterial(this PartComponentDefinition componentDefinition, MaterialFamily family)
         {
             // Materials are read from the part document; other documents give null and the method
             // returns null.
@@ -612,7 +612,7 @@ namespace Model.Impl.Inventor.Helpers
             catch { }
         }
 
-        internal static WorkPlane CreatePlane(WorkPlanes workPlanes, Point3D basePoint, UnitVector3D xAxis, UnitVector3D yAxis, Matrix3D mtx = null, bool constrMode = true)
+        internal static WorkPlane CreatePlane(this WorkPlanes workPlanes, Point3D basePoint, UnitVector3D xAxis, UnitVector3D yAxis, Matrix3D mtx = null, bool constrMode = true)
         {
             // When a matrix is given, the point and both axes are transformed by it before the
             // fixed work plane is built.
@@ -894,7 +894,7 @@ namespace Model.Impl.Inventor.Helpers
         /// </summary>
         /// <param name="occurrence"></param>
         /// <returns></returns>
-        public static bool IsValid(ComponentOccurrence occurrence)
+        public static bool IsValid(this ComponentOccurrence occurrence)
         {
             // Checks run in order from cheapest to the descriptor; a suppressed occurrence returns
             // before its descriptor is read.

@@ -35,10 +35,10 @@ namespace Model.Impl.Inventor.Helpers
                                                                     arc.StartAngle, arc.SweepAngle);
 
 
-        public static Inventor.LineSegment CreateLineSegment(Inventor.Edge edge) => edge == null ? null :
+        public static Inventor.LineSegment CreateLineSegment(this Inventor.Edge edge) => edge == null ? null :
             _TG.CreateLineSegment(edge.StartVertex.Point, edge.StopVertex.Point);
 
-        public static UnitVector3D GetDirection(Inventor.EdgeProxy edge)
+        public static UnitVector3D GetDirection(this Inventor.EdgeProxy edge)
         {
             var start = Create(edge.StartVertex);
             var stop = Create(edge.StopVertex);
@@ -49,7 +49,7 @@ namespace Model.Impl.Inventor.Helpers
 
             return start.VectorTo(stop).AsUnitVector();
         }
-        public static LineSegment3D Create(Inventor.EdgeProxy edge) => edge == null ? null : CreateLineSegment(edge);
+        public static LineSegment3D Create(this Inventor.EdgeProxy edge) => edge == null ? null : CreateLineSegment(edge);
         static LineSegment3D CreateLineSegment(Inventor.EdgeProxy edge)
         {
             var start = Create(edge.StartVertex);
@@ -68,27 +68,27 @@ namespace Model.Impl.Inventor.Helpers
         public static LineSegment3D CreateLineSegment3D(Inventor.Edge edge) => edge == null ?
             null : new LineSegment3D(Create(edge.StartVertex), Create(edge.StopVertex));
 
-        public static Point3D Create(Inventor.Point point) => new Point3D(point.X, point.Y, point.Z);
+        public static Point3D Create(this Inventor.Point point) => new Point3D(point.X, point.Y, point.Z);
 
-        public static Inventor.Point Create(Point3D point) => _TG.CreatePoint(point.X, point.Y, point.Z);
+        public static Inventor.Point Create(this Point3D point) => _TG.CreatePoint(point.X, point.Y, point.Z);
 
-        public static Inventor.Vector Create(Vector3D vector) => _TG.CreateVector(vector.X, vector.Y, vector.Z);
+        public static Inventor.Vector Create(this Vector3D vector) => _TG.CreateVector(vector.X, vector.Y, vector.Z);
         public static Vector3D Create(Inventor.Vector vector) => new Vector3D(vector.X, vector.Y, vector.Z);
 
 
-        public static Point3D Create(Inventor.Vertex vertex) => Create(vertex.Point);
+        public static Point3D Create(this Inventor.Vertex vertex) => Create(vertex.Point);
 
         public static Inventor.UnitVector Create(UnitVector3D v) => _TG.CreateUnitVector(v.X, v.Y, v.Z);
         public static UnitVector3D CreateUnitVector(Inventor.Vertex Start, Inventor.Vertex End) => Create(Start).VectorTo(Create(End)).AsUnitVector();
         public static UnitVector3D CreateUnitVector(Inventor.Edge edge) => Create(edge.StartVertex).VectorTo(Create(edge.StopVertex)).AsUnitVector();
-        public static UnitVector3D CreateUnitVector(Inventor.EdgeProxy edge) => Create(edge.StartVertex).VectorTo(Create(edge.StopVertex)).AsUnitVector();
+        public static UnitVector3D CreateUnitVector(this Inventor.EdgeProxy edge) => Create(edge.StartVertex).VectorTo(Create(edge.StopVertex)).AsUnitVector();
         public static UnitVector3D CreateUnitVector(Inventor.Vector vector) => new UnitVector3D(vector.X, vector.Y, vector.Z);
         public static Inventor.UnitVector CreateUnitVector(Vector3D vector) => _TG.CreateUnitVector(vector.X, vector.Y, vector.Z);
         
         public static Plane Create(Inventor.WorkPlane workPlane) => new Plane(Create(workPlane.Plane.RootPoint),
             Create(workPlane.Plane.Normal));
 
-        public static UnitVector3D Create(Inventor.UnitVector vector) => new UnitVector3D(vector.X, vector.Y, vector.Z);
+        public static UnitVector3D Create(this Inventor.UnitVector vector) => new UnitVector3D(vector.X, vector.Y, vector.Z);
 
 
         public static Inventor.Matrix Create(Matrix3D matrix)
@@ -148,7 +148,7 @@ namespace Model.Impl.Inventor.Helpers
         /// <summary>
         /// Only this matrix overload accepts null and returns null.
         /// </summary>
-        public static Matrix3D Create(Inventor.Matrix matrix)
+        public static Matrix3D Create(this Inventor.Matrix matrix)
         {
             if (matrix == null)
                 return null;
@@ -231,7 +231,7 @@ namespace Model.Impl.Inventor.Helpers
                                         _TG.CreateUnitVector(1, 0, 0), r, s1, e1);
         }
 
-        public static Plane Create(Inventor.Plane plane) => plane == null ? null :
+        public static Plane Create(this Inventor.Plane plane) => plane == null ? null :
                                          new Plane(Create(plane.RootPoint), Create(plane.Normal));
         /// <summary>
         /// Rotate only, mirror only, or the rotation followed by the mirror; with neither flag an

@@ -88,7 +88,7 @@ namespace Model.Impl.Inventor.Helpers
             }
         }
 
-        public static Vector3D GetNormal3D(FaceProxy planarFace)
+        public static Vector3D GetNormal3D(this FaceProxy planarFace)
         {
             var ret = GetFaceNormal(planarFace).AsVector();
 
@@ -133,7 +133,7 @@ namespace Model.Impl.Inventor.Helpers
         /// Planar faces return the plane normal without applying the NormalInverted flag. Other
         /// surfaces evaluate the normal at the given point.
         /// </summary>
-        public static UnitVector3D GetNormalAtPoint(FaceProxy face, Point3D point)
+        public static UnitVector3D GetNormalAtPoint(this FaceProxy face, Point3D point)
         {
             if (face.SurfaceType == SurfaceTypeEnum.kPlaneSurface)
             {
@@ -400,7 +400,7 @@ namespace Model.Impl.Inventor.Helpers
         /// across the shared edge, as in a consistently oriented surface folded along that edge.
         /// Normals that cancel within toleranceNormalOpposition give false.
         /// </summary>
-        public static bool NormalsAligned(Face face1, Face face2, LineSegment sharedEdge, in double toleranceNormalOpposition)
+        public static bool NormalsAligned(this Face face1, Face face2, LineSegment sharedEdge, in double toleranceNormalOpposition)
         {
             if (face1 == null || face2 == null || sharedEdge == null)
             {
@@ -568,6 +568,19 @@ namespace Model.Impl.Inventor.Helpers
         }
 
         /// <summary>
+        /// The end of the edge that lies farthest along the direction.
+        /// </summary>
+        private static Point GetFarmostPoint(this TransientGeometry geometry, Edge edge, UnitVector direction)
+        {
+            var start = edge.StartVertex.Point;
+            var stop = edge.StopVertex.Point;
+            var dir = direction.AsVector();
+            return geometry.CreatePoint(0, 0, 0).VectorTo(start).DotProduct(dir) >= geometry.CreatePoint(0, 0, 0).VectorTo(stop).DotProduct(dir)
+                ? start.Copy()
+                : stop.Copy();
+        }
+
+        /// <summary>
         /// Geometric normal without the NormalInverted flag. Non-planar faces are evaluated at
         /// PointOnFace through its surface parameters, so the result is the normal at that one
         /// point only.
@@ -658,7 +671,7 @@ namespace Model.Impl.Inventor.Helpers
             return collinear.Select(n => n.Item1).ToList();
         }
 
-        public static double GetQDist(EdgeProxy from, Point3D to)
+        public static double GetQDist(this EdgeProxy from, Point3D to)
         {
             var d1 = GeometryFactory.Create(from.StartVertex).QDistanceTo(to);
             var d2 = GeometryFactory.Create(from.StopVertex).QDistanceTo(to);
@@ -822,7 +835,7 @@ namespace Model.Impl.Inventor.Helpers
         /// <summary>
         /// Fewer than two edges give 0. Shared vertices are counted once.
         /// </summary>
-        public static double GetMaxDeviationFromAxis(IList<EdgeProxy> edges, UnitVector3D dir)
+        public static double GetMaxDeviationFromAxis(this IList<EdgeProxy> edges, UnitVector3D dir)
         {
             if (edges == null || edges.Count < 2)
             {
