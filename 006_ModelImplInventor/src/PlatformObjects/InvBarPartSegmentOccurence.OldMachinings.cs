@@ -27,7 +27,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 				{
 					var genData = AttributeHelper.GetGenData(feature, false);
 
-					if (factory.Create(genData) is Model.Impl.Inventor.Machinings.Machining machining)
+					if (factory.Create(genData) is Machining machining)
 					{
 						machining.ClientFeature = feature;
 						res.Add(machining);
