@@ -14,6 +14,8 @@ using Profile = Inventor.Profile;
 using WorkPlane = Inventor.WorkPlane;
 using WorkPoint = Inventor.WorkPoint;
 using Material = PRIBEREN.Model.Definitions.Properties.Material;
+using Region3D = PRIBEREN.Model.Geometry.Region3D;
+using Units = PRIBEREN.Model.Data.Units;
 using Model.Impl.Inventor.PlatformObjects;
 using PRIBEREN.Model.Data;
 using static System.TupleExtensions;
@@ -144,7 +146,7 @@ namespace Model.Impl.Inventor
         /// segments. Zip stops at the shorter list, so surplus lines on either side are left
         /// untouched.
         /// </summary>
-        private static void UpdateSketch(PlanarSketch sketch, PRIBEREN.Model.Geometry.Region3D geometry, List<double> trims, int startSketchLineIndex)
+        private static void UpdateSketch(PlanarSketch sketch, Region3D geometry, List<double> trims, int startSketchLineIndex)
         {
             var lines2d = ApplyTrims(sketch, geometry, trims);
 
@@ -161,7 +163,7 @@ namespace Model.Impl.Inventor
         /// <summary>
         /// Performs offsets on the lines in the collection of lines
         /// </summary>
-        private static List<ISegment2D> ApplyTrims(PlanarSketch sketch, PRIBEREN.Model.Geometry.Region3D geometry, List<double> trims)
+        private static List<ISegment2D> ApplyTrims(PlanarSketch sketch, Region3D geometry, List<double> trims)
         {
             var lines = new List<ISegment2D>();
 
@@ -183,7 +185,7 @@ namespace Model.Impl.Inventor
             return lines;
         }
 
-        private static IEnumerable<Loop3D> GetLoops(PRIBEREN.Model.Geometry.Region3D geometry)
+        private static IEnumerable<Loop3D> GetLoops(Region3D geometry)
         {
             yield return geometry.OuterLoop;
             foreach (var innerLoop in geometry.InnerLoops)
@@ -324,7 +326,7 @@ namespace Model.Impl.Inventor
                         {
                             // The second outline sits 10 mm (1.0 cm) closer in trim terms. For
                             // example, a trim of 1.7 cm becomes 0.7 cm.
-                            List<double> t_trims = (from t in trims select (t - PRIBEREN.Model.Data.Units.Millimeter.ToCentimeter(10.0).Value)).ToList();
+                            List<double> t_trims = (from t in trims select (t - Units.Millimeter.ToCentimeter(10.0).Value)).ToList();
 
                             UpdateSketch(_Sketch, Parent.Surface.Geometry, t_trims, startSketchLineIndex: trims.Count);
                         }
@@ -387,7 +389,7 @@ namespace Model.Impl.Inventor
             List<SketchLine> sketchLinesShifted = null;
             if (this.Definition.LayerType == PanelLayerType.MainStructure || this.Definition.LayerType == PanelLayerType.DoubleLayer)
             {
-                List<double> t_trims = (from t in trims select (t - PRIBEREN.Model.Data.Units.Millimeter.ToCentimeter(10.0).Value)).ToList();
+                List<double> t_trims = (from t in trims select (t - Units.Millimeter.ToCentimeter(10.0).Value)).ToList();
 
                 (sketchLinesShifted, _) = AddToSketch(sketch, Parent.Surface.Geometry, t_trims);
 
@@ -478,7 +480,7 @@ namespace Model.Impl.Inventor
         /// Should be removed in a later release.
         /// This method implements its functionality blind-sided deliberately without tying itself to auxiliary functionality of PanelPartImpl or others.
         /// </remarks>
-        private void UpdatePanelEdgeIDs(PlanarSketch sketch, PRIBEREN.Model.Geometry.Region3D geometry)
+        private void UpdatePanelEdgeIDs(PlanarSketch sketch, Region3D geometry)
         {
             // Only valid bodies requiring version updates are regarded
             if (IsBodyValid && BodyVersion < 2)
@@ -530,7 +532,7 @@ namespace Model.Impl.Inventor
         }
 
         
-        private Tuple<List<SketchLine>, List<PanelEdgeID>> AddToSketch(PlanarSketch sketch, PRIBEREN.Model.Geometry.Region3D geometry, List<double> trims)
+        private Tuple<List<SketchLine>, List<PanelEdgeID>> AddToSketch(PlanarSketch sketch, Region3D geometry, List<double> trims)
         {
             var trimIndex = 0;
 

@@ -2,6 +2,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 {
     using System.Collections.Generic;
     using System.IO;
+    using Path = System.IO.Path;
     using global::Inventor;
     using Model.Impl.Inventor.Helpers;
     using PRIBEREN.Model;
@@ -36,8 +37,8 @@ namespace Model.Impl.Inventor.PlatformObjects
             var targetDir = Document.FullFileName;
             if (!string.IsNullOrEmpty(targetDir))
             {
-                string originalDirPath = System.IO.Path.GetDirectoryName(targetDir) + "\\";
-                string elementFileName = System.IO.Path.GetFileNameWithoutExtension(targetDir);
+                string originalDirPath = Path.GetDirectoryName(targetDir) + "\\";
+                string elementFileName = Path.GetFileNameWithoutExtension(targetDir);
 
                 var documents = (NativeDefinition.Application as Application).Documents;
                 HashSet<string> occupiedFileNames = new HashSet<string>();

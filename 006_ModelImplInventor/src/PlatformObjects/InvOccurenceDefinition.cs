@@ -7,6 +7,8 @@ using PRIBEREN.Model.Enums;
 using Model.Impl.Inventor.Helpers;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace Model.Impl.Inventor.PlatformObjects
 {
@@ -82,7 +84,7 @@ namespace Model.Impl.Inventor.PlatformObjects
                 {
                     return Directory.GetCurrentDirectory() + "\\";
                 }else
-                    return System.IO.Path.GetDirectoryName(path) + "\\";
+                    return Path.GetDirectoryName(path) + "\\";
             }
         }
 
@@ -109,7 +111,7 @@ namespace Model.Impl.Inventor.PlatformObjects
                 var fileName = name + "." + counterStr;
                 var file = parentFileName + "." + fileName + postfix;
                 fullFileName = rootFolder + file;
-                if (tempFileNames.Contains(fullFileName.ToUpper()) || System.IO.File.Exists(fullFileName))
+                if (tempFileNames.Contains(fullFileName.ToUpper()) || File.Exists(fullFileName))
                 {
                     bExist = true;
                     count++;
@@ -156,7 +158,7 @@ namespace Model.Impl.Inventor.PlatformObjects
                 var file = parentFileName + "." + fileName + postfix;
                 fullFileName = rootFolderName + file;
                 var fullFileNameOld = rootFolder + file;
-                if (temporaryDocsList.Contains(fullFileName.ToUpper()) || System.IO.File.Exists(fullFileName) || System.IO.File.Exists(fullFileNameOld))
+                if (temporaryDocsList.Contains(fullFileName.ToUpper()) || File.Exists(fullFileName) || File.Exists(fullFileNameOld))
                 {
                     bExist = true;
                     count++;
@@ -226,7 +228,7 @@ namespace Model.Impl.Inventor.PlatformObjects
         {
             get
             {
-                return System.IO.Path.GetFileNameWithoutExtension((NativeDefinition.Document as Document).FullFileName);
+                return Path.GetFileNameWithoutExtension((NativeDefinition.Document as Document).FullFileName);
             }
         }
 

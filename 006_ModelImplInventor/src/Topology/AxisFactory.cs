@@ -7,6 +7,7 @@ using Inventor;
 using Model.Impl.Inventor.Helpers;
 using PRIBEREN.Model;
 using PRIBEREN.NetMath;
+using Plane = Inventor.Plane;
 
 namespace Model.Impl.Inventor.Topology
 {
@@ -32,8 +33,8 @@ namespace Model.Impl.Inventor.Topology
             {
                 // A face geometry that is not a Plane falls back to the work plane, and comparison
                 // fails when neither side has a plane.
-                var a = Face?.Geometry as global::Inventor.Plane ?? WorkPlane?.Plane;
-                var b = other?.Face?.Geometry as global::Inventor.Plane ?? other?.WorkPlane?.Plane;
+                var a = Face?.Geometry as Plane ?? WorkPlane?.Plane;
+                var b = other?.Face?.Geometry as Plane ?? other?.WorkPlane?.Plane;
                 if (a == null || b == null)
                 {
                     return false;
@@ -45,8 +46,8 @@ namespace Model.Impl.Inventor.Topology
 
             public bool GeometryPerpendicularTo(PlaneEntity other)
             {
-                var a = Face?.Geometry as global::Inventor.Plane ?? WorkPlane?.Plane;
-                var b = other?.Face?.Geometry as global::Inventor.Plane ?? other?.WorkPlane?.Plane;
+                var a = Face?.Geometry as Plane ?? WorkPlane?.Plane;
+                var b = other?.Face?.Geometry as Plane ?? other?.WorkPlane?.Plane;
                 if (a == null || b == null)
                 {
                     return false;
@@ -301,7 +302,7 @@ namespace Model.Impl.Inventor.Topology
                 return null;
             }
 
-            var borderPlane = borderEntity?.WorkPlane?.Plane ?? borderEntity.Face.Geometry as global::Inventor.Plane;
+            var borderPlane = borderEntity?.WorkPlane?.Plane ?? borderEntity.Face.Geometry as Plane;
 
             Point3D intersection = Point3D.Null;
 
