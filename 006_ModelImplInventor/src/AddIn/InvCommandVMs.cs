@@ -127,19 +127,13 @@ namespace Model.Impl.Inventor.AddIn
         internal static List<Matrix3D> PickPositions(InvAddinApplication app, string prompt)
         {
             var positions = new List<Matrix3D>();
-            while (true)
-            {
-                switch (app.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAllPointEntities, prompt))
-                {
-                    case Vertex vertex: positions.Add(Position(vertex.Point)); break;
-                    case WorkPoint workPoint: positions.Add(Position(workPoint.Point)); break;
-                    default: return positions;
-                }
-            }
+            while (InvGeometryEditor.PickPoint(app, prompt) is Point point)
+                positions.Add(Position(point));
+            return positions;
         }
 
-        static Matrix3D Position(Point point) => new Matrix3D(new PRIBEREN.NetMath.Point3D(point.X, point.Y, point.Z),
-            PRIBEREN.NetMath.Vector3D.XAxis, PRIBEREN.NetMath.Vector3D.YAxis, PRIBEREN.NetMath.Vector3D.ZAxis);
+        /// <summary>A position at the point with the element's axes.</summary>
+        internal static Matrix3D Position(Point point) => new Matrix3D(GeometryFactory.Create(point), Vector3D.XAxis, Vector3D.YAxis, Vector3D.ZAxis);
 
         /// <summary>The panels of the element whose occurrences were picked.</summary>
         internal static List<IPanel> PickPanels(InvAddinApplication app, IElementRef element, string prompt)
@@ -581,6 +575,7 @@ namespace Model.Impl.Inventor.AddIn
 
         InvDwgUpdateVM(ManufacturingDrawing drawing, ModelRequester requester) : base(drawing, drawing.Element, requester, null) { }
     }
+
     /// <summary>
     /// The start screen on the host: new documents from the host's templates, opening and
     /// importing files, the host's open documents and its recent files. A document opened or
@@ -664,6 +659,7 @@ namespace Model.Impl.Inventor.AddIn
             return dialog.ShowDialog() == true ? dialog.FileName : null;
         }
     }
+
     /// <summary>
     /// Finds where the bars of the element cross and splits each bar that runs through a crossing
     /// there, at a work plane across the bar, through the model's split as the split window does;
@@ -882,8 +878,7 @@ namespace Model.Impl.Inventor.AddIn
 
         PRIBEREN.Model.IBar PickBar(string prompt)
         {
-            var picked = _App.InventorApplication.CommandManager.Pick(SelectionFilterEnum.kAssemblyOccurrenceFilter, prompt) as ComponentOccurrence;
-            var occurrence = (picked as ComponentOccurrenceProxy)?.NativeObject ?? picked;
+            var occurrence = InvPicking.PickOccurrences(_App, prompt).FirstOrDefault();
             return occurrence == null ? null : ModelRequester.GetBars(_Element).Select(i => i.Reference).OfType<PRIBEREN.Model.IBar>()
                 .FirstOrDefault(bar => bar.PlatformObject.Occurrence() == occurrence);
         }
@@ -1071,7 +1066,7 @@ namespace Model.Impl.Inventor.AddIn
             var positions = SelectedElements.ToList();
             while (positions.Count + AppliedElementCount < ElementCount
                 && InvGeometryEditor.PickPoint(_App, Text.DB["PLT_LogiElementImport_002", "Position wählen"]) is Point point)
-                positions.Add(new Matrix3D(GeometryFactory.Create(point), Vector3D.XAxis, Vector3D.YAxis, Vector3D.ZAxis));
+                positions.Add(InvPicking.Position(point));
             SelectedElements = positions;
             NotifyPropertyChanged(nameof(PositionsText));
         }
@@ -1200,7 +1195,7 @@ namespace Model.Impl.Inventor.AddIn
             ShowDatabase(databaseVM, WindowHandle);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         static void ShowDatabase(CommandVM databaseVM, System.IntPtr parent)
             => new PRIBEREN.Views.CommandViews.Panels.PanelDefinitionDatabaseView().ShowWindow(databaseVM, parent);
 

@@ -7,57 +7,13 @@ using System.Linq;
 
 namespace PRIBEREN.ViewModels.CommandVMs.BarEdit
 {
-    /// <summary>
-    /// Finds the bars whose split by the current split tool is to be removed: bars that carry it
-    /// but were taken off the list, or on which no cut class is split any more.
-    /// </summary>
-    public class SplitDeleter
+    /// <summary>Removes the splits by the current split tool from the bars that no longer take them.</summary>
+    public class SplitDeleter : BarToolDeleter<ISplitTool>
     {
-        private readonly IElement _Source;
-        private readonly Func<ISplitTool> _GetSplit;
-        private readonly List<IBar> _ToDelete = new List<IBar>();
+        public SplitDeleter(IElement source, Func<ISplitTool> getSplit) : base(source, getSplit) { }
 
-        public SplitDeleter(IElement source, Func<ISplitTool> getSplit)
-        {
-            _Source = source;
-            _GetSplit = getSplit;
-        }
+        protected override IEnumerable<IBar> GetBars(ISplitTool tool) => _Source.GetPlaneSplits(tool.Id)?.Keys ?? Enumerable.Empty<IBar>();
 
-        public void Update(IEnumerable<BarEditData> bars)
-        {
-            _ToDelete.Clear();
-            var tool = _GetSplit();
-            if (tool == null)
-                return;
-            var splits = _Source.GetPlaneSplits(tool.Id);
-            if (splits == null)
-                return;
-            foreach (var bar in splits.Keys)
-            {
-                var data = bars.FirstOrDefault(item => item.Bar == bar);
-                if (data == null || !data.SplitCutClassData.Any(cutClass => cutClass.DoSplit))
-                    _ToDelete.Add(bar);
-            }
-        }
-
-        public bool HasChanges()
-        {
-            return _ToDelete.Count > 0;
-        }
-
-        /// <summary>
-        /// Removes the splits found by Update; true when the tool then splits no bar at all.
-        /// </summary>
-        public bool Delete()
-        {
-            var tool = _GetSplit();
-            if (tool == null || _ToDelete.Count == 0)
-                return false;
-            foreach (var bar in _ToDelete)
-                _Source.DeleteSplit(bar, tool.Id);
-            _ToDelete.Clear();
-            var remaining = _Source.GetPlaneSplits(tool.Id);
-            return remaining == null || remaining.Count == 0;
-        }
+        protected override void Delete(IBar bar, ISplitTool tool) => _Source.DeleteSplit(bar, tool.Id);
     }
 }
