@@ -50,8 +50,8 @@ namespace PRIBEREN.Views.Controls
         }
 
         /// <summary>
-        /// Creates the axis selector; the properties above are only stored here, and the XAML
-        /// defines no content.
+        /// Creates the axis selector; of the properties above the XAML reads IsAxisSelectionEnabled
+        /// and IsDirectionEnabled, the others are only stored here.
         /// </summary>
         public AxisSelector() {
 
