@@ -775,9 +775,9 @@ namespace Model.Impl.Inventor.AddIn
         protected override void StartBarSelection()
         {
             var bar = InvPicking.PickInstances(_App, _WorkElement, Text.DB["PLT_ChangeBarAxis_004", "Stab auswählen"])
-                .FirstOrDefault(i => i.Reference is PRIBEREN.Model.IBar);
+                .OfType<ContextDependentInstance<IBar>>().FirstOrDefault();
             if (bar != null)
-                SelectedBar = new ContextDependentInstance<PRIBEREN.Model.IBar>((PRIBEREN.Model.IBar)bar.Reference, bar.Context);
+                SelectedBar = bar;
             base.StartBarSelection();
             if (SelectedBar != null && SelectionMode != AxisSelectionMode.None)
                 StartAxisSelection(SelectionMode);
@@ -820,8 +820,7 @@ namespace Model.Impl.Inventor.AddIn
         protected override void StartSelection(IReadOnlyCollection<ContextDependentInstance<PRIBEREN.Model.IBar>> preselectedBars)
         {
             _SelectedBars = InvPicking.PickInstances(_App, _Element, Text.DB["PLT_CreateBar_039", "Stäbe auswählen"])
-                .Where(i => i.Reference is PRIBEREN.Model.IBar)
-                .Select(i => new ContextDependentInstance<PRIBEREN.Model.IBar>((PRIBEREN.Model.IBar)i.Reference, i.Context)).ToList();
+                .OfType<ContextDependentInstance<IBar>>().ToList();
             UpdateSelection();
         }
 
@@ -1095,7 +1094,7 @@ namespace Model.Impl.Inventor.AddIn
         {
             AllowUpdates = false;
             _SelectedBars = (preSelection ?? InvPicking.PickInstances(_App, _Elevation, Text.DB["PLT_SplitBar_012", "Stäbe auswählen"])
-                .Where(i => i.Reference is IBar).Select(i => ContextDependentInstance.Create((IBar)i.Reference, i.Context))).ToList();
+                .OfType<ContextDependentInstance<IBar>>()).ToList();
             foreach (var bar in _SelectedBars)
             {
                 var transformation = bar.Reference.GetTransformation();
