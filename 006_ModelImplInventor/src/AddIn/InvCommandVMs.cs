@@ -302,24 +302,28 @@ namespace Model.Impl.Inventor.AddIn
         protected override void StartInstanceSelection()
         {
             SelectedInstances = InvPicking.PickInstances(_App, Elevation, Text.DB["PLT_LogikalExport_026", "Teile auswählen"]);
+            Changed = true;
             NotifyPropertyChanged(nameof(InstancesText));
         }
 
         protected override void ClearInstanceSelection()
         {
             SelectedInstances = new List<ContextDependentInstance>();
+            Changed = true;
             NotifyPropertyChanged(nameof(InstancesText));
         }
 
         protected override void StartElementSelection()
         {
             SelectedElements = InvPicking.PickElements(_App, Elevation, Text.DB["PLT_LogikalExport_027", "Elemente auswählen"]);
+            Changed = true;
             NotifyPropertyChanged(nameof(ElementsText));
         }
 
         protected override void ClearElementSelection()
         {
             SelectedElements = new List<IElementRef>();
+            Changed = true;
             NotifyPropertyChanged(nameof(ElementsText));
         }
 
