@@ -313,11 +313,22 @@ internal partial class Module1
     private unsafe static void* CopyList(void* mem, PtrList fresh, void* other)
     {
         Bind(mem, fresh);
-        var src = Obj<PtrList>(other);
-        if (src != null)
-            foreach (var e in src.Items.ToArray())
-                ListAppend(mem, (void*)e);
+        ListAppendAll(mem, other);
         return mem;
+    }
+
+    private unsafe static void ListAppendAll(void* list, void* other)
+    {
+        foreach (var e in Pl(other).Items.ToArray())
+            ListAppend(list, (void*)e);
+    }
+
+    private unsafe static void ListInsert(void* list, uint i, void* elem)
+    {
+        var l = Pl(list);
+        IntPtr n = l.Create();
+        l.Assign(n, (IntPtr)elem);
+        l.Items.Insert((int)Math.Min(i, (uint)l.Items.Count), n);
     }
 
     private unsafe static void ListAppend(void* list, void* elem)
@@ -367,17 +378,11 @@ internal partial class Module1
     internal unsafe static BravatecBuffer* ConstructVertexList(BravatecBuffer* mem) => (BravatecBuffer*)Bind(mem, NewVlList());
     internal unsafe static BravatecBuffer* ConstructVertexList(BravatecBuffer* mem, BravatecBuffer* other) => (BravatecBuffer*)CopyList(mem, NewVlList(), other);
     internal unsafe static void VertexListAppend(BravatecBuffer* l, CBravatecVertexArray* vl) => ListAppend(l, vl);
-    internal unsafe static void VertexListAppendList(BravatecBuffer* l, BravatecBuffer* other)
-    {
-        foreach (var e in Pl(other).Items.ToArray())
-            ListAppend(l, (void*)e);
-    }
+    internal unsafe static void VertexListAppendList(BravatecBuffer* l, BravatecBuffer* other) => ListAppendAll(l, other);
     internal unsafe static uint VertexListLength(BravatecBuffer* l) => (uint)Pl(l).Items.Count;
-    internal unsafe static uint ded(BravatecBuffer* l) => VertexListLength(l);
     internal unsafe static uint VertexListSetLogicalLength(BravatecBuffer* l, uint n) => ListSetLength(l, n);
     internal unsafe static void VertexListRevert(BravatecBuffer* l) => Pl(l).Items.Reverse();
     internal unsafe static CBravatecVertexArray* VertexListAt(BravatecBuffer* l, int i) => (CBravatecVertexArray*)ListAt(l, i);
-    internal unsafe static CBravatecVertexArray* czr(BravatecBuffer* l, int i) => VertexListAt(l, i);
     internal unsafe static void VertexListRemoveAt(BravatecBuffer* l, uint i)
     {
         var items = Pl(l).Items;
@@ -387,13 +392,7 @@ internal partial class Module1
             items.RemoveAt((int)i);
         }
     }
-    internal unsafe static void VertexListInsertAt(BravatecBuffer* l, uint i, CBravatecVertexArray* vl)
-    {
-        var pl = Pl(l);
-        IntPtr n = pl.Create();
-        pl.Assign(n, (IntPtr)vl);
-        pl.Items.Insert((int)Math.Min(i, (uint)pl.Items.Count), n);
-    }
+    internal unsafe static void VertexListInsertAt(BravatecBuffer* l, uint i, CBravatecVertexArray* vl) => ListInsert(l, i, vl);
     internal unsafe static void VertexArrayAssign(CBravatecVertexArray* dst, CBravatecVertexArray* src)
     {
         if (dst == null || dst == src)
@@ -410,32 +409,19 @@ internal partial class Module1
     {
         if (dst == null || dst == src)
             return;
-        var srcItems = Pl(src).Items.ToArray();
-        var d = Pl(dst);
         ListSetLength(dst, 0);
-        foreach (var e in srcItems)
-            ListAppend(dst, (void*)e);
+        ListAppendAll(dst, src);
     }
 
     internal unsafe static NativeRecord24B* ConstructRegionList(NativeRecord24B* mem) => (NativeRecord24B*)Bind(mem, NewRegList());
     internal unsafe static NativeRecord24B* ConstructRegionList(NativeRecord24B* mem, NativeRecord24B* other) => (NativeRecord24B*)CopyList(mem, NewRegList(), other);
     internal unsafe static void RegionListAppend(NativeRecord24B* l, BravatecBuffer* vll) => ListAppend(l, vll);
-    internal unsafe static void RegionListAppendList(NativeRecord24B* l, NativeRecord24B* other)
-    {
-        foreach (var e in Pl(other).Items.ToArray())
-            ListAppend(l, (void*)e);
-    }
+    internal unsafe static void RegionListAppendList(NativeRecord24B* l, NativeRecord24B* other) => ListAppendAll(l, other);
     internal unsafe static uint RegionListLength(NativeRecord24B* l) => (uint)Pl(l).Items.Count;
     internal unsafe static uint RegionListSetLogicalLength(NativeRecord24B* l, uint n) => ListSetLength(l, n);
     internal unsafe static void RegionListRevert(NativeRecord24B* l) => Pl(l).Items.Reverse();
     internal unsafe static BravatecBuffer* RegionListAt(NativeRecord24B* l, int i) => (BravatecBuffer*)ListAt(l, i);
-    internal unsafe static void RegionListInsertAt(NativeRecord24B* l, uint i, BravatecBuffer* vll)
-    {
-        var pl = Pl(l);
-        IntPtr n = pl.Create();
-        pl.Assign(n, (IntPtr)vll);
-        pl.Items.Insert((int)Math.Min(i, (uint)pl.Items.Count), n);
-    }
+    internal unsafe static void RegionListInsertAt(NativeRecord24B* l, uint i, BravatecBuffer* vll) => ListInsert(l, i, vll);
 
     // The Ex lists hold the same records as the plain ones.
     internal unsafe static NativeRecord24M* ConstructVertexListEx(NativeRecord24M* mem) => (NativeRecord24M*)ConstructVertexList((BravatecBuffer*)mem);
@@ -454,48 +440,18 @@ internal partial class Module1
     internal unsafe static NativeRecord24M* RegionListExAt(NativeRecord24C* l, int i) => (NativeRecord24M*)ListAt(l, i);
     internal unsafe static void RegionListExAppend(NativeRecord24C* l, NativeRecord24M* vll) => ListAppend(l, vll);
     internal unsafe static void RegionListExAppendList(NativeRecord24C* l, NativeRecord24C* other) => RegionListAppendList((NativeRecord24B*)l, (NativeRecord24B*)other);
-    internal unsafe static uint ddo(NativeRecord24M* l) => VertexListExLength(l);
-    internal unsafe static CBravatecVertexArrayEx* czp(NativeRecord24M* l, int i) => VertexListExAt(l, i);
-    internal unsafe static void ddn(CBravatecVertexArrayEx* dst, CBravatecVertexArrayEx* src) => VertexArrayExAssign(dst, src);
-    internal unsafe static CBravatecVertexArrayEx* ezc(NativeRecord24M* l, int i)
-    {
-        if (i >= VertexListExLength(l))
-            ListSetLength(l, (uint)i + 1);
-        return VertexListExAt(l, i);
-    }
-
     internal unsafe static void ReadVertex2Array(ref Vertex2Array to, BravatecBuffer* from)
     {
         to = new Vertex2Array();
-        uint num = 0u;
-        if (0u < ded(from))
-        {
-            do
-            {
-                CBravatecVertexArray* from2 = czr(from, (int)num);
-                VertexArray obj = new VertexArray(from2);
-                to.append(obj);
-                num++;
-            }
-            while (num < ded(from));
-        }
+        for (int i = 0; i < VertexListLength(from); i++)
+            to.append(new VertexArray(VertexListAt(from, i)));
     }
 
     internal unsafe static void ReadVertex2ArrayEx(ref Vertex2ArrayEx to, NativeRecord24M* from)
     {
         to = new Vertex2ArrayEx();
-        uint num = 0u;
-        if (0u < ddo(from))
-        {
-            do
-            {
-                CBravatecVertexArrayEx* from2 = czp(from, (int)num);
-                VertexArrayEx vertexArrayEx = new VertexArrayEx(from2);
-                ddn(ezc(to.NativeVertexListEx, (int)num), vertexArrayEx.op_Implicit());
-                num++;
-            }
-            while (num < ddo(from));
-        }
+        for (int i = 0; i < VertexListExLength(from); i++)
+            VertexListExAppend(to.NativeVertexListEx, VertexListExAt(from, i));
     }
 
     #endregion
@@ -546,11 +502,7 @@ internal partial class Module1
     internal unsafe static void Point3dArraySort(CBravatecPoint3dArray* p, double w)
     {
         double cx = Math.Cos(w), cy = Math.Sin(w);
-        var l = Pts(p).Items;
-        var sorted = new List<Point3d>(l);
-        sorted.Sort((a, b) => (a.x * cx + a.y * cy).CompareTo(b.x * cx + b.y * cy));
-        l.Clear();
-        l.AddRange(sorted);
+        Pts(p).Items.Sort((a, b) => (a.x * cx + a.y * cy).CompareTo(b.x * cx + b.y * cy));
     }
 
     internal unsafe static void ReadPoint3dList(ref ArrayList to, CBravatecPoint3dArray* from)
