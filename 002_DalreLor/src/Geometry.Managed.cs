@@ -49,7 +49,6 @@ namespace DalreLor
 
         public static double Length(Vertex v)
         {
-            double c = Chord(v);
             if (v.bulg == 0.0)
                 return v.StartPoint.distanceTo(v.EndPoint);
             double theta = 4.0 * Math.Atan(Math.Abs(v.bulg));
@@ -114,12 +113,7 @@ namespace DalreLor
         {
             l.Reverse();
             foreach (var v in l)
-            {
-                var p = v.StartPoint;
-                v.StartPoint = v.EndPoint;
-                v.EndPoint = p;
-                v.bulg = -v.bulg;
-            }
+                v.revert();
         }
 
         /// <summary>Normal of the plane the polyline lies in; the z axis for a counter-clockwise
@@ -137,9 +131,7 @@ namespace DalreLor
             double len = Math.Sqrt(nx * nx + ny * ny + nz * nz);
             if (len < Tol)
                 return new Vector3d(0, 0, 1);
-            if (Math.Abs(nx) < 1e-12 && Math.Abs(ny) < 1e-12)
-                return new Vector3d(0, 0, nz > 0 ? 1 : -1);
-            return new Vector3d(-nx / len, -ny / len, -nz / len);
+            return new Vector3d(nx / len, ny / len, nz / len);
         }
 
         /// <summary>Winding number test in XY; the arcs are taken along.</summary>

@@ -452,8 +452,6 @@ namespace DalreLor
                     }
                     res.Add(new Vertex(a, b, Math.Tan(sweep / 4.0)));
                 }
-                else if (s >= 0)
-                    res.Add(new Vertex(a, b));
                 else
                     res.Add(new Vertex(a, b));
                 k += run;

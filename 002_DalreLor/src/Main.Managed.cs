@@ -193,14 +193,7 @@ namespace DalreLor
 
         /// <summary>Converts val from unit into the drawing's unit; false for units that are no
         /// lengths.</summary>
-        public static bool acad_unit_cv(ref double val, lUnit unit)
-        {
-            double from = UnitMm(unit), to = UnitMm(acad_insunit());
-            if (from == 0.0 || to == 0.0)
-                return false;
-            val = val * from / to;
-            return true;
-        }
+        public static bool acad_unit_cv(ref double val, lUnit unit) => acad_unit_cv(ref val, unit, acad_insunit());
 
         public static bool acad_unit_cv(ref double val, lUnit from, lUnit to)
         {

@@ -60,13 +60,7 @@ namespace DalreLor
             return SetValues(m);
         }
 
-        public Matrix3d setToTranslation(Vector3d v)
-        {
-            setToIdentity();
-            var m = Values();
-            m[3] = v.x; m[7] = v.y; m[11] = v.z;
-            return SetValues(m);
-        }
+        public Matrix3d setToTranslation(Vector3d v) => setToIdentity().setTranslation(v);
 
         /// <summary>Rotation by ang radians about the z axis through the origin.</summary>
         public Matrix3d setToRotation(double ang) => setToRotation(ang, Vector3d.kZAxis, Point3d.kOrigin);

@@ -27,8 +27,7 @@ internal partial class Module1
             return 4;
         switch ((int)unit)
         {
-            case 1: case 2: case 3: case 10: return 3;
-            case 6: case 7: return 3;
+            case 1: case 2: case 3: case 6: case 7: case 10: return 3;
             case 5: case 14: return 2;
             default: return 1;
         }
