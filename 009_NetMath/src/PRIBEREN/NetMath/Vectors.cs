@@ -32,8 +32,6 @@ namespace PRIBEREN.NetMath
         public override string ToString() => $"({X}, {Y})";
 
         public static Point2D operator +(Point2D p, Vector2D v) => p.Moved(v);
-        public static Point2D operator -(Point2D p, Vector2D v) => new Point2D(p.X - v.X, p.Y - v.Y);
-        public static Vector2D operator -(Point2D p1, Point2D p2) => p2.VectorTo(p1);
         public static bool operator ==(Point2D a, Point2D b) => a.Equals(b);
         public static bool operator !=(Point2D a, Point2D b) => !a.Equals(b);
         public static implicit operator Point3D(Point2D p) => new Point3D(p.X, p.Y, 0);
@@ -64,7 +62,6 @@ namespace PRIBEREN.NetMath
         public double QDistanceTo(Point3D other) { var v = VectorTo(other); return v.ScalarProduct(v); }
         public Vector3D VectorTo(Point3D other) => new Vector3D(other.X - X, other.Y - Y, other.Z - Z);
         public Point3D Moved(Vector3D v) => new Point3D(X + v.X, Y + v.Y, Z + v.Z);
-        public void Move(Vector3D v) { this = Moved(v); }
         public Point3D Transformed(Matrix3D m) => m.Transform(this);
         public void Transform(Matrix3D m) { this = m.Transform(this); }
         public bool Equals(Point3D other, double tolerance) => DistanceTo(other) <= tolerance;
@@ -92,7 +89,6 @@ namespace PRIBEREN.NetMath
         [DataMember] public double Y { get; set; }
         public double Length => Math.Sqrt(X * X + Y * Y);
 
-        public static Vector2D Null => new Vector2D(0, 0);
         public static Vector2D XAxis => new Vector2D(1, 0);
         public static Vector2D YAxis => new Vector2D(0, 1);
 
@@ -123,7 +119,6 @@ namespace PRIBEREN.NetMath
         public static Vector2D operator /(Vector2D v, double d) => new Vector2D(v.X / d, v.Y / d);
         public static Vector2D operator +(Vector2D a, Vector2D b) => new Vector2D(a.X + b.X, a.Y + b.Y);
         public static Vector2D operator -(Vector2D a, Vector2D b) => new Vector2D(a.X - b.X, a.Y - b.Y);
-        public static Vector2D operator -(Vector2D a) => a.Negated();
         public static bool operator ==(Vector2D a, Vector2D b) => a.Equals(b);
         public static bool operator !=(Vector2D a, Vector2D b) => !a.Equals(b);
         public static implicit operator Vector3D(Vector2D v) => new Vector3D(v.X, v.Y, 0);
@@ -166,17 +161,13 @@ namespace PRIBEREN.NetMath
         public override int GetHashCode() => (X.GetHashCode() * 397 ^ Y.GetHashCode()) * 397 ^ Z.GetHashCode();
         public override string ToString() => $"({X}, {Y}, {Z})";
         public Vector3D Negated() => new Vector3D(-X, -Y, -Z);
-        public void Negate() { this = Negated(); }
         public Vector3D Normalized() { double l = Length; return l == 0 ? this : this / l; }
-        public void Normalize() { this = Normalized(); }
         public double ScalarProduct(Vector3D other) => X * other.X + Y * other.Y + Z * other.Z;
         public Vector3D VectorProduct(Vector3D o) => new Vector3D(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
         public Vector3D Transformed(Matrix3D m) => m.Transform(this);
-        public void Transform(Matrix3D m) { this = m.Transform(this); }
 
         public static Vector3D operator +(Vector3D a, Vector3D b) => new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3D operator -(Vector3D a, Vector3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Vector3D operator -(Vector3D a) => a.Negated();
         public static Vector3D operator *(Vector3D v, double d) => new Vector3D(v.X * d, v.Y * d, v.Z * d);
         public static Vector3D operator *(double d, Vector3D v) => v * d;
         public static Vector3D operator /(Vector3D v, double d) => new Vector3D(v.X / d, v.Y / d, v.Z / d);
