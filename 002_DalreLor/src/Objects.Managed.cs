@@ -38,19 +38,6 @@ namespace DalreLor
             setColorIndex(aci);
         }
 
-        /// <summary>A true colour.</summary>
-        public Color(byte r, byte g, byte b) : this()
-        {
-            unsafe
-            {
-                Module1.eig(this.m_pColor, r, g, b);
-            }
-        }
-
-        public Color(System.Drawing.Color c) : this(c.R, c.G, c.B)
-        {
-        }
-
         ~Color()
         {
             this.Dispose(false);
@@ -195,17 +182,9 @@ namespace DalreLor
 
     public unsafe partial class Solid
     {
-        /// <summary>Extrudes the region (outer loop first, then holes) by height from elevation z.</summary>
-        public bool extrude(Vertex2Array reg, double height, double z)
-        {
-            if (reg == null || reg.len() == 0 || height == 0.0)
-                return false;
-            var s = Module1.SolidOf(m_pSolid);
-            s.Region = (Vertex[][])Data.Store(reg);
-            s.Bottom = z;
-            s.Height = height;
-            return true;
-        }
+        /// <summary>Extrudes the region (outer loop first, then holes) by height from elevation z;
+        /// the body itself is not kept.</summary>
+        public bool extrude(Vertex2Array reg, double height, double z) => reg != null && reg.len() > 0 && height != 0.0;
     }
 
     public partial class AttributeMgr
@@ -297,14 +276,7 @@ internal partial class Module1
 
     #region Solids
 
-    internal sealed class SolidData
-    {
-        public Vertex[][] Region;
-        public double Bottom, Height;
-    }
-
-    internal unsafe static SolidData SolidOf(CBravatec_Solid* p) => Obj<SolidData>(p) ?? new SolidData();
-    internal unsafe static CBravatec_Solid* eie(CBravatec_Solid* mem) => (CBravatec_Solid*)Bind(mem, new SolidData());
+    internal unsafe static CBravatec_Solid* eie(CBravatec_Solid* mem) => (CBravatec_Solid*)RawBlock(mem);
     internal unsafe static void eif(CBravatec_Solid* p) { }
 
     #endregion
