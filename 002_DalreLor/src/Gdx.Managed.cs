@@ -50,7 +50,7 @@ namespace DalreLor
             foreach (var d in Data.Items)
             {
                 var di = new DisplayItemInterface();
-                Module1.Item(di.pItem).Assign(d);
+                Module1.Bind(di.pItem, d.Copy());
                 di.getData();
                 r.Add(di);
             }
@@ -160,12 +160,8 @@ internal partial class Module1
             di.fcolor = fcolor == null ? new Color() : fcolor.ToColor();
         }
 
-        public void Assign(ItemData d)
-        {
-            var di = new DisplayItemInterface();
-            d.To(di);
-            From(di);
-        }
+        /// <summary>A copy; the values it holds are never changed in place, so it shares them.</summary>
+        public ItemData Copy() => (ItemData)MemberwiseClone();
     }
 
     internal sealed class GdxData
@@ -178,12 +174,7 @@ internal partial class Module1
         public GdxData Clone()
         {
             var g = new GdxData { View = (double[])View?.Clone() };
-            foreach (var i in Items)
-            {
-                var c = new ItemData();
-                c.Assign(i);
-                g.Items.Add(c);
-            }
+            g.Items.AddRange(Items.Select(i => i.Copy()));
             return g;
         }
     }
@@ -193,13 +184,7 @@ internal partial class Module1
     internal unsafe static CBravatecDisplayItem* ConstructDisplayItem(CBravatecDisplayItem* mem) => (CBravatecDisplayItem*)Bind(mem, new ItemData());
 
     internal unsafe static CBravatecDisplayItem* ConstructDisplayItem(CBravatecDisplayItem* mem, CBravatecDisplayItem* other)
-    {
-        var d = new ItemData();
-        var o = Item(other);
-        if (o != null)
-            d.Assign(o);
-        return (CBravatecDisplayItem*)Bind(mem, d);
-    }
+        => (CBravatecDisplayItem*)Bind(mem, Item(other)?.Copy() ?? new ItemData());
 
     internal unsafe static GdxData Gdx(CBravatecGDX* p) => Obj<GdxData>(p) ?? new GdxData();
 

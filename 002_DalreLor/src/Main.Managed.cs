@@ -162,34 +162,14 @@ namespace DalreLor
 
         #region Units and numbers
 
-        /// <summary>Millimetres per unit of each length unit.</summary>
-        internal static double UnitMm(lUnit u)
+        private static readonly double[] s_unitMm =
         {
-            switch ((int)u)
-            {
-                case 1: return 25.4;
-                case 2: return 304.8;
-                case 3: return 1609344.0;
-                case 4: return 1.0;
-                case 5: return 10.0;
-                case 6: return 1000.0;
-                case 7: return 1e6;
-                case 8: return 25.4e-6;
-                case 9: return 0.0254;
-                case 10: return 914.4;
-                case 11: return 1e-7;
-                case 12: return 1e-6;
-                case 13: return 1e-3;
-                case 14: return 100.0;
-                case 15: return 1e4;
-                case 16: return 1e5;
-                case 17: return 1e12;
-                case 18: return 1.495978707e14;
-                case 19: return 9.4607304725808e18;
-                case 20: return 3.0856775814913673e19;
-                default: return 0.0;
-            }
-        }
+            0.0, 25.4, 304.8, 1609344.0, 1.0, 10.0, 1000.0, 1e6, 25.4e-6, 0.0254, 914.4, 1e-7, 1e-6, 1e-3, 100.0, 1e4, 1e5, 1e12,
+            1.495978707e14, 9.4607304725808e18, 3.0856775814913673e19,
+        };
+
+        /// <summary>Millimetres per unit of each length unit; 0 for units that are no lengths.</summary>
+        internal static double UnitMm(lUnit u) => (int)u >= 0 && (int)u < s_unitMm.Length ? s_unitMm[(int)u] : 0.0;
 
         /// <summary>Converts val from unit into the drawing's unit; false for units that are no
         /// lengths.</summary>
@@ -218,17 +198,12 @@ namespace DalreLor
                     res = val.ToString("E" + prec, ci);
                     break;
                 case lFormat.kEngineering:
-                {
-                    double inch = Math.Abs(val);
-                    int ft = (int)Math.Floor(inch / 12.0);
-                    res = (val < 0 ? "-" : "") + ft + "'-" + (inch - ft * 12.0).ToString("F" + prec, ci) + "\"";
-                    break;
-                }
                 case lFormat.kArchitectural:
                 {
                     double inch = Math.Abs(val);
                     int ft = (int)Math.Floor(inch / 12.0);
-                    res = (val < 0 ? "-" : "") + ft + "'-" + Fraction(inch - ft * 12.0, prec) + "\"";
+                    double rest = inch - ft * 12.0;
+                    res = (val < 0 ? "-" : "") + ft + "'-" + (fmt == lFormat.kEngineering ? rest.ToString("F" + prec, ci) : Fraction(rest, prec)) + "\"";
                     break;
                 }
                 case lFormat.kFractional:

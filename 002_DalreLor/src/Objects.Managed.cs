@@ -242,6 +242,8 @@ internal partial class Module1
         public double Scale = 1.0, Asz = 2.5, Exo = 0.625, Exe = 1.25, Txt = 2.5, Cen = 2.5, Gap = 0.625;
         public int Tfill;
         public short Clrt = 0, Clrd = 0, Tfillclr = 0;
+
+        public StyleData Copy() => (StyleData)MemberwiseClone();
     }
 
     internal unsafe static StyleData Style(BRAVATEC.CDimensionStyle* p) => Obj<StyleData>(p) ?? new StyleData();
@@ -249,15 +251,7 @@ internal partial class Module1
     internal unsafe static BRAVATEC.CDimensionStyle* buh(BRAVATEC.CDimensionStyle* mem) => (BRAVATEC.CDimensionStyle*)Bind(mem, new StyleData());
 
     internal unsafe static BRAVATEC.CDimensionStyle* buh(BRAVATEC.CDimensionStyle* mem, BRAVATEC.CDimensionStyle* src)
-    {
-        var s = Style(src);
-        return (BRAVATEC.CDimensionStyle*)Bind(mem, new StyleData
-        {
-            Name = s.Name, Txsty = s.Txsty, LeaderBlock = s.LeaderBlock, Blk = s.Blk, Blk1 = s.Blk1, Blk2 = s.Blk2,
-            Scale = s.Scale, Asz = s.Asz, Exo = s.Exo, Exe = s.Exe, Txt = s.Txt, Cen = s.Cen, Gap = s.Gap,
-            Tfill = s.Tfill, Clrt = s.Clrt, Clrd = s.Clrd, Tfillclr = s.Tfillclr,
-        });
-    }
+        => (BRAVATEC.CDimensionStyle*)Bind(mem, Style(src).Copy());
 
     internal unsafe static char* eih(BRAVATEC.CDimensionStyle* p) => CStr(Style(p).Name);
     internal unsafe static char* dkm(BRAVATEC.CDimensionStyle* p) => CStr(Style(p).Txsty);
