@@ -134,7 +134,7 @@ namespace DalreLor
             return new Vector3d(nx / len, ny / len, nz / len);
         }
 
-        /// <summary>Winding number test in XY; the arcs are taken along.</summary>
+        /// <summary>Even-odd crossing test in XY; the arcs are taken along.</summary>
         public static bool Inside(List<Vertex> l, Point3d p)
         {
             var pts = new List<Point3d>();
@@ -395,9 +395,9 @@ namespace DalreLor
 
         public double distanceTo(Point3d p) => Math.Sqrt((p.x - x) * (p.x - x) + (p.y - y) * (p.y - y) + (p.z - z) * (p.z - z));
 
-        /// <summary>Transforms this point in place and returns it.</summary>
         public Point3d getTransformedCopy(Matrix3d mtx) => new Point3d(this).transformBy(mtx);
 
+        /// <summary>Transforms this point in place and returns it.</summary>
         public Point3d transformBy(Matrix3d mtx)
         {
             double[] m = mtx.Values();
