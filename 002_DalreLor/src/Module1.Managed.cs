@@ -156,12 +156,8 @@ internal partial class Module1
 
     internal unsafe static CBravatecVertexArray* dls(CBravatecVertexArray* mem, CBravatecVertexArray* other)
     {
-        var d = new VlData();
-        var src = Obj<VlData>(other);
-        if (src != null)
-            foreach (var v in src.Items)
-                d.Items.Add(new Vertex(v));
-        return (CBravatecVertexArray*)Bind(mem, d);
+        VertexArrayAssign(mem, other);
+        return mem;
     }
 
     internal unsafe static void dee(CBravatecVertexArray* obj) { }
@@ -465,10 +461,8 @@ internal partial class Module1
 
     internal unsafe static CBravatecPoint3dArray* ConstructPoint3dArray(CBravatecPoint3dArray* mem, CBravatecPoint3dArray* other)
     {
-        var d = new PtListData();
-        foreach (var p in Pts(other).Items)
-            d.Items.Add(new Point3d(p));
-        return (CBravatecPoint3dArray*)Bind(mem, d);
+        ddf(mem, other);
+        return mem;
     }
 
     internal unsafe static void ddf(CBravatecPoint3dArray* dest, CBravatecPoint3dArray* src)
