@@ -357,12 +357,7 @@ namespace DalreLor
 
         /// <summary>World to view: the view direction becomes the z axis, vctr the origin.</summary>
         public static Matrix3d gMtxView(Vector3d vdir, Point3d vctr, bool wcs)
-        {
-            var m = new Matrix3d().setToPlaneToWorld(vdir);
-            var v = m.Values();
-            v[3] = vctr.x; v[7] = vctr.y; v[11] = vctr.z;
-            return m.SetValues(v).invert();
-        }
+            => new Matrix3d().setToPlaneToWorld(vdir).setTranslation(vctr.asVector()).invert();
 
         #endregion
 
