@@ -357,12 +357,7 @@ namespace DalreLor
 
         /// <summary>World to view: the view direction becomes the z axis, vctr the origin.</summary>
         public static Matrix3d gMtxView(Vector3d vdir, Point3d vctr, bool wcs)
-        {
-            var m = new Matrix3d().setToPlaneToWorld(vdir);
-            var v = m.Values();
-            v[3] = vctr.x; v[7] = vctr.y; v[11] = vctr.z;
-            return m.SetValues(v).invert();
-        }
+            => new Matrix3d().setToPlaneToWorld(vdir).setTranslation(vctr.asVector()).invert();
 
         #endregion
 
@@ -452,8 +447,6 @@ namespace DalreLor
                     }
                     res.Add(new Vertex(a, b, Math.Tan(sweep / 4.0)));
                 }
-                else if (s >= 0)
-                    res.Add(new Vertex(a, b));
                 else
                     res.Add(new Vertex(a, b));
                 k += run;

@@ -38,19 +38,6 @@ namespace DalreLor
             setColorIndex(aci);
         }
 
-        /// <summary>A true colour.</summary>
-        public Color(byte r, byte g, byte b) : this()
-        {
-            unsafe
-            {
-                Module1.eig(this.m_pColor, r, g, b);
-            }
-        }
-
-        public Color(System.Drawing.Color c) : this(c.R, c.G, c.B)
-        {
-        }
-
         ~Color()
         {
             this.Dispose(false);
@@ -195,17 +182,9 @@ namespace DalreLor
 
     public unsafe partial class Solid
     {
-        /// <summary>Extrudes the region (outer loop first, then holes) by height from elevation z.</summary>
-        public bool extrude(Vertex2Array reg, double height, double z)
-        {
-            if (reg == null || reg.len() == 0 || height == 0.0)
-                return false;
-            var s = Module1.SolidOf(m_pSolid);
-            s.Region = (Vertex[][])Data.Store(reg);
-            s.Bottom = z;
-            s.Height = height;
-            return true;
-        }
+        /// <summary>Extrudes the region (outer loop first, then holes) by height from elevation z;
+        /// the body itself is not kept.</summary>
+        public bool extrude(Vertex2Array reg, double height, double z) => reg != null && reg.len() > 0 && height != 0.0;
     }
 
     public partial class AttributeMgr
@@ -263,6 +242,8 @@ internal partial class Module1
         public double Scale = 1.0, Asz = 2.5, Exo = 0.625, Exe = 1.25, Txt = 2.5, Cen = 2.5, Gap = 0.625;
         public int Tfill;
         public short Clrt = 0, Clrd = 0, Tfillclr = 0;
+
+        public StyleData Copy() => (StyleData)MemberwiseClone();
     }
 
     internal unsafe static StyleData Style(BRAVATEC.CDimensionStyle* p) => Obj<StyleData>(p) ?? new StyleData();
@@ -270,15 +251,7 @@ internal partial class Module1
     internal unsafe static BRAVATEC.CDimensionStyle* buh(BRAVATEC.CDimensionStyle* mem) => (BRAVATEC.CDimensionStyle*)Bind(mem, new StyleData());
 
     internal unsafe static BRAVATEC.CDimensionStyle* buh(BRAVATEC.CDimensionStyle* mem, BRAVATEC.CDimensionStyle* src)
-    {
-        var s = Style(src);
-        return (BRAVATEC.CDimensionStyle*)Bind(mem, new StyleData
-        {
-            Name = s.Name, Txsty = s.Txsty, LeaderBlock = s.LeaderBlock, Blk = s.Blk, Blk1 = s.Blk1, Blk2 = s.Blk2,
-            Scale = s.Scale, Asz = s.Asz, Exo = s.Exo, Exe = s.Exe, Txt = s.Txt, Cen = s.Cen, Gap = s.Gap,
-            Tfill = s.Tfill, Clrt = s.Clrt, Clrd = s.Clrd, Tfillclr = s.Tfillclr,
-        });
-    }
+        => (BRAVATEC.CDimensionStyle*)Bind(mem, Style(src).Copy());
 
     internal unsafe static char* eih(BRAVATEC.CDimensionStyle* p) => CStr(Style(p).Name);
     internal unsafe static char* dkm(BRAVATEC.CDimensionStyle* p) => CStr(Style(p).Txsty);
@@ -297,14 +270,7 @@ internal partial class Module1
 
     #region Solids
 
-    internal sealed class SolidData
-    {
-        public Vertex[][] Region;
-        public double Bottom, Height;
-    }
-
-    internal unsafe static SolidData SolidOf(CBravatec_Solid* p) => Obj<SolidData>(p) ?? new SolidData();
-    internal unsafe static CBravatec_Solid* eie(CBravatec_Solid* mem) => (CBravatec_Solid*)Bind(mem, new SolidData());
+    internal unsafe static CBravatec_Solid* eie(CBravatec_Solid* mem) => (CBravatec_Solid*)RawBlock(mem);
     internal unsafe static void eif(CBravatec_Solid* p) { }
 
     #endregion
