@@ -34,8 +34,7 @@ namespace Ofcas.Lk.Api.Client.Local
 
         public ICoreObjectResult<IProjectUi> GetChild(IBaseProjectInfo projectInfo)
         {
-            var project = _Scope.IsLoggedIn ? _Center.Projects.FirstOrDefault(p => p == projectInfo) : null;
-            return new CoreObjectResult<IProjectUi>(project != null ? new ProjectUi(_Scope, project) : null);
+            return _Scope.Find(_Center.Projects, p => p == projectInfo, p => new ProjectUi(_Scope, p));
         }
 
         public IProjectCenterContainerUi ProjectCenterContainer
@@ -50,8 +49,7 @@ namespace Ofcas.Lk.Api.Client.Local
 
         public ICoreObjectResult<IProjectCenterUi> GetChild(IProjectCenterInfo projectCenterInfo)
         {
-            var center = _Scope.IsLoggedIn ? _Center.Children.FirstOrDefault(c => c == projectCenterInfo) : null;
-            return new CoreObjectResult<IProjectCenterUi>(center != null ? new ProjectCenterUi(_Scope, center) : null);
+            return _Scope.Find(_Center.Children, c => c == projectCenterInfo, c => new ProjectCenterUi(_Scope, c));
         }
     }
 
@@ -78,8 +76,7 @@ namespace Ofcas.Lk.Api.Client.Local
 
         public ICoreObjectResult<IPhaseUi> GetChild(IPhaseInfo phaseInfo)
         {
-            var phase = _Scope.IsLoggedIn ? _Project.Phases.FirstOrDefault(p => p == phaseInfo) : null;
-            return new CoreObjectResult<IPhaseUi>(phase != null ? new PhaseUi(_Scope, phase) : null);
+            return _Scope.Find(_Project.Phases, p => p == phaseInfo, p => new PhaseUi(_Scope, p));
         }
 
         public ICoreObjectsResult<IPhaseUi> GetChildren()
@@ -143,8 +140,7 @@ namespace Ofcas.Lk.Api.Client.Local
 
         public ICoreObjectResult<IElevationUi> GetChild(IElevationInfo elevationInfo)
         {
-            var elevation = _Scope.IsLoggedIn ? _Phase.Elevations.FirstOrDefault(e => e == elevationInfo) : null;
-            return new CoreObjectResult<IElevationUi>(elevation != null ? new ElevationUi(_Scope, elevation) : null);
+            return _Scope.Find(_Phase.Elevations, e => e == elevationInfo, e => new ElevationUi(_Scope, e));
         }
 
         public ICoreObjectsResult<IElevationUi> GetChildren()
@@ -377,26 +373,13 @@ namespace Ofcas.Lk.Api.Client.Local
 
         public IOperationInfo Edit(string key, object value)
         {
-            if (!IsUsable)
+            if (!IsUsable || key != "ELEVATION_AMOUNT")
+                return Result.Of(false);
+            double amount = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            if (amount <= 0)
                 return Result.Of(false);
 
-            switch (key)
-            {
-                case "ELEVATION_AMOUNT":
-                    double amount = Convert.ToDouble(value, CultureInfo.InvariantCulture);
-                    if (amount <= 0)
-                        return Result.Of(false);
-                    _Elevation.Amount = amount;
-                    break;
-                case "ELEVATION_NAME":
-                    _Elevation.Name = Convert.ToString(value, CultureInfo.InvariantCulture);
-                    break;
-                case "ELEVATION_USERDESCRIPTION":
-                    _Elevation.UserDescription = Convert.ToString(value, CultureInfo.InvariantCulture);
-                    break;
-                default:
-                    return Result.Of(false);
-            }
+            _Elevation.Amount = amount;
             NewVersion();
             return Result.Of(true);
         }
@@ -408,7 +391,6 @@ namespace Ofcas.Lk.Api.Client.Local
             _Elevation.ChangedByUser = Environment.UserName;
             _Scope.Changed(_Elevation, SynchronizedAction.Changed);
         }
-
 
         private class ShowOperation : ISynchronizedOperation
         {

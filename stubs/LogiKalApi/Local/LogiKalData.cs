@@ -88,17 +88,10 @@ namespace Ofcas.Lk.Api.Client.Local
         {
             return (string)e.Attribute(name) ?? string.Empty;
         }
-
-        internal static string WriteDate(DateTime date)
-        {
-            return date.ToString("o", CultureInfo.InvariantCulture);
-        }
     }
 
     internal class ProjectCenterData : IProjectCenterInfo
     {
-        internal Guid Guid { get; set; }
-        internal string Name { get; set; }
         public string DirectoryName { get; set; }
         public bool IsRecycleBin { get; set; }
         internal List<ProjectCenterData> Children { get; } = new List<ProjectCenterData>();
@@ -113,8 +106,6 @@ namespace Ofcas.Lk.Api.Client.Local
         {
             var center = new ProjectCenterData
             {
-                Guid = LogiKalData.ReadGuid(e, "Guid"),
-                Name = LogiKalData.ReadString(e, "Name"),
                 DirectoryName = LogiKalData.ReadString(e, "DirectoryName"),
                 IsRecycleBin = LogiKalData.ReadBool(e, "IsRecycleBin"),
             };
@@ -126,10 +117,8 @@ namespace Ofcas.Lk.Api.Client.Local
         internal XElement ToXml()
         {
             return new XElement("ProjectCenter",
-                new XAttribute("Guid", Guid),
-                new XAttribute("Name", Name),
                 new XAttribute("DirectoryName", DirectoryName),
-                new XAttribute("IsRecycleBin", IsRecycleBin ? "true" : "false"),
+                new XAttribute("IsRecycleBin", IsRecycleBin),
                 Children.Select(c => c.ToXml()),
                 Projects.Select(p => p.ToXml()));
         }
@@ -175,11 +164,11 @@ namespace Ofcas.Lk.Api.Client.Local
             return new XElement("Project",
                 new XAttribute("Guid", Guid),
                 new XAttribute("Name", Name),
-                new XAttribute("Created", LogiKalData.WriteDate(CreatedDateTime)),
-                new XAttribute("LastChanged", LogiKalData.WriteDate(LastChangedDateTime)),
+                new XAttribute("Created", CreatedDateTime),
+                new XAttribute("LastChanged", LastChangedDateTime),
                 new XAttribute("JobNumber", JobNumber),
                 new XAttribute("OfferNumber", OfferNumber),
-                new XAttribute("IsCalculated", IsCalculated ? "true" : "false"),
+                new XAttribute("IsCalculated", IsCalculated),
                 new XAttribute("CustomerName", CustomerName),
                 Phases.Select(p => p.ToXml()));
         }
@@ -275,8 +264,8 @@ namespace Ofcas.Lk.Api.Client.Local
                 new XAttribute("VersionGuid", VersionGuid),
                 new XAttribute("Name", Name),
                 new XAttribute("ProcessingStatus", ProcessingStatus.Id),
-                new XAttribute("Created", LogiKalData.WriteDate(CreatedDateTime)),
-                new XAttribute("LastChanged", LogiKalData.WriteDate(LastChangedDateTime)),
+                new XAttribute("Created", CreatedDateTime),
+                new XAttribute("LastChanged", LastChangedDateTime),
                 new XAttribute("ChangedByUser", ChangedByUser),
                 new XAttribute("State", State.Id),
                 new XAttribute("UserDescription", UserDescription),
@@ -284,8 +273,8 @@ namespace Ofcas.Lk.Api.Client.Local
                 new XAttribute("AutomaticDescription", AutomaticDescription),
                 new XAttribute("SystemDescription", SystemDescription),
                 new XAttribute("Amount", Amount),
-                new XAttribute("IsInRecycleBin", IsInRecycleBin ? "true" : "false"),
-                new XAttribute("Selected", IsSelected ? "true" : "false"),
+                new XAttribute("IsInRecycleBin", IsInRecycleBin),
+                new XAttribute("Selected", IsSelected),
                 new XAttribute("File", File));
         }
     }

@@ -136,6 +136,16 @@ namespace Ofcas.Lk.Api.Client.Local
         }
 
         /// <summary>
+        /// The object of the first item that matches; a failed result when none does or after Logout.
+        /// </summary>
+        internal CoreObjectResult<TUi> Find<TData, TUi>(IEnumerable<TData> items, Func<TData, bool> match, Func<TData, TUi> make)
+            where TData : class where TUi : class, ICoreObject
+        {
+            var item = IsLoggedIn ? items.FirstOrDefault(match) : null;
+            return new CoreObjectResult<TUi>(item != null ? make(item) : null);
+        }
+
+        /// <summary>
         /// Writes the data back and tells the elevation's phase.
         /// </summary>
         internal void Changed(ElevationData elevation, SynchronizedAction action)
@@ -151,20 +161,17 @@ namespace Ofcas.Lk.Api.Client.Local
 
         public ICoreObjectResult<IProjectCenterUi> GetProjectCenter(IProjectCenterInfo projectCenterInfo)
         {
-            var center = IsLoggedIn ? Data.AllProjectCenters().FirstOrDefault(c => c == projectCenterInfo) : null;
-            return new CoreObjectResult<IProjectCenterUi>(center != null ? new ProjectCenterUi(this, center) : null);
+            return Find(Data.AllProjectCenters(), c => c == projectCenterInfo, c => new ProjectCenterUi(this, c));
         }
 
         public ICoreObjectHierarchyResult<IProjectUi> GetProjectByGuid(Guid projectGuid)
         {
-            var project = IsLoggedIn ? Data.AllProjects().FirstOrDefault(p => p.Guid == projectGuid) : null;
-            return new CoreObjectResult<IProjectUi>(project != null ? new ProjectUi(this, project) : null);
+            return Find(Data.AllProjects(), p => p.Guid == projectGuid, p => new ProjectUi(this, p));
         }
 
         public ICoreObjectResult<IElevationUi> SelectElevation()
         {
-            var elevation = IsLoggedIn ? Data.AllElevations().FirstOrDefault(e => e.IsSelected && !e.IsInRecycleBin) : null;
-            return new CoreObjectResult<IElevationUi>(elevation != null ? new ElevationUi(this, elevation) : null);
+            return Find(Data.AllElevations(), e => e.IsSelected && !e.IsInRecycleBin, e => new ElevationUi(this, e));
         }
 
         /// <summary>

@@ -136,7 +136,7 @@ namespace Ofcas.Lk.Api.Client.Ui
         IOperationInfo EndShow(ISynchronizedOperation operation);
 
         /// <summary>
-        /// Keys: ELEVATION_AMOUNT, ELEVATION_NAME, ELEVATION_USERDESCRIPTION.
+        /// Key: ELEVATION_AMOUNT (above 0).
         /// </summary>
         IOperationInfo Edit(string key, object value);
     }
