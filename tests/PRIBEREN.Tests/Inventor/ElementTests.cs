@@ -26,15 +26,18 @@ namespace PRIBEREN.Tests.Inventor
     [Collection(nameof(ElementTests))]
     public sealed class ElementTests : WindowHost
     {
-        internal IApplication _App => App;
+        /// <summary>A bar definition of aluminium with a hollow rectangle profile.</summary>
+        internal static BarDefinition NewBarDefinition(string name = "Frame", string itemNumber = "4711")
+        {
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            return BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, name, new ProfileItemNumber(itemNumber), PRIBEREN.Model.Definitions.Properties.Material.Alu);
+        }
 
         /// <summary>A bar from the origin with a hollow rectangle profile, 100 cm along x unless another end is given.</summary>
         internal IBar AddBar(Point3D? end = null)
         {
-            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
-            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", new ProfileItemNumber("4711"), PRIBEREN.Model.Definitions.Properties.Material.Alu);
             var axis = new Axis(new Point3D(0, 0, 0), end ?? new Point3D(100, 0, 0), new UnitVector3D(0, 0, 1));
-            return Element.AddBar(axis, new BarVariantDefinition(definition));
+            return Element.AddBar(axis, new BarVariantDefinition(NewBarDefinition()));
         }
 
         static PartComponentDefinition PartOf(IBarPartSegment segment)
@@ -67,7 +70,7 @@ namespace PRIBEREN.Tests.Inventor
             var bar = AddBar();
             bar.OccurrenceGenData.Set("Note", "checked");
 
-            _App.ResetCurrentElement();
+            App.ResetCurrentElement();
             var read = Element.Bars.Single();
 
             Assert.NotSame(bar, read);
@@ -141,14 +144,10 @@ namespace PRIBEREN.Tests.Inventor
         [Fact]
         public void PanelOnAStaticSurfaceKeepsItsIdWhenReadBackFromItsAssembly()
         {
-            var definition = PanelDefinition.Create("Glass 8", InfillType.Glass,
-                new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1"));
             // a surface outside the framework (as from LogiKal) lends the panel no id: the panel makes its own
-            var corners = new List<Point3D> { new Point3D(0, 0, 0), new Point3D(50, 0, 0), new Point3D(50, 90, 0), new Point3D(0, 90, 0) };
-            var surface = new PlanarSurface(PRIBEREN.Model.Geometry.Region3D.TryCreate(new[] { Loop3D.Create(corners, PRIBEREN.Model.Orientation.Undefined) }, new UnitVector3D(0, 0, 1)));
-            var panel = Element.AddPanel(surface, definition);
+            var panel = LogiExportWindowTests.AddPanel(this, 0);
 
-            _App.ResetCurrentElement();
+            App.ResetCurrentElement();
 
             Assert.Equal(panel.Id, Element.Panels.Single().Id);
         }

@@ -37,7 +37,7 @@ namespace PRIBEREN.Tests.LogiKal
             _Host.Dispose();
         }
 
-        IApplication App => _Host._App;
+        IApplication App => _Host.App;
 
         string DataFolder => Path.GetDirectoryName(PriviTiaV3Tests._Starter.Value);
 

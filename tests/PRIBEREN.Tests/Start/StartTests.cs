@@ -1,9 +1,8 @@
 using System.Linq;
-using Inventor;
-using Model.Impl.Inventor.AddIn;
 using Model.Impl.Inventor.Helpers;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Helpers;
+using PRIBEREN.Tests.Windows;
 using Xunit;
 
 namespace PRIBEREN.Tests.Start
@@ -21,53 +20,42 @@ namespace PRIBEREN.Tests.Start
             "Tagging", "DetachFromSurface", "LogiElementImport", "BarTransformation", "VisibilityFilter",
         };
 
-        static (Application Host, AssemblyDocument Assembly, AddInServer Server, IApplication App) Activate()
-        {
-            var host = new Application();
-            var assembly = (AssemblyDocument)host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
-            // an element assembly, marked as the program marks the ones it saves
-            assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Element");
-            host.ActiveDocument = assembly;
-            var server = new AddInServer();
-            server.Activate(new ApplicationAddInSite(host), true);
-            return (host, assembly, server, (IApplication)server.AutomationInterface);
-        }
-
         [Fact]
         public void ActivateRegistersEveryCommandWithItsButton()
         {
-            var (host, _, server, app) = Activate();
+            var started = new WindowHost();
 
-            Assert.Equal(_Commands.OrderBy(n => n), host.CommandManager.ControlDefinitions.Select(b => b.DisplayName).OrderBy(n => n));
-            Assert.All(_Commands, name => Assert.Equal(name, app.GetCommandByName(name)?.Name));
+            Assert.Equal(_Commands.OrderBy(n => n), started.Host.CommandManager.ControlDefinitions.Select(b => b.DisplayName).OrderBy(n => n));
+            Assert.All(_Commands, name => Assert.Equal(name, started.App.GetCommandByName(name)?.Name));
 
-            server.Deactivate();
-            Assert.Empty(host.CommandManager.ControlDefinitions);
-            Assert.Null(app.GetCommandByName(_Commands[0]));
+            started.Dispose();
+            Assert.Empty(started.Host.CommandManager.ControlDefinitions);
+            Assert.Null(started.App.GetCommandByName(_Commands[0]));
         }
 
         [Fact]
         public void CurrentElementIsReadFromTheActiveAssembly()
         {
-            var (_, assembly, server, app) = Activate();
+            using (var started = new WindowHost())
+            {
+                var element = started.App.CurrentObject;
 
-            var element = app.CurrentObject;
-
-            Assert.NotNull(element);
-            Assert.Same(assembly.ComponentDefinition, ComponentHelper.NativeDefinition(element.Source));
-            server.Deactivate();
+                Assert.NotNull(element);
+                Assert.Same(started.Assembly.ComponentDefinition, ComponentHelper.NativeDefinition(element.Source));
+            }
         }
 
         [Fact]
         public void ClosingTheAssemblyDropsTheCurrentElement()
         {
-            var (_, assembly, server, app) = Activate();
-            Assert.NotNull(app.CurrentObject);
+            using (var started = new WindowHost())
+            {
+                Assert.NotNull(started.App.CurrentObject);
 
-            assembly.Close();
+                started.Assembly.Close();
 
-            Assert.Null(ModelHelper.__CurrentObject_DoNotUseIt);
-            server.Deactivate();
+                Assert.Null(ModelHelper.__CurrentObject_DoNotUseIt);
+            }
         }
     }
 }

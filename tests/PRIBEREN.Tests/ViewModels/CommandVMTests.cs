@@ -40,8 +40,7 @@ namespace PRIBEREN.Tests.ViewModels
             library.Reset(ModelTestApp.NewDescription().DataFolder);
             var folder = library.CreateFolder(library.MainFolder, "Frames");
             library.SetCurrentFolder(folder);
-            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
-            var bar = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "", new ProfileItemNumber("4711"), Material.Alu);
+            var bar = PRIBEREN.Tests.Inventor.ElementTests.NewBarDefinition("");
 
             var vm = new CreateBarDefinitionVM(library, bar, null, Theme.Light);
             vm.PanelThicknessMin = new Millimeter(20);
@@ -94,7 +93,7 @@ namespace PRIBEREN.Tests.ViewModels
             using (var host = new PRIBEREN.Tests.Inventor.ElementTests())
             {
                 host.AddBar();
-                var command = host._App.GetCommandByName("ERPlusExport");
+                var command = host.App.GetCommandByName("ERPlusExport");
                 // the view model is made before the window, where Mono's missing WPF stops the command
                 Record.Exception(() => command.Show());
                 var vm = (ERPlusExportVM)command.GetType().GetField("_ViewModel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(command);

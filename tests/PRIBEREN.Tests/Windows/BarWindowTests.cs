@@ -57,11 +57,7 @@ namespace PRIBEREN.Tests.Windows
                 return At(line.StartPoint, x0, y0) && At(line.EndPoint, x1, y1) || At(line.StartPoint, x1, y1) && At(line.EndPoint, x0, y0);
             });
 
-        static IBarVariantDefinition Definition()
-        {
-            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
-            return new BarVariantDefinition(BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", new ProfileItemNumber("4711"), Material.Alu));
-        }
+        static IBarVariantDefinition Definition() => new BarVariantDefinition(PRIBEREN.Tests.Inventor.ElementTests.NewBarDefinition());
 
         /// <summary>A bar along the framework edge, on the axis the framework makes of that edge alone.</summary>
         IBar AddBar(EdgeProxy edge) => Element.AddBar(AxisFactory.Create((ElementFrameworkImpl)Element.Framework, edge, false, true), Definition());

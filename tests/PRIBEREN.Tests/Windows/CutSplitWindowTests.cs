@@ -33,7 +33,7 @@ namespace PRIBEREN.Tests.Windows
 
         public void Dispose() => _Host.Dispose();
 
-        IApplication App => _Host._App;
+        IApplication App => _Host.App;
 
         static object Occurrence(IInstanceRef instance) => instance.PlatformObject.NativeObject;
 
@@ -122,8 +122,7 @@ namespace PRIBEREN.Tests.Windows
         /// <summary>A bar as ElementTests adds it, from the origin to the given end, whose profile has a notch contour: a drill of 2 cm across.</summary>
         IBar AddBarWithNotchContour(Point3D end)
         {
-            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
-            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Transom", new ProfileItemNumber("4712"), PRIBEREN.Model.Definitions.Properties.Material.Alu);
+            var definition = ElementTests.NewBarDefinition("Transom", "4712");
             var drill = MaterialRegion.ToMaterialRegion(new List<ISegment2D> { new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), 1), new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), -1) });
             definition.PartReferences.Single().PartDefinition.NotchContours = new MaterialRegions { drill };
             return App.CurrentObject.Source.AddBar(new Axis(new Point3D(0, 0, 0), end, new UnitVector3D(0, 0, 1)), new BarVariantDefinition(definition));

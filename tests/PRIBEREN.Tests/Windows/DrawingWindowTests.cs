@@ -19,11 +19,11 @@ namespace PRIBEREN.Tests.Windows
             using (var host = new ElementTests())
             {
                 // a drawing template in the data folder, where the window looks first
-                Directory.CreateDirectory(host._App.Settings.DataFolder);
-                System.IO.File.WriteAllText(System.IO.Path.Combine(host._App.Settings.DataFolder, "Sheet.idw"), "");
+                Directory.CreateDirectory(host.App.Settings.DataFolder);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(host.App.Settings.DataFolder, "Sheet.idw"), "");
                 host.AddBar();
                 host.AddBar(new Point3D(0, 100, 0));
-                var inventor = (Application)host._App.PlatformApplication;
+                var inventor = (Application)host.App.PlatformApplication;
 
                 var create = host.ViewModel<CreateManufacturingDrawingVM>("CreateManufacturingDrawing");
                 create.Name = "Frame";

@@ -27,13 +27,11 @@ namespace PRIBEREN.Tests.Windows
     [Collection(nameof(ElementTests))]
     public sealed class ElementToolWindowTests : IDisposable
     {
-        // the panel window reads the application's ERP system: the ERP folder is set up before ERPFactory first looks
-        readonly string _ErpFolder = PRIBEREN.Tests.ERPSystems.ERPlusTests.ErpFolder.Value;
         readonly ElementTests _Start = new ElementTests();
 
         public void Dispose() => _Start.Dispose();
 
-        IApplication App => _Start._App;
+        IApplication App => _Start.App;
 
         void Pick(params IInstanceRef[] picked) => _Start.Pick(picked.Select(i => i.PlatformObject.NativeObject).ToArray());
 

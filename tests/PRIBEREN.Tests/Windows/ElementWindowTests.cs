@@ -41,8 +41,7 @@ namespace PRIBEREN.Tests.Windows
         /// <summary>An element of the facade on the face, with a bar along each of its framework axes and a panel.</summary>
         IElementRef AddElement(FaceProxy face)
         {
-            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
-            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", new PRIBEREN.Model.Definitions.Properties.ProfileItemNumber("4711"), PRIBEREN.Model.Definitions.Properties.Material.Alu);
+            var definition = PRIBEREN.Tests.Inventor.ElementTests.NewBarDefinition();
             var element = Facade.CreateElement("E", new[] { global::Model.Impl.Inventor.Topology.SurfaceInv.Create(face) }, new ElementID());
             element.BeginUpdate();
             foreach (var axis in ((global::Model.Impl.Inventor.ElementFrameworkImpl)element.Framework).Axes)

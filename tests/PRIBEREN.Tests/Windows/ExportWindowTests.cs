@@ -39,16 +39,16 @@ namespace PRIBEREN.Tests.Windows
         {
             using (var host = new ElementTests())
             {
-                host._App.Settings.LogiKalPath = PriviTiaV3Tests._Starter.Value;
+                host.App.Settings.LogiKalPath = PriviTiaV3Tests._Starter.Value;
                 try
                 {
                     AddPanel(host, 0);
                     var hidden = AddPanel(host, 60);
-                    host._App.ResetCurrentElement();
+                    host.App.ResetCurrentElement();
                     ((ComponentOccurrence)host.Element.Panels.Single(p => p.Id == hidden.Id).PlatformObject.NativeObject).Visible = false;
 
                     // the link as a new session finds it: not logged in
-                    host._App.LogiKal.LogOut();
+                    host.App.LogiKal.LogOut();
                     var vm = host.ViewModel<LogiExportVM>("LogiExport");
                     Assert.Single(vm.VisibleInstances);
                     vm.SelectedProjectName = vm.LogiProjectNames.Single(p => p.ProjGuid == PriviTiaV3Tests._Office);
@@ -63,7 +63,7 @@ namespace PRIBEREN.Tests.Windows
                 }
                 finally
                 {
-                    host._App.Settings.LogiKalPath = "";
+                    host.App.Settings.LogiKalPath = "";
                 }
             }
         }
@@ -81,7 +81,7 @@ namespace PRIBEREN.Tests.Windows
             {
                 // an article the ERP does not know, on a panel read back from its assembly
                 LogiExportWindowTests.AddPanel(host, 0, "99999");
-                host._App.ResetCurrentElement();
+                host.App.ResetCurrentElement();
                 var vm = host.ViewModel<InvERPlusExportVM>("ERPlusExport");
                 vm.CmdGetErpProjectNames.Execute(null);
                 vm.SelectedProject = vm.ERPProjectNames.Single();

@@ -30,7 +30,7 @@ namespace PRIBEREN.Tests.Windows
         /// </summary>
         static void StopsAtWpf(ElementTests t, string command)
         {
-            var cmd = (InvCommand)t._App.GetCommandByName(command);
+            var cmd = (InvCommand)t.App.GetCommandByName(command);
             var e = Assert.ThrowsAny<Exception>(() => cmd.CreateViewModel());
             // a WPF type Mono lacks, or Mono's Dispatcher.InvokeAsync, which is not implemented (its frame may be inlined away)
             Assert.True(e is NotImplementedException || (e.Message + e.StackTrace).Contains("System.Windows"), e.ToString());
@@ -50,15 +50,15 @@ namespace PRIBEREN.Tests.Windows
                 StopsAtWpf(t, "CreateParametricProfile");
 
                 // what its selection picks, then what its apply makes of the default profile
-                var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t._App, t._App.CurrentObject, "");
+                var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t.App, t.App.CurrentObject, "");
                 var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
                 var definition = new BarVariantDefinition(BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", ProfileItemNumber.Empty, PRIBEREN.Model.Definitions.Properties.Material.Alu));
-                t._App.CurrentObject.BeginUpdate();
+                t.App.CurrentObject.BeginUpdate();
                 foreach (var axis in axes)
-                    t._App.CurrentObject.Source.AddBar(axis, definition);
-                t._App.CurrentObject.EndUpdate(null);
+                    t.App.CurrentObject.Source.AddBar(axis, definition);
+                t.App.CurrentObject.EndUpdate(null);
 
-                t._App.ResetCurrentElement();
+                t.App.ResetCurrentElement();
                 var bar = t.Element.Bars.Single();
                 Assert.Equal(100, bar.Route.Length, 6);
                 Assert.Equal(0, bar.Route.Start.Y, 6);
@@ -80,7 +80,7 @@ namespace PRIBEREN.Tests.Windows
                 vm.Name = "Edited";
                 CommandVMTests.Apply(vm);
 
-                t._App.ResetCurrentElement();
+                t.App.ResetCurrentElement();
                 var read = t.Element.Bars.Single();
                 Assert.Equal("Edited", read.Definition.Name);
                 Assert.Equal(60, ParametricProfileVM.TryCreateProfile(read).GetValue("width").Value, 6);
@@ -106,14 +106,14 @@ namespace PRIBEREN.Tests.Windows
                 t.Pick(FrameworkEdge(t));
                 StopsAtWpf(t, "CreateNormBar");
 
-                var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t._App, t._App.CurrentObject, "");
+                var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t.App, t.App.CurrentObject, "");
                 var definition = NormBar("120");
-                t._App.CurrentObject.BeginUpdate();
+                t.App.CurrentObject.BeginUpdate();
                 foreach (var axis in axes)
                     t.Element.AddBar(axis, definition);
-                t._App.CurrentObject.EndUpdate();
+                t.App.CurrentObject.EndUpdate();
 
-                t._App.ResetCurrentElement();
+                t.App.ResetCurrentElement();
                 var bar = t.Element.Bars.Single();
                 Assert.Equal(100, bar.Route.Length, 6);
                 Assert.True(BarDefinition.IsNormBar(bar.Definition));
@@ -133,11 +133,11 @@ namespace PRIBEREN.Tests.Windows
                 StopsAtWpf(t, "EditNormBar");
                 Assert.Empty(picks);
 
-                t._App.CurrentObject.BeginUpdate();
+                t.App.CurrentObject.BeginUpdate();
                 t.Element.UpdateBar(bar.Id, NormBar("140"), false);
-                t._App.CurrentObject.EndUpdate();
+                t.App.CurrentObject.EndUpdate();
 
-                t._App.ResetCurrentElement();
+                t.App.ResetCurrentElement();
                 Assert.Equal("140", NormSize(t.Element.Bars.Single()));
             }
         }
@@ -158,13 +158,13 @@ namespace PRIBEREN.Tests.Windows
                 t.Pick(FrameworkEdge(t).StopVertex);
                 StopsAtWpf(t, "CreateFastener");
 
-                var positions = InvPicking.PickPositions((global::Model.Impl.Inventor.InvAddinApplication)t._App, "");
-                t._App.CurrentObject.BeginUpdate();
+                var positions = InvPicking.PickPositions((global::Model.Impl.Inventor.InvAddinApplication)t.App, "");
+                t.App.CurrentObject.BeginUpdate();
                 foreach (var position in positions)
                     t.Element.AddFastener(Screw(40), position * Matrix3D.CreateXRotation(Math.PI / 2));
-                t._App.CurrentObject.EndUpdate(null);
+                t.App.CurrentObject.EndUpdate(null);
 
-                t._App.ResetCurrentElement();
+                t.App.ResetCurrentElement();
                 var fastener = t.Element.Fasteners.Single();
                 Assert.Equal(new Millimeter(40), fastener.Definition.Length);
                 Assert.Equal(positions.Single().Origin.X, fastener.Transformation.Origin.X, 6);
@@ -183,11 +183,11 @@ namespace PRIBEREN.Tests.Windows
                 StopsAtWpf(t, "EditFastener");
                 Assert.Empty(picks);
 
-                t._App.CurrentObject.BeginUpdate();
+                t.App.CurrentObject.BeginUpdate();
                 t.Element.UpdateFasteners(new List<IFastener> { fastener }, Screw(50));
-                t._App.CurrentObject.EndUpdate(null);
+                t.App.CurrentObject.EndUpdate(null);
 
-                t._App.ResetCurrentElement();
+                t.App.ResetCurrentElement();
                 Assert.Equal(new Millimeter(50), t.Element.Fasteners.Single().Definition.Length);
             }
         }

@@ -17,9 +17,7 @@ namespace PRIBEREN.Tests.Windows
     {
         static IBar AddPost(ElementTests host, double x)
         {
-            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
-            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Post", new ProfileItemNumber("4712"), Material.Alu);
-            return host.Element.AddBar(new Axis(new Point3D(x, -50, 0), new Point3D(x, 50, 0), new UnitVector3D(0, 0, 1)), new BarVariantDefinition(definition));
+            return host.Element.AddBar(new Axis(new Point3D(x, -50, 0), new Point3D(x, 50, 0), new UnitVector3D(0, 0, 1)), new BarVariantDefinition(ElementTests.NewBarDefinition("Post", "4712")));
         }
 
         [Fact]
@@ -40,7 +38,7 @@ namespace PRIBEREN.Tests.Windows
                 vm.SelectedSplitMode = SplitIntersectionsVM.SplitMode.All;
                 CommandVMTests.Apply(vm);
 
-                host._App.ResetCurrentElement();
+                host.App.ResetCurrentElement();
                 int Segments(IBar bar) => host.Element.Bars.Single(b => b.Id == bar.Id).PartChains.Single().Segments.Count();
                 Assert.Equal(3, Segments(transom));
                 Assert.All(posts, post => Assert.Equal(2, Segments(post)));

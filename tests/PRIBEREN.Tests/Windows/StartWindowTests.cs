@@ -69,7 +69,7 @@ namespace PRIBEREN.Tests.Windows
         {
             using (var host = new ElementTests())
             {
-                var inventor = (Application)host._App.PlatformApplication;
+                var inventor = (Application)host.App.PlatformApplication;
                 var recent = inventor.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
                 recent.FullFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Facade.iam");
                 recent.Close();
