@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
@@ -77,26 +76,15 @@ namespace PRIBEREN.Tests.ViewModels
     [Collection(nameof(ERPlusExportVMTests))]
     public class ERPlusExportVMTests
     {
-        /// <summary>
-        /// The ERP of the ERP tests (ERPlus found through the registry, with article 30002 and one
-        /// project): the API stand-in keeps its data beside the dll it was first loaded from, so one
-        /// ERP folder serves the whole run.
-        /// </summary>
-        private static IERPSystem ConnectErp() =>
-            PRIBEREN.Tests.ERPSystems.ERPlusTests.Connect();
-
         /// <summary>The add-in's command on its element; the host and ERP collections each run alone, so neither overlaps.</summary>
         [Fact]
         public void ExportCommandSendsTheShownBarsOfTheElement()
         {
-            ConnectErp();
+            PRIBEREN.Tests.ERPSystems.ERPlusTests.Connect();
             using (var host = new PRIBEREN.Tests.Inventor.ElementTests())
             {
                 host.AddBar();
-                var command = host.App.GetCommandByName("ERPlusExport");
-                // the view model is made before the window, where Mono's missing WPF stops the command
-                Record.Exception(() => command.Show());
-                var vm = (ERPlusExportVM)command.GetType().GetField("_ViewModel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(command);
+                var vm = host.ViewModel<ERPlusExportVM>("ERPlusExport");
                 vm.CmdGetErpProjectNames.Execute(null);
                 var project = vm.SelectedProject = vm.ERPProjectNames.Single();
                 // the order is sent before the result window, where Mono's missing WPF stops the apply

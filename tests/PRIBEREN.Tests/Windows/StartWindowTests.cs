@@ -26,7 +26,7 @@ namespace PRIBEREN.Tests.Windows
         /// The view models' message boxes answer with their first choice and are recorded; built
         /// through expressions, as the message-box types are WPF's, which the tests do not reference.
         /// </summary>
-        internal static void RecordMessageBoxes()
+        static void RecordMessageBoxes()
         {
             var init = typeof(CommandVM).GetMethod(nameof(CommandVM.InitMessageBox));
             var callback = init.GetParameters()[0].ParameterType;
@@ -63,7 +63,7 @@ namespace PRIBEREN.Tests.Windows
                 typeof(CommandVM).GetMethod(nameof(CommandVM.InitMessageBox)).Invoke(null, new object[] { null });
             }
         }
-    
+
         [Fact]
         public void HomeScreenMakesANewPartAndOpensARecentDocument()
         {
@@ -87,5 +87,5 @@ namespace PRIBEREN.Tests.Windows
                 Assert.Same(recent, inventor.ActiveDocument);
             }
         }
-}
+    }
 }
