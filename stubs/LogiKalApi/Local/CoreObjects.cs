@@ -211,28 +211,21 @@ namespace Ofcas.Lk.Api.Client.Local
 
             object value;
             var now = DateTime.Now;
-            var elevation = new ElevationData
+            var elevation = new ElevationData(new XElement("Elevation"), _Phase)
             {
-                Guid = Guid.NewGuid(),
-                VersionGuid = Guid.NewGuid(),
                 Name = create.Options.TryGetValue("ELEVATION_NAME", out value) ? Convert.ToString(value, CultureInfo.InvariantCulture) : ProjectUi.NextPositionNumber(_Phase.Project),
                 ProcessingStatus = new ElevationProcessingStatus(1),
                 CreatedDateTime = now,
                 LastChangedDateTime = now,
                 ChangedByUser = Environment.UserName,
-                State = new ElevationState(1),
                 UserDescription = create.Options.TryGetValue("ELEVATION_USERDESCRIPTION", out value) ? Convert.ToString(value, CultureInfo.InvariantCulture) : string.Empty,
-                ModelDescription = string.Empty,
-                AutomaticDescription = string.Empty,
-                SystemDescription = string.Empty,
                 Amount = create.Options.TryGetValue("ELEVATION_AMOUNT", out value) ? Convert.ToDouble(value, CultureInfo.InvariantCulture) : 1,
-                Phase = _Phase,
             };
-            elevation.File = "elevations/" + elevation.Guid + ".xml";
 
             string path = _Scope.Data.PathOf(elevation.File);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, create.Data);
+            _Phase.Element.Add(elevation.Element);
             _Phase.Elevations.Add(elevation);
             _Scope.Changed(elevation, SynchronizedAction.Created);
             return new CoreInfoResult<IElevationInfo>(elevation);

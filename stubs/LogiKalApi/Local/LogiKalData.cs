@@ -20,9 +20,16 @@ namespace Ofcas.Lk.Api.Client.Local
     {
         internal const string IndexFileName = "LogiKalData.xml";
 
-        private LogiKalData(string folder)
+        private readonly XDocument _Document;
+
+        /// <summary>
+        /// Throws when the folder holds no LogiKalData.xml or it can't be read.
+        /// </summary>
+        internal LogiKalData(string folder)
         {
             Folder = folder;
+            _Document = XDocument.Load(Path.Combine(folder, IndexFileName));
+            ProjectCenters.AddRange(_Document.Root.Elements("ProjectCenter").Select(c => new ProjectCenterData(c)));
         }
 
         internal string Folder { get; }
@@ -49,51 +56,70 @@ namespace Ofcas.Lk.Api.Client.Local
             return AllProjects().SelectMany(p => p.Phases).SelectMany(p => p.Elevations);
         }
 
-        /// <summary>
-        /// Throws when the folder holds no LogiKalData.xml or it can't be read.
-        /// </summary>
-        internal static LogiKalData Load(string folder)
-        {
-            var data = new LogiKalData(folder);
-            var root = XDocument.Load(Path.Combine(folder, IndexFileName)).Root;
-            foreach (var center in root.Elements("ProjectCenter"))
-                data.ProjectCenters.Add(ProjectCenterData.Read(center));
-            return data;
-        }
-
         internal void Save()
         {
-            new XDocument(new XElement("LogiKal", ProjectCenters.Select(c => c.ToXml())))
-                .Save(Path.Combine(Folder, IndexFileName));
-        }
-
-        internal static Guid ReadGuid(XElement e, string name)
-        {
-            Guid guid;
-            return Guid.TryParse((string)e.Attribute(name), out guid) ? guid : Guid.NewGuid();
-        }
-
-        internal static DateTime ReadDate(XElement e, string name)
-        {
-            DateTime date;
-            return DateTime.TryParse((string)e.Attribute(name), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out date) ? date : DateTime.MinValue;
-        }
-
-        internal static bool ReadBool(XElement e, string name)
-        {
-            return string.Equals((string)e.Attribute(name), "true", StringComparison.OrdinalIgnoreCase);
-        }
-
-        internal static string ReadString(XElement e, string name)
-        {
-            return (string)e.Attribute(name) ?? string.Empty;
+            _Document.Save(Path.Combine(Folder, IndexFileName));
         }
     }
 
-    internal class ProjectCenterData : IProjectCenterInfo
+    /// <summary>
+    /// An object of LogiKalData.xml: its values are the attributes of its element, which gets a new
+    /// Guid when it has none.
+    /// </summary>
+    internal abstract class DataElement
     {
-        public string DirectoryName { get; set; }
-        public bool IsRecycleBin { get; set; }
+        protected DataElement(XElement element)
+        {
+            Element = element;
+            NewGuidUnlessSet("Guid");
+        }
+
+        internal XElement Element { get; }
+
+        public Guid Guid
+        {
+            get { return Guid.Parse(Get("Guid")); }
+        }
+
+        protected void NewGuidUnlessSet(string name)
+        {
+            Guid guid;
+            if (!Guid.TryParse(Get(name), out guid))
+                Set(name, Guid.NewGuid());
+        }
+
+        protected string Get(string name)
+        {
+            return (string)Element.Attribute(name) ?? string.Empty;
+        }
+
+        protected bool GetBool(string name)
+        {
+            return string.Equals(Get(name), "true", StringComparison.OrdinalIgnoreCase);
+        }
+
+        protected DateTime GetDate(string name)
+        {
+            DateTime date;
+            return DateTime.TryParse(Get(name), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out date) ? date : DateTime.MinValue;
+        }
+
+        protected void Set(string name, object value)
+        {
+            Element.SetAttributeValue(name, value);
+        }
+    }
+
+    internal class ProjectCenterData : DataElement, IProjectCenterInfo
+    {
+        internal ProjectCenterData(XElement e) : base(e)
+        {
+            Children.AddRange(e.Elements("ProjectCenter").Select(c => new ProjectCenterData(c)));
+            Projects.AddRange(e.Elements("Project").Select(p => new ProjectData(p)));
+        }
+
+        public string DirectoryName { get { return Get("DirectoryName"); } }
+        public bool IsRecycleBin { get { return GetBool("IsRecycleBin"); } }
         internal List<ProjectCenterData> Children { get; } = new List<ProjectCenterData>();
         internal List<ProjectData> Projects { get; } = new List<ProjectData>();
 
@@ -101,181 +127,73 @@ namespace Ofcas.Lk.Api.Client.Local
         {
             return new[] { this }.Concat(Children.SelectMany(c => c.WithDescendants()));
         }
-
-        internal static ProjectCenterData Read(XElement e)
-        {
-            var center = new ProjectCenterData
-            {
-                DirectoryName = LogiKalData.ReadString(e, "DirectoryName"),
-                IsRecycleBin = LogiKalData.ReadBool(e, "IsRecycleBin"),
-            };
-            center.Children.AddRange(e.Elements("ProjectCenter").Select(Read));
-            center.Projects.AddRange(e.Elements("Project").Select(ProjectData.Read));
-            return center;
-        }
-
-        internal XElement ToXml()
-        {
-            return new XElement("ProjectCenter",
-                new XAttribute("DirectoryName", DirectoryName),
-                new XAttribute("IsRecycleBin", IsRecycleBin),
-                Children.Select(c => c.ToXml()),
-                Projects.Select(p => p.ToXml()));
-        }
     }
 
-    internal class ProjectData : IProjectInfo
+    internal class ProjectData : DataElement, IProjectInfo
     {
-        public Guid Guid { get; set; }
-        public string Name { get; set; }
-        public DateTime CreatedDateTime { get; set; }
-        public DateTime LastChangedDateTime { get; set; }
-        public string JobNumber { get; set; }
-        public string OfferNumber { get; set; }
-        public bool IsCalculated { get; set; }
-        public string CustomerName { get; set; }
+        internal ProjectData(XElement e) : base(e)
+        {
+            Phases.AddRange(e.Elements("Phase").Select(p => new PhaseData(p, this)));
+        }
+
+        public string Name { get { return Get("Name"); } }
+        public DateTime CreatedDateTime { get { return GetDate("Created"); } }
+        public DateTime LastChangedDateTime { get { return GetDate("LastChanged"); } }
+        public string JobNumber { get { return Get("JobNumber"); } }
+        public string OfferNumber { get { return Get("OfferNumber"); } }
+        public bool IsCalculated { get { return GetBool("IsCalculated"); } }
+        public string CustomerName { get { return Get("CustomerName"); } }
         internal List<PhaseData> Phases { get; } = new List<PhaseData>();
 
         public IProjectInfo AsProjectInfo()
         {
             return this;
         }
-
-        internal static ProjectData Read(XElement e)
-        {
-            var project = new ProjectData
-            {
-                Guid = LogiKalData.ReadGuid(e, "Guid"),
-                Name = LogiKalData.ReadString(e, "Name"),
-                CreatedDateTime = LogiKalData.ReadDate(e, "Created"),
-                LastChangedDateTime = LogiKalData.ReadDate(e, "LastChanged"),
-                JobNumber = LogiKalData.ReadString(e, "JobNumber"),
-                OfferNumber = LogiKalData.ReadString(e, "OfferNumber"),
-                IsCalculated = LogiKalData.ReadBool(e, "IsCalculated"),
-                CustomerName = LogiKalData.ReadString(e, "CustomerName"),
-            };
-            foreach (var phase in e.Elements("Phase"))
-                project.Phases.Add(PhaseData.Read(phase, project));
-            return project;
-        }
-
-        internal XElement ToXml()
-        {
-            return new XElement("Project",
-                new XAttribute("Guid", Guid),
-                new XAttribute("Name", Name),
-                new XAttribute("Created", CreatedDateTime),
-                new XAttribute("LastChanged", LastChangedDateTime),
-                new XAttribute("JobNumber", JobNumber),
-                new XAttribute("OfferNumber", OfferNumber),
-                new XAttribute("IsCalculated", IsCalculated),
-                new XAttribute("CustomerName", CustomerName),
-                Phases.Select(p => p.ToXml()));
-        }
     }
 
-    internal class PhaseData : IPhaseInfo
+    internal class PhaseData : DataElement, IPhaseInfo
     {
-        public Guid Guid { get; set; }
-        public string Name { get; set; }
-        public string Description { get; set; }
-        internal ProjectData Project { get; set; }
+        internal PhaseData(XElement e, ProjectData project) : base(e)
+        {
+            Project = project;
+            Elevations.AddRange(e.Elements("Elevation").Select(el => new ElevationData(el, this)));
+        }
+
+        public string Name { get { return Get("Name"); } }
+        public string Description { get { return Get("Description"); } }
+        internal ProjectData Project { get; }
         internal List<ElevationData> Elevations { get; } = new List<ElevationData>();
-
-        internal static PhaseData Read(XElement e, ProjectData project)
-        {
-            var phase = new PhaseData
-            {
-                Guid = LogiKalData.ReadGuid(e, "Guid"),
-                Name = LogiKalData.ReadString(e, "Name"),
-                Description = LogiKalData.ReadString(e, "Description"),
-                Project = project,
-            };
-            foreach (var elevation in e.Elements("Elevation"))
-                phase.Elevations.Add(ElevationData.Read(elevation, phase));
-            return phase;
-        }
-
-        internal XElement ToXml()
-        {
-            return new XElement("Phase",
-                new XAttribute("Guid", Guid),
-                new XAttribute("Name", Name),
-                new XAttribute("Description", Description),
-                Elevations.Select(el => el.ToXml()));
-        }
     }
 
-    internal class ElevationData : IElevationInfo
+    internal class ElevationData : DataElement, IElevationInfo
     {
-        public Guid Guid { get; set; }
-        public Guid VersionGuid { get; set; }
-        public string Name { get; set; }
-        public ElevationProcessingStatus ProcessingStatus { get; set; }
-        public DateTime CreatedDateTime { get; set; }
-        public DateTime LastChangedDateTime { get; set; }
-        public string ChangedByUser { get; set; }
-        public ElevationState State { get; set; }
-        public string UserDescription { get; set; }
-        public string ModelDescription { get; set; }
-        public string AutomaticDescription { get; set; }
-        public string SystemDescription { get; set; }
-        public double Amount { get; set; }
-        public bool IsInRecycleBin { get; set; }
+        internal ElevationData(XElement e, PhaseData phase) : base(e)
+        {
+            Phase = phase;
+            NewGuidUnlessSet("VersionGuid");
+        }
+
+        public Guid VersionGuid { get { return Guid.Parse(Get("VersionGuid")); } set { Set("VersionGuid", value); } }
+        public string Name { get { return Get("Name"); } set { Set("Name", value); } }
+        public ElevationProcessingStatus ProcessingStatus { get { return new ElevationProcessingStatus((int?)Element.Attribute("ProcessingStatus") ?? 0); } set { Set("ProcessingStatus", value.Id); } }
+        public DateTime CreatedDateTime { get { return GetDate("Created"); } set { Set("Created", value); } }
+        public DateTime LastChangedDateTime { get { return GetDate("LastChanged"); } set { Set("LastChanged", value); } }
+        public string ChangedByUser { get { return Get("ChangedByUser"); } set { Set("ChangedByUser", value); } }
+        public ElevationState State { get { return new ElevationState((int?)Element.Attribute("State") ?? 1); } }
+        public string UserDescription { get { return Get("UserDescription"); } set { Set("UserDescription", value); } }
+        public string ModelDescription { get { return Get("ModelDescription"); } }
+        public string AutomaticDescription { get { return Get("AutomaticDescription"); } }
+        public string SystemDescription { get { return Get("SystemDescription"); } }
+        public double Amount { get { return (double?)Element.Attribute("Amount") ?? 1; } set { Set("Amount", value); } }
+        public bool IsInRecycleBin { get { return GetBool("IsInRecycleBin"); } }
         /// <summary>
         /// The elevation SelectElevation picks: the one the user has marked.
         /// </summary>
-        internal bool IsSelected { get; set; }
+        internal bool IsSelected { get { return GetBool("Selected"); } }
         /// <summary>
         /// The 3D data file, relative to the data folder.
         /// </summary>
-        internal string File { get; set; }
-        internal PhaseData Phase { get; set; }
-
-        internal static ElevationData Read(XElement e, PhaseData phase)
-        {
-            var elevation = new ElevationData
-            {
-                Guid = LogiKalData.ReadGuid(e, "Guid"),
-                VersionGuid = LogiKalData.ReadGuid(e, "VersionGuid"),
-                Name = LogiKalData.ReadString(e, "Name"),
-                ProcessingStatus = new ElevationProcessingStatus((int?)e.Attribute("ProcessingStatus") ?? 0),
-                CreatedDateTime = LogiKalData.ReadDate(e, "Created"),
-                LastChangedDateTime = LogiKalData.ReadDate(e, "LastChanged"),
-                ChangedByUser = LogiKalData.ReadString(e, "ChangedByUser"),
-                State = new ElevationState((int?)e.Attribute("State") ?? 1),
-                UserDescription = LogiKalData.ReadString(e, "UserDescription"),
-                ModelDescription = LogiKalData.ReadString(e, "ModelDescription"),
-                AutomaticDescription = LogiKalData.ReadString(e, "AutomaticDescription"),
-                SystemDescription = LogiKalData.ReadString(e, "SystemDescription"),
-                Amount = (double?)e.Attribute("Amount") ?? 1,
-                IsInRecycleBin = LogiKalData.ReadBool(e, "IsInRecycleBin"),
-                IsSelected = LogiKalData.ReadBool(e, "Selected"),
-                Phase = phase,
-            };
-            elevation.File = (string)e.Attribute("File") ?? "elevations/" + elevation.Guid + ".xml";
-            return elevation;
-        }
-
-        internal XElement ToXml()
-        {
-            return new XElement("Elevation",
-                new XAttribute("Guid", Guid),
-                new XAttribute("VersionGuid", VersionGuid),
-                new XAttribute("Name", Name),
-                new XAttribute("ProcessingStatus", ProcessingStatus.Id),
-                new XAttribute("Created", CreatedDateTime),
-                new XAttribute("LastChanged", LastChangedDateTime),
-                new XAttribute("ChangedByUser", ChangedByUser),
-                new XAttribute("State", State.Id),
-                new XAttribute("UserDescription", UserDescription),
-                new XAttribute("ModelDescription", ModelDescription),
-                new XAttribute("AutomaticDescription", AutomaticDescription),
-                new XAttribute("SystemDescription", SystemDescription),
-                new XAttribute("Amount", Amount),
-                new XAttribute("IsInRecycleBin", IsInRecycleBin),
-                new XAttribute("Selected", IsSelected),
-                new XAttribute("File", File));
-        }
+        internal string File { get { return (string)Element.Attribute("File") ?? "elevations/" + Guid + ".xml"; } }
+        internal PhaseData Phase { get; }
     }
 }

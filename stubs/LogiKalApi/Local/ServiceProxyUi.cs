@@ -36,7 +36,7 @@ namespace Ofcas.Lk.Api.Client.Local
         {
             if (_IsDisposed)
                 throw new ObjectDisposedException(nameof(ServiceProxyUi));
-            _Data = LogiKalData.Load(Path.GetDirectoryName(Path.GetFullPath(_LauncherPath)));
+            _Data = new LogiKalData(Path.GetDirectoryName(Path.GetFullPath(_LauncherPath)));
         }
 
         public void Stop()
