@@ -47,11 +47,6 @@ namespace ERPlusNET
                 .ToList();
         }
 
-        internal static ArticleItem FindArticle(string articleNumber)
-        {
-            return ReadArticles().FirstOrDefault(a => a.ArticleNumber == articleNumber);
-        }
-
         /// <summary>
         /// Stores the order file under the next free order id and returns that id.
         /// </summary>

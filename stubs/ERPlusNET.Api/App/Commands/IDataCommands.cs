@@ -32,7 +32,7 @@ namespace ERPlusNET.App.Commands
 
         public ArticleItem GetArticleItem(string articleNumber)
         {
-            return ErpData.FindArticle(articleNumber);
+            return ErpData.ReadArticles().FirstOrDefault(a => a.ArticleNumber == articleNumber);
         }
 
         public List<ProjectItem> GetAllProjects()
