@@ -1,6 +1,5 @@
 using System.Linq;
 using Model.Impl.Inventor.Helpers;
-using PRIBEREN.Model;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Tests.Windows;
 using Xunit;

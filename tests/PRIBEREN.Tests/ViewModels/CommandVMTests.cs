@@ -5,8 +5,6 @@ using System.Linq;
 using System.Xml.Linq;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
-using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Libraries;
 using PRIBEREN.Tests.Model;

@@ -2,9 +2,6 @@ using System;
 using Microsoft.Win32;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
-using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Definitions.Properties;
-using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Libraries;
 using PRIBEREN.Tests.Model;
 using PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition;
@@ -22,8 +19,7 @@ namespace PRIBEREN.Tests.ViewModels
         {
             var library = new BarDefLibrary();
             library.Reset(ModelTestApp.NewDescription().DataFolder);
-            CreateBarDefinitionVM NewVM() => new CreateBarDefinitionVM(library, BarDefinition.Create(ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp),
-                InsertPosition.Center, Degree.D0, "", new ProfileItemNumber("4711"), Material.Alu), null, Theme.Light)
+            CreateBarDefinitionVM NewVM() => new CreateBarDefinitionVM(library, PRIBEREN.Tests.Inventor.ElementTests.NewBarDefinition(""), null, Theme.Light)
                 { PanelThicknessMin = new Millimeter(20), PanelThicknessMax = new Millimeter(40), DefaultPanelThickness = new Millimeter(24) };
             var key = @"Software\PRIBEREN.Tests\" + Guid.NewGuid().ToString("N");
             PersistentPropertyVM.SetRegistryKey(key);

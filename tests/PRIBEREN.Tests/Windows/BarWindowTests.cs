@@ -1,17 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Inventor;
 using Model.Impl.Inventor;
 using Model.Impl.Inventor.Topology;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Data.Units;
-using PRIBEREN.Model.Definitions.Properties;
-using Material = PRIBEREN.Model.Definitions.Properties.Material;
-using PRIBEREN.NetMath;
-using PRIBEREN.ViewModels.Core;
 using Xunit;
 
 namespace PRIBEREN.Tests.Windows

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Inventor;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
@@ -17,7 +15,6 @@ using PRIBEREN.Tests.ViewModels;
 using PRIBEREN.ViewModels.CommandVMs.CutBar;
 using PRIBEREN.ViewModels.CommandVMs.SplitBar;
 using PRIBEREN.ViewModels.ControlVMs;
-using PRIBEREN.ViewModels.Core;
 using Xunit;
 
 namespace PRIBEREN.Tests.Windows

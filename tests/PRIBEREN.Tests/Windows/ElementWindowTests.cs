@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Inventor;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Bar;
-using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.NetMath;
 using Xunit;

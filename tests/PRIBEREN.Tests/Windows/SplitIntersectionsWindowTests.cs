@@ -1,8 +1,6 @@
 using System.Linq;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.ViewModels;
