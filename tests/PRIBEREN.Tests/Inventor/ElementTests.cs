@@ -123,13 +123,22 @@ namespace PRIBEREN.Tests.Inventor
         /// <summary>The top face of a framework in the element: a part of one thin plate, 100 x 100 cm.</summary>
         internal IPlanarSurface AddFrameworkSurface() => global::Model.Impl.Inventor.Topology.SurfaceInv.Create(AddFrameworkFace(0));
 
+        /// <summary>A glass of one layer, 8 mm thick.</summary>
+        static IPanelDefinition Glass8(string itemNumber) => PanelDefinition.Create("Glass 8", InfillType.Glass,
+            new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber(itemNumber));
+
+        /// <summary>A glass panel on a rectangle of the element's plane (a static surface, as from LogiKal), 50 x 90 cm from x0.</summary>
+        internal IPanel AddStaticPanel(double x0, string itemNumber = "30002")
+        {
+            var corners = new List<Point3D> { new Point3D(x0, 0, 0), new Point3D(x0 + 50, 0, 0), new Point3D(x0 + 50, 90, 0), new Point3D(x0, 90, 0) };
+            var surface = new PlanarSurface(PRIBEREN.Model.Geometry.Region3D.TryCreate(new[] { Loop3D.Create(corners, PRIBEREN.Model.Orientation.Undefined) }, new UnitVector3D(0, 0, 1)));
+            return Element.AddPanel(surface, Glass8(itemNumber));
+        }
+
         [Fact]
         public void PanelOnAFrameworkSurfaceGetsAPartPerLayer()
         {
-            var definition = PanelDefinition.Create("Glass 8", InfillType.Glass,
-                new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PlanarItemNumber("P1"));
-
-            var panel = Element.AddPanel(AddFrameworkSurface(), definition);
+            var panel = Element.AddPanel(AddFrameworkSurface(), Glass8("P1"));
 
             var part = (IPanelPart)panel.GetInstances().Single();
             Assert.Equal(8, part.Thickness.Value, 6);
@@ -145,7 +154,7 @@ namespace PRIBEREN.Tests.Inventor
         public void PanelOnAStaticSurfaceKeepsItsIdWhenReadBackFromItsAssembly()
         {
             // a surface outside the framework (as from LogiKal) lends the panel no id: the panel makes its own
-            var panel = LogiExportWindowTests.AddPanel(this, 0);
+            var panel = AddStaticPanel(0);
 
             App.ResetCurrentElement();
 

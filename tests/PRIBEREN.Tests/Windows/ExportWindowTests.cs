@@ -1,20 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using ComponentOccurrence = Inventor.ComponentOccurrence;
 using Model.Impl.Inventor.AddIn;
-using PRIBEREN.ERPSystems;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Data.Units;
-using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Geometry;
-using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.LogiKal;
 using PRIBEREN.Tests.ViewModels;
-using PRIBEREN.ViewModels.CommandVMs;
 using PRIBEREN.ViewModels.CommandVMs.LogiKal;
 using Xunit;
 
@@ -24,16 +17,6 @@ namespace PRIBEREN.Tests.Windows
     [Collection(nameof(ElementTests))]
     public class LogiExportWindowTests
     {
-        /// <summary>A glass panel on a rectangle of the element's plane (a static surface, as from LogiKal), 50 x 90 cm from x0.</summary>
-        internal static IPanel AddPanel(ElementTests host, double x0, string itemNumber = "30002")
-        {
-            var definition = PanelDefinition.Create("Glass 8", InfillType.Glass,
-                new List<PanelLayer> { new PanelLayer(PanelLayerType.Glazing, PRIBEREN.Model.Definitions.Properties.Material.Generic, new Millimeter(8)) }, new PRIBEREN.Model.Definitions.Properties.PlanarItemNumber(itemNumber));
-            var corners = new List<Point3D> { new Point3D(x0, 0, 0), new Point3D(x0 + 50, 0, 0), new Point3D(x0 + 50, 90, 0), new Point3D(x0, 90, 0) };
-            var surface = new PlanarSurface(PRIBEREN.Model.Geometry.Region3D.TryCreate(new[] { Loop3D.Create(corners, PRIBEREN.Model.Orientation.Undefined) }, new UnitVector3D(0, 0, 1)));
-            return host.Element.AddPanel(surface, definition);
-        }
-
         [Fact]
         public void ExportSendsTheShownPanelsToAProjectListedAfterLogin()
         {
@@ -42,8 +25,8 @@ namespace PRIBEREN.Tests.Windows
                 host.App.Settings.LogiKalPath = PriviTiaV3Tests._Starter.Value;
                 try
                 {
-                    AddPanel(host, 0);
-                    var hidden = AddPanel(host, 60);
+                    host.AddStaticPanel(0);
+                    var hidden = host.AddStaticPanel(60);
                     host.App.ResetCurrentElement();
                     ((ComponentOccurrence)host.Element.Panels.Single(p => p.Id == hidden.Id).PlatformObject.NativeObject).Visible = false;
 
@@ -80,7 +63,7 @@ namespace PRIBEREN.Tests.Windows
             using (var host = new ElementTests())
             {
                 // an article the ERP does not know, on a panel read back from its assembly
-                LogiExportWindowTests.AddPanel(host, 0, "99999");
+                host.AddStaticPanel(0, "99999");
                 host.App.ResetCurrentElement();
                 var vm = host.ViewModel<InvERPlusExportVM>("ERPlusExport");
                 vm.CmdGetErpProjectNames.Execute(null);
