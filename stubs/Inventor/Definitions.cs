@@ -475,16 +475,7 @@ namespace Inventor
             var offset = _Owner.Parameters.ModelParameters.Add(Offset);
             return Add(new WorkPlane(_Owner, () =>
             {
-                Point o; UnitVector x, y;
-                if (Plane is WorkPlane wp)
-                    wp.GetPosition(out o, out x, out y);
-                else
-                {
-                    var source = Geo.PlaneOf(Plane);
-                    o = source.RootPoint.Copy();
-                    x = Geo.AnyPerpendicular(source.Normal);
-                    y = source.Normal.CrossProduct(x);
-                }
+                Geo.PositionOf(Plane, out var o, out var x, out var y);
                 var n = x.CrossProduct(y).AsVector();
                 n.ScaleBy(offset._Value);
                 o.TranslateBy(n);

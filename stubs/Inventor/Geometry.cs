@@ -452,5 +452,19 @@ namespace Inventor
 
         public static UnitVector AnyPerpendicular(UnitVector n)
             => (Math.Abs(n.X) < 0.9 ? new UnitVector(1, 0, 0) : new UnitVector(0, 1, 0)).CrossProduct(n);
+
+        /// <summary>The origin and axes of a planar entity: a work plane's own, else the plane's root point and any axes in it.</summary>
+        public static void PositionOf(object planar, out Point origin, out UnitVector x, out UnitVector y)
+        {
+            if (planar is WorkPlane wp)
+            {
+                wp.GetPosition(out origin, out x, out y);
+                return;
+            }
+            var plane = PlaneOf(planar);
+            origin = plane.RootPoint.Copy();
+            x = AnyPerpendicular(plane.Normal);
+            y = plane.Normal.CrossProduct(x);
+        }
     }
 }

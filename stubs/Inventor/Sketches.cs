@@ -166,15 +166,7 @@ namespace Inventor
         {
             Definition = definition;
             PlanarEntity = planarEntity;
-            if (planarEntity is WorkPlane wp)
-                wp.GetPosition(out Origin, out XAxis, out YAxis);
-            else
-            {
-                var plane = Geo.PlaneOf(planarEntity);
-                Origin = plane.RootPoint.Copy();
-                XAxis = Geo.AnyPerpendicular(plane.Normal);
-                YAxis = plane.Normal.CrossProduct(XAxis);
-            }
+            Geo.PositionOf(planarEntity, out Origin, out XAxis, out YAxis);
             Profiles = new Profiles(this);
             GeometricConstraints = new GeometricConstraints();
         }
