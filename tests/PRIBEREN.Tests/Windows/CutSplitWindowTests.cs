@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Inventor;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Bar;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
-using PRIBEREN.Model.Definitions.Properties;
 using PRIBEREN.Model.Enums;
 using PRIBEREN.Model.Geometry;
 using PRIBEREN.Model.Helpers;
@@ -17,7 +15,6 @@ using PRIBEREN.Tests.ViewModels;
 using PRIBEREN.ViewModels.CommandVMs.CutBar;
 using PRIBEREN.ViewModels.CommandVMs.SplitBar;
 using PRIBEREN.ViewModels.ControlVMs;
-using PRIBEREN.ViewModels.Core;
 using Xunit;
 
 namespace PRIBEREN.Tests.Windows
@@ -33,7 +30,7 @@ namespace PRIBEREN.Tests.Windows
 
         public void Dispose() => _Host.Dispose();
 
-        IApplication App => _Host._App;
+        IApplication App => _Host.App;
 
         static object Occurrence(IInstanceRef instance) => instance.PlatformObject.NativeObject;
 
@@ -122,8 +119,7 @@ namespace PRIBEREN.Tests.Windows
         /// <summary>A bar as ElementTests adds it, from the origin to the given end, whose profile has a notch contour: a drill of 2 cm across.</summary>
         IBar AddBarWithNotchContour(Point3D end)
         {
-            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
-            var definition = BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Transom", new ProfileItemNumber("4712"), PRIBEREN.Model.Definitions.Properties.Material.Alu);
+            var definition = ElementTests.NewBarDefinition("Transom", "4712");
             var drill = MaterialRegion.ToMaterialRegion(new List<ISegment2D> { new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), 1), new Arc2D(new Point2D(-1, 0), new Point2D(1, 0), -1) });
             definition.PartReferences.Single().PartDefinition.NotchContours = new MaterialRegions { drill };
             return App.CurrentObject.Source.AddBar(new Axis(new Point3D(0, 0, 0), end, new UnitVector3D(0, 0, 1)), new BarVariantDefinition(definition));
