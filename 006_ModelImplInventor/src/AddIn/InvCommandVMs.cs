@@ -431,9 +431,9 @@ namespace Model.Impl.Inventor.AddIn
             if (SplitPlane == null || _WorkPlane == null)
                 return;
             if (_CurrentFeature == Feature.Split)
-                SplitSource = InvSplitTool.Create(_WorkPlane);
+                SplitSource = _WorkElement.Source.CreateSplitTool(_WorkPlane);
             else
-                _CutPlaneTool = InvCutPlaneTool.Create(_WorkPlane);
+                _CutPlaneTool = _WorkElement.Source.CreateCutPlaneTool(_WorkPlane);
         }
 
         /// <summary>The bars can be split once a plane and a bar are chosen.</summary>
