@@ -43,20 +43,25 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
-        public void SplitBarSplitsThePickedBarAtThePickedPlane()
+        public void SplitBarSplitsThePickedBarAtThePickedPlaneInEachWindow()
         {
             var bar = _Host.AddBar();
-            var vm = _Host.ViewModel<SplitBarVM>("SplitBar");
-
-            _Host.Pick(Occurrence(bar));
-            vm.CmdSelectBar.Execute(null);
-            _Host.Pick(PlaneAcrossX(40));
-            vm.CmdSelectPlane.Execute(null);
-            CommandVMTests.Apply(vm);
+            foreach (var x in new[] { 40.0, 70.0 })
+            {
+                var vm = _Host.ViewModel<SplitBarVM>("SplitBar");
+                _Host.Pick(Occurrence(bar));
+                vm.CmdSelectBar.Execute(null);
+                _Host.Pick(PlaneAcrossX(x));
+                vm.CmdSelectPlane.Execute(null);
+                CommandVMTests.Apply(vm);
+            }
 
             App.ResetCurrentElement();
-            var split = App.CurrentObject.Source.GetPlaneSplits(App.CurrentObject.Source.GetBar(bar.Id)).Single();
-            Assert.Equal(bar.PartChains.Single().CutClass, split.OffsetsAndGaps.Keys.Single());
+            var read = App.CurrentObject.Source.GetBar(bar.Id);
+            var splits = App.CurrentObject.Source.GetPlaneSplits(read);
+            Assert.Equal(2, splits.Count);
+            Assert.All(splits, split => Assert.Equal(bar.PartChains.Single().CutClass, split.OffsetsAndGaps.Keys.Single()));
+            Assert.Equal(3, read.PartChains.Single().Segments.Count());
         }
 
         [Fact]
@@ -78,24 +83,42 @@ namespace PRIBEREN.Tests.Windows
             Assert.Single(App.CurrentObject.Source.GetPlaneSplits(bar));
         }
 
+        /// <summary>
+        /// Two cut plane windows on one element; in the second a bar is added after the plane, chosen
+        /// in the bar list and given its own offset.
+        /// </summary>
         [Fact]
-        public void BarCutPlaneCutsThePickedBarWithThePickedPlane()
+        public void BarCutPlaneCutsThePickedBarsWithThePickedPlaneInEachWindow()
         {
             var bar = _Host.AddBar();
-            var vm = _Host.ViewModel<SplitBarVM>("BarCutPlane");
-
+            var added = _Host.AddBar(new Point3D(100, 100, 0));
+            var first = _Host.ViewModel<SplitBarVM>("BarCutPlane");
             _Host.Pick(Occurrence(bar));
-            vm.CmdSelectBar.Execute(null);
+            first.CmdSelectBar.Execute(null);
             _Host.Pick(PlaneAcrossX(90));
-            vm.CmdSelectPlane.Execute(null);
-            vm.CutClasses.Single().OffsetGui = new Millimeter(5);
-            CommandVMTests.Apply(vm);
+            first.CmdSelectPlane.Execute(null);
+            first.CutClasses.Single().OffsetGui = new Millimeter(5);
+            CommandVMTests.Apply(first);
+
+            var second = _Host.ViewModel<SplitBarVM>("BarCutPlane");
+            _Host.Pick(Occurrence(bar));
+            second.CmdSelectBar.Execute(null);
+            _Host.Pick(PlaneAcrossX(10));
+            second.CmdSelectPlane.Execute(null);
+            _Host.Pick(Occurrence(added), null);
+            second.CmdSelectBars.Execute(null);
+            second.SelectedBars.Clear();
+            second.SelectedBars.Add(second.Bars.Last());
+            second.CutClasses.Single().OffsetGui = new Millimeter(7);
+            CommandVMTests.Apply(second);
 
             App.ResetCurrentElement();
             var element = App.CurrentObject.Source;
-            var cut = element.GetBar(bar.Id).GetCutPlane(element.CutPlaneTools.Single().Id).Single();
+            Assert.Equal(2, element.CutPlaneTools.Count);
+            var cut = element.GetBar(bar.Id).GetCutPlane(element.CutPlaneTools.First().Id).Single();
             Assert.Equal(bar.PartChains.Single().CutClass, cut.CutClass);
             Assert.Equal(-5, cut.Offset.Value, 6);
+            Assert.Equal(-7, element.GetBar(added.Id).GetCutPlane(element.CutPlaneTools.Last().Id).Single().Offset.Value, 6);
         }
 
         [Fact]

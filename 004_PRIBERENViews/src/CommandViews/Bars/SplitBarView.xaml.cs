@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using PRIBEREN.ViewModels.CommandVMs.BarEdit;
+using PRIBEREN.ViewModels.CommandVMs.SplitBar;
 
 namespace PRIBEREN.Views.CommandViews.Bars
 {
@@ -23,6 +25,22 @@ namespace PRIBEREN.Views.CommandViews.Bars
             if (sender is ListBoxItem item)
             {
                 item.IsSelected = true;
+            }
+        }
+
+        /// <summary>
+        /// The bars chosen in the list are the ones whose cut class values the rows below show and change.
+        /// </summary>
+        private void BarsSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!(DataContext is SplitBarVM vm) || vm.SelectedBars == null)
+            {
+                return;
+            }
+            vm.SelectedBars.Clear();
+            foreach (BarEditData bar in ((ListBox)sender).SelectedItems)
+            {
+                vm.SelectedBars.Add(bar);
             }
         }
     }
