@@ -47,7 +47,7 @@ namespace PRIBEREN.Model
         {
             get
             {
-                if (_Fixed)
+                if (_Fixed && _Index <= 0)
                     return _Prefix;
                 if (_Index <= 0)
                     return "";

@@ -58,9 +58,7 @@ namespace PRIBEREN.Tests.Windows
 
             App.ResetCurrentElement();
             var tags = _Start.Element.Bars.SelectMany(b => b.PartChains).SelectMany(c => c.Segments).Select(s => s.Tag.Value).ToList();
-            Assert.Equal(2, tags.Count);
-            Assert.All(tags, tag => Assert.StartsWith("T-", tag));
-            Assert.Single(tags.Distinct());
+            Assert.Equal(new[] { "T-001", "T-001" }, tags);
         }
 
         [Fact]
