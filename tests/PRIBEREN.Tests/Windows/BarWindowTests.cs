@@ -67,8 +67,11 @@ namespace PRIBEREN.Tests.Windows
             var bar = AddBar(Edge(0, 100, 100, 100));
             var vm = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.ChangeBarAxisVM>("ChangeBarAxis");
 
-            _Start.Pick(bar.PlatformObject.NativeObject, null, Edge(100, 0, 100, 100), null);
+            _Start.Pick(bar.PlatformObject.NativeObject, null, null);
             vm.CmdSelectBar.Execute(null);
+            // "Neue Achse" picks again as the bar field does: Esc keeps the bar, then the edge
+            _Start.Pick(null, Edge(100, 0, 100, 100), null);
+            vm.CmdSelectAxes.Execute(null);
             Assert.True(vm.CmdApply.CanExecute(null));
             vm.CmdApply.Execute(null);
 
@@ -82,9 +85,10 @@ namespace PRIBEREN.Tests.Windows
             var bar = AddBar(Edge(0, 100, 100, 100));
             var vm = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.ChangeBarAxisVM>("ChangeBarAxis");
 
-            vm.SelectionMode = PRIBEREN.ViewModels.CommandVMs.AxisSelectionMode.Edge;
-            _Start.Pick(bar.PlatformObject.NativeObject, null, Edge(0, 0, 50, 0), null);
+            _Start.Pick(bar.PlatformObject.NativeObject, null, null);
             vm.CmdSelectBar.Execute(null);
+            _Start.Pick(Edge(0, 0, 50, 0), null);
+            vm.SelectionMode = PRIBEREN.ViewModels.CommandVMs.AxisSelectionMode.Edge;
             vm.CmdApply.Execute(null);
 
             _Start.App.ResetCurrentElement();

@@ -258,6 +258,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
 
 		private ICommand _CmdSelectBar;
 
+		/// <summary>The field of the new axis picks again as the bar field does: the bar (Esc keeps it), then the axis.</summary>
+		public ICommand CmdSelectAxes => CmdSelectBar;
+
 		public ICommand CmdRemoveBarSelection
 		{
 			get
