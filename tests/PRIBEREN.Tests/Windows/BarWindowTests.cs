@@ -69,8 +69,7 @@ namespace PRIBEREN.Tests.Windows
 
             _Start.Pick(bar.PlatformObject.NativeObject, null, null);
             vm.CmdSelectBar.Execute(null);
-            // "Neue Achse" picks again as the bar field does: Esc keeps the bar, then the edge
-            _Start.Pick(null, Edge(100, 0, 100, 100), null);
+            _Start.Pick(Edge(100, 0, 100, 100), null);
             vm.CmdSelectAxes.Execute(null);
             Assert.True(vm.CmdApply.CanExecute(null));
             vm.CmdApply.Execute(null);

@@ -258,8 +258,22 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
 
 		private ICommand _CmdSelectBar;
 
-		/// <summary>The field of the new axis picks again as the bar field does: the bar (Esc keeps it), then the axis.</summary>
-		public ICommand CmdSelectAxes => CmdSelectBar;
+		/// <summary>The field of the new axis picks the axis again in the chosen mode.</summary>
+		public ICommand CmdSelectAxes
+		{
+			get
+			{
+				return _CmdSelectAxes ?? (_CmdSelectAxes = new RelayCommand(delegate (object param)
+				{
+					StartAxisSelection(SelectionMode);
+				}, delegate (object param)
+				{
+					return IsAxisSelectionEnabled;
+				}));
+			}
+		}
+
+		private ICommand _CmdSelectAxes;
 
 		public ICommand CmdRemoveBarSelection
 		{
