@@ -11,14 +11,18 @@ namespace InventorHost
     /// </summary>
     static class Program
     {
+        /// <summary>The commands that work on the elements of a facade; the others work on an element.</summary>
+        static readonly string[] FacadeCommands = { "ConnectElement", "ReplaceWithElementCopy", "LogiElementConnect", "LogiElementUpdate", "DetachFromSurface", "LogiElementImport" };
+
         static int Main(string[] args)
         {
             var host = new Application();
             var assembly = (AssemblyDocument)host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject,
                 host.FileManager.GetTemplateFile(DocumentTypeEnum.kAssemblyDocumentObject));
-            // Marked as the program marks an element assembly it saves, so the add-in takes it as
-            // the current element.
-            assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, "Element");
+            // Marked as the program marks an element (or facade) assembly it saves, so the add-in
+            // takes it as the current element.
+            var type = args.Length > 0 && Array.IndexOf(FacadeCommands, args[0]) >= 0 ? "Facade" : "Element";
+            assembly.ComponentDefinition.AttributeSets.Add("GEN").Add("ElementComponentType", ValueTypeEnum.kStringType, type);
             host.ActiveDocument = assembly;
 
             var server = new AddInServer();
@@ -45,7 +49,10 @@ namespace InventorHost
                     try
                     {
                         command.Show();
-                        Console.WriteLine(command.Name + ": the window was shown and closed.");
+                        // Show makes no view when the command lacks what it works on.
+                        Console.WriteLine(command.Step == "closed" ? command.Name + ": the window was shown and closed."
+                            : command.Name + ": no window, it lacks what it works on (current element: " + (app.CurrentObject?.Source.GetType().Name ?? "none")
+                                + ", LogiKal link: " + (app.LogiKal == null ? "none" : "found") + ", ERP: " + (app.ERPSystem == null ? "none" : "found") + ").");
                     }
                     catch (Exception ex)
                     {

@@ -44,7 +44,7 @@ namespace Model.Impl.Inventor.AddIn
         /// </summary>
         public void Show()
         {
-            // A view model not made (the user chose nothing to work on) opens no window.
+            // A view model not made (the user chose nothing to work on, no LogiKal link or ERP) opens no window.
             if (CreateViewModel() == null)
                 return;
             Step = "creating the view";
@@ -103,10 +103,10 @@ namespace Model.Impl.Inventor.AddIn
                 C("SetPanelInsets", (a, e, r) => new InvSetPanelInsetsVM(a, e), () => new V.Panels.SetPanelInsetsView()),
                 C("ConnectElement", (a, e, r) => new InvConnectElementVM(a, e as IFacadeRef), () => new V.Elements.ConnectElementView()),
                 C("ReplaceWithElementCopy", (a, e, r) => new InvReplaceWithElementCopyVM(a, e as IFacadeRef), () => new V.Elements.ReplaceWithElementCopyView()),
-                C("LogiExport", (a, e, r) => new InvLogiExportVM(a, e), () => new V.LogiKal.LogiExportView()),
+                C("LogiExport", (a, e, r) => a.LogiKal == null ? null : new InvLogiExportVM(a, e), () => new V.LogiKal.LogiExportView()),
                 C("LogiElementConnect", (a, e, r) => new InvLogiElementConnectVM(a, e as IFacadeRef), () => new V.LogiKal.LogiElementConnectView()),
-                C("LogiElementUpdate", (a, e, r) => new VM.LogiKal.LogiElementUpdateVM(a.LogiKal, e), () => new V.LogiKal.LogiElementUpdateView()),
-                C("ERPlusExport", (a, e, r) => new InvERPlusExportVM(a, e, r), () => new V.ERPlus.ERPlusExportView()),
+                C("LogiElementUpdate", (a, e, r) => a.LogiKal == null ? null : new VM.LogiKal.LogiElementUpdateVM(a.LogiKal, e), () => new V.LogiKal.LogiElementUpdateView()),
+                C("ERPlusExport", (a, e, r) => a.ERPSystem == null ? null : new InvERPlusExportVM(a, e, r), () => new V.ERPlus.ERPlusExportView()),
                 C("CreateManufacturingDrawing", (a, e, r) => new InvCreateManufacturingDrawingVM(a, e, r), () => new V.CreateManufacturingDrawingView()),
                 C("DwgUpdate", (a, e, r) => new InvDwgUpdateVM(a, r), () => new V.DwgUpdateView()),
                 C("CreateOrEditCutClass", (a, e, r) => new InvCreateOrEditCutClassVM(a), () => new V.CreateOrEditCutClassView()),

@@ -50,6 +50,13 @@ namespace PRIBEREN.Tests.Windows
                 }
             }
         }
+
+        [Fact]
+        public void UpdateOpensNoWindowWithoutALink()
+        {
+            using (var host = new WindowHost("Facade"))
+                Assert.Null(host.ViewModel<object>("LogiElementUpdate"));
+        }
     }
 
     /// <summary>The ERP export window as the add-in's button makes it; runs in the ERP collection (one export at a time).</summary>
