@@ -44,6 +44,7 @@ namespace PRIBEREN.Tests.Windows
             var versions = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pribtest-versions-" + Guid.NewGuid().ToString("N") + ".xml");
             System.IO.File.WriteAllText(versions, $"<RELEASES><RELEASE MAINVERSION=\"{description.Version.Major}\" RELEASEVERSION=\"99.0\" LANGUAGE=\"en\" " +
                 "CHANGELOG=\"file:///log/99\" DOWNLOAD=\"file:///dl/99\" /></RELEASES>");
+            var address = registry.ReadString("UpdateVersionsAddress", null);
             registry.WriteString("UpdateVersionsAddress", versions);
             registry.WriteDateTime("LastUpdateReport", DateTime.Today.AddDays(-1));
             _Messages.Clear();
@@ -59,7 +60,13 @@ namespace PRIBEREN.Tests.Windows
             }
             finally
             {
-                registry.WriteString("UpdateVersionsAddress", "");
+                // as found: with no value the start reads the data folder's versions.xml
+                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(description.RegKey, true))
+                    if (address == null)
+                        key.DeleteValue("UpdateVersionsAddress");
+                    else
+                        key.SetValue("UpdateVersionsAddress", address);
+                System.IO.File.Delete(versions);
                 typeof(CommandVM).GetMethod(nameof(CommandVM.InitMessageBox)).Invoke(null, new object[] { null });
             }
         }
