@@ -7,8 +7,8 @@ namespace PRIBEREN.Model
         VisibleOnly,
         OnlyParts,
         PartsWhichAreNotInManufacturingDrawing,
-        VisiblePartsInExamination,
         Mode2D,
         _3D2D,
+        VisiblePartsInExamination = Visible,
     }
 }

@@ -925,10 +925,17 @@ namespace Model.Impl.Inventor
         }
 
         /// <summary>
-        /// Brings the drawing in line with the model with the drawing's own objects filter.
+        /// Brings the drawing in line with the model for the segments the caller chose: the others
+        /// get no sheet, and their sheets are removed or marked as those of hidden objects.
         /// </summary>
         public void Update(Dictionary<IBarPartSegment, int> segmentData, bool sheetOnly, bool doDelete, IProgressReporter progress)
-            => Update(ObjectsFilter, doDelete);
+        {
+            _Segments = segmentData?.Keys.Select(segment => segment.Id).ToList();
+            Update(ObjectsFilter, doDelete);
+        }
+
+        /// <summary>The segments the last update was given; null draws every segment.</summary>
+        List<BarSegmentID> _Segments;
 
         /// <summary>
         /// Without a progress reporter there is nothing to cancel, so the work always continues.
@@ -1428,9 +1435,11 @@ namespace Model.Impl.Inventor
         /// Returns true when the segment must be left out: with the visible-parts filter because
         /// the bar or segment is hidden or its cut class differs, otherwise only because the cut
         /// class differs.
+        /// A segment not among those an update was given is always left out.
         /// </summary>
         private bool VisibilityFilter(IBar bar, IBarPartSegment segment = null, CutClass cutClass = null)
         {
+            if (segment != null && _Segments?.Contains(segment.Id) == false) { return true; }
             if (ObjectsFilter.Equals(ManufacturingDrawingObjectsFilter.VisiblePartsInExamination))
             {
                 if (!bar.GetNativeObjectOrProxy().Visible) { return true; }

@@ -108,7 +108,7 @@ namespace Model.Impl.Inventor.AddIn
                 C("LogiElementUpdate", (a, e, r) => new VM.LogiKal.LogiElementUpdateVM(a.LogiKal, e), () => new V.LogiKal.LogiElementUpdateView()),
                 C("ERPlusExport", (a, e, r) => new InvERPlusExportVM(a, e, r), () => new V.ERPlus.ERPlusExportView()),
                 C("CreateManufacturingDrawing", (a, e, r) => new InvCreateManufacturingDrawingVM(a, e, r), () => new V.CreateManufacturingDrawingView()),
-                C("DwgUpdate", (a, e, r) => new InvDwgUpdateVM(a, r), () => new V.DwgUpdateView()),
+                C("DwgUpdate", (a, e, r) => InvDwgUpdateVM.Create(a, r), () => new V.DwgUpdateView()),
                 C("CreateOrEditCutClass", (a, e, r) => new InvCreateOrEditCutClassVM(a), () => new V.CreateOrEditCutClassView()),
                 C("EditChooser", (a, e, r) => new InvEditChooserVM(a, e), () => new V.EditChooserView()),
                 C("SplitIntersections", (a, e, r) => new InvSplitIntersectionsVM(e), () => new V.SplitIntersectionsView()),

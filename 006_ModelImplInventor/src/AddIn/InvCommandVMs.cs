@@ -574,8 +574,12 @@ namespace Model.Impl.Inventor.AddIn
     /// <summary>Updates the drawing open in the host, for the element its sheets show.</summary>
     class InvDwgUpdateVM : DwgUpdateVM
     {
-        internal InvDwgUpdateVM(InvAddinApplication app, ModelRequester requester)
-            : this(new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null), requester) { }
+        /// <summary>None when the active document is no drawing of an element.</summary>
+        internal static InvDwgUpdateVM Create(InvAddinApplication app, ModelRequester requester)
+        {
+            var drawing = new ManufacturingDrawing(app.InventorApplication.ActiveDocument, app, null);
+            return drawing.Element == null ? null : new InvDwgUpdateVM(drawing, requester);
+        }
 
         InvDwgUpdateVM(ManufacturingDrawing drawing, ModelRequester requester) : base(drawing, drawing.Element, requester, null) { }
     }

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Inventor;
+using Model.Impl.Inventor.Helpers;
+using PRIBEREN.Model;
 using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.ViewModels;
@@ -13,32 +16,47 @@ namespace PRIBEREN.Tests.Windows
     [Collection(nameof(ElementTests))]
     public class DrawingWindowTests
     {
+        /// <summary>The bars the drawing's sheets show, in sheet order.</summary>
+        static IEnumerable<BarID> SheetBars(DrawingDocument drawing)
+            => drawing.Sheets.Cast<Sheet>().Select(sheet => BarID.Get(AttributeHelper.GetGenData(sheet, false)));
+
+        /// <summary>The bar's part hidden in the element, as the user hides it in the host.</summary>
+        static void Hide(ElementTests host, IBar bar) => host.App.CurrentObject.GetNativeObjectOrProxy(bar.PartChains.Single().Segments.Single()).Visible = false;
+
         [Fact]
-        public void DrawingHasASheetPerBarAndTheUpdateAddsTheSheetOfANewBar()
+        public void DrawingHasASheetPerVisibleBarAndTheUpdateFollowsTheChosenObjects()
         {
             using (var host = new ElementTests())
             {
                 // a drawing template in the data folder, where the window looks first
                 Directory.CreateDirectory(host.App.Settings.DataFolder);
                 System.IO.File.WriteAllText(System.IO.Path.Combine(host.App.Settings.DataFolder, "Sheet.idw"), "");
-                host.AddBar();
-                host.AddBar(new Point3D(0, 100, 0));
+                var bars = new[] { host.AddBar(), host.AddBar(new Point3D(0, 100, 0)), host.AddBar(new Point3D(0, 200, 0)) };
+                Hide(host, bars[2]);
                 var inventor = (Application)host.App.PlatformApplication;
 
+                // "Sichtbarkeitsfilter", the window's first choice of objects
                 var create = host.ViewModel<CreateManufacturingDrawingVM>("CreateManufacturingDrawing");
                 create.Name = "Frame";
                 CommandVMTests.Apply(create);
 
                 var drawing = inventor.Documents.OfType<DrawingDocument>().Single();
                 Assert.Equal("Frame", drawing.DisplayName);
-                Assert.Equal(2, drawing.Sheets.Count);
+                Assert.Equal(new[] { bars[0].Id, bars[1].Id }, SheetBars(drawing));
 
-                host.AddBar(new Point3D(0, -100, 0));
+                // a new bar and the second one hidden: the update of the visible objects adds the
+                // one's sheet and deletes the other's
+                var added = host.AddBar(new Point3D(0, -100, 0));
+                Hide(host, bars[1]);
+                // with the element active there is no drawing to update, and no window
+                Assert.Null(host.ViewModel<DwgUpdateVM>("DwgUpdate"));
                 inventor.ActiveDocument = drawing;
                 var update = host.ViewModel<DwgUpdateVM>("DwgUpdate");
+                update.MdoFilter = ManufacturingDrawingObjectsFilter.Visible;
+                update.DoDelete = true;
                 CommandVMTests.Apply(update);
 
-                Assert.Equal(3, drawing.Sheets.Count);
+                Assert.Equal(new[] { bars[0].Id, added.Id }, SheetBars(drawing));
             }
         }
     }
