@@ -505,6 +505,10 @@ namespace PRIBEREN.Model
             {
                 fastener.Transformation = matrix;
             }
+            // A fastener of a definition new to the element is built on the host at once, as a
+            // panel is, so that the next one of that definition in the same update refers to it.
+            if (fastener != null && fastener.PlatformObject == null)
+                fastener.UpdateBody();
             UpdateItemNumber(definition);
             if(!_InUpdate)
                 EndUpdate();

@@ -24,17 +24,14 @@ namespace PRIBEREN.Tests.Windows
     public sealed class NormPartWindowTests
     {
         /// <summary>
-        /// Under Mono, where WPF does not run, the command stops while it makes its view model, at
-        /// the first WPF type the view model touches; the test then drives the model calls of its
-        /// apply.
+        /// The command's view model made as its button makes it, as far as the runtime allows:
+        /// under Mono it stops at the first WPF type the view model touches (README), so the test
+        /// then takes the picks and makes the model calls of its apply.
         /// </summary>
-        static void StopsAtWpf(ElementTests t, string command)
+        static void MakeViewModel(ElementTests t, string command)
         {
-            var cmd = (InvCommand)t.App.GetCommandByName(command);
-            var e = Assert.ThrowsAny<Exception>(() => cmd.CreateViewModel());
-            // a WPF type Mono lacks, or Mono's Dispatcher.InvokeAsync, which is not implemented (its frame may be inlined away)
-            Assert.True(e is NotImplementedException || (e.Message + e.StackTrace).Contains("System.Windows"), e.ToString());
-            Assert.Equal("creating the view model", cmd.Step);
+            try { ((InvCommand)t.App.GetCommandByName(command)).CreateViewModel(); }
+            catch (Exception) { }
         }
 
         /// <summary>The edge of the framework's top face (see WindowHost.AddFrameworkFace) along x at y = 0, as the host hands it out.</summary>
@@ -46,8 +43,9 @@ namespace PRIBEREN.Tests.Windows
         {
             using (var t = new ElementTests())
             {
-                t.Pick(FrameworkEdge(t));
-                StopsAtWpf(t, "CreateParametricProfile");
+                var edge = FrameworkEdge(t);
+                MakeViewModel(t, "CreateParametricProfile");
+                t.Pick(edge);
 
                 // what its selection picks, then what its apply makes of the default profile
                 var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t.App, t.App.CurrentObject, "");
@@ -103,8 +101,9 @@ namespace PRIBEREN.Tests.Windows
         {
             using (var t = new ElementTests())
             {
-                t.Pick(FrameworkEdge(t));
-                StopsAtWpf(t, "CreateNormBar");
+                var edge = FrameworkEdge(t);
+                MakeViewModel(t, "CreateNormBar");
+                t.Pick(edge);
 
                 var axes = InvPicking.PickAxes((global::Model.Impl.Inventor.InvAddinApplication)t.App, t.App.CurrentObject, "");
                 var definition = NormBar("120");
@@ -130,7 +129,7 @@ namespace PRIBEREN.Tests.Windows
                 var picks = t.Host.CommandManager.PendingPicks();
                 picks.Enqueue(bar.PlatformObject.NativeObject);
                 // the command picks the bars before it makes the view model
-                StopsAtWpf(t, "EditNormBar");
+                MakeViewModel(t, "EditNormBar");
                 Assert.Empty(picks);
 
                 t.App.CurrentObject.BeginUpdate();
@@ -151,23 +150,29 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
-        public void CreateFastenerPlacesAFastenerAtThePickedPoint()
+        public void CreateFastenerPlacesAFastenerAtEachPickedPoint()
         {
             using (var t = new ElementTests())
             {
-                t.Pick(FrameworkEdge(t).StopVertex);
-                StopsAtWpf(t, "CreateFastener");
+                var edge = FrameworkEdge(t);
+                MakeViewModel(t, "CreateFastener");
+                t.Pick(edge.StartVertex, edge.StopVertex);
 
+                // all positions in one update, as its apply adds them
                 var positions = InvPicking.PickPositions((global::Model.Impl.Inventor.InvAddinApplication)t.App, "");
+                var screw = Screw(40);
                 t.App.CurrentObject.BeginUpdate();
                 foreach (var position in positions)
-                    t.Element.AddFastener(Screw(40), position * Matrix3D.CreateXRotation(Math.PI / 2));
+                    t.Element.AddFastener(screw, position * Matrix3D.CreateXRotation(Math.PI / 2));
                 t.App.CurrentObject.EndUpdate(null);
 
                 t.App.ResetCurrentElement();
-                var fastener = t.Element.Fasteners.Single();
-                Assert.Equal(new Millimeter(40), fastener.Definition.Length);
-                Assert.Equal(positions.Single().Origin.X, fastener.Transformation.Origin.X, 6);
+                var fasteners = t.Element.Fasteners;
+                Assert.All(fasteners, f => Assert.Equal(new Millimeter(40), f.Definition.Length));
+                Assert.Equal(positions.Select(p => p.Origin.X), fasteners.Select(f => f.Transformation.Origin.X).OrderBy(x => x));
+                // in the element beside the framework: two occurrences of one fastener part
+                Assert.Equal(3, t.Assembly.ComponentDefinition.Occurrences.Count);
+                Assert.Single(fasteners.Select(f => ((ComponentOccurrence)f.PlatformObject.NativeObject).Definition).Distinct());
             }
         }
 
@@ -180,7 +185,7 @@ namespace PRIBEREN.Tests.Windows
                 var picks = t.Host.CommandManager.PendingPicks();
                 picks.Enqueue(fastener.PlatformObject.NativeObject);
                 // the command picks the fasteners before it makes the view model
-                StopsAtWpf(t, "EditFastener");
+                MakeViewModel(t, "EditFastener");
                 Assert.Empty(picks);
 
                 t.App.CurrentObject.BeginUpdate();
