@@ -66,7 +66,8 @@ namespace Inventor
             DraftingStandardEnum DraftingStandard = DraftingStandardEnum.kDefault_DraftingStandard, object DocumentSubType = null)
         {
             string ext = DocumentType == DocumentTypeEnum.kAssemblyDocumentObject ? ".iam"
-                : DocumentType == DocumentTypeEnum.kDrawingDocumentObject ? ".idw" : ".ipt";
+                : DocumentType == DocumentTypeEnum.kDrawingDocumentObject ? ".idw"
+                : DocumentType == DocumentTypeEnum.kPresentationDocumentObject ? ".ipn" : ".ipt";
             string unit = SystemOfMeasure == SystemOfMeasureEnum.kEnglishSystemOfMeasure ? "English" : "Metric";
             return System.IO.Path.Combine("Templates", unit, "Standard" + ext);
         }

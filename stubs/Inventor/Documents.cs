@@ -1,4 +1,4 @@
-// Stand-in for the Autodesk Inventor API: documents (part, assembly, drawing), their files, units, views and styles.
+// Stand-in for the Autodesk Inventor API: documents (part, assembly, drawing, presentation), their files, units, views and styles.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +25,7 @@ namespace Inventor
                 case DocumentTypeEnum.kAssemblyDocumentObject: doc = new AssemblyDocument(_App, "Assembly" + _Counter); break;
                 case DocumentTypeEnum.kDrawingDocumentObject: doc = new DrawingDocument(_App, "Drawing" + _Counter); break;
                 case DocumentTypeEnum.kPartDocumentObject: doc = new PartDocument(_App, "Part" + _Counter); break;
+                case DocumentTypeEnum.kPresentationDocumentObject: doc = new PresentationDocument(_App, "Presentation" + _Counter); break;
                 default: throw new ArgumentException("Documents of type " + DocumentType + " are not held by the stand-in.");
             }
             doc.TemplateFileName = TemplateFileName;
@@ -183,6 +184,13 @@ namespace Inventor
     }
 
     public class DrawingSettings { public bool DeferUpdates { get; set; } }
+
+    /// <summary>A presentation of an assembly; the program only makes new ones.</summary>
+    public class PresentationDocument : Document
+    {
+        internal PresentationDocument(global::Inventor.Application app, string displayName) : base(app, displayName)
+            => DocumentType = DocumentTypeEnum.kPresentationDocumentObject;
+    }
 
     public class File { public string FullFileName { get; set; } }
 

@@ -7,7 +7,7 @@ namespace Inventor
     public enum BreakOrientationEnum { kHorizontalBreakOrientation }
     public enum BreakStyleEnum { kStructuralBreakStyle }
     public enum DocumentLoadStateEnum { kDocumentLoadState_FullyLoaded }
-    public enum DocumentTypeEnum { kPartDocumentObject, kAssemblyDocumentObject, kDrawingDocumentObject }
+    public enum DocumentTypeEnum { kPartDocumentObject, kAssemblyDocumentObject, kDrawingDocumentObject, kPresentationDocumentObject }
     public enum DraftingStandardEnum { kDefault_DraftingStandard, kANSI_DraftingStandard }
     public enum DrawingViewStyleEnum { kFromBaseDrawingViewStyle, kShadedDrawingViewStyle, kShadedHiddenLineDrawingViewStyle, kHiddenLineDrawingViewStyle, kHiddenLineRemovedDrawingViewStyle }
     public enum EventTimingEnum { kBefore, kAfter }

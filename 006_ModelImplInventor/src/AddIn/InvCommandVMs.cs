@@ -599,6 +599,7 @@ namespace Model.Impl.Inventor.AddIn
             CmdPart = new RelayCommand(o => NewDocument(DocumentTypeEnum.kPartDocumentObject));
             CmdAssembly = new RelayCommand(o => NewDocument(DocumentTypeEnum.kAssemblyDocumentObject));
             CmdDrawing = new RelayCommand(o => NewDocument(DocumentTypeEnum.kDrawingDocumentObject));
+            CmdPresentation = new RelayCommand(o => NewDocument(DocumentTypeEnum.kPresentationDocumentObject));
             CmdOpenDocument = new RelayCommand(o => OpenFile(ChooseFile("Inventor|*.ipt;*.iam;*.idw;*.dwg")));
             CmdImportCADFile = new RelayCommand(o => OpenFile(ChooseFile("CAD|*.stp;*.step;*.igs;*.iges;*.sat")));
             NewCommands = new List<System.Tuple<ICommand, string>>
@@ -606,6 +607,7 @@ namespace Model.Impl.Inventor.AddIn
                 System.Tuple.Create(CmdPart, DocumentTypeText(".ipt")),
                 System.Tuple.Create(CmdAssembly, DocumentTypeText(".iam")),
                 System.Tuple.Create(CmdDrawing, DocumentTypeText(".idw")),
+                System.Tuple.Create(CmdPresentation, DocumentTypeText(".ipn")),
             };
             OpenCommands = new List<System.Tuple<ICommand, string>>
             {
@@ -621,6 +623,7 @@ namespace Model.Impl.Inventor.AddIn
         public override ICommand CmdPart { get; }
         public override ICommand CmdAssembly { get; }
         public override ICommand CmdDrawing { get; }
+        public override ICommand CmdPresentation { get; }
         public override ICommand CmdOpenDocument { get; }
         public override ICommand CmdImportCADFile { get; }
 
@@ -632,6 +635,7 @@ namespace Model.Impl.Inventor.AddIn
                 case ".iam": return Text.DB["PLT_HomeScreen_002", "Baugruppe"];
                 case ".idw":
                 case ".dwg": return Text.DB["PLT_HomeScreen_003", "Zeichnung"];
+                case ".ipn": return Text.DB["PLT_HomeScreen_006", "Präsentation"];
                 default: return extension;
             }
         }

@@ -65,7 +65,7 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
-        public void HomeScreenMakesANewPartAndOpensARecentDocument()
+        public void HomeScreenMakesNewDocumentsAndOpensARecentDocument()
         {
             using (var host = new ElementTests())
             {
@@ -78,6 +78,8 @@ namespace PRIBEREN.Tests.Windows
                 home.CmdPart.Execute(null);
 
                 Assert.Equal(DocumentTypeEnum.kPartDocumentObject, inventor.ActiveDocument.DocumentType);
+                home.CmdPresentation.Execute(null);
+                Assert.Equal(DocumentTypeEnum.kPresentationDocumentObject, inventor.ActiveDocument.DocumentType);
                 // the element assembly open before
                 Assert.Single(home.OpenDocuments, d => d.Item is AssemblyDocument);
 
