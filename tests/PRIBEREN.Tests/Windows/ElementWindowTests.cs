@@ -107,10 +107,21 @@ namespace PRIBEREN.Tests.Windows
             Assert.All(BarXs(), x => Assert.InRange(x, 200 - 1e-6, 300 + 1e-6));
         }
 
-        [Fact]
-        public void ReplaceWithElementCopyPutsANewElementOfTheNameInThePickedOnesPlace()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ReplaceWithElementCopyPutsANewElementOfTheNameInThePickedOnesPlace(bool connected)
         {
-            AddElement(AddFramework(0, 200)[0]);
+            if (!connected)
+                AddElement(AddFramework(0, 200)[0]);
+            else
+            {
+                var (placed, target) = AddElementAndTarget();
+                var connect = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.Elements.ConnectElementVM>("ConnectElement");
+                _Host.Pick(Occurrence(placed), null, target, null, target.Edges[1], null);
+                connect.CmdSelectElement.Execute(null);
+                connect.CmdApply.Execute(null);
+            }
             // the facade as the window finds it: read from its assembly
             _Host.App.ResetCurrentElement();
             var element = Facade.Elements.Single();
@@ -130,6 +141,8 @@ namespace PRIBEREN.Tests.Windows
             Assert.StartsWith("Copy", copy.DisplayName);
             Assert.NotEqual(element.Source.Id, copy.Source.Id);
             Assert.Equal(4, copy.Source.Bars.Count);
+            Assert.NotNull(Assert.Single(copy.Source.Panels).Surface);
+            Assert.Single(_Host.Assembly.ComponentDefinition.Occurrences.Cast<ComponentOccurrence>(), o => o.Definition is AssemblyComponentDefinition);
         }
     }
 }

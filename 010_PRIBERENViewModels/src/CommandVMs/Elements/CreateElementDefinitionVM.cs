@@ -11,7 +11,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
         /// <summary>
         /// Fills a new element like the element the map starts from: every bar of it is added
         /// with its variant along the axis the map gives, every panel with its definition on the
-        /// surface the map gives.
+        /// new element's own surface where the map gives one outside it (a facade's surface).
         /// </summary>
         public static void CreateElemenByModelMap(IElement newElement, TopologicalModelMap map)
         {
@@ -19,7 +19,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
             foreach (var entry in map.BarAxisMap)
                 newElement.AddBar(entry.Value, entry.Key.Variant);
             foreach (var entry in map.PanelSurfaceMap)
-                newElement.AddPanel(entry.Value, entry.Key.Definition);
+                newElement.AddPanel(newElement.Framework?.FindSurface(entry.Value) ?? entry.Value, entry.Key.Definition);
             newElement.EndUpdate();
         }
     }
