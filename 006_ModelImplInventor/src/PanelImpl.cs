@@ -201,6 +201,9 @@ namespace Model.Impl.Inventor
                 if (Definition.IsEqualTo(value))
                     return;
 
+                // the layer parts are read while their definition is still the panel's: on a
+                // panel read afresh the new one would know none of them
+                GetInstances();
                 base.Definition = value;
                 DefinitionID = Definition?.Id;
 

@@ -136,30 +136,34 @@ namespace PRIBEREN.Tests.Windows
             Assert.Equal(new[] { 8.0, 16, 10 }, panel.GetInstances().Cast<IPanelPart>().Select(p => p.Thickness.Value));
         }
 
-        [Theory]
-        [InlineData(PanelVariant.TripleGlass, 5)]
-        [InlineData(PanelVariant.SingleGlass, 1)]
-        public void EditPanelGivesThePickedPanelsTheChosenLayers(PanelVariant variant, int layers)
+        [Fact]
+        public void EditPanelGivesThePickedPanelsTheChosenLayers()
         {
-            var panels = AddTwoPanels();
-            _Host.Pick(panels.Select(WindowHost.Occurrence).ToArray());
-            var vm = _Host.ViewModel<CreatePanelVM>("EditPanel");
-            Assert.Equal(PanelVariant.DoubleGlass, vm.SelectedPanelVariant);
-            Assert.Equal(3, vm.PanelLayers.Count);
-            // removed and picked again in the window
-            vm.CmdRemovePanels.Execute(null);
-            Assert.Equal("Füllung selektieren", vm.SelectionText);
-            _Host.Pick(panels.Select(WindowHost.Occurrence).ToArray());
-            vm.CmdSelectEntities.Execute(null);
-            Assert.Equal("2 Füllungen ausgewählt", vm.SelectionText);
+            AddTwoPanels();
+            // two windows one after the other, each on the element read afresh (as when the document is opened again)
+            foreach (var (variant, layers) in new[] { (PanelVariant.TripleGlass, 5), (PanelVariant.SingleGlass, 1) })
+            {
+                var panels = ReadPanels();
+                _Host.Pick(panels.Select(WindowHost.Occurrence).ToArray());
+                var vm = _Host.ViewModel<CreatePanelVM>("EditPanel");
+                Assert.Equal(panels[0].Definition.Parts.Count, vm.PanelLayers.Count);
+                // removed and picked again in the window
+                vm.CmdRemovePanels.Execute(null);
+                Assert.Equal("Füllung selektieren", vm.SelectionText);
+                _Host.Pick(panels.Select(WindowHost.Occurrence).ToArray());
+                vm.CmdSelectEntities.Execute(null);
+                Assert.Equal("2 Füllungen ausgewählt", vm.SelectionText);
 
-            vm.SelectedPanelVariant = variant;
-            vm.CmdApply.Execute(null);
+                vm.SelectedPanelVariant = variant;
+                vm.CmdApply.Execute(null);
 
-            var read = ReadPanels();
-            Assert.Equal(2, read.Count);
-            Assert.All(read, panel => Assert.Equal(layers, LayerCount(panel)));
-            Assert.All(read, panel => Assert.Equal(layers, panel.Definition.Parts.Count));
+                var read = ReadPanels();
+                Assert.Equal(2, read.Count);
+                Assert.All(read, panel => Assert.Equal(layers, LayerCount(panel)));
+                Assert.All(read, panel => Assert.Equal(layers, panel.Definition.Parts.Count));
+                // the host holds the new layer parts only
+                Assert.All(read, panel => Assert.Equal(layers, WindowHost.Occurrence(panel).SubOccurrences.Count));
+            }
         }
 
         [Fact]
