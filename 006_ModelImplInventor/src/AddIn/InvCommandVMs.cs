@@ -1187,6 +1187,8 @@ namespace Model.Impl.Inventor.AddIn
             DefaultTrims = imperial ? DefaultTrimsImperial : DefaultTrimsMetric;
             if (IsEditMode)
                 UpdatePanelSelectionParamter();
+            else
+                ShowVariantLayers();
         }
 
         /// <summary>The view model of the database window last opened.</summary>

@@ -109,6 +109,22 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
+        public void CreatePanelOpensWithTheLayersOfTheVariantItShows()
+        {
+            var face = _Host.AddFrameworkFace(0);
+            var vm = _Host.ViewModel<CreatePanelVM>("CreatePanel");
+            _Host.Pick(face);
+            vm.CmdSelectEntities.Execute(null);
+
+            Assert.Equal(PanelVariant.SingleGlass, vm.SelectedPanelVariant);
+            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
+            vm.CmdApply.Execute(null);
+
+            var panel = ReadPanels().Single();
+            Assert.Equal(1, WindowHost.Occurrence(panel).SubOccurrences.Count);
+        }
+
+        [Fact]
         public void CreatePanelTakesTheDefinitionChosenInTheDatabase()
         {
             var face = _Host.AddFrameworkFace(0);

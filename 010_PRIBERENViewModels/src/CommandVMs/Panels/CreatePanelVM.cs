@@ -489,6 +489,16 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
                 }
             }
         }
+
+        /// <summary>
+        /// The layers and layer commands of the variant shown, for a window that opens with no
+        /// panels to take them from.
+        /// </summary>
+        protected void ShowVariantLayers()
+        {
+            AddLayerCommands = GetLayerCommands(SelectedPanelVariant);
+            PanelLayers = CreateDefaultLayers(SelectedPanelVariant);
+        }
         #endregion
 
         public string SelectionText
