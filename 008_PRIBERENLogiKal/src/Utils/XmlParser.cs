@@ -84,6 +84,8 @@ namespace PRIBEREN.LogiKal.Utils
         public static ILogiElevation LogiImportElevationXml(Guid projGuid, IEnumerable<BarPartDefinition> existingParts, string path, Matrix3D mtx)
         {
             var root = Load(path);
+            // a profile that stands twice in the elevation is one part, as it is one article
+            var parts = existingParts?.ToList() ?? new List<BarPartDefinition>();
 
             var bars = new List<ILogiBar>();
             foreach (var barElement in root.Elements("BAR"))
@@ -91,7 +93,8 @@ namespace PRIBEREN.LogiKal.Utils
                 var barGuid = ReadGuid(barElement, "guid");
                 var barAxis = ReadAxis(barElement.Element("AXIS"), mtx);
                 var partElements = barElement.Elements("PART").ToList();
-                var barDefinition = CreateBarDefinition(barElement, partElements, existingParts, out var partDefinitions);
+                var barDefinition = CreateBarDefinition(barElement, partElements, parts, out var partDefinitions);
+                parts.AddRange(partDefinitions.Except(parts).ToList());
 
                 var barParts = new List<ILogiBarPart>();
                 for (int i = 0; i < partElements.Count; i++)

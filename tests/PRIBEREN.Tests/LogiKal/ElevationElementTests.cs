@@ -72,6 +72,18 @@ namespace PRIBEREN.Tests.LogiKal
         }
 
         [Fact]
+        public void AProfileThatStandsTwiceInTheElevationKeepsItsItemNumberOnBothBars()
+        {
+            var logi = LogIn();
+            _Host.Element.ExternalData = new LogiElementDefinitionData(new LogiProjectID(PriviTiaV3Tests._Office), 0, "", false, DateTime.MinValue, null, null);
+
+            logi.ImportElevation(_Host.Element, PriviTiaV3Tests._Office, PriviTiaV3Tests._Twice);
+
+            App.ResetCurrentElement();
+            Assert.Equal(new[] { "20001", "20001" }, _Host.Element.Bars.Select(b => b.PartChains.Single().Segments.Single().Definition.ProfileItemNumber?.Value));
+        }
+
+        [Fact]
         public void ExportedBarsAreANewElevationOfTheProjectReadBackWithTheirProfiles()
         {
             var logi = LogIn();

@@ -18,7 +18,7 @@ namespace PRIBEREN.Tests.LogiKal
     [Collection(nameof(PRIBEREN.Tests.Inventor.ElementTests))]
     public class PriviTiaV3Tests
     {
-        internal static readonly Guid _Office = Guid.NewGuid(), _School = Guid.NewGuid(), _Elevation = Guid.NewGuid();
+        internal static readonly Guid _Office = Guid.NewGuid(), _School = Guid.NewGuid(), _Elevation = Guid.NewGuid(), _Twice = Guid.NewGuid();
 
         internal sealed class HostLogiApi : LogiApi
         {
@@ -37,7 +37,8 @@ namespace PRIBEREN.Tests.LogiKal
                     new XElement("Project", new XAttribute("Guid", _Office), new XAttribute("Name", "Office"), new XAttribute("JobNumber", "J-1"),
                         // the export goes to the phase with the empty id
                         new XElement("Phase", new XAttribute("Guid", Guid.Empty), new XAttribute("Name", "Phase 1"),
-                            new XElement("Elevation", new XAttribute("Guid", _Elevation), new XAttribute("Name", "1"), new XAttribute("Amount", 2)))),
+                            new XElement("Elevation", new XAttribute("Guid", _Elevation), new XAttribute("Name", "1"), new XAttribute("Amount", 2)),
+                            new XElement("Elevation", new XAttribute("Guid", _Twice), new XAttribute("Name", "2"), new XAttribute("Amount", 1)))),
                     new XElement("ProjectCenter", new XAttribute("Guid", Guid.NewGuid()), new XAttribute("Name", "Archive"),
                         new XElement("Project", new XAttribute("Guid", _School), new XAttribute("Name", "School"), new XAttribute("JobNumber", "J-2"),
                             new XElement("Phase", new XAttribute("Guid", Guid.NewGuid()), new XAttribute("Name", "Phase 1"))))))
@@ -50,6 +51,9 @@ namespace PRIBEREN.Tests.LogiKal
                         new XAttribute("material", "GLASS"), new XAttribute("item", "30002"), Point("NORMAL", 0, 0, 1),
                         Line(0, 0, 1500, 0), Line(1500, 0, 1500, 1000), Line(1500, 1000, 0, 1000), Line(0, 1000, 0, 0)))
                 .Save(Path.Combine(folder, "elevations", _Elevation + ".xml"));
+            // one profile standing twice
+            new XElement("ELEVATION", new XAttribute("guid", _Twice), Bar("Mullion", "20001", 0, 0, 0, 2000, 90), Bar("Mullion", "20001", 1500, 0, 1500, 2000, 90))
+                .Save(Path.Combine(folder, "elevations", _Twice + ".xml"));
             return starter;
         });
 
