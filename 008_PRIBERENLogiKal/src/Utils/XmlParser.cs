@@ -150,6 +150,7 @@ namespace PRIBEREN.LogiKal.Utils
             {
                 Name = ReadString(owner, "name", ReadString(mainPart, "name")),
                 Supplier = ReadString(owner, "supplier", ReadString(mainPart, "supplier")),
+                DataSource = "LogiKal",
             };
 
             partDefinitions = new List<BarPartDefinition>();

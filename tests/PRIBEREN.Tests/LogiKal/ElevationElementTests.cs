@@ -84,6 +84,22 @@ namespace PRIBEREN.Tests.LogiKal
         }
 
         [Fact]
+        public void LogiExportByVisibilityListsTheBarsThatCameFromLogiKal()
+        {
+            var logi = LogIn();
+            _Host.Element.ExternalData = new LogiElementDefinitionData(new LogiProjectID(PriviTiaV3Tests._Office), 0, "", false, DateTime.MinValue, null, null);
+            logi.ImportElevation(_Host.Element, PriviTiaV3Tests._Office, PriviTiaV3Tests._Elevation);
+            _Host.AddBar();
+
+            App.ResetCurrentElement();
+            var export = _Host.ViewModel<PRIBEREN.ViewModels.CommandVMs.LogiKal.LogiExportVM>("LogiExport");
+
+            var listed = export.VisibleInstances.Select(i => i.Reference).ToList();
+            Assert.Equal(new[] { "Mullion", "Transom" }, listed.OfType<IBar>().Select(b => b.Definition.Name));
+            Assert.Single(listed.OfType<IPanel>());
+        }
+
+        [Fact]
         public void ExportedBarsAreANewElevationOfTheProjectReadBackWithTheirProfiles()
         {
             var logi = LogIn();
