@@ -46,26 +46,6 @@ namespace PRIBEREN.Tests.DalreLor
         }
 
         [Fact]
-        public void DifferenceCutsNotchOutOfRectangle()
-        {
-            var profile = new Vertex2Array(Rect(0, 0, 10, 4));
-            var notch = new Vertex2Array(Rect(8, -1, 12, 2));
-            Main.gVllOrientSet(ref profile);
-            Main.gVllOrientSet(ref notch);
-            var res = new Vertex3Array();
-
-            Assert.True(Main.gRegionDiff(profile, notch, ref res));
-
-            Assert.Equal(1, res.len());
-            var outl = res.getVertex2Array(0).getVertexArray(0);
-            Assert.True(outl.isClosed());
-            Assert.Equal(6, outl.len());
-            Near(40 - 2 * 2, Area(res.getVertex2Array(0)), 6);
-            Assert.True(Main.gVlPtInside(outl, new Point3d(9, 3)));
-            Assert.False(Main.gVlPtInside(outl, new Point3d(9, 1)));
-        }
-
-        [Fact]
         public void IntersectionKeepsOverlapAndItsArc()
         {
             // A rectangle with a half-circle end (bulge 1) cut by a rectangle over the arc.

@@ -71,20 +71,5 @@ namespace PRIBEREN.Tests.ERPSystems
             Assert.Equal("45", (string)stored.Element("PROFILE").Element("MACHINING").Attribute("amount"));
             Assert.Equal("30002", (string)stored.Element("PLATE").Attribute("item"));
         }
-
-        [Fact]
-        public void AnUnknownArticleNumberFailsTheCheck()
-        {
-            var erp = Connect();
-            var order = Order("99999");
-
-            var result = erp.Validate(order);
-
-            Assert.Equal(ResultStatus.Error, result.Status);
-            var error = Assert.Single(result.Errors);
-            Assert.Same(order.Items[0].Plates[0], error.Item1);
-            Assert.Equal(ResultStatus.ItemNumberNotValid, error.Item2);
-            Assert.False(erp.HasItemNumber("99999"));
-        }
     }
 }

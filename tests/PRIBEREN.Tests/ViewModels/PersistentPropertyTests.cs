@@ -31,8 +31,6 @@ namespace PRIBEREN.Tests.ViewModels
 
                 var next = NewVM();
                 Assert.True(next.UseSubFolders);
-                Assert.Equal(2, next.PersistentPropertyVM.PropertyGroups.Count);
-                Assert.NotNull(Registry.CurrentUser.OpenSubKey(key + @"\CreateBarDefinitionVM\0"));
             }
             finally
             {

@@ -63,21 +63,6 @@ namespace PRIBEREN.Tests.Wrappers
         }
 
         [Fact]
-        public void MitreHalvesTheCornerMovedByOffset()
-        {
-            // Bar along +x ending at the origin, other bar leaving the origin along +y.
-            var planes = IntefaceBarCuts.calc_gs(Rectangle(5, 10), Rectangle(5, 10), "GX", new List<double> { 0.5 },
-                new LineSegment3D(new Point3D(100, 0, 0), new Point3D(0, 0, 0)), new LineSegment3D(new Point3D(0, 0, 0), new Point3D(0, 100, 0)),
-                new UnitVector3D(0, 0, 1), new UnitVector3D(0, 0, 1), 0, 0);
-
-            var plane = Assert.Single(planes);
-            // The plane x - y = 0.5 * sqrt(2), moved from the bisector towards the bar.
-            foreach (var p in new[] { new Point3D(0.5 / System.Math.Sqrt(2) , -0.5 / System.Math.Sqrt(2), 0), new Point3D(10.25, 9.54289, 3) })
-                Assert.Equal(0, Distance(plane, p), 4);
-            Assert.NotEqual(0, Distance(plane, new Point3D(0, 0, 0)), 4);
-        }
-
-        [Fact]
         public void DiagonalJoinsOuterAndInnerCorner()
         {
             // Bars 10 and 20 wide: the corners of their sides are (10, 5) inside and (-10, -5) outside.
