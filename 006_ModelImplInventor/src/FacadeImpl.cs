@@ -263,7 +263,7 @@ namespace Model.Impl.Inventor
             return element;
         }
 
-        private List<Axis> CreateAxes(IElement element, ICollection<EdgeProxy> edges)
+        internal List<Axis> CreateAxes(IElement element, ICollection<EdgeProxy> edges)
         {
             var frame = element.Framework as ElementFrameworkImpl;
             var axes = new List<Axis>();

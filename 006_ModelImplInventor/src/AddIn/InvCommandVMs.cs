@@ -100,9 +100,9 @@ namespace Model.Impl.Inventor.AddIn
         /// The framework edges the user picked, made into axes as the framework makes its axes, as
         /// the window's mode says: each into the long axis along it (LongEdge), into an axis of that
         /// edge alone (Edge), or all into one axis (AdjacentEdges); the axis gets its id when the
-        /// element takes it.
+        /// element takes it. Without checkCollisions an edge under a bar gives its axis too.
         /// </summary>
-        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt, AxisSelectionMode mode = AxisSelectionMode.LongEdge)
+        internal static List<Axis> PickAxes(InvAddinApplication app, IElementRef element, string prompt, AxisSelectionMode mode = AxisSelectionMode.LongEdge, bool checkCollisions = true)
         {
             var framework = element?.Source.Framework as ElementFrameworkImpl;
             var axes = new List<Axis>();
@@ -114,7 +114,7 @@ namespace Model.Impl.Inventor.AddIn
                     adjacent.Add(edge);
                     continue;
                 }
-                var axis = framework != null && framework.CheckEdge(edge, true) ? Topology.AxisFactory.Create(framework, edge, mode != AxisSelectionMode.Edge, true) : null;
+                var axis = framework != null && framework.CheckEdge(edge, checkCollisions) ? Topology.AxisFactory.Create(framework, edge, mode != AxisSelectionMode.Edge, checkCollisions) : null;
                 if (axis != null)
                     axes.Add(axis);
             }
@@ -184,16 +184,19 @@ namespace Model.Impl.Inventor.AddIn
                 select(element);
         }
 
-        internal void PickSurfaces(Action<List<IPlanarSurface>> update)
+        /// <summary>The facade framework gets its axes along the picked faces' edges, as an element made on them gets its own.</summary>
+        internal void PickSurfaces(IFacadeRef facade, Action<List<IPlanarSurface>> update)
         {
             var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_001", "Fläche nicht selektiert"]);
+            foreach (SurfaceInv surface in surfaces)
+                ((FacadeImpl)facade.Source).CreateAxes(facade.Source, surface.GetEdges());
             if (surfaces.Count > 0)
                 update(surfaces);
         }
 
         internal void PickAxes(IFacadeRef facade, Action<List<Axis>> update)
         {
-            var axes = InvPicking.PickAxes(_App, facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"]);
+            var axes = InvPicking.PickAxes(_App, facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"], checkCollisions: false);
             if (axes.Count > 0)
                 update(axes);
         }
@@ -214,7 +217,7 @@ namespace Model.Impl.Inventor.AddIn
         protected override void StartSurfaceSelection(IReadOnlyCollection<IPlanarSurface> preselection = null)
         {
             base.StartSurfaceSelection(preselection);
-            _Support.PickSurfaces(UpdateSelectedSurfaces);
+            _Support.PickSurfaces(Facade, UpdateSelectedSurfaces);
         }
 
         protected override void StartAxisSelection()
@@ -239,7 +242,7 @@ namespace Model.Impl.Inventor.AddIn
         protected override void StartSurfaceSelection(IReadOnlyCollection<IPlanarSurface> preselection = null)
         {
             base.StartSurfaceSelection(preselection);
-            _Support.PickSurfaces(UpdateSelectedSurfaces);
+            _Support.PickSurfaces(Facade, UpdateSelectedSurfaces);
         }
 
         protected override void StartAxisSelection()

@@ -7,21 +7,18 @@ using Model.Impl.Inventor;
 using Model.Impl.Inventor.AddIn;
 using Model.Impl.Inventor.Helpers;
 using PRIBEREN.Model;
-using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
-using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.LogiKal;
 using PRIBEREN.ViewModels.CommandVMs;
-using PRIBEREN.ViewModels.Core;
 using Xunit;
 
 namespace PRIBEREN.Tests.Windows
 {
     /// <summary>
-    /// Tagging, visibility filter, bar transformation, detaching, LogiKal element import and the edit
+    /// Tagging, visibility filter, bar transformation, LogiKal element import and the edit
     /// chooser, each through its command as the add-in's start makes it on the stand-in host.
     /// </summary>
     [Collection(nameof(ElementTests))]
@@ -80,25 +77,6 @@ namespace PRIBEREN.Tests.Windows
             edit.CmdApply.Execute(null);
             App.ResetCurrentElement();
             Assert.Equal("Glass edited", _Start.Element.Panels.Single().Definition.Name);
-        }
-
-        [Fact]
-        public void DetachFromSurfaceDropsThePickedElementsLinkToTheSurface()
-        {
-            var facade = Facade();
-            var placed = facade.Source.AddElement(facade.Source.CreateElement("E", null, null), Matrix3D.Identity);
-            // the link as AttachSurface stores it, read back with the facade
-            BinaryDataFactory.WriteObject(placed.OccurrenceGenData, "FrameConnector",
-                new FrameConnector(new List<SurfaceID>(), new BarID(), true, new AxisID(), true, new Dictionary<BarID, AxisID>()));
-            App.ResetCurrentElement();
-            Pick(placed);
-            var detach = _Start.ViewModel<CommandVM>("DetachFromSurface");
-
-            detach.CmdApply.Execute(null);
-
-            App.ResetCurrentElement();
-            var read = ((IFacadeRef)App.CurrentObject).Source.Elements.Single();
-            Assert.Null(BinaryDataFactory.ReadObject<FrameConnector>(read.OccurrenceGenData, "FrameConnector"));
         }
 
         [Fact]

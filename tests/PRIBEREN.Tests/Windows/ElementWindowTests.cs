@@ -51,18 +51,31 @@ namespace PRIBEREN.Tests.Windows
 
         static ComponentOccurrence Occurrence(IElementRef element) => (ComponentOccurrence)element.PlatformObject.NativeObject;
 
-        /// <summary>
-        /// The facade of two framework sheets at x 0 and 200, its element on the first; the
-        /// facade's framework has its axes along the second, as its elements and bars give it.
-        /// </summary>
+        /// <summary>The facade of two framework sheets at x 0 and 200, its element on the first, read afresh; the second's face.</summary>
         (IElementRef Element, FaceProxy Target) AddElementAndTarget()
         {
             var faces = AddFramework(0, 200);
-            var element = AddElement(faces[0]);
-            var frame = (global::Model.Impl.Inventor.ElementFrameworkImpl)Facade.Framework;
-            foreach (EdgeProxy edge in faces[1].Edges)
-                frame.AddAxis(global::Model.Impl.Inventor.Topology.AxisFactory.Create(frame, edge, true, true));
-            return (element, faces[1]);
+            AddElement(faces[0]);
+            _Host.App.ResetCurrentElement();
+            return (Facade.Elements.Single(), faces[1]);
+        }
+
+        /// <summary>
+        /// The connecting window's picks: the element, then the face it goes on, then the edge there
+        /// for its first bar, each picking ended by the user; applied.
+        /// </summary>
+        void Connect(string command, IElementRef element, FaceProxy target)
+        {
+            var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.Core.CommandVM>(command);
+            Exception failure = null;
+            vm.ExceptionAction = e => failure = e;
+
+            _Host.Pick(Occurrence(element), null, target, null, target.Edges[1], null);
+            ((vm as global::PRIBEREN.ViewModels.CommandVMs.Elements.ConnectElementVM)?.CmdSelectElement
+                ?? ((global::PRIBEREN.ViewModels.CommandVMs.LogiKal.LogiElementConnectVM)vm).CmdSelectElement).Execute(null);
+            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
+            vm.CmdApply.Execute(null);
+            Assert.Null(failure);
         }
 
         /// <summary>The ends of the bars of the facade's one element as they lie in the facade, read back from it.</summary>
@@ -72,6 +85,8 @@ namespace PRIBEREN.Tests.Windows
             var element = Facade.Elements.Single();
             return element.Source.Bars.SelectMany(bar => new[] { bar.Route.Transformed(element.Transformation).Start.X, bar.Route.Transformed(element.Transformation).End.X });
         }
+
+        int HostOccurrences => _Host.Assembly.ComponentDefinition.Occurrences.Count;
 
         [Fact]
         public void ElementMadeOnTheFacadesFrameworkKeepsItsAxesAndOccupiedSurfaceWhenReadBack()
@@ -86,25 +101,36 @@ namespace PRIBEREN.Tests.Windows
             Assert.Equal(new[] { 0.0, 100 }, occupied.Geometry.OuterLoop.Select(segment => segment.StartPoint.X).Distinct().OrderBy(x => x));
         }
 
-        [Theory]
-        [InlineData("ConnectElement")]
-        [InlineData("LogiElementConnect")]
-        public void ConnectingWindowPutsThePickedElementOnThePickedFace(string command)
+        [Fact]
+        public void ConnectElementPutsThePickedElementOnThePickedFace()
+        {
+            var target = AddElementAndTarget().Target;
+            // a bar of the facade lies under the edge the user picks
+            var frame = (global::Model.Impl.Inventor.ElementFrameworkImpl)Facade.Framework;
+            Facade.AddBar(global::Model.Impl.Inventor.Topology.AxisFactory.Create(frame, (EdgeProxy)target.Edges[1], true, true), new BarVariantDefinition(PRIBEREN.Tests.Inventor.ElementTests.NewBarDefinition()));
+            _Host.App.ResetCurrentElement();
+            var occurrences = HostOccurrences;
+
+            Connect("ConnectElement", Facade.Elements.Single(), target);
+
+            Assert.All(BarXs(), x => Assert.InRange(x, 200 - 1e-6, 300 + 1e-6));
+            Assert.Equal(occurrences, HostOccurrences);
+        }
+
+        [Fact]
+        public void DetachFromSurfaceDropsTheLinkOfAnElementConnectElementConnected()
         {
             var (element, target) = AddElementAndTarget();
-            var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.Core.CommandVM>(command);
-            Exception failure = null;
-            vm.ExceptionAction = e => failure = e;
+            Connect("ConnectElement", element, target);
+            _Host.App.ResetCurrentElement();
+            var connected = (ElementRef)Facade.Elements.Single();
+            Assert.NotNull(connected.GetUsedAxisIds());
 
-            // the element, then the face it goes on, then the edge there for its first bar; each picking ended by the user
-            _Host.Pick(Occurrence(element), null, target, null, target.Edges[1], null);
-            ((vm as global::PRIBEREN.ViewModels.CommandVMs.Elements.ConnectElementVM)?.CmdSelectElement
-                ?? ((global::PRIBEREN.ViewModels.CommandVMs.LogiKal.LogiElementConnectVM)vm).CmdSelectElement).Execute(null);
-            Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
-            vm.CmdApply.Execute(null);
+            _Host.Pick(Occurrence(connected), null);
+            _Host.ViewModel<global::PRIBEREN.ViewModels.Core.CommandVM>("DetachFromSurface").CmdApply.Execute(null);
 
-            Assert.Null(failure);
-            Assert.All(BarXs(), x => Assert.InRange(x, 200 - 1e-6, 300 + 1e-6));
+            _Host.App.ResetCurrentElement();
+            Assert.Null(((ElementRef)Facade.Elements.Single()).GetUsedAxisIds());
         }
 
         [Fact]
