@@ -60,7 +60,7 @@ namespace PRIBEREN.Tests.LogiKal
             new XElement("LINE3D", new XAttribute("x1", x1), new XAttribute("y1", y1), new XAttribute("z1", 0),
                                    new XAttribute("x2", x2), new XAttribute("y2", y2), new XAttribute("z2", 0));
 
-        static XElement Bar(string name, string item, double x1, double y1, double x2, double y2, double startAngle)
+        internal static XElement Bar(string name, string item, double x1, double y1, double x2, double y2, double startAngle)
         {
             var contour = new XElement("CONTOUR", new XAttribute("material", "ALUMINUM"),
                 new XElement("LINE", new XAttribute("x1", 0), new XAttribute("y1", 0), new XAttribute("x2", 50), new XAttribute("y2", 0)),
