@@ -186,10 +186,7 @@ namespace PRIBEREN.Tests.Windows
             else
             {
                 var (placed, target) = AddElementAndTarget();
-                var connect = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.Elements.ConnectElementVM>("ConnectElement");
-                _Host.Pick(Occurrence(placed), null, target, null, target.Edges[1], null);
-                connect.CmdSelectElement.Execute(null);
-                connect.CmdApply.Execute(null);
+                Connect("ConnectElement", placed, target);
             }
             // the facade as the window finds it: read from its assembly
             _Host.App.ResetCurrentElement();
