@@ -84,7 +84,8 @@ namespace PRIBEREN.Model
                 _Id = PlatformObject.Id;
                 _VersionId = PlatformObject.VersionId;
 
-                _Framework.InitDynamicAxis();
+                if (!_Framework.IsEmpty)
+                    _Framework.InitDynamicAxis();
 
                 _Library.ReadBuffer(DefinitionGenData.Get(LIBRARY, ""));
                 _ExternalData = BinaryDataFactory.ReadObject<LogiElementDefinitionData>(

@@ -1213,9 +1213,9 @@ namespace Model.Impl.Inventor
 		}
 
 		/// <summary>
-		/// True when the framework has no axis.
+		/// True when the framework has no axis, neither loaded nor stored in the element.
 		/// </summary>
-		public bool IsEmpty => !Axes.Any();
+		public bool IsEmpty => !Axes.Any() && !(AxisFactory.ReadAxisData(_Parent)?.Count > 0);
 
 		/// <summary>
 		/// The surfaces the element is restricted to (all framework faces when unrestricted), with

@@ -179,7 +179,7 @@ namespace Model.Impl.Inventor.AddIn
 
         internal void PickElement(IFacadeRef facade, Action<IElementRef> select)
         {
-            var element = InvPicking.PickElements(_App, facade, Text.DB["PLT_LogiElementConnect_002", "Kein Basiselement verfügbar"]).FirstOrDefault();
+            var element = InvPicking.PickElements(_App, facade, Text.DB["PLT_LogiElementConnect_005", "Element auswählen"]).FirstOrDefault();
             if (element != null)
                 select(element);
         }
@@ -187,7 +187,7 @@ namespace Model.Impl.Inventor.AddIn
         /// <summary>The facade framework gets its axes along the picked faces' edges, as an element made on them gets its own.</summary>
         internal void PickSurfaces(IFacadeRef facade, Action<List<IPlanarSurface>> update)
         {
-            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_001", "Fläche nicht selektiert"]);
+            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_LogiElementConnect_006", "Fläche auswählen"]);
             foreach (SurfaceInv surface in surfaces)
                 ((FacadeImpl)facade.Source).CreateAxes(facade.Source, surface.GetEdges());
             if (surfaces.Count > 0)
@@ -261,7 +261,7 @@ namespace Model.Impl.Inventor.AddIn
 
         protected override void StartSelection()
         {
-            SelectedElementRef = InvPicking.PickElements(_App, Facade, Text.DB["PLT_ReplaceDefinitionByCopy_001", "Keine Element-Referenz ausgewählt."]).FirstOrDefault() ?? SelectedElementRef;
+            SelectedElementRef = InvPicking.PickElements(_App, Facade, Text.DB["PLT_ReplaceDefinitionByCopy_003", "Element auswählen"]).FirstOrDefault() ?? SelectedElementRef;
             ElementName = SelectedElementRef?.DisplayName ?? string.Empty;
         }
 
@@ -800,7 +800,7 @@ namespace Model.Impl.Inventor.AddIn
 
         protected override void StartAxisSelection(AxisSelectionMode selectionMode)
         {
-            SelectedAxes = InvPicking.PickAxes(_App, _WorkElement, Text.DB["PLT_CreateParametricProfile_008", "Keine Achse ausgewählt"], selectionMode)
+            SelectedAxes = InvPicking.PickAxes(_App, _WorkElement, Text.DB["PLT_ChangeBarAxis_005", "Neue Achse auswählen"], selectionMode)
                 .Select(axis => InvertAxes ? axis.InvertedCopy() : axis).ToList();
             SelectedAxis = SelectedAxes.FirstOrDefault();
             base.StartAxisSelection(selectionMode);
