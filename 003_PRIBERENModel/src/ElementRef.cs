@@ -136,8 +136,7 @@ namespace PRIBEREN.Model
 			}
 
 			var normal = surface.GetSurfaceNormal(frameAxis);
-			// A LogiKal element's surface is the outline of its bars, as GetElementSurface reads it.
-			var baseBarNormal = (baseBar.IsLogiKalElement() ? baseBar.Parent.GetElementSurface() : baseBar.Parent.Framework.GetOccupiedSurface()).GetSurfaceNormal(baseBar.Route);
+			var baseBarNormal = baseBar.Parent.Framework.GetOccupiedSurface().GetSurfaceNormal(baseBar.Route);
 
 			return Helper.GetOrientation(baseBar.Route.AsLineSegment(), baseBarNormal, barStartOrEnd, frameAxis.AsLineSegment(), normal, frameAxisStartOrEnd);
 		}

@@ -1219,11 +1219,16 @@ namespace Model.Impl.Inventor
 
 		/// <summary>
 		/// The surfaces the element is restricted to (all framework faces when unrestricted), with
-		/// their segment normals; null when there are none.
+		/// their segment normals; for a LogiKal element on no framework face the outline of its bars,
+		/// each segment with the outline's normal; null when there are none.
 		/// </summary>
 		public PRIBEREN.Model.Geometry.ElementSurface GetOccupiedSurface()
 		{
-			return PRIBEREN.Model.Geometry.ElementSurface.TryCreate(this, GetRestriction());
+			var surface = PRIBEREN.Model.Geometry.ElementSurface.TryCreate(this, GetRestriction());
+			if (surface != null || !PRIBEREN.Model.Helpers.ModelHelper.IsLogiKalElement(_Parent)
+				|| !(PRIBEREN.Model.Helpers.ElementHelper.GetCombinedSurface(_Parent) is IPlanarSurface outline))
+				return surface;
+			return new PRIBEREN.Model.Geometry.ElementSurface(new (IPlanarSurface, IReadOnlyList<UnitVector3D>)[] { (outline, outline.Geometry.GetSegments().Select(s => outline.Normal).ToList()) });
 		}
 
 		/// <summary>
