@@ -51,7 +51,7 @@ namespace InventorHost
                         command.Show();
                         // Show makes no view when the command lacks what it works on.
                         Console.WriteLine(command.Step == "closed" ? command.Name + ": the window was shown and closed."
-                            : command.Name + ": no window, it lacks what it works on (current element: " + (app.CurrentObject?.Source.GetType().Name ?? "none")
+                            : command.Name + ": no window, it lacks what it works on (active document: " + host.ActiveDocument.DocumentType + ", current element: " + (app.CurrentObject?.Source.GetType().Name ?? "none")
                                 + ", LogiKal link: " + (app.LogiKal == null ? "none" : "found") + ", ERP: " + (app.ERPSystem == null ? "none" : "found") + ").");
                     }
                     catch (Exception ex)
