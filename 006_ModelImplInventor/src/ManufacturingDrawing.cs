@@ -904,8 +904,9 @@ namespace Model.Impl.Inventor
         }
 
         /// <summary>
-        /// Adds a sheet for each given segment that has none yet, the value being the amount in its
-        /// parts table; stops when the progress is cancelled.
+        /// Adds a sheet for each given segment that has none yet by the constructor's rules (one sheet
+        /// per tag, none for the bars of LogiKal elements), the value being the amount in its parts
+        /// table; stops when the progress is cancelled.
         /// </summary>
         public void GenerateSheets(Dictionary<IBarPartSegment, int> segmentData, bool useBreaks, IProgressReporter progress)
         {
@@ -916,6 +917,9 @@ namespace Model.Impl.Inventor
             {
                 var bar = pair.Key.Bar;
                 if (bar != null && GetCorrespondingSheet(bar, pair.Key) != null)
+                    continue;
+                if (ModelHelper.IsLogiKalElement(bar.Parent) || pair.Key.Tag.Value != string.Empty
+                    && segmentData.Keys.Any(segment => segment.Tag.Value == pair.Key.Tag.Value && GetCorrespondingSheet(segment.Bar, segment) != null))
                     continue;
                 ManufacturingDrawingSegment(pair.Key, useBreaks, pair.Value);
                 if (progress != null && progress.StepWithCheck(pair.Key.DisplayName))

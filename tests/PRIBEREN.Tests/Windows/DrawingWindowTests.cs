@@ -57,6 +57,20 @@ namespace PRIBEREN.Tests.Windows
                 CommandVMTests.Apply(update);
 
                 Assert.Equal(new[] { bars[0].Id, added.Id }, SheetBars(drawing));
+
+                // tagged through the Tagging window, the equal bars share one sheet of their amount
+                inventor.ActiveDocument = host.Assembly;
+                var tagging = host.ViewModel<TaggingVM>("Tagging");
+                tagging.AllCategoriesSelectedTag = "T-";
+                tagging.CmdApply.Execute(null);
+                host.App.ResetCurrentElement();
+                create = host.ViewModel<CreateManufacturingDrawingVM>("CreateManufacturingDrawing");
+                create.Name = "Tagged";
+                create.SelectedObjectsFilter = ManufacturingDrawingObjectsFilter.All;
+                CommandVMTests.Apply(create);
+
+                var tagged = inventor.Documents.OfType<DrawingDocument>().Last();
+                Assert.Equal(new[] { "T-001 - Frame: 3", "T-002 - Frame: 1" }, tagged.Sheets.Cast<Sheet>().Select(sheet => sheet.Name + ": " + sheet.CustomTables[1].Rows[1][1].Value));
             }
         }
     }
