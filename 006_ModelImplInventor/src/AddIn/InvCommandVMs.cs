@@ -712,7 +712,7 @@ namespace Model.Impl.Inventor.AddIn
             return true;
         }
 
-        protected override bool FixAll() => Split(_Intersections.ToList());
+        protected override bool FixAll() => AnalyzeIntersections() && Split(_Intersections.ToList());
 
         protected override bool FixCurrentIntersection()
             => _IntersectionIdx >= 0 && _IntersectionIdx < _Intersections.Count && Split(new[] { _Intersections[_IntersectionIdx] });
@@ -744,7 +744,7 @@ namespace Model.Impl.Inventor.AddIn
         }
 
         protected override bool ShowNextIntersection() => Show(_IntersectionIdx + 1);
-        protected override bool ShowPrevIntersection() => Show(_IntersectionIdx - 1);
+        protected override bool ShowPrevIntersection() => Show((_IntersectionIdx < 0 ? _Intersections.Count : _IntersectionIdx) - 1);
 
         bool Show(int index)
         {
@@ -800,8 +800,7 @@ namespace Model.Impl.Inventor.AddIn
 
         protected override void StartAxisSelection(AxisSelectionMode selectionMode)
         {
-            SelectedAxes = InvPicking.PickAxes(_App, _WorkElement, Text.DB["PLT_ChangeBarAxis_005", "Neue Achse auswählen"], selectionMode)
-                .Select(axis => InvertAxes ? axis.InvertedCopy() : axis).ToList();
+            SelectedAxes = InvPicking.PickAxes(_App, _WorkElement, Text.DB["PLT_ChangeBarAxis_005", "Neue Achse auswählen"], selectionMode);
             SelectedAxis = SelectedAxes.FirstOrDefault();
             base.StartAxisSelection(selectionMode);
         }
@@ -1112,6 +1111,8 @@ namespace Model.Impl.Inventor.AddIn
                 .OfType<ContextDependentInstance<IBar>>()).ToList();
             foreach (var bar in _SelectedBars)
             {
+                // a bar read afresh has a route rebuilt without its sides until the element's next update: its axis gives them
+                bar.Reference.UpdateRoute(false);
                 var transformation = bar.Reference.GetTransformation();
                 _Values[bar] = (transformation == null ? AxisTransformOrientation.Normal : ModelRequester.GetTransformOrientation(bar.Reference, transformation), Millimeter.Null, Millimeter.Null, Radian.R0);
                 if (transformation != null)

@@ -26,10 +26,10 @@ namespace PRIBEREN.Tests.Inventor
     [Collection(nameof(ElementTests))]
     public sealed class ElementTests : WindowHost
     {
-        /// <summary>A bar definition of aluminium with a hollow rectangle profile.</summary>
-        internal static BarDefinition NewBarDefinition(string name = "Frame", string itemNumber = "4711")
+        /// <summary>A bar definition of aluminium with a hollow rectangle profile unless another is given.</summary>
+        internal static BarDefinition NewBarDefinition(string name = "Frame", string itemNumber = "4711", ParametricProfileType type = ParametricProfileType.RectangleHollow)
         {
-            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(type, ParametricProfileSubType.Sharp);
             return BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, name, new ProfileItemNumber(itemNumber), PRIBEREN.Model.Definitions.Properties.Material.Alu);
         }
 

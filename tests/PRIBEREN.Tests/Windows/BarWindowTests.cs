@@ -69,13 +69,27 @@ namespace PRIBEREN.Tests.Windows
 
             _Start.Pick(bar.PlatformObject.NativeObject, null, null);
             vm.CmdSelectBar.Execute(null);
-            _Start.Pick(Edge(100, 0, 100, 100), null);
+            _Start.Pick(Edge(0, 0, 50, 0), null);
             vm.CmdSelectAxes.Execute(null);
+            // "Achsen umkehren" unticked after the pick
+            vm.InvertAxes = false;
             Assert.True(vm.CmdApply.CanExecute(null));
             vm.CmdApply.Execute(null);
 
             _Start.App.ResetCurrentElement();
-            AssertAlong(Element.Bars.Single(b => b.Id == bar.Id).Route, 100, 0, 100, 100);
+            double[] Ends(Axis route) => new[] { route.Start.X, route.Start.Y, route.End.X, route.End.Y }.Select(d => Math.Round(d, 6)).ToArray();
+            Assert.Equal(new[] { 0.0, 0, 100, 0 }, Ends(Element.Bars.Single().Route));
+
+            // onto the right edge, picked as soon as the bar is, the box unticked before the pick and ticked after it: reversed
+            vm = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.ChangeBarAxisVM>("ChangeBarAxis");
+            vm.InvertAxes = false;
+            _Start.Pick(Element.Bars.Single().PlatformObject.NativeObject, null, Edge(100, 0, 100, 100), null);
+            vm.CmdSelectBar.Execute(null);
+            vm.InvertAxes = true;
+            vm.CmdApply.Execute(null);
+
+            _Start.App.ResetCurrentElement();
+            Assert.Equal(new[] { 100.0, 100, 100, 0 }, Ends(Element.Bars.Single().Route));
         }
 
         [Fact]

@@ -10,6 +10,8 @@ using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
 using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.Model.Enums;
+using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.LogiKal;
 using PRIBEREN.ViewModels.CommandVMs;
@@ -48,6 +50,7 @@ namespace PRIBEREN.Tests.Windows
         {
             _Start.AddBar();
             _Start.AddBar();
+            _Start.Element.AddBar(new Axis(new Point3D(0, 50, 0), new Point3D(100, 50, 0), new UnitVector3D(0, 0, 1)), new BarVariantDefinition(ElementTests.NewBarDefinition("Transom", "4720", ParametricProfileType.RectangleFilled)));
             var tagging = _Start.ViewModel<TaggingVM>("Tagging");
 
             tagging.AllCategoriesSelectedTag = "T-";
@@ -55,7 +58,18 @@ namespace PRIBEREN.Tests.Windows
 
             App.ResetCurrentElement();
             var tags = _Start.Element.Bars.SelectMany(b => b.PartChains).SelectMany(c => c.Segments).Select(s => s.Tag.Value).ToList();
-            Assert.Equal(new[] { "T-001", "T-001" }, tags);
+            Assert.Equal(new[] { "T-001", "T-001", "T-002" }, tags);
+
+            // by "Artikelnummer": the tags typed in the rows of 4711 and 4720
+            tagging = _Start.ViewModel<TaggingVM>("Tagging");
+            tagging.SelectedFilter = PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.FilterCategory.ItemNumber;
+            tagging.ItemNumbers.Single(row => row.DisplayName == "4711").Tag = "A-";
+            tagging.ItemNumbers.Single(row => row.DisplayName == "4720").Tag = "B-";
+            tagging.CmdApply.Execute(null);
+
+            App.ResetCurrentElement();
+            tags = _Start.Element.Bars.SelectMany(b => b.PartChains).SelectMany(c => c.Segments).Select(s => s.Tag.Value).ToList();
+            Assert.Equal(new[] { "A-001", "A-001", "B-001" }, tags);
         }
 
         [Fact]
@@ -115,17 +129,29 @@ namespace PRIBEREN.Tests.Windows
         [Fact]
         public void BarTransformationMovesAndTurnsThePickedBar()
         {
-            Pick(_Start.AddBar());
+            // a bar along an edge of a framework face, with a side on the face and one on the plate's edge
+            var edge = (EdgeProxy)_Start.AddFrameworkFace(0).Edges[1];
+            Pick(_Start.Element.AddBar(global::Model.Impl.Inventor.Topology.AxisFactory.Create((ElementFrameworkImpl)_Start.Element.Framework, edge, false, true), new BarVariantDefinition(ElementTests.NewBarDefinition())));
             var transformation = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.BarTransformationVM>("BarTransformation");
 
-            transformation.ActiveXTranslation = new Millimeter(20);
-            transformation.ActiveYTranslation = new Millimeter(-5);
+            transformation.ActiveOrientation = AxisTransformOrientation.Surface1;
+            transformation.ActiveXTranslation = new Millimeter(10);
+            transformation.ActiveYTranslation = new Millimeter(4);
             transformation.ActiveRotation = Degree.D90.ToRadian();
+            transformation.CmdApply.Execute(null);
+
+            // opened again on the bar read afresh: the window shows what is stored, and X alone changes
+            App.ResetCurrentElement();
+            Pick(_Start.Element.Bars.Single());
+            transformation = _Start.ViewModel<PRIBEREN.ViewModels.CommandVMs.Bars.BarTransformationVM>("BarTransformation");
+            Assert.Equal((AxisTransformOrientation.Surface1, 10.0, 4.0), (transformation.ActiveOrientation, transformation.ActiveXTranslation.Value, transformation.ActiveYTranslation.Value));
+            transformation.ActiveXTranslation = new Millimeter(20);
             transformation.CmdApply.Execute(null);
 
             App.ResetCurrentElement();
             var read = _Start.Element.Bars.Single().GetTransformation();
-            Assert.Equal(new[] { 20.0, -5.0, Math.Round(Math.PI / 2, 6) }, new[] { read.PlanarOffset.Value, read.NormalOffset.Value, read.Rotation.Value }.Select(v => Math.Round(v, 6)));
+            Assert.Equal(GlassAlignment.LEFT, read.Alignment);
+            Assert.Equal(new[] { 20.0, 4.0, Math.Round(Math.PI / 2, 6) }, new[] { read.PlanarOffset.Value, read.NormalOffset.Value, read.Rotation.Value }.Select(v => Math.Round(v, 6)));
         }
 
         [Fact]

@@ -30,14 +30,19 @@ namespace PRIBEREN.Tests.Windows
                 vm.CmdAnalyzeIntersections.Execute(null);
                 Assert.StartsWith("2 ", vm.StrNrIntersections);
                 vm.SelectedSplitMode = SplitIntersectionsVM.SplitMode.Single;
-                vm.CmdShowNextIntersection.Execute(null);
+                // "<" before any ">" shows the last crossing, the second post's
+                vm.CmdShowPrevIntersection.Execute(null);
+                Assert.Equal("2", vm.CurrentIntersectionNr);
                 CommandVMTests.Apply(vm);
                 Assert.StartsWith("1 ", vm.StrNrIntersections);
-                vm.SelectedSplitMode = SplitIntersectionsVM.SplitMode.All;
-                CommandVMTests.Apply(vm);
 
                 host.App.ResetCurrentElement();
                 int Segments(IBar bar) => host.Element.Bars.Single(b => b.Id == bar.Id).PartChains.Single().Segments.Count();
+                Assert.Equal(new[] { 1, 2 }, posts.Select(Segments));
+                // the window opened again in "Alle auftrennen": applied without a search it splits every crossing
+                CommandVMTests.Apply(host.ViewModel<SplitIntersectionsVM>("SplitIntersections"));
+
+                host.App.ResetCurrentElement();
                 Assert.Equal(3, Segments(transom));
                 Assert.All(posts, post => Assert.Equal(2, Segments(post)));
             }

@@ -234,7 +234,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
 				// update of the element.
 				_WorkElement.BeginUpdate();
 
-				_WorkElement.Source.ChangeAxis(SelectedBar.Reference, SelectedAxis);
+				_WorkElement.Source.ChangeAxis(SelectedBar.Reference, InvertAxes ? SelectedAxis.InvertedCopy() : SelectedAxis);
 
 				_WorkElement.EndUpdate();
 				return true;

@@ -17,7 +17,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
         private bool _ItemNumberIsChecked = true;
         private Visibility _ItemNumberEntryVisibility = Visibility.Visible;
 
-        public ItemNumberItemTagVM(ItemNumber itemNumber, string displayName, string tag, Action notifyItemNumbers, IEnumerable<MaterialProfile> profiles)
+        public ItemNumberItemTagVM(ItemNumber itemNumber, string tag, string displayName, Action notifyItemNumbers, IEnumerable<MaterialProfile> profiles)
         {
             ItemNumber = itemNumber;
             DisplayName = displayName;
