@@ -196,7 +196,7 @@ namespace Model.Impl.Inventor.AddIn
 
         internal void PickAxes(IFacadeRef facade, Action<List<Axis>> update)
         {
-            var axes = InvPicking.PickAxes(_App, facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"], checkCollisions: false);
+            var axes = InvPicking.PickAxes(_App, facade, Text.DB["PLT_CreateElement_015", "1. Kante wählen"], AxisSelectionMode.Edge, false);
             if (axes.Count > 0)
                 update(axes);
         }
@@ -1217,8 +1217,12 @@ namespace Model.Impl.Inventor.AddIn
 
         protected override void StartSelection_Surface()
         {
-            var surfaces = InvPicking.PickSurfaces(_App, Text.DB["PLT_CreatePanel_011", "Fläche selektieren"],
-                SelectedMode == PRIBEREN.ViewModels.CommandVMs.Interaction.SurfaceSelectionMode.CombinedNeighbors);
+            var surfaces = new List<IPlanarSurface>();
+            // with "Nur Nachbarflächen" a face is taken only when it shares an edge with one taken before it
+            foreach (var surface in InvPicking.PickSurfaces(_App, Text.DB["PLT_CreatePanel_011", "Fläche selektieren"],
+                SelectedMode == PRIBEREN.ViewModels.CommandVMs.Interaction.SurfaceSelectionMode.CombinedNeighbors))
+                if (!IsOnlyNeighborSelectionAllowed || surfaces.Count == 0 || surfaces.Any(surface.IsNeighbour))
+                    surfaces.Add(surface);
             _SelectedSurfaces = SelectedMode == PRIBEREN.ViewModels.CommandVMs.Interaction.SurfaceSelectionMode.Single ? surfaces.Take(1).ToList() : surfaces;
             UpdateSelection_Surface();
         }

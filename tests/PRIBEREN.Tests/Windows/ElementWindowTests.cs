@@ -53,13 +53,13 @@ namespace PRIBEREN.Tests.Windows
 
         static ComponentOccurrence Occurrence(IElementRef element) => (ComponentOccurrence)element.PlatformObject.NativeObject;
 
-        /// <summary>The facade of two framework sheets at x 0 and 200, its element on the first, read afresh; the second's face.</summary>
-        (IElementRef Element, FaceProxy Target) AddElementAndTarget()
+        /// <summary>The facade of framework sheets at x 0, 200 and 300, its element on the first, read afresh; the second's face and the first's.</summary>
+        (IElementRef Element, FaceProxy Target, FaceProxy First) AddElementAndTarget()
         {
-            var faces = AddFramework(0, 200);
+            var faces = AddFramework(0, 200, 300);
             AddElement(faces[0]);
             _Host.App.ResetCurrentElement();
-            return (Facade.Elements.Single(), faces[1]);
+            return (Facade.Elements.Single(), faces[1], faces[0]);
         }
 
         /// <summary>
@@ -115,7 +115,9 @@ namespace PRIBEREN.Tests.Windows
 
             Connect("ConnectElement", Facade.Elements.Single(), target);
 
+            // its first bar along the bottom edge, in line with the next sheet's
             Assert.All(BarXs(), x => Assert.InRange(x, 200 - 1e-6, 300 + 1e-6));
+            Assert.Equal(4, Facade.Elements.Single().Source.Bars.Count);
             Assert.Equal(occurrences, HostOccurrences);
         }
 
@@ -163,7 +165,7 @@ namespace PRIBEREN.Tests.Windows
         [Fact]
         public void DetachFromSurfaceDropsTheLinkOfAnElementConnectElementConnected()
         {
-            var (element, target) = AddElementAndTarget();
+            var (element, target, _) = AddElementAndTarget();
             Connect("ConnectElement", element, target);
             _Host.App.ResetCurrentElement();
             var connected = (ElementRef)Facade.Elements.Single();
@@ -181,11 +183,12 @@ namespace PRIBEREN.Tests.Windows
         [InlineData(true)]
         public void ReplaceWithElementCopyPutsANewElementOfTheNameInThePickedOnesPlace(bool connected)
         {
+            FaceProxy first = null;
             if (!connected)
                 AddElement(AddFramework(0, 200)[0]);
             else
             {
-                var (placed, target) = AddElementAndTarget();
+                (var placed, var target, first) = AddElementAndTarget();
                 Connect("ConnectElement", placed, target);
             }
             // the facade as the window finds it: read from its assembly
@@ -209,6 +212,12 @@ namespace PRIBEREN.Tests.Windows
             Assert.Equal(4, copy.Source.Bars.Count);
             Assert.NotNull(Assert.Single(copy.Source.Panels).Surface);
             Assert.Single(_Host.Assembly.ComponentDefinition.Occurrences.Cast<ComponentOccurrence>(), o => o.Definition is AssemblyComponentDefinition);
+            if (connected)
+            {
+                // the copy is connected onto another face
+                Connect("ConnectElement", copy, first);
+                Assert.All(BarXs(), x => Assert.InRange(x, -1e-6, 100 + 1e-6));
+            }
         }
     }
 }

@@ -83,14 +83,19 @@ namespace PRIBEREN.Tests.Windows
             return _Host.Element.Panels.ToList();
         }
 
-        /// <summary>Two panels of double glass on two framework faces side by side, made through the window.</summary>
+        /// <summary>
+        /// Two panels of double glass on two framework faces side by side, made through the window
+        /// with "Nur Nachbarflächen" ticked: a face picked between them, apart from both, is not taken.
+        /// </summary>
         List<IPanel> AddTwoPanels()
         {
-            var faces = new[] { _Host.AddFrameworkFace(0), _Host.AddFrameworkFace(100) };
+            var faces = new[] { _Host.AddFrameworkFace(0), _Host.AddFrameworkFace(300), _Host.AddFrameworkFace(100) };
             var vm = _Host.ViewModel<CreatePanelVM>("CreatePanel");
             vm.SelectedMode = SurfaceSelectionMode.Multiple;
+            vm.IsOnlyNeighborSelectionAllowed = true;
             _Host.Pick(faces);
             vm.CmdSelectEntities.Execute(null);
+            Assert.Equal("2 Flächen ausgewählt", vm.SelectionText);
             vm.SelectedPanelVariant = PanelVariant.DoubleGlass;
             Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
             vm.CmdApply.Execute(null);
