@@ -45,8 +45,8 @@ namespace PRIBEREN.Model.Interfaces
 		bool ExportGroupProfile(IEnumerable<IBar> bars, IEnumerable<IPanel> panels, Guid projGuid,
 			Guid phaseGuid, string positionLabel, int itemCount);
 		List<ProjectData> GetProjectsList();
-		int ImportElevation(IElement elevation, Guid ProjectId, Guid elevationId);
-		bool UpdateElevation(IElement elevation);
+		int ImportElevation(IElement elevation, Guid ProjectId, Guid elevationId, ICollection<BarPartDefinition> existingParts = null);
+		bool UpdateElevation(IElement elevation, ICollection<BarPartDefinition> existingParts = null);
 		/// <summary>
 		/// When newBounds is null the elevation keeps its current bounds.
 		/// </summary>

@@ -75,7 +75,7 @@ namespace PRIBEREN.Model.Libraries
 				_ProfileItemNumbers.Add(part);
 				IsChanged = true;
 			}
-			((BarDefFolder)_CurrentFolder).Add(part as BarPartDefinition);
+			((BarDefFolder)CurrentFolder).Add(part as BarPartDefinition);
 		}
 
 		internal void Remove(ProfileItemNumber itemNumber)

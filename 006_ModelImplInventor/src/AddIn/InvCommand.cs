@@ -105,7 +105,7 @@ namespace Model.Impl.Inventor.AddIn
                 C("ReplaceWithElementCopy", (a, e, r) => new InvReplaceWithElementCopyVM(a, e as IFacadeRef), () => new V.Elements.ReplaceWithElementCopyView()),
                 C("LogiExport", (a, e, r) => a.LogiKal == null ? null : new InvLogiExportVM(a, e), () => new V.LogiKal.LogiExportView()),
                 C("LogiElementConnect", (a, e, r) => new InvLogiElementConnectVM(a, e as IFacadeRef), () => new V.LogiKal.LogiElementConnectView()),
-                C("LogiElementUpdate", (a, e, r) => a.LogiKal == null ? null : new VM.LogiKal.LogiElementUpdateVM(a.LogiKal, e), () => new V.LogiKal.LogiElementUpdateView()),
+                C("LogiElementUpdate", (a, e, r) => a.LogiKal == null ? null : new VM.LogiKal.LogiElementUpdateVM(a.LogiKal, e, a.LogiKalLibrary), () => new V.LogiKal.LogiElementUpdateView()),
                 C("ERPlusExport", (a, e, r) => a.ERPSystem == null ? null : new InvERPlusExportVM(a, e, r), () => new V.ERPlus.ERPlusExportView()),
                 C("CreateManufacturingDrawing", (a, e, r) => new InvCreateManufacturingDrawingVM(a, e, r), () => new V.CreateManufacturingDrawingView()),
                 C("DwgUpdate", (a, e, r) => InvDwgUpdateVM.Create(a, r), () => new V.DwgUpdateView()),

@@ -1068,7 +1068,9 @@ namespace Model.Impl.Inventor.AddIn
                 return null;
             var element = facade.Source.CreateElement(Text.DB["PLT_LogiElementImport_001", "LogiKal-Element"], null, new ElementID(elevationId),
                 new LogiElementDefinitionData(new LogiProjectID(projectId), 0, "", false, DateTime.MinValue, null, null));
-            return new InvLogiElementImportVM(app, element, logi.ImportElevation(element, projectId, elevationId), facade);
+            var count = logi.ImportElevation(element, projectId, elevationId, app.LogiKalLibrary.GetAllParts());
+            AddPartsToLibrary(app.LogiKalLibrary, element);
+            return new InvLogiElementImportVM(app, element, count, facade);
         }
 
         public string PositionsText => $"{SelectedElements.Count + AppliedElementCount} / {ElementCount}";

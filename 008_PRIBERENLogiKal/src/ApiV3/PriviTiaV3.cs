@@ -742,7 +742,7 @@ namespace PRIBEREN.LogiKal.ApiV3
         /// The result of the import is ignored; true means only that the element is a system
         /// element.
         /// </summary>
-        public bool UpdateElevation(IElement elevation)
+        public bool UpdateElevation(IElement elevation, ICollection<BarPartDefinition> existingParts = null)
         {
             if (elevation == null || !ModelHelper.IsLogiKalElement(elevation))
             {
@@ -751,7 +751,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 
             ImportElevation(elevation,
                             (elevation.ExternalData as LogiElementDefinitionData).ProjectID.Value,
-                            elevation.Id.Value);
+                            elevation.Id.Value, existingParts);
 
             return true;
         }
@@ -808,9 +808,9 @@ namespace PRIBEREN.LogiKal.ApiV3
         /// <summary>
         /// Returns 0 when the import fails, otherwise the elevation amount after the model update.
         /// </summary>
-        public int ImportElevation(IElement elevation, Guid projectId, Guid elevationId)
+        public int ImportElevation(IElement elevation, Guid projectId, Guid elevationId, ICollection<BarPartDefinition> existingParts = null)
         {
-            var logiElevation = ImportElevation(projectId, elevationId);
+            var logiElevation = ImportElevation(projectId, elevationId, existingParts);
 
             if (logiElevation == null)
             {

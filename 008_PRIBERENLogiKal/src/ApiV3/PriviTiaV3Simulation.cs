@@ -267,7 +267,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 			return Guid.Empty;
 		}
 
-		public bool UpdateElevation(IElement elevation)
+		public bool UpdateElevation(IElement elevation, ICollection<BarPartDefinition> existingParts = null)
 		{
 			if (elevation == null || !elevation.IsLogiKalElement())
 				return false;
@@ -279,7 +279,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 			var elevationData = (elevation.ExternalData as LogiElementDefinitionData);
 
 			// Only a test:
-			ImportElevation(elevation, elevationData.ProjectID.Value, elevation.Id.Value);
+			ImportElevation(elevation, elevationData.ProjectID.Value, elevation.Id.Value, existingParts);
 
 			return true;
 		}
@@ -343,7 +343,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 		/// Builds a fixed 100 x 100 square elevation in the XY plane with one glass panel, four
 		/// bars, a mitre cut on the first bar and two drill notches. Returns 3 regardless of input.
 		/// </summary>
-		public virtual int ImportElevation(IElement elevation, Guid ProjectId, Guid elevationId)
+		public virtual int ImportElevation(IElement elevation, Guid ProjectId, Guid elevationId, ICollection<BarPartDefinition> existingParts = null)
 		{
 			elevation.BeginUpdate();
 

@@ -81,6 +81,47 @@ namespace PRIBEREN.Tests.LogiKal
                         Point("POINT", x1, y1 + 100, 0), Point("POINT", x1, y1 + 100, 60))));
         }
 
+        /// <summary>
+        /// The work runs while the office's elevation that is named (of the given bars, if any) is the
+        /// one the user marked in the window program, in a new version, for the link named in the
+        /// host's settings and not yet logged in; the data folder and the setting are restored after.
+        /// </summary>
+        internal static void OnMarkedElevation(PRIBEREN.Tests.Windows.WindowHost host, Guid marked, Action work, params XElement[] bars)
+        {
+            var folder = Path.GetDirectoryName(_Starter.Value);
+            var data = Path.Combine(folder, "LogiKalData.xml");
+            var elevation = Path.Combine(folder, "elevations", marked + ".xml");
+            var (savedData, savedElevation, logiKalPath) = (XDocument.Load(data), XDocument.Load(elevation), host.App.Settings.LogiKalPath);
+            try
+            {
+                if (bars.Length > 0)
+                    new XElement("ELEVATION", new XAttribute("guid", marked), bars).Save(elevation);
+                var changed = new XDocument(savedData);
+                var entry = changed.Descendants("Elevation").Single(e => (Guid)e.Attribute("Guid") == marked);
+                entry.SetAttributeValue("Selected", "true");
+                entry.SetAttributeValue("VersionGuid", Guid.NewGuid());
+                changed.Save(data);
+                host.App.Settings.LogiKalPath = _Starter.Value;
+                host.App.LogiKal.LogOut();
+                work();
+            }
+            finally
+            {
+                savedData.Save(data);
+                savedElevation.Save(elevation);
+                host.App.Settings.LogiKalPath = logiKalPath;
+            }
+        }
+
+        /// <summary>LogiElementImport of the marked elevation into the host's facade, placed once at the point the user picks.</summary>
+        internal static void Import(PRIBEREN.Tests.Windows.WindowHost host)
+        {
+            host.Pick(host.Assembly.ComponentDefinition.WorkPoints.AddFixed(host.Host.TransientGeometry.CreatePoint(0, 300, 0)));
+            var import = host.ViewModel<global::Model.Impl.Inventor.AddIn.InvLogiElementImportVM>("LogiElementImport");
+            import.CmdSelectPositions.Execute(null);
+            import.CmdApply.Execute(null);
+        }
+
         static PriviTiaV3 LogIn()
         {
             var logi = new HostLogiApi().GetLogiApi(0, _Starter.Value) as PriviTiaV3;

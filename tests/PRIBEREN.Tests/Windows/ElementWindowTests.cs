@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Linq;
 using Inventor;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Definitions;
@@ -123,34 +122,12 @@ namespace PRIBEREN.Tests.Windows
         public void LogiElementConnectPutsAnImportedElementOnThePickedFace()
         {
             var target = AddFramework(0, 200)[1];
-            var logiKalPath = _Host.App.Settings.LogiKalPath;
-            var folder = System.IO.Path.GetDirectoryName(PriviTiaV3Tests._Starter.Value);
-            var data = System.IO.Path.Combine(folder, "LogiKalData.xml");
-            var elevation = System.IO.Path.Combine(folder, "elevations", PriviTiaV3Tests._Elevation + ".xml");
-            var (savedData, savedElevation) = (XDocument.Load(data), XDocument.Load(elevation));
-            try
-            {
-                // the office elevation as a frame of 1 x 1 m, marked by the user in the window program
-                new XElement("ELEVATION", new XAttribute("guid", PriviTiaV3Tests._Elevation),
-                    PriviTiaV3Tests.Bar("Mullion", "20001", 0, 0, 0, 1000, 90),
-                    PriviTiaV3Tests.Bar("Head", "20003", 0, 1000, 1000, 1000, 90),
-                    PriviTiaV3Tests.Bar("Jamb", "20004", 1000, 1000, 1000, 0, 90),
-                    PriviTiaV3Tests.Bar("Sill", "20005", 1000, 0, 0, 0, 90)).Save(elevation);
-                var marked = new XDocument(savedData);
-                marked.Descendants("Elevation").Single(e => (Guid)e.Attribute("Guid") == PriviTiaV3Tests._Elevation).SetAttributeValue("Selected", "true");
-                marked.Save(data);
-                _Host.App.Settings.LogiKalPath = PriviTiaV3Tests._Starter.Value;
-                _Host.Pick(_Host.Assembly.ComponentDefinition.WorkPoints.AddFixed(_Host.Host.TransientGeometry.CreatePoint(0, 300, 0)), null);
-                var import = _Host.ViewModel<global::Model.Impl.Inventor.AddIn.InvLogiElementImportVM>("LogiElementImport");
-                import.CmdSelectPositions.Execute(null);
-                import.CmdApply.Execute(null);
-            }
-            finally
-            {
-                savedData.Save(data);
-                savedElevation.Save(elevation);
-                _Host.App.Settings.LogiKalPath = logiKalPath;
-            }
+            // the office elevation as a frame of 1 x 1 m
+            PriviTiaV3Tests.OnMarkedElevation(_Host, PriviTiaV3Tests._Elevation, () => PriviTiaV3Tests.Import(_Host),
+                PriviTiaV3Tests.Bar("Mullion", "20001", 0, 0, 0, 1000, 90),
+                PriviTiaV3Tests.Bar("Head", "20003", 0, 1000, 1000, 1000, 90),
+                PriviTiaV3Tests.Bar("Jamb", "20004", 1000, 1000, 1000, 0, 90),
+                PriviTiaV3Tests.Bar("Sill", "20005", 1000, 0, 0, 0, 90));
             _Host.App.ResetCurrentElement();
             var occurrences = HostOccurrences;
 

@@ -37,10 +37,14 @@ namespace PRIBEREN.Tests.Windows
                     vm.SelectedProjectName = vm.LogiProjectNames.Single(p => p.ProjGuid == PriviTiaV3Tests._Office);
                     vm.PositionLabel = "East wall";
                     CommandVMTests.Apply(vm);
+                    // the same export again under a new position label alone
+                    vm.PositionLabel = "West wall";
+                    CommandVMTests.Apply(vm);
 
                     var folder = Path.GetDirectoryName(PriviTiaV3Tests._Starter.Value);
-                    var elevation = XDocument.Load(Path.Combine(folder, "LogiKalData.xml")).Descendants("Elevation")
-                        .Single(e => (string)e.Attribute("UserDescription") == "East wall");
+                    var elevations = XDocument.Load(Path.Combine(folder, "LogiKalData.xml")).Descendants("Elevation").ToList();
+                    Assert.Single(elevations, e => (string)e.Attribute("UserDescription") == "West wall");
+                    var elevation = elevations.Single(e => (string)e.Attribute("UserDescription") == "East wall");
                     var data = XDocument.Load(Path.Combine(folder, (string)elevation.Attribute("File") ?? "elevations/" + (string)elevation.Attribute("Guid") + ".xml"));
                     Assert.Single(data.Descendants("PANEL"));
                 }
@@ -63,6 +67,18 @@ namespace PRIBEREN.Tests.Windows
     [Collection(nameof(ERPlusExportVMTests))]
     public class ERPlusExportWindowTests
     {
+        /// <summary>The export of the host's element (read afresh) to the ERP's one project, applied.</summary>
+        static InvERPlusExportVM Export(WindowHost host)
+        {
+            host.App.ResetCurrentElement();
+            var vm = host.ViewModel<InvERPlusExportVM>("ERPlusExport");
+            vm.CmdGetErpProjectNames.Execute(null);
+            vm.SelectedProject = vm.ERPProjectNames.Single();
+            // the result window is made where Mono's missing WPF stops the apply
+            vm.CmdApply.Execute(null);
+            return vm;
+        }
+
         [Fact]
         public void UnknownArticleIsShownInTheResultWindowAndNotSent()
         {
@@ -71,18 +87,31 @@ namespace PRIBEREN.Tests.Windows
             {
                 // an article the ERP does not know, on a panel read back from its assembly
                 host.AddStaticPanel(0, "99999");
-                host.App.ResetCurrentElement();
-                var vm = host.ViewModel<InvERPlusExportVM>("ERPlusExport");
-                vm.CmdGetErpProjectNames.Execute(null);
-                vm.SelectedProject = vm.ERPProjectNames.Single();
-                // the result window is made where Mono's missing WPF stops the apply
-                vm.CmdApply.Execute(null);
 
-                var result = vm.ExportedData;
+                var result = Export(host).ExportedData;
                 Assert.False(result.IsExportSuccess);
                 Assert.True(result.HasError);
                 Assert.Equal(ResultStatus.ItemNumberNotValid, result.ExportedItemsCombined.Single().Status);
                 Assert.Equal(0, result.OrderID);
+            }
+            // bars that LogiElementImport, then LogiElementUpdate brought from LogiKal go with their own articles
+            using (var host = new WindowHost("Facade"))
+            {
+                // an elevation of the same project with the same mullion profile, imported before
+                PriviTiaV3Tests.OnMarkedElevation(host, PriviTiaV3Tests._Twice, () => PriviTiaV3Tests.Import(host));
+                PriviTiaV3Tests.OnMarkedElevation(host, PriviTiaV3Tests._Elevation, () =>
+                {
+                    PriviTiaV3Tests.Import(host);
+                    var order = XDocument.Load(Path.Combine(PRIBEREN.Tests.ERPSystems.ERPlusTests.ErpFolder.Value, "orders", Export(host).ExportedData.OrderID + ".xml"));
+                    Assert.Equal(new[] { "20001", "20001", "20001", "20002" }, order.Descendants("PROFILE").Select(p => (string)p.Attribute("item")));
+                });
+                PriviTiaV3Tests.OnMarkedElevation(host, PriviTiaV3Tests._Elevation, () =>
+                {
+                    CommandVMTests.Apply(host.ViewModel<LogiElementUpdateVM>("LogiElementUpdate"));
+                    var vm = Export(host);
+                    Assert.True(vm.HasInvalidItemNumbers);
+                    Assert.Equal(ResultStatus.ItemNumberNotValid, vm.ExportedData.ExportedItemsCombined.Single(i => i.Status != ResultStatus.OK).Status);
+                }, PriviTiaV3Tests.Bar("Mullion", "20001", 0, 0, 0, 2000, 45), PriviTiaV3Tests.Bar("Head", "20003", 0, 2000, 1500, 2000, 90));
             }
         }
     }

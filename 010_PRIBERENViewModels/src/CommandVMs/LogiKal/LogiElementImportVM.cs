@@ -1,5 +1,7 @@
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Helpers;
+using PRIBEREN.Model.Libraries;
 using PRIBEREN.NetMath;
 using PRIBEREN.ViewModels.Core;
 using System;
@@ -97,6 +99,21 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
             return transformation;
         }
 
+
+        /// <summary>
+        /// The parts of the element's bars that the LogiKal library lacks join it, which is saved:
+        /// the item-number manager reads their numbers there, as those of a profile imported for a
+        /// bar (BarDefinitionSelectorVM). The import matches the library's parts first.
+        /// </summary>
+        public static void AddPartsToLibrary(BarDefLibrary logiKalLibrary, IElement element)
+        {
+            foreach (var part in element.Bars.SelectMany(BarHelper.Segments).Select(segment => segment.Definition))
+            {
+                if (logiKalLibrary.FindPart(part.Id) == null)
+                    logiKalLibrary.Add(part);
+            }
+            logiKalLibrary.Save("");
+        }
 
         protected override bool CanApply(out string errorMessage)
         {

@@ -6,6 +6,7 @@ using PRIBEREN.Model;
 using PRIBEREN.Model.Data;
 using PRIBEREN.Model.Helpers;
 using PRIBEREN.Model.Interfaces;
+using PRIBEREN.Model.Libraries;
 using PRIBEREN.ViewModels.Core;
 
 namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
@@ -18,6 +19,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
     public class LogiElementUpdateVM : CommandVM
     {
         private readonly IPriviTia _LogiKal;
+        private readonly BarDefLibrary _LogiKalLibrary;
 
         private ProjectData _SelectedProject;
         private string _SelectedOrderNumber;
@@ -32,9 +34,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
 
         private IList<LogiKalDefinitionVM> _SelectedLogiKalDefinitions = new List<LogiKalDefinitionVM>();
 
-        public LogiElementUpdateVM(IPriviTia logiKal, IElementRef currentObject)
+        public LogiElementUpdateVM(IPriviTia logiKal, IElementRef currentObject, BarDefLibrary logiKalLibrary)
         {
             _LogiKal = logiKal;
+            _LogiKalLibrary = logiKalLibrary;
 
             Login(logiKal);
 
@@ -291,7 +294,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
 
         protected virtual void UpdateElevation(IElement definition)
         {
-            if (_LogiKal.UpdateElevation(definition))
+            if (UpdateFromLogiKal(definition))
             {
                 // The source is refreshed only when the update reports success, but the list is
                 // rebuilt either way so the states reflect the server.
@@ -299,6 +302,17 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
             }
 
             SelectedLogiKalDefinitions = GetLogiKalDefinitions(SelectedProject);
+        }
+
+        /// <summary>
+        /// Updates the element from LogiKal as LogiElementImport imports it: matched to the parts of
+        /// the LogiKal library, which takes its new ones.
+        /// </summary>
+        private bool UpdateFromLogiKal(IElement element)
+        {
+            bool updated = _LogiKal.UpdateElevation(element, _LogiKalLibrary.GetAllParts());
+            LogiElementImportVM.AddPartsToLibrary(_LogiKalLibrary, element);
+            return updated;
         }
 
         protected virtual void RemoveElevation(LogiKalDefinitionVM logiKalDefinitionVM)
@@ -365,7 +379,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
                         {
                             // Unlike UpdateElevation, the result is ignored here; the source is
                             // refreshed once at the end if anything was attempted.
-                            _LogiKal.UpdateElevation(item.LogiKalElement);
+                            UpdateFromLogiKal(item.LogiKalElement);
 
                             save = true;
                         }

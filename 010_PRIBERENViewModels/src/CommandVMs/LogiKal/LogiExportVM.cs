@@ -122,6 +122,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
                 if (_PositionLabel != value)
                 {
                     _PositionLabel = value;
+                    Changed = true;
                     NotifyPropertyChanged(nameof(PositionLabel));
                 }
             }
