@@ -117,7 +117,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
         /// <summary>
         /// Collection of material item tags.
         /// </summary>
-        [Persistent]
+        [Persistent(LoadValue = false)]
         public ICollection<MaterialItemTagVM> Materials { get; set; }
             = new List<MaterialItemTagVM>();
 
@@ -222,7 +222,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
         /// <summary>
         /// Collection of item number item tags.
         /// </summary>
-        [Persistent]
+        [Persistent(LoadValue = false)]
         public ICollection<ItemNumberItemTagVM> ItemNumbers { get; set; }
             = new List<ItemNumberItemTagVM>();
 

@@ -37,7 +37,19 @@ namespace PRIBEREN.ViewModels.ControlVMs
         private bool _IsDirty;
         private bool _IsLoading;
 
-        public event Action<PersistentPropertyGroup> PropertyGroupLoadedEventHandler;
+        private Action<PersistentPropertyGroup> _PropertyGroupLoaded;
+
+        /// <summary>A handler registered as the window is made gets the group that the window opened with.</summary>
+        public event Action<PersistentPropertyGroup> PropertyGroupLoadedEventHandler
+        {
+            add
+            {
+                _PropertyGroupLoaded += value;
+                if (!IsDefaultSelected)
+                    value(_SelectedPropertyGroup);
+            }
+            remove { _PropertyGroupLoaded -= value; }
+        }
 
         // set at the add-in start to the application's registry key, as for the CommandView expanders
         public static void SetRegistryKey(string key) => _RegistryKey = key;
@@ -92,7 +104,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
                 Load(value);
                 NotifyPropertyChanged();
                 NotifyPropertyChanged(nameof(IsDefaultSelected));
-                PropertyGroupLoadedEventHandler?.Invoke(value);
+                _PropertyGroupLoaded?.Invoke(value);
                 IsDirty = false;
             }
         }

@@ -64,7 +64,11 @@ namespace PRIBEREN.Tests.Windows
                 tagging.AllCategoriesSelectedTag = "T-";
                 tagging.CmdApply.Execute(null);
                 host.App.ResetCurrentElement();
+                // the template chosen before is gone: the next window does not keep it
+                System.IO.File.Move(System.IO.Path.Combine(host.App.Settings.DataFolder, "Sheet.idw"), System.IO.Path.Combine(host.App.Settings.DataFolder, "Other.idw"));
                 create = host.ViewModel<CreateManufacturingDrawingVM>("CreateManufacturingDrawing");
+                Assert.Null(create.SelectedTemplate);
+                create.SelectedTemplate = "Other.idw";
                 create.Name = "Tagged";
                 create.SelectedObjectsFilter = ManufacturingDrawingObjectsFilter.All;
                 CommandVMTests.Apply(create);

@@ -50,7 +50,6 @@ namespace PRIBEREN.Tests.Windows
         {
             _Start.AddBar();
             _Start.AddBar();
-            _Start.Element.AddBar(new Axis(new Point3D(0, 50, 0), new Point3D(100, 50, 0), new UnitVector3D(0, 0, 1)), new BarVariantDefinition(ElementTests.NewBarDefinition("Transom", "4720", ParametricProfileType.RectangleFilled)));
             var tagging = _Start.ViewModel<TaggingVM>("Tagging");
 
             tagging.AllCategoriesSelectedTag = "T-";
@@ -58,9 +57,10 @@ namespace PRIBEREN.Tests.Windows
 
             App.ResetCurrentElement();
             var tags = _Start.Element.Bars.SelectMany(b => b.PartChains).SelectMany(c => c.Segments).Select(s => s.Tag.Value).ToList();
-            Assert.Equal(new[] { "T-001", "T-001", "T-002" }, tags);
+            Assert.Equal(new[] { "T-001", "T-001" }, tags);
 
-            // by "Artikelnummer": the tags typed in the rows of 4711 and 4720
+            // by "Artikelnummer" in a second window, with a row for the bar added since the first: the tags typed in the rows of 4711 and 4720
+            _Start.Element.AddBar(new Axis(new Point3D(0, 50, 0), new Point3D(100, 50, 0), new UnitVector3D(0, 0, 1)), new BarVariantDefinition(ElementTests.NewBarDefinition("Transom", "4720", ParametricProfileType.RectangleFilled)));
             tagging = _Start.ViewModel<TaggingVM>("Tagging");
             tagging.SelectedFilter = PRIBEREN.ViewModels.CommandVMs.VisibilityFilter.FilterCategory.ItemNumber;
             tagging.ItemNumbers.Single(row => row.DisplayName == "4711").Tag = "A-";
