@@ -4,6 +4,7 @@ using System.Linq;
 using Inventor;
 using Model.Impl.Inventor.Helpers;
 using PRIBEREN.Model;
+using PRIBEREN.Model.Definitions;
 using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.ViewModels;
@@ -65,7 +66,8 @@ namespace PRIBEREN.Tests.Windows
                 tagging.CmdApply.Execute(null);
                 host.App.ResetCurrentElement();
                 // the template chosen before is gone: the next window does not keep it
-                System.IO.File.Move(System.IO.Path.Combine(host.App.Settings.DataFolder, "Sheet.idw"), System.IO.Path.Combine(host.App.Settings.DataFolder, "Other.idw"));
+                System.IO.File.Delete(System.IO.Path.Combine(host.App.Settings.DataFolder, "Sheet.idw"));
+                System.IO.File.WriteAllText(System.IO.Path.Combine(host.App.Settings.DataFolder, "Other.idw"), "");
                 create = host.ViewModel<CreateManufacturingDrawingVM>("CreateManufacturingDrawing");
                 Assert.Null(create.SelectedTemplate);
                 create.SelectedTemplate = "Other.idw";
@@ -75,6 +77,26 @@ namespace PRIBEREN.Tests.Windows
 
                 var tagged = inventor.Documents.OfType<DrawingDocument>().Last();
                 Assert.Equal(new[] { "T-001 - Frame: 3", "T-002 - Frame: 1" }, tagged.Sheets.Cast<Sheet>().Select(sheet => sheet.Name + ": " + sheet.CustomTables[1].Rows[1][1].Value));
+            }
+        }
+
+        [Fact]
+        public void BarsOfALogiKalElementGetNoSheet()
+        {
+            using (var host = new WindowHost("Facade"))
+            {
+                Directory.CreateDirectory(host.App.Settings.DataFolder);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(host.App.Settings.DataFolder, "Sheet.idw"), "");
+                // the facade's own bar beside an imported elevation
+                var bar = host.Element.AddBar(new Axis(new Point3D(0, -100, 0), new Point3D(100, -100, 0), new UnitVector3D(0, 0, 1)), new BarVariantDefinition(ElementTests.NewBarDefinition()));
+                PRIBEREN.Tests.LogiKal.PriviTiaV3Tests.OnMarkedElevation(host, PRIBEREN.Tests.LogiKal.PriviTiaV3Tests._Elevation, () => PRIBEREN.Tests.LogiKal.PriviTiaV3Tests.Import(host));
+
+                var create = host.ViewModel<CreateManufacturingDrawingVM>("CreateManufacturingDrawing");
+                create.SelectedTemplate = "Sheet.idw";
+                create.Name = "Facade";
+                CommandVMTests.Apply(create);
+
+                Assert.Equal(new[] { bar.Id }, SheetBars(host.Host.Documents.OfType<DrawingDocument>().Single()));
             }
         }
     }
