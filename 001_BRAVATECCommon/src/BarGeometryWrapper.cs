@@ -13,6 +13,7 @@ namespace BRAVATEC.Common
                 // Must come before delete, while the helper's memory is still valid.
                 Module1.vl(creator);
                 Module1.delete(creator, 168uL);
+                _ProfileCreator = null;
             }
         }
 
