@@ -13,6 +13,7 @@ namespace BRAVATEC.Common
                 // passed here.
                 Module1.vj(creator);
                 Module1.delete(creator, 176uL);
+                _SolidCreator = null;
             }
         }
 
