@@ -105,8 +105,8 @@ namespace DalreLor
 				This.geomTxt = new Vertex3Array(orig.geomTxt);
 				This.color = new Color(orig.color);
 				This.fcolor = new Color(orig.fcolor);
-				// A new native item is allocated over pItem without releasing the one already
-				// held.
+				// The native item already held is released before a new one is allocated.
+				This.uniqueDestructor();
 				This.pItem = (CBravatecDisplayItem*)Module1.NewNative(616);
 				This.pItem = (This.pItem != null) ? Module1.ConstructDisplayItem(This.pItem,orig.pItem) : null;
 				return This;
