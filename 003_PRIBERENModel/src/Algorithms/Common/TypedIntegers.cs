@@ -55,17 +55,18 @@ namespace PRIBEREN.Model.Algorithms.Common
         }
 
         /// <summary>
-        /// Reading Value throws on a null operand, so comparing an EdgeId with null this way
-        /// throws.
+        /// A null operand is equal only to another null.
         /// </summary>
         public static bool operator ==(EdgeId id0, EdgeId id1)
         {
+            if (ReferenceEquals(id0, null) || ReferenceEquals(id1, null))
+                return ReferenceEquals(id0, id1);
             return id0.Value == id1.Value;
         }
 
         public static bool operator !=(EdgeId id0, EdgeId id1)
         {
-            return id0.Value != id1.Value;
+            return !(id0 == id1);
         }
     }
 
