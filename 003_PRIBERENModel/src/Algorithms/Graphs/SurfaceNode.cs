@@ -54,7 +54,7 @@ namespace PRIBEREN.Model.Algorithms.Graphs
         }
 
         public override int GetHashCode()
-            => 624022146 + base.GetHashCode();
+            => 624022146;
         #endregion
 
         #region Private fields
