@@ -106,8 +106,8 @@ namespace PRIBEREN.Model.Algorithms
         }
 
         /// <summary>
-        /// Maps each offset from the oriented order back to the caller's original order by matching
-        /// end points, allowing reversed segments. An original segment with no match keeps an
+        /// Maps each offset from the caller's original order to the oriented order by matching
+        /// end points, allowing reversed segments. An oriented segment with no match keeps an
         /// offset of zero, and duplicate segments all take the last match.
         /// </summary>
         private static double[] ReorderOffsets(VertexArray segments, VertexArray segmentsOrig, double[] offsets)
@@ -123,7 +123,7 @@ namespace PRIBEREN.Model.Algorithms
                     if ((segment.p1.Equals(segmentOrig.p1) && segment.p2.Equals(segmentOrig.p2))
                         || (segment.p1.Equals(segmentOrig.p2) && segment.p2.Equals(segmentOrig.p1)))
                     {
-                        newOffsets[j] = offsets[i];
+                        newOffsets[i] = offsets[j];
                     }
                 }
             }
@@ -155,12 +155,12 @@ namespace PRIBEREN.Model.Algorithms
             {
                 offs = ReorderOffsets(vl, vlOrig, offs);
             }
-            // On failure null is returned, and the public overloads fall back to a copy of the
-            // input, so the caller cannot tell a failed offset from a zero one.
+            // On failure an exception is thrown, so the caller can tell a failed offset from a
+            // zero one.
             bool result = Main.gVlSegmOffset(ref vl, offs);
             if (!result)
             {
-                return null;
+                throw new Exception("Offset calculation failed");
             }
 
             return vl;
