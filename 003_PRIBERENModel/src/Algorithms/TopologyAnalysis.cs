@@ -1322,9 +1322,10 @@ namespace PRIBEREN.Model.Algorithms
 
                 // Precondition: the edges of one surface must form a single chain that continues
                 // from the current end. If no remaining edge touches currentEdge.end, the for loop
-                // removes nothing and this while loop makes no progress.
+                // removes nothing and the remaining edges are left out of the chain.
                 while (surfaceEdges.Count > 0)
                 {
+                    int edgesLeft = surfaceEdges.Count;
                     for (int j = 0; j < surfaceEdges.Count; j++)
                     {
                         //compare all edges with the current one to decide if they can be chained, or if they need to be fliped! //
@@ -1350,6 +1351,11 @@ namespace PRIBEREN.Model.Algorithms
                             break;
                         }
                     }
+
+                    if (surfaceEdges.Count == edgesLeft)
+                    {
+                        break;
+                    }
                 }
 
 
@@ -1374,6 +1380,7 @@ namespace PRIBEREN.Model.Algorithms
 
                 //check the neighbors if arrows are pointing towards same direction //
                 int validation = 0;
+                double turning = 0;
                 foreach (Tuple<GraphEdge, GraphEdge> edges in surfaceEdgeNeighbors)
                 {
                     var _Vector = edges.Item1.start.VectorTo(edges.Item1.end);
@@ -1405,15 +1412,21 @@ namespace PRIBEREN.Model.Algorithms
                         // Item2 points along (0,1,0). The cross product is (0,0,-1), and its
                         // scalar product with +Z is -1, so this corner counts as wrong. All four
                         // corners count the same way.
+                        double turn = Math.Acos(Math.Max(-1.0, Math.Min(1.0, -normVector.ScalarProduct(normVector2))));
                         if (surfaceEdgesVectorProduct.ScalarProduct(Normal) < 0)
                         {
                             validation++; // for every wrong orientation //
+                            turning += turn;
+                        }
+                        else
+                        {
+                            turning -= turn;
                         }
                     }
                 }
 
                 //needsToBeFlipped //
-                if (validation > 1)
+                if (turning > 0)
                 {
                     List<Tuple<GraphEdge, GraphEdge>> storeNeighbours = new List<Tuple<GraphEdge, GraphEdge>>();
                     foreach (var edge in surfaceEdgeNeighbors)
