@@ -38,10 +38,9 @@ namespace PRIBEREN.Model.Application
                 mainKey = _RegKey + "\\" + subKey;
             }
 
-            // Both lookups use the current user key, so ReadInt never falls back to the machine
-            // hive.
+            // The current user key is read first, then the machine hive as a fallback.
             var value = Registry.GetValue(mainKey, paramName, null) ??
-                        Registry.GetValue(mainKey, paramName, null) ??
+                        Registry.GetValue(string.IsNullOrEmpty(subKey) ? _RegKey2 : _RegKey2 + "\\" + subKey, paramName, null) ??
                         defaulValue;
             // Values are stored as strings by WriteInt; a numeric registry value or unparsable
             // text yields the default.
