@@ -377,6 +377,20 @@ namespace PRIBEREN.Model.Application.CutClassesManagement
             }
             else
             {
+                RenameInfo renamedItem = null;
+                foreach (var renameItem in _CutClassesRename)
+                {
+                    if (renameItem._NewName == cutClassToDelete.CutClass.Name)
+                    {
+                        renamedItem = renameItem;
+                    }
+                }
+
+                if (renamedItem != null)
+                {
+                    _CutClassesRename.Remove(renamedItem);
+                    cutClassToDelete = renamedItem._CutClassInfo;
+                }
                 _CutClassesDel.Add(cutClassToDelete);
             }
         }
