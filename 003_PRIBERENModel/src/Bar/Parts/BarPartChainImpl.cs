@@ -1122,7 +1122,8 @@ namespace PRIBEREN.Model.Bar.Parts
             foreach (var segmentToReplace in dependantPartsToReplace)
             {
                 var desiredDef = Parent.Definition.GetVariablePartRef(segmentToReplace.DefinitionOccurence.Id) as BarPartDefinitionPanelDependantOccurence;
-                var newPart = ModelFactory.Create(Parent.Definition.GetConstPartReference(desiredDef, panel.Definition.Thickness), Parent, null) as IBarPartSegment;
+                Millimeter neededWidth = axisHasDependantMaterial ? Parent.Parent.GetMaxPanelThickness(segmentToReplace.Route, GlassAlignment.BOTH) : Parent.Parent.GetMaxPanelThickness(segmentToReplace.Route, Alignment);
+                var newPart = ModelFactory.Create(Parent.Definition.GetConstPartReference(desiredDef, neededWidth), Parent, null) as IBarPartSegment;
                 Replace(segmentToReplace, newPart);
             }
 
