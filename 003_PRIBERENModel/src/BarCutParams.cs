@@ -75,7 +75,7 @@ namespace PRIBEREN.Model
         public bool HasAsymmetricalCuts()
         {
             foreach (KeyValuePair<CutClassData, PartCutParams> kvp in this)
-                if (kvp.Value.Kind.Invert() != kvp.Value.Kind)
+                if (kvp.Value != null && kvp.Value.Kind.Invert() != kvp.Value.Kind)
                     return true;
 
             return false;
@@ -101,7 +101,7 @@ namespace PRIBEREN.Model
                 PartCutParams otherParam;
                 if (!other._CutClassParams.TryGetValue(kvp.Key, out otherParam))
                     return false;
-                if (!kvp.Value.Equals(otherParam))
+                if (!object.Equals(kvp.Value, otherParam))
                     return false;
             }
 
