@@ -250,9 +250,9 @@ namespace PRIBEREN.Model
       {
         char[] charArray1 = str.ToCharArray();
         char[] charArray2 = barPartSegment.Definition.Id.Value.ToString().ToCharArray();
-        // Only as many characters as the current string holds are added. The loop assumes each
-        // segment id string is at least that long.
-        for (int index = 0; index < charArray1.Length; ++index)
+        // Only as many characters as both the current string and the segment id string hold are
+        // added.
+        for (int index = 0; index < charArray1.Length && index < charArray2.Length; ++index)
           charArray1[index] += charArray2[index];
         for (str = new string(charArray1); str.Length < charArray2.Length; str += " ")
         {
