@@ -31,10 +31,10 @@ namespace PRIBEREN.Model
                     }
                 }
             // First() throws InvalidOperationException when no child initializes as a segment, and
-            // only the group that enumerates first is summed, regardless of its size.
-            ICollection<IBarPartSegment> max_collection = seg_per_vars.First().Value;
+            // only the group with the most segments is summed.
+            ICollection<IBarPartSegment> max_collection = seg_per_vars.Values.OrderByDescending(c => c.Count).First();
 
-            // A bar whose first group sums to zero still returns a zero length.
+            // A bar whose largest group sums to zero still returns a zero length.
             Millimeter total_length = new Millimeter(0.0);
 
             foreach (IBarPartSegment seg in max_collection)
