@@ -62,9 +62,12 @@ namespace PRIBEREN.Model.DB
             {
                 // If writing failed after the original was moved, the backup is moved back to the
                 // original name.
-                if (fileExisted && !File.Exists(fullFileName))
+                if (fileExisted)
+                {
                     // restore backup
+                    File.Delete(fullFileName);
                     File.Move(fullFileName + ".bak", fullFileName);
+                }
 
                 // The parked older backup returns to its ".bak" name.
                 if (fn != "")
