@@ -708,6 +708,7 @@ namespace PRIBEREN.Model.Definitions
                 _IsMetric = true;
             }
 
+            var storedRotationGap = RotationGap;
             // Init must run before anything else: the unserialized sectors, part set and read-only
             // view are rebuilt here, and the fallbacks below depend on them.
             Init(_IsMetric);
@@ -724,7 +725,7 @@ namespace PRIBEREN.Model.Definitions
 
             // A non-standard bar with no stored rotation gap takes the full panel gap, whereas a
             // new bar takes half of it in Init.
-            if (RotationGap == null)
+            if (storedRotationGap == null && _Type != BarDefinitionType.Standard)
                 RotationGap = new Millimeter(PanelGap.Value);
 
             if (_VersionId == null)
