@@ -290,7 +290,7 @@ namespace PRIBEREN.Model.Definitions
 
 			dest.Name = source.Name;
 			dest.Profiles = source.Profiles.Copy();
-			dest.CutContour = source.CutContour.Copy();
+			dest.CutContour = source.CutContour?.Copy();
 			dest.NotchContours = source.NotchContours?.Copy();
 			dest._CutClass = source.CutClass;
 			dest._HelpGeometry = source._HelpGeometry?.Select(segment => segment.Copy()).ToList();
@@ -316,7 +316,7 @@ namespace PRIBEREN.Model.Definitions
 
 		public virtual IBarPartDefinition Copy(bool copyID = false, IBarPartDefinition dest = null)
 		{
-			return Copy(this, dest as BarPartDefinition, copyID);
+			return Copy(this, dest == null ? new BarPartDefinition((BarPartDefinitionGeometry)null) : dest as BarPartDefinition, copyID);
 		}
 
 		[OnDeserialized]
