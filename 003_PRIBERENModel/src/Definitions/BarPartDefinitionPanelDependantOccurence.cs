@@ -165,7 +165,7 @@ namespace PRIBEREN.Model.Definitions
 
                     foreach( var tuple in secondaryDefinition.ThicknessRanges.ToList() )
                     {
-                        if( panelThicknessMin > tuple.Item2 )
+                        if( panelThicknessMin >= tuple.Item2 )
                         {
                             secondaryDefinition.ThicknessRanges.Remove( tuple );
                         }
