@@ -84,7 +84,7 @@ namespace PRIBEREN.Model.Definitions
         public List<IBarPartDefinition> Variants => _Variants;
 
         /// <summary>
-        /// Only serialization can set this, since neither constructor assigns it; a new occurrence
+        /// Only serialization and Copy set this, since neither constructor assigns it; a new occurrence
         /// is always non-optional.
         /// </summary>
         [DataMember]
@@ -168,6 +168,7 @@ namespace PRIBEREN.Model.Definitions
             // position was non-null.
             copy._Id = Id;
             copy.IsDummy = IsDummy;
+            copy.Optional = Optional;
 
             return copy;
         }
