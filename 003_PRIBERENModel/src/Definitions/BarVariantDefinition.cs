@@ -131,8 +131,8 @@ namespace PRIBEREN.Model.Definitions {
 			BarVariantDefinition sa = other as BarVariantDefinition; 
 			if (sa != null) 
 			{
-				// Reads other.BarDefinition, which is null when other was built without a bar.
-				if (_BarDefinitionId != other.BarDefinition.Id) return false;
+				// Compares the stored bar IDs, which are kept even when other was built without a bar.
+				if (_BarDefinitionId != sa._BarDefinitionId) return false;
 				List<IBarPartDefinition> variants1 = _VariantSelections.Values.ToList();
 				List<IBarPartDefinition> variants2 = sa._VariantSelections.Values.ToList();
 				if (variants1.Count != variants2.Count) 
@@ -143,11 +143,11 @@ namespace PRIBEREN.Model.Definitions {
 				{
 					IBarPartDefinition variant1 = variants1[k];
 					IBarPartDefinition variant2 = variants2[k];
-					if (variant1.Id != variant2.Id) 
+					if (variant1?.Id != variant2?.Id) 
 					{
 						return false;
 					}
-					if (variant1.VersionID != variant2.VersionID) 
+					if (variant1?.VersionID != variant2?.VersionID) 
 					{
 						return false;
 					}
@@ -179,7 +179,7 @@ namespace PRIBEREN.Model.Definitions {
 					IBarPartDefinitionVariableReference other;
 					// Same bar instance means occurrences match directly; otherwise, e.g. for a
 					// cloned bar, the matching occurrence is searched by its variant list.
-					if (ReferenceEquals(barDefinition, _BarDefinition)) 
+					if (ReferenceEquals(def, _BarDefinition)) 
 					{
 						other = variantOccurence;
 					}
