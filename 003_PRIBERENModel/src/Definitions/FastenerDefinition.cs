@@ -556,13 +556,13 @@ namespace PRIBEREN.Model.Definitions
                family = Family;
 
             string variant = other.Variant;
-            // Here null or "" in other means "keep the current value". The multiple variant treats
+            // Here null, "" or "Different" in other means "keep the current value". The multiple variant treats
             // only null that way.
-            if (variant == null || variant == "")
+            if (variant == null || variant == "" || variant == "Different")
                variant = Variant;
 
             string nomDimension = other.NomDimension;
-            if (nomDimension == null || nomDimension == "")
+            if (nomDimension == null || nomDimension == "" || nomDimension == "Different")
                nomDimension = NomDimension;
 
             Millimeter length = other.Length;
@@ -821,13 +821,13 @@ namespace PRIBEREN.Model.Definitions
 
          if (other is MultipleFastenerDefinition || other is DummyFastenerDefinition)
          {
-            // Only a null reference in other falls back to this definition's value, so empty
+            // Only a null reference, or Millimeter.Null for a size, in other falls back to this definition's value, so empty
             // strings are taken over.
             FastenerDefinitionFamily family = other.Family ?? Family;
             string variant = other.Variant ?? Variant;
             string nomDimension = other.NomDimension ?? NomDimension;
-            Millimeter length = other.Length ?? Length;
-            Millimeter clampSize = other.ClampSize ?? ClampSize;
+            Millimeter length = other.Length == null || other.Length == Millimeter.Null ? Length : other.Length;
+            Millimeter clampSize = other.ClampSize == null || other.ClampSize == Millimeter.Null ? ClampSize : other.ClampSize;
             Material material = other.Material ?? Material;
             PieceItemNumber item = other.ItemNumber;
 
