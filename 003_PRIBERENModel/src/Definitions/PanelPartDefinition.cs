@@ -86,6 +86,7 @@ namespace PRIBEREN.Model.Definitions
 					_LayerType = PanelLayerType.Plate;
 					break;
 			}
+			_DataVersion = _CurrentDataVersion;
 
 			// Older data may lack trim; it is normalized so comparisons see Null, not a missing
 			// value.
