@@ -102,7 +102,7 @@ namespace PRIBEREN.Model.Definitions
 
 				// Each key field is kept only when every field before it matched too: stack, then
 				// variant and size, then radius.
-				string stack = key1.Stack == key2.Stack ? key1.Stack : null;
+				string stack = key1 != null && key2 != null && key1.Stack == key2.Stack ? key1.Stack : null;
 				string variant = stack != null && key1.Variant == key2.Variant ? key1.Variant : null;
 				string nominalSize = stack != null && key1.NominalSize == key2.NominalSize ? key1.NominalSize : null;
 				var radius = nominalSize != null && key1.Radius == key2.Radius ? key1.Radius : null;
