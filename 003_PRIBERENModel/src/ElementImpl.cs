@@ -884,7 +884,7 @@ namespace PRIBEREN.Model
                         // null result, so every bar split by the same tool uses the same plane.
                         if (!switchedSplits.TryGetValue(splitPlane.SourceId, out Plane ppl))
                         {
-                            ppl = GetSplitTool(splitPlane.SourceId).Geometry;
+                            ppl = GetSplitTool(splitPlane.SourceId)?.Geometry;
                             switchedSplits.Add(splitPlane.SourceId, ppl);
                         }
                         if (ppl != null)
@@ -1287,7 +1287,7 @@ namespace PRIBEREN.Model
             }
             foreach (var item in otherParms)
             {
-                var cutClassList = connector.GetCutClasses();
+                var cutClassList = item.Item1.GetCutClasses();
                 item.Item1.ApplyMachinings(item.Item2, cutClassList, false, false);
             }
             NotifyDefinitionChanged();
