@@ -167,6 +167,7 @@ namespace PRIBEREN.Model.Enums
                     return Language.De;
                 case "33":
                     return Language.Fr;
+                case "34":
                 case "es":
                     return Language.Es;
                 case "39":
