@@ -101,7 +101,7 @@ namespace PRIBEREN.Model
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return DataBaseVersionId?.GetHashCode() ?? 0;
 		}
 
 		public static bool operator ==(FrameworkGeometryID first, FrameworkGeometryID second)
