@@ -49,9 +49,9 @@ namespace PRIBEREN.Model.Geometry
 				processed.Add(nextSeg);
 				toProcess.Remove(nextSeg);
 			}
-			// This closure test uses plain inequality rather than the tolerance used for chaining,
-			// so a loop whose ends only meet within tolerance returns null.
-			if (processed.First().StartPoint != processed.Last().EndPoint)
+			// This closure test uses the same tolerance as the chaining, so a loop whose ends
+			// meet within tolerance is accepted.
+			if (!processed.First().StartPoint.Equals(processed.Last().EndPoint, tolerance))
 			{
 				return null;
 			}
