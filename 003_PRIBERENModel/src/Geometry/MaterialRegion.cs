@@ -94,6 +94,8 @@ namespace PRIBEREN.Model.Geometry
                         region._Chain.Add(line1);
                         region._Chain.Add(line2);
                         region._Chain.Add(line3);
+                        region.EndPoint = region._Chain.Last().EndPoint;
+                        region.UpdateValidityState();
                     }
                     else if (_Chain.ElementAt(i) is Arc2D arcSeg)
                     {
@@ -451,7 +453,7 @@ namespace PRIBEREN.Model.Geometry
 
         public int GetHashCode(MaterialRegion obj)
         {
-            return obj.GetHashCode();
+            return obj.GetSegmentCount();
         }
     }
 }
