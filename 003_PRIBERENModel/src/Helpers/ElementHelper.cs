@@ -94,6 +94,9 @@ namespace PRIBEREN.Model.Helpers
 					// Only the near side is checked for a single cut, so the opposite bar may hold
 					// several cuts and only its first is compared.
 					cuts = connectedBar.GetMachiningParameters(thisBar)?.Cuts;
+					if (cuts == null || cuts.Count == 0)
+						return false;
+
 					var barCutOposite = cuts.First().Value;
 					if (barCutOposite.HasAsymmetricalCuts())
 						return false;
@@ -269,6 +272,9 @@ namespace PRIBEREN.Model.Helpers
 			if (ModelHelper.IsLogiKalElement(elem))
 			{
 				var surface3 = GetCombinedSurface(elem);
+				if (surface3 == null)
+					return null;
+
 				// For the combined surface every edge gets the surface normal instead of
 				// individual bar normals.
 				var normals = surface3.Geometry.GetSegments().Select(s => surface3.Normal).ToList();
