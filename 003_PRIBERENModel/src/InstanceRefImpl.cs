@@ -216,14 +216,18 @@ namespace PRIBEREN.Model
 
        
         /// <summary>
-        /// Source.Generate is expected to provide _PlatformObject when none exists; if it stays
-        /// null the next line throws. Returns false when the native object cannot be created,
+        /// When _PlatformObject does not exist, Source.Generate is called; a source other than this
+        /// one fills its own object, and a referenced copy of it is taken. Returns false when the native object cannot be created,
         /// before any tag or property is written.
         /// </summary>
         public virtual bool Insert()
         {
             if(_PlatformObject == null)
+            {
                 Source.Generate();
+                if (_PlatformObject == null)
+                    PlatformObject = (Source as InstanceImpl)?.PlatformObject?.CreateReferencedCopy();
+            }
             
             _PlatformObject.ModelObject = this;
             if (!_PlatformObject.GenerateNativeObject(Transformation, null))
