@@ -23,17 +23,16 @@ namespace PRIBEREN.Model
 		internal void InitPlatformObjects(IEnumerable<IPlatformObject> platformObjects)
 		{
 			_PlatformObjects.AddRange(platformObjects);
-			// Dropping the built list makes the next access rebuild it, including the newly queued
-			// objects.
+			// Dropping the read-only view makes the next access add the newly queued objects to
+			// the existing list.
 			_Instances_ro = null;
-			_Instances = null;
 		}
 
 		internal ReadOnlyCollection<IInstanceRef> GetInitializedCollection()
 		{
 			if (_Instances_ro == null)
 			{
-				_Instances = new List<IInstanceRef>();
+				_Instances ??= new List<IInstanceRef>();
 				_Instances_ro = new ReadOnlyCollection<IInstanceRef>(_Instances);
 				foreach (var platformObject in _PlatformObjects)
 				{
@@ -83,6 +82,7 @@ namespace PRIBEREN.Model
 			// Always ends with a new, empty list, and CompleteCreating is not called.
 			_PlatformObjects.Clear();
 			_Instances_ro = null;
+			_Instances = null;
 			GetInitializedCollection();
 		}
 	}
