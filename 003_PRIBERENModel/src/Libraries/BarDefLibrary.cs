@@ -755,11 +755,11 @@ namespace PRIBEREN.Model.Libraries
 				{
 					foreach (IBarPartDefinition item3 in partReference.GetUsedDefinitions())
 					{
-						if (item3 != null)
+						if (item3 != null && dictionary.TryGetValue(item3.Id, out HashSet<IBarDefinition> value))
 						{
 							// A referenced Id with no part in the library has no entry here and
-							// throws KeyNotFoundException.
-							dictionary[item3.Id].Add(item2);
+							// is skipped.
+							value.Add(item2);
 						}
 					}
 				}
