@@ -234,10 +234,11 @@ namespace PRIBEREN.Model.Libraries.BlockLibrary
             }
             if (userInput == UserInput.Yes)
             {
-                // On Yes the existing block is overwritten in the file, but unlike ImportBlockCode
-                // the found block is still added to the list again.
+                // On Yes the existing block is overwritten in the file and, as in ImportBlockCode,
+                // the block already in the list is returned.
                 importedBlock = this.SearchBlock(importBlock.Name);
                 oBlkLib.Export(importBlock.InternalName, this.Libpath, importedBlock.Name);
+                return importedBlock;
             }
             else if (userInput == UserInput.No)
             {
@@ -280,7 +281,7 @@ namespace PRIBEREN.Model.Libraries.BlockLibrary
             {
                 if (this.Source == Source.Cfg)
                 {
-                    importedBlock = this.ImportBlockCode(importBlock, importedBlock, userInput);
+                    importedBlock = this.ImportBlockCode(importBlock, importedBlock, UserInput.Nothing);
                 }
                 else if (this.Source == Source.BlkData)
                 {
