@@ -94,10 +94,14 @@ namespace PRIBEREN.Model.Libraries
             }
             catch ( Exception )
             {
-                // The original file only needs restoring if it was moved to .bak and the new one
-                // was never created.
-                if ( oldFileExists && !File.Exists( fileName ) )
+                // If the original was moved to .bak, any partly written new file is discarded and
+                // the original is moved back.
+                if ( oldFileExists )
                 {
+                    if ( File.Exists( fileName ) )
+                    {
+                        File.Delete( fileName );
+                    }
                     File.Move( fileName + ".bak", fileName );
                 }
                 if ( fileNameTmp != "" )
