@@ -20,10 +20,10 @@ namespace PRIBEREN.Model.Libraries
         public List<DataContainerNominalSize> NominalSizes { get; private set; }
 
         /// <summary>
-        /// The base constructor reads data._MetaData before the null check below, so a node without
-        /// metadata fails there. In that case DefinitionFamily and Mark stay null.
+        /// A node without metadata passes default type and filter values to the base constructor.
+        /// In that case DefinitionFamily and Mark stay null.
         /// </summary>
-        internal FastenerDataTree(BRAVATEC.Wrappers.NormDataTree data, FastenerDataTree parent = null) : base(data._MetaData._Type, data._MetaData._NormFilter)
+        internal FastenerDataTree(BRAVATEC.Wrappers.NormDataTree data, FastenerDataTree parent = null) : base(data._MetaData?._Type ?? default, data._MetaData?._NormFilter ?? default)
         {
             Parent = parent;
             DataContainerMetaData dataContMeta = data._MetaData;
