@@ -115,9 +115,12 @@ namespace PRIBEREN.Model.Libraries
             var family = NormType == NormDataType.Norm ? DefinitionFamily : null;
             if (family != null)
             {
-                // This expects at least one nominal size. With none, nominalDimension is null and
-                // the Label access throws.
+                // This expects at least one nominal size. With none, no definition is built.
                 var nominalDimension = NominalSizes?.FirstOrDefault();
+                if (nominalDimension == null)
+                {
+                    return null;
+                }
                 // The radius is passed only when min and max differ; it then takes the maximum.
                 // The variant may be null when the family has none.
                 return new NormProfileDefinition(family, nominalDimension.Label, Variants?.FirstOrDefault()?.InternalName, nominalDimension.HasRadius ? nominalDimension.RadiusMax : (Millimeter)null);
