@@ -204,8 +204,13 @@ namespace PRIBEREN.Model.Libraries
             var allPanelsSortedOtherLibrary = new List<PanelDefinition>(otherLibrary.MainFolder.CollectPanels());
             allPanelsSortedOtherLibrary.Sort((a, b) => { return a.Id.Value.ToString().CompareTo(b.Id.Value.ToString()); });
 
-            // The loop runs over the other library's count; a matching count was checked above
-            // only for the top-level collections.
+            if (allPanelsSorted.Count != allPanelsSortedOtherLibrary.Count)
+            {
+                return false;
+            }
+
+            // The loop runs over the other library's count; the collected counts were matched
+            // just above.
             for (int i = 0; i < allPanelsSortedOtherLibrary.Count; ++i)
             {
                 if (allPanelsSorted[i].Id != allPanelsSortedOtherLibrary[i].Id)
@@ -220,6 +225,11 @@ namespace PRIBEREN.Model.Libraries
             var allBarsOtherLibrary = new List<BarDefinition>(otherLibrary.MainFolder.CollectBars());
             allBarsOtherLibrary.Sort((a, b) => { return a.Id.Value.ToString().CompareTo(b.Id.Value.ToString()); });
 
+            if (allBars.Count != allBarsOtherLibrary.Count)
+            {
+                return false;
+            }
+
             for (int i = 0; i < allBarsOtherLibrary.Count; ++i)
             {
                 if (allBars[i].Id != allBarsOtherLibrary[i].Id)
@@ -233,6 +243,11 @@ namespace PRIBEREN.Model.Libraries
 
             var allPartsOtherLibrary = new List<PartDefinition>(otherLibrary.MainFolder.CollectParts());
             allPartsOtherLibrary.Sort((a, b) => { return a.Id.Value.ToString().CompareTo(b.Id.Value.ToString()); });
+
+            if (allParts.Count != allPartsOtherLibrary.Count)
+            {
+                return false;
+            }
 
             for (int i = 0; i < allPartsOtherLibrary.Count; ++i)
             {
