@@ -237,9 +237,8 @@ namespace PRIBEREN.Model.Libraries
                 }
                 else
                 {
-                    // OpenWrite does not truncate, so a shorter output than the existing file can
-                    // leave old trailing bytes.
-                    oStream = fileInfo.OpenWrite();
+                    // FileMode.Create truncates the existing file so no old trailing bytes remain.
+                    oStream = fileInfo.Open(FileMode.Create, FileAccess.Write);
                 }
 
                 using (var writer = XmlWriter.Create(oStream, _WriterSettings))
