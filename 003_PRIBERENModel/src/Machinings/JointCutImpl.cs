@@ -209,6 +209,8 @@ namespace PRIBEREN.Model.Machinings
                     continue;
 
                 Tuple<IBarPartSegment, IBarPartSegment> neighbours = ch.GetNeighbours(otherAxis);
+                if (neighbours == null)
+                    continue;
                 // With a single neighbour, or with no glass alignment, the first neighbour is used
                 // as is.
                 if (neighbours?.Item2 == null ||
@@ -302,7 +304,7 @@ namespace PRIBEREN.Model.Machinings
             /// </summary>
             public CalculationParams(IBarPartSegment owner, PartCutParams cutParams, IBar borderBar)
             {
-                CutParams = cutParams;
+                CutParams = cutParams.Copy();
                 OwnerDir = owner.Route.Direction;
                 OwnerNorm = owner.Route.Normal;
                 BarPanelThickness = owner.Bar.PanelThickness;
