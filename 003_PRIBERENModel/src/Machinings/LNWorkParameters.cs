@@ -93,7 +93,7 @@ namespace PRIBEREN.Model.Machinings
         ///<inheritdoc />
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (IsActive ? 1 : 0) ^ ((EdgesOffsets == null ? 0 : EdgesOffsets.Count) << 1);
         }//End of GetHashCode()
 
         /// <summary>
