@@ -53,7 +53,11 @@ namespace PRIBEREN.Model.Machinings
         ///<inheritdoc />
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                object axis = AxisGapLatch;
+                return (IsActive.GetHashCode() * 397) ^ (axis != null ? axis.GetHashCode() : 0);
+            }
         }//End of GetHashCode()
 
         /// <summary>
