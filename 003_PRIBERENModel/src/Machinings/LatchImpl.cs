@@ -103,9 +103,9 @@ namespace PRIBEREN.Model.Machinings
 
         public override IBinaryDataObject GetCurrentParams(bool setAsApplied)
         {
-            // Without notch contours on the owner definition there are no current params, so the
-            // latch reads as invalid.
-            if (Owner?.Definition?.NotchContours == null)
+            // Without notch contours on the owner definition, or without the notch bar, there are
+            // no current params, so the latch reads as invalid.
+            if (Owner?.Definition?.NotchContours == null || Owner.Bar.Parent?.GetBar(NotchBarId) == null)
                 return null;
 
             var data = new CalculationParams(_Contours, Owner, NotchBarId);
@@ -142,10 +142,11 @@ namespace PRIBEREN.Model.Machinings
         {
             var stream = new MemoryStream();
             var writer = new BinaryWriter(stream);
-            writer.Write(latches.Count);
-            foreach (var ml in latches)
+            var items = latches.Select(ml => ml.GetCurrentParams(true) ?? ml.AppliedParams).Where(p => p != null).ToList();
+            writer.Write(items.Count);
+            foreach (var p in items)
             {
-                var data = ml.GetCurrentParams(true).ToBytes();
+                var data = p.ToBytes();
                 writer.Write(data.Length);
                 writer.Write(data);
             }
