@@ -138,16 +138,17 @@ public class MachiningFactory
         UpdateStatus UpdatePosition(IMachining machining)
         {
             var status = UpdateStatus.NotRequired;
-            // With several native objects the loop stops at the first failure; otherwise the
-            // status of the last object wins, so an earlier Updated can be overwritten by
-            // NotRequired.
+            // With several native objects the loop stops at the first failure; otherwise any
+            // object that needed a move decides the status, so NotRequired never overwrites it.
             if (machining.NativeObject is List<object> objs)
             {
                 foreach (var obj in objs)
                 {
-                    status = UpdatePosition(obj, machining);
-                    if (status == UpdateStatus.Failed)
-                        return status;
+                    var objStatus = UpdatePosition(obj, machining);
+                    if (objStatus == UpdateStatus.Failed)
+                        return objStatus;
+                    if (objStatus != UpdateStatus.NotRequired)
+                        status = objStatus;
                 }
             }
             else
