@@ -194,6 +194,8 @@ namespace PRIBEREN.Model.Machinings
                 if (chain.CutClass.Equals(cutClass))
                 {
                     var nei = chain.GetNeighbours(otherAxis);
+                    if (nei == null)
+                        continue;
 
                     // When there is one neighbour, or no glass alignment, the first neighbour is
                     // used. Otherwise only the neighbour whose T-joint alignment matches the
