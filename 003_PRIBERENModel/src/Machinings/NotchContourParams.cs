@@ -128,7 +128,18 @@ namespace PRIBEREN.Model.Machinings
         ///<inheritdoc />
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = IsActive.GetHashCode();
+                hash = (hash * 397) ^ EqualityComparer<BarPartDefinitionOccurenceID>.Default.GetHashCode(LatchChainId);
+                hash = (hash * 397) ^ EqualityComparer<Millimeter>.Default.GetHashCode(AxisGapNotch);
+                if (EdgesOffsets != null)
+                {
+                    foreach (var offset in EdgesOffsets)
+                        hash = (hash * 397) ^ EqualityComparer<Millimeter>.Default.GetHashCode(offset);
+                }
+                return hash;
+            }
         }//End of GetHashCode()
 
         /// <summary>
