@@ -15,10 +15,10 @@ namespace PRIBEREN.Model.NormParts
     public class FastenerDataTree : NormDataTree
     {
         /// <summary>
-        /// The base call reads data._MetaData before the null check below runs, so null metadata
-        /// throws here.
+        /// The base call reads data._MetaData before the null check below runs, so with null
+        /// metadata it receives default values.
         /// </summary>
-        internal FastenerDataTree(BRAVATEC.Common.NormDataTree data, FastenerDataTree parent = null) : base(data._MetaData._Type, data._MetaData._NormFilter)
+        internal FastenerDataTree(BRAVATEC.Common.NormDataTree data, FastenerDataTree parent = null) : base(data._MetaData?._Type ?? default, data._MetaData?._NormFilter ?? default)
         {
             this.Parent = parent;
 
