@@ -187,10 +187,9 @@ namespace PRIBEREN.Model {
 		/// <para>If the given position is not known an <see cref="ArgumentException"/> will be thrown</para>
 		/// </summary> 
 		public Point2D GetInsertPoint(InsertPosition position) {
-			// The result of Calculate is not checked here. The null check on _InsertionPoints
-			// below decides whether the profile is usable.
-			Calculate();
-			if (_InsertionPoints == null) {
+			// The profile is usable only if Calculate succeeds and the insertion points
+			// have been created.
+			if (!Calculate() || _InsertionPoints == null) {
 				throw new InvalidOperationException("profile is invalid");
 			}
 			if (!_InsertionPoints.ContainsKey(position)) {
