@@ -144,10 +144,10 @@ namespace PRIBEREN.Model.ParametricProfiles
                                      new Point2D(left, top), _Bounds);
       var boxThickness = SetDimension(_Thickness, DimensionType.Horizontal, DimensionDirection.Right,
                                       new Point2D(right_in, halfHeight), new Point2D(right, halfHeight), _Bounds);
-      // The outer radius dimension runs from the sharp corner point (right, top) to the arc
+      // The outer radius dimension runs from the middle of the top-right arc to the arc
       // centre.
       var outerRads = SetDimension(_OuterRadius, DimensionType.Radial, DimensionDirection.Right,
-                                   new Point2D(right, top), outerTopRightArc.Center, _Bounds);
+                                   outerTopRightArc.MiddlePoint, outerTopRightArc.Center, _Bounds);
       var innerRads = SetDimension(_InnerRadius, DimensionType.Radial, DimensionDirection.Left,
                                    innerTopRightArc.MiddlePoint, innerTopRightArc.Center, _Bounds);
 
