@@ -155,7 +155,7 @@ namespace PRIBEREN.Model
                 return _LogiKalLibrary;
             }
         }
-        public Model.Libraries.MaterialLib CurrentMaterialLib { get; }
+        public Model.Libraries.MaterialLib CurrentMaterialLib { get; private set; }
         public Model.Application.ICutClassLibManager CutClassesManager { get; }
         public IItemNumbersManager ItemNumbersManager { get; }
         public Model.Application.ApplicationSettings Settings { get; }
@@ -187,6 +187,7 @@ namespace PRIBEREN.Model
                     if (!Directory.Exists(newDataFolder))
                         return false;
                     Settings.DataFolder = PRIBEREN.Model.Application.PathUtils.AddBackslash(newDataFolder);
+                    CurrentMaterialLib = Model.Libraries.MaterialLib.Read(Settings.DataFolder);
                 }
                 CurrentParametricProfileLib.ReadFrom(Settings.ParametricProfileLibPath);
                 CurrentPanelDefinitionLib.ReadFrom(Settings.PanelDefinitionLibPath);
