@@ -37,7 +37,7 @@ namespace PRIBEREN.Model
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
         public static void ExtractCompressedContentFromFileWithPasswordAsMemoryStream(string FileZipPath, ref Stream memStream)
