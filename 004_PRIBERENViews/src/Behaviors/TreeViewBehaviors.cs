@@ -232,13 +232,24 @@ namespace PRIBEREN.Views.Behaviors
 
         private void UpdateTreeViewItem(TreeViewItem item, bool recurse)
         {
-            // With nothing selected, the item is deselected and the method returns before
-            // recursing.
+            // With nothing selected, the item is deselected, its children are visited when
+            // recursing, and the method returns.
             if (SelectedItem == null)
             {
                 if (item.IsSelected)
                 {
                     item.IsSelected = false;
+                }
+
+                if (recurse)
+                {
+                    foreach (object subitemData in item.Items)
+                    {
+                        if (item.ItemContainerGenerator.ContainerFromItem(subitemData) is TreeViewItem subitem)
+                        {
+                            UpdateTreeViewItem(subitem, true);
+                        }
+                    }
                 }
 
                 return;
@@ -364,6 +375,7 @@ namespace PRIBEREN.Views.Behaviors
                 AssociatedObject.ItemContainerStyle?.Setters?.Remove(_treeViewItemEventSetter);
                 AssociatedObject.SelectedItemChanged -= OnTreeViewSelectedItemChanged;
                 ((INotifyCollectionChanged)AssociatedObject.Items).CollectionChanged -= OnTreeViewItemsChanged;
+                AssociatedObject.DataContextChanged -= AssociatedObject_DataContextChanged;
             }
         }
     }
