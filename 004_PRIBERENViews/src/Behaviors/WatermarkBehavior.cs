@@ -42,11 +42,6 @@ namespace PRIBEREN.Views.Behaviors
         /// </summary>
         public WatermarkBehavior()
         {
-            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(WatermarkBehavior))
-                .AddValueChanged(this, OnPlaceholderTextChanged);
-
-            DependencyPropertyDescriptor.FromProperty(ForegroundProperty, typeof(WatermarkBehavior))
-                .AddValueChanged(this, OnForegroundChanged);
         }
 
         /// <summary>
@@ -102,6 +97,11 @@ namespace PRIBEREN.Views.Behaviors
         {
             // Built before the handlers are hooked, so every handler finds an adorner.
             this._Adorner = new WaterMarkAdorner(AssociatedObject, this.Text, this.FontSize, this.FontFamily, this.Foreground);
+            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(WatermarkBehavior))
+                .AddValueChanged(this, OnPlaceholderTextChanged);
+
+            DependencyPropertyDescriptor.FromProperty(ForegroundProperty, typeof(WatermarkBehavior))
+                .AddValueChanged(this, OnForegroundChanged);
             AssociatedObject.Loaded += OnLoaded;
             AssociatedObject.GotFocus += OnFocus;
             AssociatedObject.LostFocus += OnLostFocus;
@@ -124,6 +124,10 @@ namespace PRIBEREN.Views.Behaviors
             AssociatedObject.GotFocus -= OnFocus;
             AssociatedObject.LostFocus -= OnLostFocus;
             AssociatedObject.SelectionChanged -= AssociatedObject_SelectionChanged;
+            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(WatermarkBehavior))
+                .RemoveValueChanged(this, OnPlaceholderTextChanged);
+            DependencyPropertyDescriptor.FromProperty(ForegroundProperty, typeof(WatermarkBehavior))
+                .RemoveValueChanged(this, OnForegroundChanged);
             base.OnDetaching();
         }
 
