@@ -43,12 +43,6 @@ namespace PRIBEREN.Views.Behaviors
 
         public WatermarkBehaviorTextBox()
         {
-            // Text and Foreground have no change callbacks in their metadata, so their changes are
-            // observed through property descriptors.
-            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(WatermarkBehaviorTextBox))
-                                        .AddValueChanged(this, OnPlaceholdeTextChanged);
-            DependencyPropertyDescriptor.FromProperty(ForegroundProperty, typeof(WatermarkBehaviorTextBox))
-                                        .AddValueChanged(this, OnForegroundChanged);
         }
 
         private void OnForegroundChanged(object sender, EventArgs e)
@@ -99,6 +93,13 @@ namespace PRIBEREN.Views.Behaviors
             // box is in a visual tree.
             _Adorner = new WaterMarkAdorner(AssociatedObject, Text, FontSize, FontFamily, Foreground);
 
+            // Text and Foreground have no change callbacks in their metadata, so their changes are
+            // observed through property descriptors.
+            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(WatermarkBehaviorTextBox))
+                                        .AddValueChanged(this, OnPlaceholdeTextChanged);
+            DependencyPropertyDescriptor.FromProperty(ForegroundProperty, typeof(WatermarkBehaviorTextBox))
+                                        .AddValueChanged(this, OnForegroundChanged);
+
             AssociatedObject.Loaded += OnLoaded;
             AssociatedObject.GotFocus += OnFocus;
             AssociatedObject.LostFocus += OnLostFocus;
@@ -111,6 +112,11 @@ namespace PRIBEREN.Views.Behaviors
             AssociatedObject.GotFocus -= OnFocus;
             AssociatedObject.LostFocus -= OnLostFocus;
             AssociatedObject.TextChanged -= OnTextChanged;
+
+            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(WatermarkBehaviorTextBox))
+                                        .RemoveValueChanged(this, OnPlaceholdeTextChanged);
+            DependencyPropertyDescriptor.FromProperty(ForegroundProperty, typeof(WatermarkBehaviorTextBox))
+                                        .RemoveValueChanged(this, OnForegroundChanged);
 
             base.OnDetaching();
         }
