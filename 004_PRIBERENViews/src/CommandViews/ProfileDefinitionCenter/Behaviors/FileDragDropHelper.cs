@@ -26,7 +26,7 @@ namespace PRIBEREN.Views.CommandViews.ProfileDefinitionCenter.Behaviors
 
         public static int GetIsFileDragDropEnabled(DependencyObject obj)
         {
-            return (int)obj.GetValue(IsFileDragDropEnabled);
+            return (bool)obj.GetValue(IsFileDragDropEnabled) ? 1 : 0;
         }
 
         public static void SetIsFileDragDropEnabled(DependencyObject obj, bool value)
@@ -101,7 +101,7 @@ namespace PRIBEREN.Views.CommandViews.ProfileDefinitionCenter.Behaviors
         private static void AdjustDropEffect(DragEventArgs e)
         {
             IFileDragDrop viewModel = (e.Source as FrameworkElement).DataContext as IFileDragDrop;
-            BarDefFolderVM sourceFolder = viewModel.GetCurrentFolder();
+            BarDefFolderVM sourceFolder = viewModel?.GetCurrentFolder();
             BarDefFolderVM targetFolder = GetDropTarget(e);
             // Outside a folder item the effect is left unchanged.
             if (viewModel != null && targetFolder != null)
@@ -390,6 +390,7 @@ namespace PRIBEREN.Views.CommandViews.ProfileDefinitionCenter.Behaviors
                     DragDrop.DoDragDrop(dataGrid, data, DragDropEffects.Move);
                 else if (listBox != null)
                     DragDrop.DoDragDrop(listBox, data, DragDropEffects.Move);
+                this.StopDragging();
             }
             else
             {
