@@ -34,9 +34,9 @@ namespace PRIBEREN.Views.CommandViews.ProfileDefinitionCenter.Controls
 		}
 
 		/// <summary>
-		/// The value is passed as a bool, but the property is registered as ImportType.
+		/// Marks an element's import kind, from markup or code.
 		/// </summary>
-		public static void SetImportType(DependencyObject obj, bool value)
+		public static void SetImportType(DependencyObject obj, ImportType value)
 		{
 			obj.SetValue(ImportTypeProperty, value);
 		}
