@@ -177,8 +177,8 @@ namespace PRIBEREN.Views.Controls
             Refresh();
         }
         /// <summary>
-        /// Rebuilds a new collection on every change and replaces ItemsSource, which resets the
-        /// current selection. Converted view items that are not BRAVATECComboBoxViewObject are added as
+        /// Rebuilds a new collection on every change and replaces ItemsSource, then re-selects the
+        /// item matching SelectedObject. Converted view items that are not BRAVATECComboBoxViewObject are added as
         /// null.
         /// </summary>
         private void Refresh()
@@ -231,6 +231,7 @@ namespace PRIBEREN.Views.Controls
             }
 
             ItemsSource = collection;
+            SelectedItem = collection.OfType<BRAVATECComboBoxViewObject>().FirstOrDefault(item => object.Equals(item.Value, SelectedObject));
         }
         private void ComboBoxItem_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
