@@ -239,10 +239,16 @@ namespace PRIBEREN.Views.Controls
 
         /// <summary>
         /// The comparisons are strict, so a point exactly on a screen edge counts as not visible.
-        /// Screen bounds are in device pixels while the point is in WPF units.
+        /// The point is converted from WPF units to device pixels before it is compared with the
+        /// screen bounds.
         /// </summary>
         private bool IsVisibleArea(Point point)
         {
+            HwndSource source = HwndSource.FromHwnd(WindowHandle);
+            if (source?.CompositionTarget != null)
+            {
+                point = source.CompositionTarget.TransformToDevice.Transform(point);
+            }
             foreach (var Screen in WF.Screen.AllScreens)
             {
                 if (point.X < Screen.Bounds.Right && point.X > Screen.Bounds.Left)
