@@ -152,9 +152,9 @@ namespace PRIBEREN.Views.Controls
                     ItemsCollectionView.SortDescriptions.Add(new SortDescription(null, ListSortDirection.Ascending));
                 }
             }
-            if (oldValue != null)
+            if (newValue == null)
             {
-                ItemsCollectionView = System.Windows.Data.CollectionViewSource.GetDefaultView(oldValue);
+                ItemsCollectionView = null;
             }
             base.OnItemsSourceChanged(oldValue, newValue);
         }
@@ -171,7 +171,7 @@ namespace PRIBEREN.Views.Controls
                 // Enter runs the command attached through EnterBehavior. CanExecute receives this
                 // control, while Execute receives the attached parameter.
                 ICommand command = EnterBehavior.GetCommand(this);
-                if (command.CanExecute(this))
+                if (command != null && command.CanExecute(this))
                 {
                     command.Execute(EnterBehavior.GetCommandParameter(this));
                     // Marking the key handled stops the ComboBox from also processing Enter. If
