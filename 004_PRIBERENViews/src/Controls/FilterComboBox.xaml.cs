@@ -23,6 +23,10 @@ namespace PRIBEREN.Views.Controls
 
         private bool _DisableSearch;
 
+        private Predicate<object> _PreviousFilter;
+
+        private Predicate<object> _CombinedFilter;
+
         /// <summary>
         /// Editing is forced on and built-in text search is turned off so that typed text drives
         /// the filter instead of jumping to a matching item.
@@ -115,6 +119,8 @@ namespace PRIBEREN.Views.Controls
         /// </summary>
         protected override void OnItemsSourceChanged(System.Collections.IEnumerable oldValue, System.Collections.IEnumerable newValue)
         {
+            Predicate<object> oldCombinedFilter = this._CombinedFilter;
+            Predicate<object> oldPreviousFilter = this._PreviousFilter;
             if(newValue != null)
             {
                 this.ItemsCollectionView = CollectionViewSource.GetDefaultView(newValue);
@@ -124,13 +130,19 @@ namespace PRIBEREN.Views.Controls
                 {
                     ItemsCollectionView.SortDescriptions.Add(new SortDescription(SortingProperty, ListSortDirection.Ascending));
                 }
-                this.ItemsCollectionView.Filter += new Predicate<object>(this.FilterPredicate);
+                Predicate<object> previousFilter = this.ItemsCollectionView.Filter;
+                this._PreviousFilter = previousFilter;
+                this._CombinedFilter = item => (previousFilter == null || previousFilter(item)) && this.FilterPredicate(item);
+                this.ItemsCollectionView.Filter = this._CombinedFilter;
             }
 
             if(oldValue != null)
             {
                 this.ItemsCollectionView = CollectionViewSource.GetDefaultView(oldValue);
-                this.ItemsCollectionView.Filter -= new Predicate<object>(this.FilterPredicate);
+                if (oldCombinedFilter != null && this.ItemsCollectionView.Filter == oldCombinedFilter)
+                {
+                    this.ItemsCollectionView.Filter = oldPreviousFilter;
+                }
             }
 
             base.OnItemsSourceChanged(oldValue, newValue);
