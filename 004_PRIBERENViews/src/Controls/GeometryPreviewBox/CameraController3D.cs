@@ -203,6 +203,9 @@ namespace PRIBEREN.Views.Controls.GeometryPreviewBox
             var PrevSize = e.PreviousSize;
             var NewSize = e.NewSize;
 
+            if (PrevSize.Width <= 0 || NewSize.Width <= 0)
+                return;
+
             var Ratio = NewSize.Width / PrevSize.Width;
 
             _Camera.Width *= Ratio;
