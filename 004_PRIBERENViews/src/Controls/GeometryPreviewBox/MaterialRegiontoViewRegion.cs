@@ -261,7 +261,7 @@ class MaterialRegiontoViewRegion
         if (mypfade.Count == 1) profilsegents.Add(mypfade[0]);
         else
         {
-            var mymin = 0.0;
+            var mymin = -1.0;
             GeometryRegion pfadsegents = null;
             foreach (var a in mypfade)
             {
