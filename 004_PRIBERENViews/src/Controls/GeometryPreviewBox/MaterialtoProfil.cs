@@ -106,6 +106,15 @@ namespace PRIBEREN.Views.Controls.GeometryPreviewBox
                     if (item is Arc2D arcseg)
                     {
                         ArcSegment segment = createArcSegment(arcseg);
+                        arcseg.GetData(out Point2D fullCenter, out double fullRadius, out double fullStart, out double fullSweep);
+                        if (Math.Abs(2 * Math.PI - Math.Abs(fullSweep)) < 1e-5)
+                        {
+                            // A full circle has coincident end points, so it is drawn as two half
+                            // arcs through the point opposite the start.
+                            Point opposite = new Point(2 * fullCenter.X - item.StartPoint.X, 2 * fullCenter.Y - item.StartPoint.Y);
+                            pathFigure.Segments.Add(new ArcSegment(opposite, segment.Size, 0, false, segment.SweepDirection, true));
+                            segment.IsLargeArc = false;
+                        }
                         pathFigure.Segments.Add(segment);
                     }
                 }
