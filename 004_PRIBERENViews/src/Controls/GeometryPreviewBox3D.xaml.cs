@@ -144,10 +144,14 @@ namespace PRIBEREN.Views.Controls
 
         private GeometryPreviewBox.CameraController3D _CamControll;
 
+        private DispatcherOperation _PendingDraw;
+
         private void Draw3D()
         {
             // The old visuals are cleared even when the new collection is empty or null, leaving
             // the view blank.
+            _PendingDraw?.Abort();
+            _PendingDraw = null;
             Viewport1.Children.Clear();
             var items = GeometryItems;
             if ((items == null) || (items.Count == 0))
@@ -157,7 +161,7 @@ namespace PRIBEREN.Views.Controls
 
             // Drawing is deferred to Loaded priority so the viewport has been laid out before the
             // camera is fitted.
-            Dispatcher.CurrentDispatcher.InvokeAsync(
+            _PendingDraw = Dispatcher.CurrentDispatcher.InvokeAsync(
                 new Action(() =>
                 {
                     DrawItems(items);
