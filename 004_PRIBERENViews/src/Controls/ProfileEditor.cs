@@ -331,10 +331,11 @@ namespace PRIBEREN.Views.Controls
 
                 if (segment is Arc2D arc)
                 {
-                    arc.Transform(coordinateTransform);
-                    pathSegment = new ArcSegment(new Point(arc.EndPoint.X * scaleFactor + widthOffset, arc.EndPoint.Y * scaleFactor + heightOffset),
+                    // The transform mirrors Y, which reverses the turning sense of the arc in canvas space.
+                    var arcEndPoint = arc.EndPoint.Transformed(coordinateTransform);
+                    pathSegment = new ArcSegment(new Point(arcEndPoint.X * scaleFactor + widthOffset, arcEndPoint.Y * scaleFactor + heightOffset),
                         new Size(arc.Radius * scaleFactor, arc.Radius * scaleFactor), 0, false,
-                        arc.IsClockwise ? SweepDirection.Counterclockwise : SweepDirection.Clockwise, true);
+                        arc.IsClockwise ? SweepDirection.Clockwise : SweepDirection.Counterclockwise, true);
                 }
                 else
                 {
