@@ -43,10 +43,15 @@ namespace PRIBEREN.Views.Controls
             InitializeComponent();
 
             // TextBox has no overridable hook for every Text change, including binding updates, so
-            // a descriptor listener is attached. It is never removed and refers to this instance.
+            // a descriptor listener is attached while loaded and removed on unload, as it refers to this instance.
             System.ComponentModel.DependencyPropertyDescriptor dp =
                 System.ComponentModel.DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(WatermarkTextBox));
-            dp.AddValueChanged(this, OnTextChanged);
+            Loaded += (s, e) =>
+            {
+                dp.RemoveValueChanged(this, OnTextChanged);
+                dp.AddValueChanged(this, OnTextChanged);
+            };
+            Unloaded += (s, e) => dp.RemoveValueChanged(this, OnTextChanged);
         }
 
         /// <summary>
