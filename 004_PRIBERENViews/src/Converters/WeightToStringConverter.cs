@@ -43,7 +43,7 @@ namespace PRIBEREN.Views.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (!double.TryParse(value.ToString(), out double result))
+            if (!double.TryParse(value.ToString().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out double result))
             {
                 result = -1.0;
             }
