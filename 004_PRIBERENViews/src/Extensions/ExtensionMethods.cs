@@ -58,9 +58,8 @@ public static class ExtensionMethods
         else
         {
             window.ShowDialog();
+            window.Closing -= dataContext.ClosingHandler;
         }
-        
-        window.Closing -= dataContext.ClosingHandler;
 
         return window.ReturnCode;
     }
@@ -69,7 +68,7 @@ public static class ExtensionMethods
     {
         // A zero parent shows the dialog without an owner. The owner is also null when the
         // handle's root visual is not a Window.
-        var wpfParent = parent == IntPtr.Zero ? null : HwndSource.FromHwnd(parent).RootVisual as Window;
+        var wpfParent = parent == IntPtr.Zero ? null : HwndSource.FromHwnd(parent)?.RootVisual as Window;
         window.Owner = wpfParent;
         window.ShowDialog();
     }
