@@ -831,6 +831,9 @@ namespace PRIBEREN.ERPSystems.Implementations
             // expected type without another call to the ERP.
             if (!Cache.TryGetValue(itemNumber, out lValue))
             {
+                if (!IsConnected())
+                    return false;
+
                 //call the method GetArticleItem
                 object lDataCommands = Convert.ChangeType(_DataCommandsProp.GetValue(_AppMannager, null), _TIDataCommands);
                 object lArticleItem = Convert.ChangeType(_MGetArticleItem.Invoke(lDataCommands, new object[] { itemNumber }), _TArticleItem);
