@@ -199,7 +199,7 @@ namespace PRIBEREN.ERPSystems.Implementations
                 return false;
             }
 
-            _Server = Convert.ChangeType(tServer, tServerInterfaceType);
+            _Server = tServerInterfaceType.IsInstanceOfType(tServer) ? tServer : null;
 
             if (_Server == null)
             {
