@@ -962,9 +962,8 @@ namespace Model.Impl.Inventor
                 }
             }
 
-            // This check counts all splits, including inactive or out-of-range ones, while the
-            // caller compares against distinct active positions.
-            if (_Splits.Count < _Segments.Count - 1)
+            // This check counts distinct active positions, as the caller does.
+            if (GetDistinctSplits().Count < _Segments.Count - 1)
             {
                 ReconnectParts();
             }
@@ -1105,9 +1104,12 @@ namespace Model.Impl.Inventor
             foreach (var oldPart in mustReplace)
             {
                 var variableOccurence = Parent.Definition.GetVariablePartRef(oldPart.DefinitionOccurenceId) as BarPartDefinitionPanelDependantOccurence;
-                // Replacement parts are built from this panel's own thickness, not the maximum
-                // thickness used for the check above.
-                var constOccurence = Parent.Definition.GetConstPartReference(variableOccurence, panel.Definition.Thickness);
+                // Replacement parts are built from the same expected thickness used for the check
+                // above.
+                Millimeter expectedPanelThickness = useVerticalAlignment
+                    ? Parent.Parent.GetMaxPanelThickness(oldPart.Route, GlassAlignment.Vertical)
+                    : Parent.Parent.GetMaxPanelThickness(oldPart.Route, Alignment);
+                var constOccurence = Parent.Definition.GetConstPartReference(variableOccurence, expectedPanelThickness);
                 var newPart = ModelObjectFactory.CreatePart(constOccurence, Parent as BarImpl);
                 this.Replace(oldPart, newPart);
             }
