@@ -262,8 +262,8 @@ namespace Model.Impl.Inventor
 				_GeometryID.Save(_PlatformObject.ObjectData);
 
 				var barAxes = Parent.GetUsedAxisIds(false);
-				// Unused axes are cleaned using bar axes only. The update afterwards uses all used
-				// ids, which decide which axes get inverted.
+				// Despite the names, barAxes holds all used ids (barAxesOnly false), which cleaning
+				// keeps; allUsedAxisIds holds bar axes only, which decide which axes get inverted.
 				CleanUpAxes(barAxes);
 				var allUsedAxisIds = Parent.GetUsedAxisIds(true);
 				UpdateAxes(allUsedAxisIds, geometryInverted);
