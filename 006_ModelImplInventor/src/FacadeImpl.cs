@@ -289,12 +289,14 @@ namespace Model.Impl.Inventor
 
         public override void Add(IInstanceRef instanceRef)
         {
-            // The handler is attached once per added reference, so a source with several copies
-            // gets the handler several times. Remove detaches it only once, after the last copy is
-            // gone.
+            // The handler is attached at most once per source, even when the source has several
+            // copies. Remove detaches it after the last copy is gone.
             base.Add(instanceRef);
             if (instanceRef.Source is IElement)
+            {
+                (instanceRef.Source as ElementImpl).OnDefinitionChanged -= ElementDefinitionChangedEventHandler;
                 (instanceRef.Source as ElementImpl).OnDefinitionChanged += ElementDefinitionChangedEventHandler;
+            }
         }
 
         public override void Remove(IInstanceRef instance)
