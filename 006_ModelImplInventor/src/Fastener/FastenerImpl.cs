@@ -151,7 +151,7 @@ namespace Model.Impl.Inventor.Fastener
 
 		public override string CreateDescription()
 		{
-			return Definition.Family.NormText;
+			return Definition?.Family?.NormText ?? string.Empty;
 		}
 	}
 }
