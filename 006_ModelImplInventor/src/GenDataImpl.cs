@@ -214,8 +214,8 @@ namespace Model.Impl.Inventor
             if (_AttrSet != null)
             {
                 // Deletes every attribute but keeps the set itself.
-                foreach (global::Inventor.Attribute ai in _AttrSet)
-                    ai.Delete();
+                while (_AttrSet.Count > 0)
+                    _AttrSet[1].Delete();
             }
         }
 
