@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using PRIBEREN.NetMath;
 
 namespace Model.Impl.Inventor.Helpers
@@ -203,9 +204,9 @@ namespace Model.Impl.Inventor.Helpers
             try
             {
                 var split = s.Split(' ');
-                var x = Convert.ToDouble(split[0]);
-                var y = Convert.ToDouble(split[1]);
-                var z = Convert.ToDouble(split[2]);
+                var x = Convert.ToDouble(split[0], CultureInfo.InvariantCulture);
+                var y = Convert.ToDouble(split[1], CultureInfo.InvariantCulture);
+                var z = Convert.ToDouble(split[2], CultureInfo.InvariantCulture);
                 return new UnitVector3D(x, y, z);
             }
             catch
