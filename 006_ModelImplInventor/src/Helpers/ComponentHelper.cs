@@ -682,9 +682,11 @@ namespace Model.Impl.Inventor.Helpers
                 };
             }
 
-            // This assumes a render style is found; GetRenderStyle can return null when neither a
-            // style nor a part material matches.
+            // GetRenderStyle can return null when neither a style nor a part material matches;
+            // the default material is used then.
             RenderStyle renderStyle = GetRenderStyle(mat, componentDefinition);
+            if (renderStyle == null)
+                return CreateMaterial(componentDefinition, null);
             renderStyle.GetDiffuseColor(out byte diffRed, out byte diffGreen, out byte diffBlue);
             renderStyle.GetSpecularColor(out byte specRed, out byte specGreen, out byte specBlue);
             renderStyle.GetAmbientColor(out byte ambRed, out byte ambGreen, out byte ambBlue);
