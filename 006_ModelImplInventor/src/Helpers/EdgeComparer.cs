@@ -30,7 +30,8 @@ namespace Model.Impl.Inventor.Helpers
         }
         public override int GetHashCode(Edge obj)
         {
-            return obj.GetHashCode();
+            // Tolerance-based equality cannot be bucketed reliably, so all edges share one hash.
+            return 0;
         }
     }
 }
