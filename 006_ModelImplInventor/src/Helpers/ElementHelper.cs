@@ -29,8 +29,7 @@ namespace Model.Impl.Inventor.Helpers
                 foreach (var chain in bar.PartChains)
                 {
                    
-                    // Compares the CutClass inside the chain's cut class entry, unlike
-                    // HasPartsOfCutClass.
+                    // Compares the CutClass inside the chain's cut class entry.
                     if (!chain.CutClass.CutClass.Equals(cutClass))
                     {
                         continue;
@@ -65,7 +64,7 @@ namespace Model.Impl.Inventor.Helpers
             {
                 foreach (var chain in bar.PartChains)
                 {
-                    if (chain.CutClass.Equals(cutClass))
+                    if (chain.CutClass.CutClass.Equals(cutClass))
                     {
                         return true;
                     }
