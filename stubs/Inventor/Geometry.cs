@@ -352,6 +352,14 @@ namespace Inventor
         public Point MinPoint { get; set; }
         public Point MaxPoint { get; set; }
 
+        public Box Copy() => new Box(MinPoint.Copy(), MaxPoint.Copy());
+
+        public void Extend(Point Point)
+        {
+            MinPoint = new Point(Math.Min(MinPoint.X, Point.X), Math.Min(MinPoint.Y, Point.Y), Math.Min(MinPoint.Z, Point.Z));
+            MaxPoint = new Point(Math.Max(MaxPoint.X, Point.X), Math.Max(MaxPoint.Y, Point.Y), Math.Max(MaxPoint.Z, Point.Z));
+        }
+
         public bool Contains(Point Point) => Point.X >= MinPoint.X && Point.X <= MaxPoint.X && Point.Y >= MinPoint.Y && Point.Y <= MaxPoint.Y && Point.Z >= MinPoint.Z && Point.Z <= MaxPoint.Z;
 
         internal static Box Of(IEnumerable<Point> points)

@@ -217,9 +217,10 @@ namespace Model.Impl.Inventor.Helpers
                     attributeSet.Add(NormalInverted, ValueTypeEnum.kIntegerType, 1);
                 }
             }
-            // Only the face as passed is cached again; its native object or other proxies are
-            // reread from the attribute on their next lookup.
+            // The face as passed and its native object are cached again; other proxies fall back
+            // to the native object's entry on their next lookup.
             _FaceCache[face] = invertedState;
+            _FaceCache[face is FaceProxy fp ? fp.NativeObject : face] = invertedState;
 
         }
 
@@ -346,14 +347,19 @@ namespace Model.Impl.Inventor.Helpers
                 return Millimeter.Null;
             }
 
+            var bodyBox = validBodies.First().RangeBox.Copy();
             foreach (var body in validBodies)
             {
-                var bodyBox = body.RangeBox;
-                var extentionDirLen = (bodyBox.MaxPoint.X - bodyBox.MinPoint.X) + (bodyBox.MaxPoint.Y - bodyBox.MinPoint.Y);
-                var extentionDirectionVector = extentionDir.AsVector();
-                extentionDirectionVector.ScaleBy(extentionDirLen * 2);
-                var ret = geo.CreatePlane(bodyBox.MaxPoint, extentionDirectionVector);
+                bodyBox.Extend(body.RangeBox.MinPoint);
+                bodyBox.Extend(body.RangeBox.MaxPoint);
+            }
+            var extentionDirLen = (bodyBox.MaxPoint.X - bodyBox.MinPoint.X) + (bodyBox.MaxPoint.Y - bodyBox.MinPoint.Y);
+            var extentionDirectionVector = extentionDir.AsVector();
+            extentionDirectionVector.ScaleBy(extentionDirLen * 2);
+            var ret = geo.CreatePlane(bodyBox.MaxPoint, extentionDirectionVector);
 
+            foreach (var body in validBodies)
+            {
                 foreach (Vertex vertex in body.Vertices)
                 {
                     var newDist = ret.DistanceTo(vertex.Point);
@@ -927,6 +933,11 @@ namespace Model.Impl.Inventor.Helpers
                 // with the rest.
                 var obj = FindObject(objs, factory, point, tolerance);
                 objects.Add(obj);
+                if (obj == null)
+                {
+                    obj = objs[0];
+                    objects.Add(obj);
+                }
                 var edge = factory.Create(obj);
                 objs.Remove(obj);
 
