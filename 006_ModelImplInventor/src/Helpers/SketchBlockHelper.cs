@@ -1016,6 +1016,7 @@ namespace Model.Impl.Inventor.Helpers
                             ExceptionLogger.logException(ex);
                             if (dummyArc != null)
                             {
+                                newArcs.Remove(dummyArc);
                                 dummyArc.Delete();
                             }
 
