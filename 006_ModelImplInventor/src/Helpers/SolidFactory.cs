@@ -1346,7 +1346,7 @@ namespace Model.Impl.Inventor.Helpers
                     UnitVector uv = _Geometry.CreateUnitVector(0, 1, 0);
                     UnitVector uv3 = uv2.CrossProduct(uv);
 
-                    Point point = _Geometry.CreatePoint(-GetUnitValue(line.StartPoint.X), 0, GetUnitValue(line.StartPoint.Y));
+                    Point point = _Geometry.CreatePoint(GetUnitValue(line.StartPoint.X), 0, GetUnitValue(line.StartPoint.Y));
                     UnitVector uvnegative = _Geometry.CreateUnitVector(-uv3.X, -uv3.Y, -uv3.Z);
                     plane = _ComponentDefinition.WorkPlanes.AddFixed(point, uvnegative, uv, false);
                 }
@@ -1503,7 +1503,7 @@ namespace Model.Impl.Inventor.Helpers
 
                     // Later paths are drawn on a separate sketch so their profiles do not merge
                     // with the first one.
-                    PlanarSketch plane2 = _ComponentDefinition.Sketches.Add(_ComponentDefinition.WorkPlanes[planexz], false);
+                    PlanarSketch plane2 = _ComponentDefinition.Sketches.Add(pl, false);
                     deferupdates(plane2);
 
                     foreach (List<ISegment2D> line in paths)
@@ -2484,7 +2484,7 @@ namespace Model.Impl.Inventor.Helpers
                     vecX_new = vecY_new.CrossProduct(vecZ_new);
 
                     WorkPlane wp2 = _ComponentDefinition.WorkPlanes.AddFixed(_Geometry.CreatePoint(
-                      matrixdata[0] / 10.0, matrixdata[1] / 10.0, matrixdata[2] / 10.0),
+                      GetUnitValue(matrixdata[0] / 10.0), GetUnitValue(matrixdata[1] / 10.0), GetUnitValue(matrixdata[2] / 10.0)),
                       vecY_new.AsUnitVector(), vecX_new.AsUnitVector(), true);
 
                     _ComponentDefinition.Features.SplitFeatures.TrimSolid(wp2, _ComponentDefinition.SurfaceBodies[_ComponentDefinition.SurfaceBodies.Count], false);
