@@ -30,7 +30,8 @@ namespace Model.Impl.Inventor.Helpers
         }
         public override int GetHashCode(Vertex obj)
         {
-            return obj.GetHashCode();
+            // Points equal within Tolerance cannot be bucketed consistently, so all share one hash.
+            return 0;
         }
     }
 }
