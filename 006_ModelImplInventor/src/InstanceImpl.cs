@@ -237,7 +237,10 @@ namespace Model.Impl.Inventor
             // so its current name does not count as taken.
             string disName = InvOccurence.GetNextFreeName(createName, _InvOccurence.NativeObj, FirstNameWithIndex);
 
-            _InvOccurence.NativeObj.Name = disName;
+            if (_InvOccurence.NativeObj != null)
+            {
+                _InvOccurence.NativeObj.Name = disName;
+            }
 
             // With a counter part number the description equals the display name; otherwise a
             // separate description is built.
