@@ -255,9 +255,9 @@ namespace Model.Impl.Inventor
                     }
                 }
 
-                // With zero or one drawing the result is null rather than a list. Callers must
-                // treat null as this case, for example when exactly one cut class qualified.
-                return drawings.Count <= 1 ? null : drawings;
+                // With zero drawings the result is null rather than a list. Callers must
+                // treat null as this case, for example when no cut class qualified.
+                return drawings.Count == 0 ? null : drawings;
             }
             else
             {
@@ -388,7 +388,7 @@ namespace Model.Impl.Inventor
                             }
 
                             // The transaction is ended only when an element was built. If no
-                            // element results, it is neither ended nor aborted here.
+                            // element results, it is aborted here.
                             if (_CurrentObject?.Source != null)
                             {
                                 // The stored hash is taken immediately after the build. From then
@@ -406,6 +406,10 @@ namespace Model.Impl.Inventor
                                 {
                                     _DocumentOnDeleteHandlers[currentDocument] = new DocumentDeleteHandler(currentDocument, this);
                                 }
+                            }
+                            else
+                            {
+                                transaction.Abort();
                             }
                         }
                         catch (System.Exception ex)
