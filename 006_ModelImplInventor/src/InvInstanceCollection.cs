@@ -70,6 +70,7 @@ namespace Model.Impl.Inventor
             _PlatformOccurrences = null;
 
             Initialize();
+            _Instances.Clear();
         }
 
         public ReadOnlyCollection<IInstance> Instances
