@@ -178,6 +178,9 @@ internal class BarPartCut: Machining, IPartCut {
             }
 
             var neighbours = chain.GetNeighbours(otherAxis);
+            if (neighbours?.Item1 == null) {
+                continue;
+            }
             // With one neighbour, or an owner of unknown alignment, the first neighbour is always
             // taken.
             if (neighbours?.Item2 == null || Owner.Alignment == GlassAlignment.Unknown) {
@@ -534,7 +537,7 @@ internal class BarPartCut: Machining, IPartCut {
             BinaryDataFactory.WriteObject(ClientFeature.GetGenData(true), AppliedParams, _AppliedParams);
         }
 
-        if (_GeometryData != null) {
+        if (ClientFeature != null && _GeometryData != null) {
             BinaryDataFactory.WriteObject(ClientFeature.GetGenData(true), AppliedGeometryParams, _GeometryData);
         }
 
