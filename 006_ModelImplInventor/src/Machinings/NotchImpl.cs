@@ -715,7 +715,7 @@ namespace Model.Impl.Inventor.Machinings
                 w.Write(Contours.Count);
                 foreach (var contour in Contours)
                 {
-                    BinaryDataFactory.Write(w, contour.EdgesOffsets.Select(e => e.Value).ToList());
+                    BinaryDataFactory.Write(w, contour.EdgesOffsets?.Select(e => e.Value).ToList() ?? new List<double>());
                 }
 
                 foreach (var contour in Contours)
