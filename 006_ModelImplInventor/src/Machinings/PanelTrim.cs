@@ -143,7 +143,7 @@ namespace Model.Impl.Inventor.Machinings
 			{
 				var el = Owner?.Parent?.Parent;
 				this.BarAxis = el?.Framework?.GetAxis(new AxisID(this._Id.Value));
-				var bar = el?.GetBar(BarAxis.Id);
+				var bar = BarAxis == null ? null : el?.GetBar(BarAxis.Id);
 				if (bar == null)
 				{
 					return false;
