@@ -120,6 +120,11 @@ namespace Model.Impl.Inventor.Machinings
 
             this._AppliedParams = calculationParams;
             this.ClientFeature = CreateFeature(this.ComponentDefinition, this._AppliedParams);
+            if (this.ClientFeature == null)
+            {
+                this._AppliedParams = null;
+                return false;
+            }
             this._Geometry = new Plane(this._AppliedParams.BasePoint, _AppliedParams.CutPlane.Normal.AsUnitVector());
             var seg = this.Owner as IBarPartSegment;
             if (this.ClientFeature != null && seg != null)
@@ -149,8 +154,7 @@ namespace Model.Impl.Inventor.Machinings
         }
 
         /// <summary>
-        /// Returns null on any failure, which Generate treats as a generated cut that is not
-        /// stored.
+        /// Returns null on any failure, which Generate treats as a failed generation.
         /// </summary>
         private static global::Inventor.ClientFeature CreateFeature(global::Inventor.PartComponentDefinition componentDefinition, CalculationParams calculationParams)
         {
