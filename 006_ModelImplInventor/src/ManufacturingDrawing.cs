@@ -517,7 +517,7 @@ namespace Model.Impl.Inventor
 
             int progressMax = 1;
 
-            var bars = ModelRequester.GetBars(_ElevationRef).Select(b => b.Reference).ToList();
+            var bars = ModelRequester.GetBars(_ElevationRef).Where(bar => !ModelHelper.IsLogiKalElement(bar.Reference.Parent)).Select(b => b.Reference).ToList();
 
             var newSegmentIDs = new List<BarSegmentID>();
 
@@ -527,9 +527,9 @@ namespace Model.Impl.Inventor
             // data.
             var cutClass = this._ElevationRef.CutClassLib.Get(strCutClass); // Get CutClass of the DrawingModule from the broader CutClassLib
 
-            // With the filter for parts not yet in the drawing, sheets are added only for segments
-            // that have none; the other filters also remove sheets of hidden objects further down.
-            if (!ObjectsFilter.Equals(ManufacturingDrawingObjectsFilter.PartsWhichAreNotInManufacturingDrawing))
+            // With every filter, sheets are added only for segments that have none; the filters
+            // other than the one for parts not yet in the drawing also remove sheets of hidden
+            // objects further down.
             {
                 foreach (var bar in bars)
                 {
