@@ -129,9 +129,9 @@ namespace Model.Impl.Inventor
                 catch {
                 }
             }
-            // The new parameter is seeded with the value cached before Init, here in millimetre
-            // units, so a thickness assigned earlier is kept.
-            _Parameter = parameters.AddByValue(Name, _InitVal.Value, I.UnitsTypeEnum.kMillimeterLengthUnits);
+            // The new parameter is seeded with the value cached before Init, given in internal
+            // centimetre units, so a thickness assigned earlier is kept.
+            _Parameter = parameters.AddByValue(Name, _InitVal.ToCentimeter().Value, I.UnitsTypeEnum.kMillimeterLengthUnits);
             _Parameter.ExposedAsProperty = AsProperty;
         }
     }
