@@ -81,7 +81,7 @@ namespace Model.Impl.Inventor
         }
 
         internal M.PanelPartDefinitionID PartDefinitionId 
-        {  get { return GetDefinitionID(OccurrenceGenData); } set { OccurrenceGenData.Set("PartDefinitionId", value.Value); } }
+        {  get { return GetDefinitionID(OccurrenceGenData); } set { OccurrenceGenData.Set("PartDefinitionId", value == null ? Guid.Empty : value.Value); } }
         
         public M.IPanel Parent => base.Parent as M.IPanel;
 
@@ -97,7 +97,9 @@ namespace Model.Impl.Inventor
                 base.Definition = value;
                 // Thickness and material are copied from the new definition, so they follow a
                 // definition change.
-                Thickness = Definition.Thickness;
+                if (Definition != null) {
+                    Thickness = Definition.Thickness;
+                }
                 UpdateMaterial(); 
             }
         }
