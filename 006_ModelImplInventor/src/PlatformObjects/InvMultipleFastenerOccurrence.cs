@@ -67,8 +67,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 			get
 			{
 				// Children are read from the definition only while the cache is empty; CreateChild
-				// also adds to this cache, so a child created first stops the others from being
-				// loaded.
+				// also adds to this cache, so it reads the existing children first.
 				if (_Children.Count == 0)
 				{
 					foreach (var occurrence in this.Definition.GetOccurrences())
@@ -81,6 +80,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 
 		public override IPlatformObject CreateChild()
 		{
+			var existing = this.Children;
 			var child = new InvSingleFastenerOccurrence();
 			_Children.Add(child);
 			return child;
