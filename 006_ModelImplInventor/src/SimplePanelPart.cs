@@ -158,6 +158,7 @@ namespace Model.Impl.Inventor
                 sketchLine.StartSketchPoint.MoveTo(GeometryFactory.Create(segment2D.StartPoint));
                 sketchLine.EndSketchPoint.MoveTo(GeometryFactory.Create(segment2D.EndPoint));
             }
+            sketch.DeferUpdates = false;
         }
         
         /// <summary>
