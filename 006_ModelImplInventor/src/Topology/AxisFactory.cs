@@ -243,9 +243,9 @@ namespace Model.Impl.Inventor.Topology
                 var neighbours = GeometryHelper.FindChain(edge, false, framework.GetSegments());
                 foreach (var neighbour in neighbours)
                 {
-                    // Each selected edge is left out of its own neighbour set, but an edge reached
-                    // from another selected edge's chain is still added.
-                    if (neighbour != edge)
+                    // Selected edges are never added as neighbours, whichever selected edge's
+                    // chain reaches them.
+                    if (!edgeProxies.Contains(neighbour))
                     {
                         _ = allneighbours.Add(neighbour);
                     }
