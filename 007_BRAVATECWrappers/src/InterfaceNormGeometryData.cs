@@ -186,6 +186,7 @@ namespace BRAVATEC.Wrappers
             {
                 priberen.norm_parts.CreateSolidOperations.Finalize(_SolidCreator);
                 delete(_SolidCreator);
+                _SolidCreator = null;
             }
             // Keeps this wrapper reachable until the native calls above have finished.
             GC.KeepAlive(this);
@@ -222,6 +223,7 @@ namespace BRAVATEC.Wrappers
             {
                 CreateProfileGeometry.Finalize(_ProfileCreator);
                 delete(_ProfileCreator);
+                _ProfileCreator = null;
             }
             // Keeps this wrapper reachable until the native release has completed.
             GC.KeepAlive(this);
