@@ -149,7 +149,7 @@ namespace PRIBEREN.LogiKal.ApiV3
                 loginScopeUi = _ServiceProxy.Login(_Environment.ProgramMode, (IntPtr)_Environment.Handle, default(TimeSpan));
                 // A failed login calls Reset, which stops and drops the proxy, so the next LogIn
                 // starts a new one.
-                if (loginScopeUi.OperationCode == OperationCode.FailedWithException)
+                if (loginScopeUi.OperationCode != OperationCode.Success)
                 {
                     Reset();
                     return false;
@@ -1904,7 +1904,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 
         /// <summary>
         /// Walks the container tree depth first, adding every child centre outside the recycle bin.
-        /// Recursion also runs on failed results.
+        /// A child that fails is skipped with its subtree.
         /// </summary>
         internal bool getAllProjectCenter(ICoreObjectResult<IProjectCenterUi> topProjectCenter, List<ICoreObjectResult<IProjectCenterUi>> projectCenterList, List<IProjectCenterInfo> projectCenterInfoList)
         {
@@ -1935,9 +1935,8 @@ namespace PRIBEREN.LogiKal.ApiV3
                 {
                     projectCenterList.Add(child);
                     projectCenterInfoList.Add(childProjectCenterInfos[i]);
+                    getAllProjectCenter(child, projectCenterList, projectCenterInfoList);
                 }
-
-                getAllProjectCenter(child, projectCenterList, projectCenterInfoList);
             }
             return true;
         }
