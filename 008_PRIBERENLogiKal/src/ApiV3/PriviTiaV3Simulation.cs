@@ -102,7 +102,8 @@ namespace PRIBEREN.LogiKal.ApiV3
 		/// </summary>
 		public bool ExportGroupProfile(IEnumerable<IBar> bars, IEnumerable<IPanel> panel, Guid projGuid, Guid phaseGuid, string positionLabel, int itemCount)
 		{
-			string myOutputFileName = FileSelectionDialog();
+			var saveFileDialog = new Microsoft.Win32.SaveFileDialog { Filter = "LogiKal-Profile(*.xml)|*.xml" };
+			string myOutputFileName = saveFileDialog.ShowDialog() == true ? saveFileDialog.FileName : null;
 			if (myOutputFileName == null)
 				return false;
 
