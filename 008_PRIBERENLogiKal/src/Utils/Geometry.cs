@@ -110,9 +110,9 @@ namespace PRIBEREN.LogiKal.Utils
             for (int i = 0; i < contourParts.getVertexArray(0).len(); i++)
             {
                 var vertex = contourParts.getVertexArray(0).getVertex(i);
-                // Only a positive bulge makes an arc; a zero or negative bulge comes back as a
+                // A non-zero bulge makes an arc; a zero bulge comes back as a
                 // straight segment.
-                if (vertex.bulg > 0)
+                if (vertex.bulg != 0)
                     contour.Add(new Arc2D(new Point2D(vertex.p1.x, vertex.p1.y), new Point2D(vertex.p2.x, vertex.p2.y), vertex.bulg));
                 else
                     contour.Add(new LineSegment2D(new Point2D(vertex.p1.x, vertex.p1.y), new Point2D(vertex.p2.x, vertex.p2.y)));
