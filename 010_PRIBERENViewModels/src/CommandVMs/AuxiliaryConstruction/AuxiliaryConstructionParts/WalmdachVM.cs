@@ -188,7 +188,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.AuxiliaryConstruction.AuxiliaryConstruc
             Point3d startP = new Point3d(0, 0, 0);
 
             // Höhen für untere Ansicht
-            double zeltHeight = (MaxHeight) * Math.Tan(gradient2);
+            double zeltHeight = (MaxHeight - EavesHeight) / Math.Tan(gradient2);
 
             Point3d endP = startP.move(new Vector3d(Length, 0, 0));
             Point3d ortho = startP.move(new Vector3d(0, Width, 0));
