@@ -345,7 +345,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
 				return;
 			// Once all bars share one orientation, the Different choice is taken out of the list
 			// offered to the user.
-			if (ActiveOrientation != AxisTransformOrientation.Different)
+			if (value != AxisTransformOrientation.Different)
 			{
 				AvailableOrientations.RemoveWhere(item => item == AxisTransformOrientation.Different);
 				NotifyPropertyChanged(nameof(AvailableOrientations));
