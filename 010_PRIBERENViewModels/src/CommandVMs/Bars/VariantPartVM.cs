@@ -34,7 +34,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Bars
 		{
 			_Owner = owner;
 			_Reference = variableOccurence;
-			Label = "";
+			Label = label;
 			_Variants.Add(Tuple.Create(_Reference.PartDefinition, _Reference.PartDefinition.Name));
 			var variantOccurence = _Reference as BarPartDefinitionVariantOccurence;
 			if(variantOccurence!=null)
