@@ -1120,10 +1120,13 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
                 UpdateCurrentBar(true);
             }
 
-            // Clearing the rotation depths after apply also sets HasChange and refreshes the
-            // preview.
-            this.RotationPointDepth_W = null;
-            this.RotationPointDepth_R = null;
+            // For a new definition, clearing the rotation depths after apply also sets HasChange
+            // and refreshes the preview.
+            if (IsNewMode)
+            {
+                this.RotationPointDepth_W = null;
+                this.RotationPointDepth_R = null;
+            }
 
             _Library.IsChanged = true;
 
