@@ -601,7 +601,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
 
                 progressReporter?.Finish();
 
-                return res.Count > 1 ? res : null;
+                return res.Count > 0 ? res : null;
             }
             else
             {
