@@ -640,11 +640,11 @@ namespace PRIBEREN.ViewModels.CommandVMs
           List<IPanelPartDefinition> parts2 = definition.Parts;
           if ((parts2 != null ? parts2.First<IPanelPartDefinition>() : (IPanelPartDefinition) null) is DoubleLayerDummyPanelPartDefinition partDefinition)
           {
-            Material key = this.SelectedOuterGlassMaterial == Materials.Multi ? partDefinition.OuterMaterial : this.SelectedOuterGlassMaterial;
+            Material key = this.SelectedOuterGlassMaterial == Materials.Multi || this.SelectedOuterGlassMaterial == (Material) null ? partDefinition.OuterMaterial : this.SelectedOuterGlassMaterial;
             Millimeter thickness1 = this.OuterGlassThickness == Millimeter.Different ? partDefinition.OuterThickness : this.OuterGlassThickness;
-            Material key1 = this.SelectedInsulationLayer == Materials.Multi ? partDefinition.InsulationMaterial : this.SelectedInsulationLayer;
+            Material key1 = this.SelectedInsulationLayer == Materials.Multi || this.SelectedInsulationLayer == (Material) null ? partDefinition.InsulationMaterial : this.SelectedInsulationLayer;
             Millimeter thickness2 = this.InsulationLayerThickness == Millimeter.Different ? partDefinition.InsulationThickness : this.InsulationLayerThickness;
-            Material key2 = this.SelectedInnerGlassMaterial == Materials.Multi ? partDefinition.InnerMaterial : this.SelectedInnerGlassMaterial;
+            Material key2 = this.SelectedInnerGlassMaterial == Materials.Multi || this.SelectedInnerGlassMaterial == (Material) null ? partDefinition.InnerMaterial : this.SelectedInnerGlassMaterial;
             Millimeter thickness3 = this.InnerGlassThickness == Millimeter.Different ? partDefinition.InnerThickness : this.InnerGlassThickness;
             return (IPanelDefinition) PanelDefinition.Create((IList<PanelDefinitionLayer>) new List<PanelDefinitionLayer>()
             {
