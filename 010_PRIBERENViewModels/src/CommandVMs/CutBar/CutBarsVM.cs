@@ -246,7 +246,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar {
                 // The pair, its join type and the settings are stored so a later multiple-mode
                 // apply can repeat them.
                 _Element.Source.SetCut(_Bar, _Border, CutParams.Copy());
-                _LastSingleJoinType = PRIBEREN.Model.Axis.GetConnectionType(Bar.Route, Border.Route);
+                _LastSingleJoinType = GetConnectionTypeCutClass(_Bar, _Border);
                 _LastCutParams = CutParams.Copy();
                 _LastBar = _Bar;
                 _LastBorder = _Border;
