@@ -208,10 +208,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
                         {
                             foreach (MaterialRegion notch in segment.Definition.NotchContours)
                             {
-                                // Offsets are looked up by position in NotchesData, counted from 1
-                                // per contour of this segment, not through the selected notch's
-                                // Id.
-                                NotchViewData notchViewData = NotchesData.ElementAt(index - 1);
+                                // Offsets are looked up through the selected notch's Id and the
+                                // notch index, counted from 1 per contour of this segment.
+                                NotchViewData notchViewData = getData(selectedNotch.Id, index);
                                 List<double> offsets = new List<double>();
                                 foreach (NotchOffset item in notchViewData.OffsetPerEdge)
                                 {
