@@ -342,8 +342,9 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 area.ToMeter2(), approvalNumber, number, description, string.Empty, material, panelCD.Reference));
             }
 
-            // The project is appended to the selected project's PROJECTS, so repeated exports to
-            // the same selection add to what is already there.
+            // The selected project's PROJECTS is rebuilt on each export, so repeated exports to
+            // the same selection replace what was there before.
+            SelectedProject.ExportedProject = new PROJECTS();
             SelectedProject.ExportedProject.Items.Add(erpProject);
             // AreInvalidItemsExporting is passed to validation, which decides whether items with
             // invalid numbers are let through.
