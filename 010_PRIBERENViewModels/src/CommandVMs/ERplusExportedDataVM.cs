@@ -107,12 +107,12 @@ namespace PRIBEREN.ViewModels.CommandVMs
                     // for items without an item number.
                     if (ErrorComponents != null)
                     {
-                        // The match here is by Definition, but the Find below matches by source
-                        // instance. If the first part of a definition is not the one that failed,
-                        // Find returns null and reading Item2 throws.
+                        // The match here is by Definition, and the Find below matches by
+                        // Definition as well, so any failing part of that definition gives the
+                        // row its status.
                         if (ErrorComponents.Any((o) => o.Item1.Source.Definition.Equals(item.Definition)))
                         {
-                            var itemStatus = ErrorComponents.Find(o => o.Item1.Source == item);
+                            var itemStatus = ErrorComponents.Find(o => o.Item1.Source.Definition.Equals(item.Definition));
                             newItemStatus.Status = itemStatus.Item2;
                         }
                         else if (item is IFastener fastener)
