@@ -162,7 +162,8 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                     SaveClampSizes();
 
                     _SelectedStdLength = value;
-                    if (_SelectedStdLength != Millimeter.Different)
+                    bool lengthInvalidated = _SelectedStdLength != Millimeter.Different;
+                    if (lengthInvalidated)
                     {
                         _PreviewUpdater.InvalidatePreview();
                     }
@@ -171,7 +172,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                     // Assigning through the property, not the field, applies validation and may
                     // nest into this setter's counterpart.
                     ClampSize = GetCurrentClampSize();
-                    _PreviewUpdater.Call(true);
+                    if (lengthInvalidated)
+                    {
+                        _PreviewUpdater.Call(true);
+                    }
                     NotifyPropertyChanged(nameof(LengthLimit));
                 }
             }
@@ -229,7 +233,8 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
 
                     _ClampSize = value;
 
-                    if (_ClampSize != Millimeter.Different)
+                    bool clampInvalidated = _ClampSize != Millimeter.Different;
+                    if (clampInvalidated)
                     {
                         _PreviewUpdater.InvalidatePreview();
                     }
@@ -241,7 +246,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                         SelectedStdLength = GetSelectedLength();
                     }
 
-                    _PreviewUpdater.Call(true);
+                    if (clampInvalidated)
+                    {
+                        _PreviewUpdater.Call(true);
+                    }
                     NotifyPropertyChanged(nameof(ClampSize));
                     NotifyPropertyChanged(nameof(IsClampSizeAvailable));
                 }
