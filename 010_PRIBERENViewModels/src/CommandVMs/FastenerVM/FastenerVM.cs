@@ -168,9 +168,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
             while (parent != null)
             {
                 // Each ancestor label is placed before the text with "/" and also inserted after
-                // every line break. The result is then appended to the existing text rather than
-                // replacing it. For example, the label "B" with the parent "A" gives "BA/B".
-                Text += PrependString(Text, parent.Label);
+                // every line break. The result then replaces the existing text. For example, the
+                // label "B" with the parent "A" gives "A/B".
+                Text = PrependString(Text, parent.Label);
                 parent = parent.Parent;
             }
 
