@@ -74,7 +74,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
 
             MaterialLibrary = application.CurrentMaterialLib;
 
-            FastenerMaterials = this.MaterialLibrary?.FastenerMaterials.ToList();
+            FastenerMaterials = this.MaterialLibrary?.FastenerMaterials.ToList() ?? new List<Material>();
             // Unknown, Multi and Generic are appended after the library materials, so they always
             // appear last in the list.
             FastenerMaterials.Add(Material.Unknown);
@@ -156,10 +156,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                 CurrentFastenerVM = fastenerVM;
                 if (CurrentFastenerVM != null)
                 {
-                    // Picks the second to last nominal dimension, which needs at least two
-                    // entries. Example: 5 entries give index 4, so entry 3 is selected.
+                    // Picks the second to last nominal dimension, or the only one. Example: 5
+                    // entries give index 4, so entry 3 is selected.
                     int indexOfLastElement = fastenerVM.NominalDimensions.IndexOf(fastenerVM.NominalDimensions.Last());
-                    CurrentFastenerVM.SelectedNomDimension = fastenerVM.NominalDimensions[indexOfLastElement - 1];
+                    CurrentFastenerVM.SelectedNomDimension = fastenerVM.NominalDimensions[Math.Max(indexOfLastElement - 1, 0)];
 
                     IDimensionsVM dimensionsVM = CurrentFastenerVM.CurrentDimensionVM;
                     if (dimensionsVM != null)
@@ -167,7 +167,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                         // The same second to last rule applies to the standard lengths of the
                         // chosen dimension.
                         int index = dimensionsVM.StandardLengths.IndexOf(dimensionsVM.StandardLengths.Last());
-                        dimensionsVM.SelectedStdLength = dimensionsVM?.StandardLengths[index - 1];
+                        dimensionsVM.SelectedStdLength = dimensionsVM?.StandardLengths[Math.Max(index - 1, 0)];
                     }
                 }
                 IsPreviewUpdateRequested = true;
@@ -354,7 +354,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                     else // Cancel means return
                     {
                         // Cancel still ends the element update, but reports false.
-                        result = EndElementUpdate(false);
+                        return EndElementUpdate(false);
                     }
 
                 }
