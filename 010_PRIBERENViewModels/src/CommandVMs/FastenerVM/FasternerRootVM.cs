@@ -399,7 +399,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
             {
                 // Roots kept by a specific filter are collapsed, while FilterTypes.None keeps each
                 // root's current expansion.
-                if (piece.TypeOfFilter == type)
+                if (type != FilterTypes.None && piece.TypeOfFilter == type)
                 {
                     piece.SetExpand(false);
                     items?.Add(piece);
