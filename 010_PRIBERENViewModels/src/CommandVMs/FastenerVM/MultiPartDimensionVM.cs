@@ -279,6 +279,12 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                         if (_ClampSize < MinClampSize || _ClampSize > MaxClampSize)
                         {
                             SelectedStdLength = GetSelectedLength();
+
+                            // Keeps the typed value over any value remembered for the new length.
+                            if (SelectedStdLength != null)
+                            {
+                                _ClampSize = value;
+                            }
                         }
 
                         NotifyPropertyChanged(nameof(ClampSize));
