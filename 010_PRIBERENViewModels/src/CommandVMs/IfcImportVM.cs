@@ -663,8 +663,13 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 }
             }
 
-            // This line is reached only after the task has completed, but an exception in the task
-            // is not looked at. A faulted run still returns true.
+            // This line is reached only after the task has completed. An exception in the task is
+            // rethrown here, so a faulted run does not report success.
+            if (t.IsFaulted)
+            {
+                StopProgress();
+                t.GetAwaiter().GetResult();
+            }
             return true;
         }
 
@@ -758,9 +763,15 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 return false;
             }
 
-            bool erg = GenerateEntities();
-
-            IsGUIEnabled = true;
+            bool erg;
+            try
+            {
+                erg = GenerateEntities();
+            }
+            finally
+            {
+                IsGUIEnabled = true;
+            }
             return erg;
         }
 
