@@ -69,8 +69,10 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 CurrentLibraryFile = filepath;
                 NotifyPropertyChanged(nameof(CurrentLibraryFile));
                 // Selecting the first block switches the active library to this file; an empty
-                // file leaves the selection unchanged.
+                // file leaves no library block selected.
+                _SelectedLibraryBlock = null;
                 SelectedLibraryBlock = bl.Blocks.FirstOrDefault();
+                NotifyPropertyChanged(nameof(SelectedLibraryBlock));
             }
         }
 
