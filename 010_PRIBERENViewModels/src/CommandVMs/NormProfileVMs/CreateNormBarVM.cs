@@ -310,14 +310,24 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
             var oneTimeDefinition =
                 new BarVariantDefinition(SelectedDefinition);
 
-            // Every bar is added between BeginUpdate and EndUpdate, so the element handles the
-            // batch as one update.
-            _WorkElement.BeginUpdate();
-
             var lastBars = new List<IBar>();
             // Plane cutting applies only in BorderFace mode with ToPlaneActive set; in every other
             // mode bars keep their axis length.
             bool toPlane = SelectionMode == AxisSelectionMode.BorderFace && ToPlaneActive;
+
+            ICutPlaneTool cutPlaneTool = null;
+            if (toPlane)
+            {
+                // Plane mode supports exactly one axis, so this throws before BeginUpdate and
+                // before any bar is added.
+                if (SelectedAxes.Count != 1)
+                    throw new Exception("Only one axis is possible for cutPlaneMode");
+                cutPlaneTool = GetLastSelectedCutTool();
+            }
+
+            // Every bar is added between BeginUpdate and EndUpdate, so the element handles the
+            // batch as one update.
+            _WorkElement.BeginUpdate();
 
             foreach (var axis in SelectedAxes)
             {
@@ -326,11 +336,6 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
 
                 if (toPlane)
                 {
-                    // Plane mode supports exactly one axis, so this throws inside the
-                    // BeginUpdate/EndUpdate pair and EndUpdate is not reached.
-                    if (SelectedAxes.Count != 1)
-                        throw new Exception("Only one axis is possible for cutPlaneMode");
-                    var cutPlaneTool = GetLastSelectedCutTool();
                     var cutClasses = BarHelper.GetCutClasses(bar);
                     List<BarCutPlaneData> barCutPlaneData = new List<BarCutPlaneData>();
                     foreach (var cutClass in cutClasses)
