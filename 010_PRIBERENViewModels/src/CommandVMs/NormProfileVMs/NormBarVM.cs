@@ -37,7 +37,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
         private NormProfileTreeVM _LastSelectedProfile;
         private NormProfileTreeVM _SelectedNormProfileVM;
         private NormBarInsertPosition _SelectedInsertPosition;
-        private bool _IsPreviewValid = false;
+        private bool _IsPreviewValid = true;
         private bool _IsUpdatedInVM = false;
         private IBarDefinition _SelectedDefinition;
         private bool _RotationButtonsEnabled;
