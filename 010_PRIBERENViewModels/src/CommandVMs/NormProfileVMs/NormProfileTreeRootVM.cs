@@ -240,7 +240,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
                     // not counted here.
                     if ((matchIndex = backupProfile.MatchSearchingString(backupProfile.Label)) > 0)
                     {
-                        backupProfile.SetMatch(MatchType.NoMatch, matchIndex, matchIndex +
+                        backupProfile.SetMatch(MatchType.NodeMatch, matchIndex, matchIndex +
                                                backupProfile.Label.Length);
                         totalMatchCounter++;
                     }
