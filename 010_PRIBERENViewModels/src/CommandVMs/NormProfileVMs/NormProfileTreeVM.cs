@@ -335,6 +335,10 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
 
             // Uses the visible Children, so a leaf filtered out by search is not found, and a node
             // holding only the dummy child is not treated as a leaf.
+            if (tree == _DummyChild)
+            {
+                return null;
+            }
             if (tree.Children == null || tree.Children.Count == 0)
             {
                 if (tree.DataItem.DefinitionFamily.Stack == key.Stack)
