@@ -138,10 +138,11 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
         }
 
         /// <summary>
-        /// Unlike ClearPanelSelection, this leaves SelectedSurface set and only refreshes the text.
+        /// Like ClearPanelSelection, this clears SelectedSurface and refreshes the text.
         /// </summary>
         protected virtual void ClearSurfaceSelection()
         {
+            SelectedSurface = null;
             NotifyPropertyChanged("SelectionTextSurface");
         }
 
