@@ -1125,9 +1125,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
                 return false;
             }
 
-            // Only the standard sheet metal variant maps to a sheet metal infill here. Every other
-            // variant, including the user-defined ones, is stored as glass.
-            var infillType = SelectedPanelVariant == PanelVariant.SheetMetal ? InfillType.SheetMetal : InfillType.Glass;
+            // Both sheet metal variants map to a sheet metal infill here. Every other variant is
+            // stored as glass.
+            var infillType = SelectedPanelVariant == PanelVariant.SheetMetal || SelectedPanelVariant == PanelVariant.UserDefinedSheetMetal ? InfillType.SheetMetal : InfillType.Glass;
 
             var layers = new List<PanelLayer>();
             foreach (var item in PanelLayers)
@@ -1394,7 +1394,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
                 layers.Add(layer);
             }
 
-            var infillType = SelectedPanelVariant == PanelVariant.SheetMetal ? InfillType.SheetMetal : InfillType.Glass;
+            var infillType = SelectedPanelVariant == PanelVariant.SheetMetal || SelectedPanelVariant == PanelVariant.UserDefinedSheetMetal ? InfillType.SheetMetal : InfillType.Glass;
             var definition = PanelDefinition.Create(DisplayName, infillType, layers, ItemNumber);
 
             if (IsEditMode)
@@ -1448,7 +1448,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Panels
 
             // The library is written on completion, so entries added through the database dialog
             // persist only when the command completes.
-            _PanelDefinitionLib.WriteTo(_PanelDefinitionLibPath);
+            _PanelDefinitionLib?.WriteTo(_PanelDefinitionLibPath);
         }
     }
 }
