@@ -501,10 +501,8 @@ namespace PRIBEREN.ViewModels.CommandVMs.ParametricProfiles
                     DatabaseTooltip = Text.DB["PLT_ParametricProfile_035", "Ein identischer Eintrag ist bereits vorhanden."];
                     return false;
                 }
-                // The two Any calls are independent. Saving is blocked when some entry has this
-                // name and some entry, possibly a different one, has this material, not only when
-                // one entry has both.
-                if (ParametricProfileLib.Entries.Any(item => item.DisplayName == Name) && ParametricProfileLib.Entries.Any(item => item.Material == SelectedMaterial))
+                // Saving is blocked when one entry has both this name and this material.
+                if (ParametricProfileLib.Entries.Any(item => item.DisplayName == Name && item.Material == SelectedMaterial))
                 {
                     DatabaseTooltip = Text.DB["PLT_ParametricProfile_036", "Bitte die Bezeichnung anpassen."];
                     return false;
