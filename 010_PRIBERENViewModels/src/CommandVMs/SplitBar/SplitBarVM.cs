@@ -838,7 +838,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.SplitBar
                 _Bar0Deleted = true;
                 foreach (BarPlaneSplit barPlaneSplit in _WorkElement.Source.GetPlaneSplits(Bar0))
                 {
-                    if (barPlaneSplit.SourceId == SplitSource.Id)
+                    if (SplitSource != null && barPlaneSplit.SourceId == SplitSource.Id)
                     {
                         _Bar0Deleted = false;
                         break;
