@@ -832,6 +832,7 @@ namespace PRIBEREN.ViewModels.CommandVMs {
 			// Only cut classes that the added bar brings in, and that no earlier bar had, are
 			// marked as new. Apply is refused until they are edited.
 			CheckForNewCutClasses(oldCutClasses, newCutClasses);
+			StoreCutClassesNewState();
 		}
 
 		/// <summary>
