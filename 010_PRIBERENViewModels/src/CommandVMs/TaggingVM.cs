@@ -302,9 +302,11 @@ namespace PRIBEREN.ViewModels.CommandVMs
                                                           NotifyCategories);
 
                                 //# link material to category
-                                categoryItemTagVM.materials.Add(segment.Definition.Material.InternalName);
+                                if (segment.Definition.Material != null)
+                                    categoryItemTagVM.materials.Add(segment.Definition.Material.InternalName);
                                 //# link item number to category
-                                categoryItemTagVM.itemNumbers.Add(segment.Definition.ItemNumber.Value);
+                                if (segment.Definition.ItemNumber != null)
+                                    categoryItemTagVM.itemNumbers.Add(segment.Definition.ItemNumber.Value);
 
                                 categoryItemTagVM.PropertyChanged += CategoryVisibilityHasChanged;
                                 CategoryItemTagVMs.Add(categoryItemTagVM);
@@ -312,10 +314,10 @@ namespace PRIBEREN.ViewModels.CommandVMs
                             else
                             {
                                 //# link material to category
-                                if (categoryItemTagVM.materials.FirstOrDefault((entry) => entry == segment.Definition.Material.InternalName) == null)
+                                if (segment.Definition.Material != null && categoryItemTagVM.materials.FirstOrDefault((entry) => entry == segment.Definition.Material.InternalName) == null)
                                     categoryItemTagVM.materials.Add(segment.Definition.Material.InternalName);
                                 //# link item number to category
-                                if (categoryItemTagVM.itemNumbers.FirstOrDefault((entry) => entry == segment.Definition.ItemNumber.Value) == null)
+                                if (segment.Definition.ItemNumber != null && categoryItemTagVM.itemNumbers.FirstOrDefault((entry) => entry == segment.Definition.ItemNumber.Value) == null)
                                     categoryItemTagVM.itemNumbers.Add(segment.Definition.ItemNumber.Value);
                             }
                         }
@@ -326,7 +328,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                         // further down, panels. Null materials get no entry.
                         if (material != null && !Materials.Any((item) => item.Material == material))
                         {
-                            MaterialItemTagVM materialItemTagVM = new MaterialItemTagVM(material, material.DisplayName, material.InternalName, material.DisplayName.Substring(0, 3) + "-", NotifyMaterials);
+                            MaterialItemTagVM materialItemTagVM = new MaterialItemTagVM(material, material.DisplayName, material.InternalName, material.DisplayName.Substring(0, Math.Min(3, material.DisplayName.Length)) + "-", NotifyMaterials);
                             materialItemTagVM.PropertyChanged += MaterialVisibilityHasChanged;
                             Materials.Add(materialItemTagVM);
                         }
@@ -384,7 +386,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                     else
                         str = material.DisplayName;
 
-                    MaterialItemTagVM materialItemTagVM = new MaterialItemTagVM(material, str, material.InternalName, str.Substring(0, 3) + "-", NotifyMaterials);
+                    MaterialItemTagVM materialItemTagVM = new MaterialItemTagVM(material, str, material.InternalName, str.Substring(0, Math.Min(3, str.Length)) + "-", NotifyMaterials);
                     materialItemTagVM.PropertyChanged += MaterialVisibilityHasChanged;
                     Materials.Add(materialItemTagVM);
 
@@ -404,6 +406,12 @@ namespace PRIBEREN.ViewModels.CommandVMs
                     //# link material to category
                     if (panelCategoryItemTagVM.materials.FirstOrDefault((entry) => entry == panelDefaultMaterial.InternalName) == null)
                         panelCategoryItemTagVM.materials.Add(panelDefaultMaterial.InternalName);
+                }
+                else
+                {
+                    //# link material to category
+                    if (panelCategoryItemTagVM.materials.FirstOrDefault((entry) => entry == material.InternalName) == null)
+                        panelCategoryItemTagVM.materials.Add(material.InternalName);
                 }
 
                 //item number tags
@@ -644,10 +652,9 @@ namespace PRIBEREN.ViewModels.CommandVMs
                         //# link item number to category
                         foreach (var itemNumberTAG in categoryItemTagVM.itemNumbers)
                         {
-                            // Matching uses DisplayName, not ItemNumber. For bar entries the
-                            // display value is the full item number. For panel entries it is the
-                            // three-character prefix.
-                            if (itemNumberItemTagVM.DisplayName == itemNumberTAG)
+                            // Matching uses the full item number value, not DisplayName. For panel
+                            // entries the display value is only the three-character prefix.
+                            if (itemNumberItemTagVM.ItemNumber.Value == itemNumberTAG)
                             {
                                 found = true;
                             }
