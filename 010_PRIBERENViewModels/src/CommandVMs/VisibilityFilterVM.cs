@@ -139,7 +139,7 @@ namespace PRIBEREN.ViewModels.CommandVMs {
         {
             get
             {
-                if (SelectedInstances.Count > 0)
+                if (IsAllSelected ? AllInstances.Count > 0 : SelectedInstances.Count > 0)
                 {
                     return Visibility.Visible;
                 }
