@@ -581,8 +581,10 @@ namespace PRIBEREN.ViewModels.ControlVMs
 
         private IDictionary<ISealingPartDefinition, Millimeter> GetSealingGapsUI(IEnumerable<ISealingPartDefinition> parts)
         {
-            if (parts == null || !parts.Any())
+            if (parts == null)
                 return null;
+            if (!parts.Any())
+                return new Dictionary<ISealingPartDefinition, Millimeter>();
 
             var vm = new SealingGapsVM(parts);
             if (MainVM.CallSealingGapsCommand(vm))
