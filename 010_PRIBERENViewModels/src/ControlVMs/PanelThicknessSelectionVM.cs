@@ -550,8 +550,12 @@ namespace PRIBEREN.ViewModels.ControlVMs
 					{
 						definablePart.Thicknesses.Add(thicknessBetween);
 						// Find returns null when a stored thickness is not in the available list.
-						// In that case a null entry is added to SelectedThicknesses.
-						SelectedThicknesses.Add(AvailableThicknesses.Find((HighlightableNumber item) => item.Value == thicknessBetween));
+						// In that case nothing is added to SelectedThicknesses.
+						HighlightableNumber availableMatch = AvailableThicknesses.Find((HighlightableNumber item) => item.Value == thicknessBetween);
+						if (availableMatch != null)
+						{
+							SelectedThicknesses.Add(availableMatch);
+						}
 					}
 				}
 				// RightSideDefinitions is positional and matches SecondaryDefinitions by index. A
@@ -729,11 +733,15 @@ namespace PRIBEREN.ViewModels.ControlVMs
 				{
 					if (!part.IsSymmetrical && part.RightBarPartDefinition != null && !part.RightBarPartDefinition.Equals(part.LeftBarPartDefinition))
 					{
-						// A differing right part that is not an ISealingPartDefinition adds no
-						// entry, and that shifts the index alignment for the parts after it.
+						// A differing right part always adds one entry, which keeps the index
+						// alignment for the parts after it.
 						if (part.RightBarPartDefinition is ISealingPartDefinition item)
 						{
 							RightSideDefinitions.Add((IInjectorPartDefinition)item);
+						}
+						else
+						{
+							RightSideDefinitions.Add(part.RightBarPartDefinition);
 						}
 					}
 					else
