@@ -749,7 +749,7 @@ namespace PRIBEREN.ViewModels.Core
                 // array unless the resize has already made a copy.
                 for (i = 0; i < ltype.Length - 1; i++)
                 {
-                    if (!(ltype[i] > 0.21 && ltype[i + 1] < 0))
+                    if (!(ltype[0] > 0.21 && ltype[1] < 0))
                     {
                         // Rotieren, bis ein langer Strich mit folgender Lücke am Anfang steht
                         Main.lstRot(ref ltype, 1);
@@ -1588,12 +1588,12 @@ namespace PRIBEREN.ViewModels.Core
                 }
             }
             // limits lines
-            for (int i = 0; i < posByDx.Count; i++)
+            foreach (List<double> posList in posByDx.Values)
             {
                 VertexArray vvl = new VertexArray(vvlOutl);
-                // The limit lines are looked up with the keys 0..Count-1, so this expects the SN
-                // keys to be the ints 0..n-1.
-                vvl.offset(posByDx[(object)i].ToArray());
+                // Each collected list of limit positions gives one offset line, whatever the SN
+                // keys are.
+                vvl.offset(posList.ToArray());
                 pGdx.imageVl(null, flag_make(0, Gdx.color.COLOR_REF), vvl);
             }
 
