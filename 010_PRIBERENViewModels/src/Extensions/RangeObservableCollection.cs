@@ -29,8 +29,8 @@ namespace PRIBEREN.ViewModels.Extensions
             _suppressNotification = true;
             foreach (T item in list) Add(item);
             _suppressNotification = false;
-            // A single Add notification carries all the items.
-            NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<T>(list));
+            // A single Reset notification covers all the items.
+            NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
             OnCollectionChanged(args);
         }
 
@@ -47,7 +47,7 @@ namespace PRIBEREN.ViewModels.Extensions
             _suppressNotification = false;
             if (removeErr.Count > 0)
             {
-                NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removeErr);
+                NotifyCollectionChangedEventArgs args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
                 OnCollectionChanged(args);
             }
         }
