@@ -736,11 +736,11 @@ namespace PRIBEREN.ViewModels.GdxFolder {
 		}
 
 		/// <summary>
-		/// The table is 1-based by color value: COLOR_HL is element 0. COLOR_PARM (0) is not
-		/// guarded and would index -1.
+		/// The table is 1-based by color value: COLOR_HL is element 0. COLOR_PARM (0) has no
+		/// entry and returns false.
 		/// </summary>
 		public bool colorTabRef(ref Color clr, color cIndex) {
-			if ((int)cIndex > this.mColorTab.Count) {
+			if ((int)cIndex < 1 || (int)cIndex > this.mColorTab.Count) {
 				return false;
 			}
 			clr = this.mColorTab[(int)cIndex - 1];
