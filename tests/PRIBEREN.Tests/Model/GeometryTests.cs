@@ -98,5 +98,34 @@ namespace PRIBEREN.Tests.Model
             Assert.Equal(new Point2D(5, 5), box.Min);
             Assert.Equal(new Point2D(10, 10), box.Max);
         }
+
+        private static List<TopologyAnalysis.GraphEdge> Chain(params double[] xy)
+        {
+            var edges = new List<TopologyAnalysis.GraphEdge>();
+            for (int i = 0; i + 3 < xy.Length; i += 2)
+                edges.Add(new TopologyAnalysis.GraphEdge(new Point3D(xy[i], xy[i + 1], 0), new Point3D(xy[i + 2], xy[i + 3], 0)));
+            return edges;
+        }
+
+        [Fact]
+        public void ClockwiseUShapedSurfaceKeepsItsOrientationLikeARectangle()
+        {
+            var up = new UnitVector3D(0, 0, 1);
+            var rectangle = new TopologyAnalysis.SurfaceOrientation(Chain(0, 0, 0, 3, 3, 3, 3, 0, 0, 0), up, false);
+            var u = new TopologyAnalysis.SurfaceOrientation(Chain(0, 0, 0, 3, 1, 3, 1, 1, 2, 1, 2, 3, 3, 3, 3, 0, 0, 0), up, false);
+
+            // unflipped, the first pair starts with the first edge run backwards, to (0,0)
+            Assert.Equal(0, rectangle.SurfaceEdgeNeighbors[0].Item1.end.DistanceTo(new Point3D(0, 0, 0)), 9);
+            Assert.Equal(0, u.SurfaceEdgeNeighbors[0].Item1.end.DistanceTo(new Point3D(0, 0, 0)), 9);
+        }
+
+        [Fact]
+        public void SurfaceWithAGapInItsBorderIsOrientedWithoutHanging()
+        {
+            var edges = Chain(0, 0, 1, 0, 1, 1);
+            edges.AddRange(Chain(5, 5, 6, 5));
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => new TopologyAnalysis.SurfaceOrientation(edges, new UnitVector3D(0, 0, 1), false)).Wait(10000));
+        }
     }
 }
