@@ -51,7 +51,7 @@ namespace PRIBEREN.Model.Algorithms.Graphs
         }
 
         public override int GetHashCode()
-            => 624021146 + base.GetHashCode();
+            => 624021146;
         #endregion
 
         #region Private fields
