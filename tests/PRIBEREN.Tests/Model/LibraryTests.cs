@@ -117,5 +117,19 @@ namespace PRIBEREN.Tests.Model
             Assert.True(app.ItemNumbersManager.IsItemNumberValid(second));
             Assert.False(app.ItemNumbersManager.IsItemNumberValid(PartOf(NewBar("Frame 60 b", "4712", 60))));
         }
+
+        [Fact]
+        public void MergedFastenersLeftUnchangedKeepTheirOwnVariantAndSize()
+        {
+            var family = new FastenerDefinitionFamily();
+            var first = FastenerDefinition.Create(family, "M8", "ZN", new Millimeter(40), Millimeter.Null, Material.Steel, PieceItemNumber.Empty);
+            var second = FastenerDefinition.Create(family, "M10", "A2", new Millimeter(40), Millimeter.Null, Material.Steel, PieceItemNumber.Empty);
+            var merged = first.MergeWith(second);
+
+            Assert.Equal("ZN", first.MergeBack(merged).Variant);
+            Assert.Equal("M8", first.MergeBack(merged).NomDimension);
+            Assert.Equal("A2", second.MergeBack(merged).Variant);
+            Assert.Equal("M10", second.MergeBack(merged).NomDimension);
+        }
     }
 }
