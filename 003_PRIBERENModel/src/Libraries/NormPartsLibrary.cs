@@ -55,7 +55,7 @@ namespace PRIBEREN.Model.Libraries
 
     public class ProfileDataTree : NormDataTree
     {
-        internal ProfileDataTree(BRAVATEC.Wrappers.NormDataTree data, ProfileDataTree parent = null) : base(data._MetaData._Type, data._MetaData._NormFilter)
+        internal ProfileDataTree(BRAVATEC.Wrappers.NormDataTree data, ProfileDataTree parent = null) : base(data._MetaData?._Type ?? default, data._MetaData?._NormFilter ?? default)
         {
             Parent = parent;
 
