@@ -15,7 +15,7 @@ namespace PRIBEREN.Model.NormParts
     /// </summary>
     public class ProfileDataTree : NormDataTree
     {
-        internal ProfileDataTree(BRAVATEC.Common.NormDataTree data, ProfileDataTree parent = null) : base(data._MetaData._Type, data._MetaData._NormFilter)
+        internal ProfileDataTree(BRAVATEC.Common.NormDataTree data, ProfileDataTree parent = null) : base(data._MetaData?._Type ?? default, data._MetaData?._NormFilter ?? default)
         {
             this.Parent = parent;
 
