@@ -75,8 +75,12 @@ namespace PRIBEREN.Model.NormParts
             {
                 var dimension = NominalSizes?.FirstOrDefault();
                 var variant = Variants?.FirstOrDefault();
-                // This assumes a Norm node has at least one nominal size. With none, the dimension
-                // is null and this throws.
+                // This assumes a Norm node has at least one nominal size. With none, no definition
+                // is built.
+                if(dimension == null)
+                {
+                    return null;
+                }
                 return new NormProfileDefinition(family, dimension.Label, variant?.InternalName, dimension.HasRadius ? dimension.RadiusMax : null);
             }
 
