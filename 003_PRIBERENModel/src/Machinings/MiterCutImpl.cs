@@ -366,7 +366,7 @@ namespace PRIBEREN.Model.Machinings
 
             public CalculationParams(IBarPartSegment owner, PartCutParams cutParams, IBar borderBar)
             {
-                CutParams = cutParams;
+                CutParams = cutParams.Copy();
                 OwnerDir = owner.Route.Direction;
                 OwnerNorm = owner.Route.Normal;
                 BarPanelThickness = owner.Bar.PanelThickness;
