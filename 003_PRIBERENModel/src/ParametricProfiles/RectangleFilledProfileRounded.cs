@@ -94,9 +94,9 @@ namespace PRIBEREN.Model.ParametricProfiles
 
             BBox2D widthBBox = SetDimension(_Width, DimensionType.Horizontal, DimensionDirection.Down, new Point2D(minX, minY), new Point2D(maxX, minY), _Bounds);
             BBox2D heightBBox = SetDimension(_Height, DimensionType.Vertical, DimensionDirection.Left, new Point2D(minX, minY), new Point2D(minX, maxY), _Bounds);
-            // The radius dimension is drawn from the top-right corner towards the centre of that
-            // corner's arc.
-            BBox2D radiusBBox = SetDimension(_OuterRadius, DimensionType.Radial, DimensionDirection.Right, new Point2D(maxX, maxY), arc2.Center, _Bounds);
+            // The radius dimension is drawn from the middle of the top-right arc towards its
+            // centre.
+            BBox2D radiusBBox = SetDimension(_OuterRadius, DimensionType.Radial, DimensionDirection.Right, arc2.MiddlePoint, arc2.Center, _Bounds);
 
             _Bounds.Add(widthBBox);
             _Bounds.Add(heightBBox);
