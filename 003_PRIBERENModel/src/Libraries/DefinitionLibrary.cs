@@ -211,11 +211,15 @@ namespace PRIBEREN.Model.Libraries
             }
             catch ( Exception )
             {
-                if ( oldFileExists && !File.Exists( newSource ) )
+                if ( oldFileExists )
                 {
+                    if ( File.Exists( newSource ) )
+                    {
+                        File.Delete( newSource );
+                    }
                     File.Move( newSource + ".bakx", newSource );
                 }
-                if ( fileNameTmp != "" )
+                if ( fileNameTmp != "" && File.Exists( fileNameTmp ) )
                 {
                     File.Move( fileNameTmp, newSource + ".bakx" );
                 }
