@@ -57,6 +57,33 @@ namespace PRIBEREN.Tests.Model
         }
 
         [Fact]
+        public void SaveIntoAMissingFolderReportsFailure()
+        {
+            var folder = ModelTestApp.NewDescription().DataFolder;
+            var library = new BarDefLibrary();
+            library.Reset(folder);
+
+            Assert.False(library.Save(Path.Combine(folder, "missing", "lib.pdlx")));
+        }
+
+        [Fact]
+        public void PartUsageCountsSkipABarPartRemovedFromTheLibrary()
+        {
+            var library = new BarDefLibrary();
+            library.Reset(ModelTestApp.NewDescription().DataFolder);
+            var removed = NewBar("Frame 50", "4711");
+            var kept = NewBar("Frame 60", "4712", 60);
+            library.Add(removed);
+            library.Add(PartOf(removed));
+            library.Add(kept);
+            library.Add(PartOf(kept));
+
+            library.Remove((BarPartDefinition)PartOf(removed));
+
+            Assert.Equal(1, library.GetPartUsingsCount()[PartOf(kept).Id]);
+        }
+
+        [Fact]
         public void CreatedCutClassIsStoredInTheDataFolder()
         {
             var description = ModelTestApp.NewDescription();
