@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using PRIBEREN.Model.Application;
 using Xunit;
 
@@ -19,6 +20,21 @@ namespace PRIBEREN.Tests.Model
             var again = new ApplicationSettings(description);
             Assert.Equal("/opt/logikal", again.LogiKalPath);
             Assert.False(again.UseOnlineHelp);
+        }
+
+        [Fact]
+        public void ChangedDataFolderBringsTheMaterialsOfThatFolder()
+        {
+            var other = ModelTestApp.NewDescription();
+            var otherMaterials = new ModelTestApp(other).CurrentMaterialLib;
+            var family = otherMaterials.Families.First();
+            otherMaterials.SetPlatformName(family, "Other folder's name");
+            Assert.True(otherMaterials.Save());
+
+            var app = new ModelTestApp(ModelTestApp.NewDescription());
+            Assert.True(app.ApplySettings(other.DataFolder));
+
+            Assert.Equal("Other folder's name", app.CurrentMaterialLib.FindFamily(family.InternalName).PlatformName);
         }
 
         [Fact]
