@@ -135,13 +135,17 @@ namespace PRIBEREN.Views.Controls
                 this._CombinedFilter = item => (previousFilter == null || previousFilter(item)) && this.FilterPredicate(item);
                 this.ItemsCollectionView.Filter = this._CombinedFilter;
             }
+            else
+            {
+                this.ItemsCollectionView = null;
+            }
 
             if(oldValue != null)
             {
-                this.ItemsCollectionView = CollectionViewSource.GetDefaultView(oldValue);
-                if (oldCombinedFilter != null && this.ItemsCollectionView.Filter == oldCombinedFilter)
+                ICollectionView oldView = CollectionViewSource.GetDefaultView(oldValue);
+                if (oldCombinedFilter != null && oldView.Filter == oldCombinedFilter)
                 {
-                    this.ItemsCollectionView.Filter = oldPreviousFilter;
+                    oldView.Filter = oldPreviousFilter;
                 }
             }
 
