@@ -123,8 +123,14 @@ namespace PRIBEREN.Views.Controls
             // text being entered.
             base.IsTextSearchEnabled = false;
             // ComboBox has no Text-changed event, so the property descriptor is used to observe
-            // Text.
-            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(EditableComboBox)).AddValueChanged(this, OnTextChanged);
+            // Text while loaded; it is removed on unload, as it refers to this instance.
+            DependencyPropertyDescriptor dp = DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(EditableComboBox));
+            Loaded += (s, e) =>
+            {
+                dp.RemoveValueChanged(this, OnTextChanged);
+                dp.AddValueChanged(this, OnTextChanged);
+            };
+            Unloaded += (s, e) => dp.RemoveValueChanged(this, OnTextChanged);
         }
 
         private void OnTextChanged(object sender, EventArgs e)
