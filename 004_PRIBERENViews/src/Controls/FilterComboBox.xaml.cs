@@ -37,8 +37,14 @@ namespace PRIBEREN.Views.Controls
             this.IsEditable = true;
             this.IsTextSearchEnabled = false;
             // The Text property has no change event on ComboBox, so changes are watched through
-            // the property descriptor.
-            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(FilterComboBox)).AddValueChanged(this, this.OnTextChanged);
+            // the property descriptor while loaded; it is removed on unload, as it refers to this instance.
+            DependencyPropertyDescriptor dp = DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(FilterComboBox));
+            this.Loaded += (s, e) =>
+            {
+                dp.RemoveValueChanged(this, this.OnTextChanged);
+                dp.AddValueChanged(this, this.OnTextChanged);
+            };
+            this.Unloaded += (s, e) => dp.RemoveValueChanged(this, this.OnTextChanged);
         }
 
         private void OnTextChanged(object sender, EventArgs e)
