@@ -118,7 +118,7 @@ namespace PRIBEREN.Model.Fastener
 
         public override string CreateDescription()
         {
-            return Definition.Family.NormText;
+            return Definition?.Family?.NormText ?? string.Empty;
         }
 
         public void RefreshItemNumber()
