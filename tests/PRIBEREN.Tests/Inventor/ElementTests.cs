@@ -160,5 +160,21 @@ namespace PRIBEREN.Tests.Inventor
 
             Assert.Equal(panel.Id, Element.Panels.Single().Id);
         }
+
+        [Fact]
+        public void ElementEditedInPlaceInsideASubassemblyLeavesNoTransactionOpen()
+        {
+            // the element sits in a subassembly of the open top assembly, and is edited in place there
+            var middle = (AssemblyDocument)Host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
+            middle.ComponentDefinition.Occurrences.AddByComponentDefinition(Assembly.ComponentDefinition, Host.TransientGeometry.CreateMatrix());
+            var top = (AssemblyDocument)Host.Documents.Add(DocumentTypeEnum.kAssemblyDocumentObject);
+            top.ComponentDefinition.Occurrences.AddByComponentDefinition(middle.ComponentDefinition, Host.TransientGeometry.CreateMatrix());
+            Host.ActiveDocument = top;
+            Host.ActiveEditDocument = Assembly;
+
+            _ = App.CurrentObject;
+
+            Assert.Null(Host.TransactionManager.CurrentTransaction);
+        }
     }
 }
