@@ -219,8 +219,8 @@ namespace Model.Impl.Inventor.Topology
 			this._WorkPlane = workPlane;
 		}
 		/// <summary>
-		/// Third base argument is the plane normal; the end point is taken separately from
-		/// Plane.Normal scaled by len.
+		/// Third base argument is the plane's Y axis, a direction in the plane; the end point is
+		/// taken separately from Plane.Normal scaled by len.
 		/// </summary>
 		private static UnitVector3D getNorm(WorkPlane workPlane)
 		{
