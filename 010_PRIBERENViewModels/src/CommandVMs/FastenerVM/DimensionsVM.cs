@@ -244,6 +244,12 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                     if (_ClampSize < MinClampSize || _ClampSize > MaxClampSize)
                     {
                         SelectedStdLength = GetSelectedLength();
+
+                        // Keeps the typed value over any value remembered for the new length.
+                        if (SelectedStdLength != Millimeter.Null)
+                        {
+                            _ClampSize = value;
+                        }
                     }
 
                     if (clampInvalidated)
