@@ -51,6 +51,29 @@ namespace PRIBEREN.Tests.ViewModels
         }
 
         [Fact]
+        public void EditedBarDefinitionKeepsItsRotationDepthOverASecondApply()
+        {
+            var library = new BarDefLibrary();
+            library.Reset(ModelTestApp.NewDescription().DataFolder);
+            var bar = PRIBEREN.Tests.Inventor.ElementTests.NewBarDefinition("");
+            var vm = new CreateBarDefinitionVM(library, bar, null, Theme.Light);
+            vm.PanelThicknessMin = new Millimeter(20);
+            vm.PanelThicknessMax = new Millimeter(40);
+            vm.DefaultPanelThickness = new Millimeter(24);
+            Apply(vm);
+
+            // the library's definition opened again, its depth set, applied, changed once more and applied
+            var edit = new CreateBarDefinitionVM(library, bar, null, Theme.Light);
+            edit.RotationPointDepth_W = new Millimeter(30);
+            Apply(edit);
+            edit.DefaultPanelThickness = new Millimeter(26);
+            Apply(edit);
+
+            Assert.Equal(new Millimeter(26), bar.DefaultPanelThickness);
+            Assert.Equal(new Millimeter(30), bar.RotationPointDepth_W);
+        }
+
+        [Fact]
         public void ParametricProfileWithoutNameIsRefusedWithItsMessage()
         {
             var app = new ModelTestApp(ModelTestApp.NewDescription());
