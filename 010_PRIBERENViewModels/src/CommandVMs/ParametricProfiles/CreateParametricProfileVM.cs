@@ -512,12 +512,24 @@ namespace PRIBEREN.ViewModels.CommandVMs.ParametricProfiles
         {
             var definition = new BarVariantDefinition(SelectedDefinition);
 
-            // BeginUpdate/EndUpdate bracket all insertions so the element is rebuilt once. An
-            // exception thrown between them leaves EndUpdate uncalled.
-            _WorkElement.BeginUpdate();
             var bars = new List<IBar>();
 
             bool iscutPlaneMode = SelectionMode == AxisSelectionMode.BorderFace && ToPlaneActive;
+
+            ICutPlaneTool cutPlane = null;
+            if (iscutPlaneMode)
+            {
+                // The cut plane belongs to a single picked face. The check runs before
+                // BeginUpdate, so with several axes it throws before any bar is added.
+                if (_SelectedAxes.Count != 1)
+                    throw new Exception("Only one axis is possible for cutPlaneMode");
+
+                cutPlane = GetLastSelectedCutTool();
+            }
+
+            // BeginUpdate/EndUpdate bracket all insertions so the element is rebuilt once. An
+            // exception thrown between them leaves EndUpdate uncalled.
+            _WorkElement.BeginUpdate();
 
             foreach (Axis ax in _SelectedAxes)
             {
@@ -527,14 +539,6 @@ namespace PRIBEREN.ViewModels.CommandVMs.ParametricProfiles
 
                 if (iscutPlaneMode)
                 {
-                    // The cut plane belongs to a single picked face. The check runs inside the
-                    // loop, after AddBar, so with several axes one bar has already been added when
-                    // it throws.
-                    if (_SelectedAxes.Count != 1)
-                        throw new Exception("Only one axis is possible for cutPlaneMode");
-
-                    var cutPlane = GetLastSelectedCutTool();
-
                     var classes = BarHelper.GetCutClasses(bar);
                     var cutPlaneDatas = new List<BarCutPlaneData>();
                     foreach (var cl in classes)
