@@ -929,6 +929,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.SplitBar
             // Cut classes that appear only through the new bar are flagged as new, and CanApply
             // refuses to apply until they have been edited.
             CheckForNewCutClasses(cutClassesOld, cutClassesNew);
+            StoreCutClassesNewState();
         }
 
         public void Remove(IBar bar)
