@@ -106,7 +106,7 @@ namespace PRIBEREN.ViewModels.GdxFolder
             {
                 for (int i = 0; i < ltype.Length - 1; i++)
                 {
-                    if (ltype[i] > 0.21d && ltype[i + 1] < 0d)
+                    if (ltype[0] > 0.21d && ltype[1] < 0d)
                     {
                         ltype[0] *= 0.5;
                         int len0 = ltype.Length;
