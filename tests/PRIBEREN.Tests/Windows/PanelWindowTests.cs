@@ -130,6 +130,24 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
+        public void CreatePanelKeepsASheetMetalPanelWithAnAddedLayerSheetMetal()
+        {
+            var face = _Host.AddFrameworkFace(0);
+            var vm = _Host.ViewModel<CreatePanelVM>("CreatePanel");
+            _Host.Pick(face);
+            vm.CmdSelectEntities.Execute(null);
+            vm.SelectedPanelVariant = PanelVariant.SheetMetal;
+            // "Blech" from the add-layer menu: the variant becomes the user-defined sheet metal one
+            vm.AddLayerCommands.First().Item1.Execute(null);
+            Assert.Equal(PanelVariant.UserDefinedSheetMetal, vm.SelectedPanelVariant);
+            vm.CmdApply.Execute(null);
+
+            var panel = ReadPanels().Single();
+            Assert.Equal(InfillType.SheetMetal, panel.Definition.InfillType);
+            Assert.Equal(4, panel.Definition.Parts.Count);
+        }
+
+        [Fact]
         public void CreatePanelTakesTheDefinitionChosenInTheDatabase()
         {
             var face = _Host.AddFrameworkFace(0);
