@@ -73,6 +73,21 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
+        public void TaggingOpensOnABarWithoutMaterial()
+        {
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            _Start.Element.AddBar(new Axis(new Point3D(0, 0, 0), new Point3D(100, 0, 0), new UnitVector3D(0, 0, 1)),
+                new BarVariantDefinition(BarDefinition.Create(profile, InsertPosition.Center, Degree.D0, "Frame", new ProfileItemNumber("4711"), null)));
+            App.ResetCurrentElement();
+            var tagging = _Start.ViewModel<TaggingVM>("Tagging");
+
+            // a row for the bar's category and its item number, none for a material
+            Assert.Single(tagging.CategoryItemTagVMs);
+            Assert.Single(tagging.ItemNumbers);
+            Assert.Empty(tagging.Materials);
+        }
+
+        [Fact]
         public void EditChooserOpensThePanelEditOnItsPicks()
         {
             var panel = AddPanel();
