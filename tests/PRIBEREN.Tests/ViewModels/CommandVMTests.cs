@@ -87,6 +87,22 @@ namespace PRIBEREN.Tests.ViewModels
             Assert.False(vm.CmdApply.CanExecute(null));
             Assert.Equal(Text.DB["PLT_EditParametricProfile_003", "Keine Stäbe zum Bearbeiten ausgewählt"], vm.CurrentApplyMessage);
         }
+
+        [Fact]
+        public void ParametricProfileOfAUsedNameWithAnotherMaterialCanBeSaved()
+        {
+            var app = new ModelTestApp(ModelTestApp.NewDescription());
+            var lib = app.CurrentParametricProfileLib;
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            lib.Add(profile, PRIBEREN.Model.Definitions.Properties.Material.Alu, "Frame 50");
+            lib.Add(profile, PRIBEREN.Model.Definitions.Properties.Material.Steel, "Frame 60");
+            var vm = new EditParametricProfileVM(app, null, new List<ContextDependentInstance<IBar>>(), lib);
+            vm.CurrentProfile = profile;
+            vm.Name = "Frame 50";
+            vm.SelectedMaterial = PRIBEREN.Model.Definitions.Properties.Material.Steel;
+
+            Assert.True(vm.CanAddToDatabase, vm.DatabaseTooltip);
+        }
     }
 
     /// <summary>
