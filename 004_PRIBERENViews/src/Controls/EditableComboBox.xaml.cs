@@ -123,8 +123,14 @@ namespace PRIBEREN.Views.Controls
             // text being entered.
             base.IsTextSearchEnabled = false;
             // ComboBox has no Text-changed event, so the property descriptor is used to observe
-            // Text.
-            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(EditableComboBox)).AddValueChanged(this, OnTextChanged);
+            // Text while loaded; it is removed on unload, as it refers to this instance.
+            DependencyPropertyDescriptor dp = DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(EditableComboBox));
+            Loaded += (s, e) =>
+            {
+                dp.RemoveValueChanged(this, OnTextChanged);
+                dp.AddValueChanged(this, OnTextChanged);
+            };
+            Unloaded += (s, e) => dp.RemoveValueChanged(this, OnTextChanged);
         }
 
         private void OnTextChanged(object sender, EventArgs e)
@@ -152,9 +158,9 @@ namespace PRIBEREN.Views.Controls
                     ItemsCollectionView.SortDescriptions.Add(new SortDescription(null, ListSortDirection.Ascending));
                 }
             }
-            if (oldValue != null)
+            if (newValue == null)
             {
-                ItemsCollectionView = System.Windows.Data.CollectionViewSource.GetDefaultView(oldValue);
+                ItemsCollectionView = null;
             }
             base.OnItemsSourceChanged(oldValue, newValue);
         }
@@ -171,7 +177,7 @@ namespace PRIBEREN.Views.Controls
                 // Enter runs the command attached through EnterBehavior. CanExecute receives this
                 // control, while Execute receives the attached parameter.
                 ICommand command = EnterBehavior.GetCommand(this);
-                if (command.CanExecute(this))
+                if (command != null && command.CanExecute(this))
                 {
                     command.Execute(EnterBehavior.GetCommandParameter(this));
                     // Marking the key handled stops the ComboBox from also processing Enter. If

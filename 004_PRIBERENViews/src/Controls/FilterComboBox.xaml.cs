@@ -23,6 +23,10 @@ namespace PRIBEREN.Views.Controls
 
         private bool _DisableSearch;
 
+        private Predicate<object> _PreviousFilter;
+
+        private Predicate<object> _CombinedFilter;
+
         /// <summary>
         /// Editing is forced on and built-in text search is turned off so that typed text drives
         /// the filter instead of jumping to a matching item.
@@ -33,8 +37,14 @@ namespace PRIBEREN.Views.Controls
             this.IsEditable = true;
             this.IsTextSearchEnabled = false;
             // The Text property has no change event on ComboBox, so changes are watched through
-            // the property descriptor.
-            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(FilterComboBox)).AddValueChanged(this, this.OnTextChanged);
+            // the property descriptor while loaded; it is removed on unload, as it refers to this instance.
+            DependencyPropertyDescriptor dp = DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(FilterComboBox));
+            this.Loaded += (s, e) =>
+            {
+                dp.RemoveValueChanged(this, this.OnTextChanged);
+                dp.AddValueChanged(this, this.OnTextChanged);
+            };
+            this.Unloaded += (s, e) => dp.RemoveValueChanged(this, this.OnTextChanged);
         }
 
         private void OnTextChanged(object sender, EventArgs e)
@@ -115,6 +125,8 @@ namespace PRIBEREN.Views.Controls
         /// </summary>
         protected override void OnItemsSourceChanged(System.Collections.IEnumerable oldValue, System.Collections.IEnumerable newValue)
         {
+            Predicate<object> oldCombinedFilter = this._CombinedFilter;
+            Predicate<object> oldPreviousFilter = this._PreviousFilter;
             if(newValue != null)
             {
                 this.ItemsCollectionView = CollectionViewSource.GetDefaultView(newValue);
@@ -124,13 +136,23 @@ namespace PRIBEREN.Views.Controls
                 {
                     ItemsCollectionView.SortDescriptions.Add(new SortDescription(SortingProperty, ListSortDirection.Ascending));
                 }
-                this.ItemsCollectionView.Filter += new Predicate<object>(this.FilterPredicate);
+                Predicate<object> previousFilter = this.ItemsCollectionView.Filter;
+                this._PreviousFilter = previousFilter;
+                this._CombinedFilter = item => (previousFilter == null || previousFilter(item)) && this.FilterPredicate(item);
+                this.ItemsCollectionView.Filter = this._CombinedFilter;
+            }
+            else
+            {
+                this.ItemsCollectionView = null;
             }
 
             if(oldValue != null)
             {
-                this.ItemsCollectionView = CollectionViewSource.GetDefaultView(oldValue);
-                this.ItemsCollectionView.Filter -= new Predicate<object>(this.FilterPredicate);
+                ICollectionView oldView = CollectionViewSource.GetDefaultView(oldValue);
+                if (oldCombinedFilter != null && oldView.Filter == oldCombinedFilter)
+                {
+                    oldView.Filter = oldPreviousFilter;
+                }
             }
 
             base.OnItemsSourceChanged(oldValue, newValue);

@@ -57,6 +57,33 @@ namespace PRIBEREN.Tests.Model
         }
 
         [Fact]
+        public void SaveIntoAMissingFolderReportsFailure()
+        {
+            var folder = ModelTestApp.NewDescription().DataFolder;
+            var library = new BarDefLibrary();
+            library.Reset(folder);
+
+            Assert.False(library.Save(Path.Combine(folder, "missing", "lib.pdlx")));
+        }
+
+        [Fact]
+        public void PartUsageCountsSkipABarPartRemovedFromTheLibrary()
+        {
+            var library = new BarDefLibrary();
+            library.Reset(ModelTestApp.NewDescription().DataFolder);
+            var removed = NewBar("Frame 50", "4711");
+            var kept = NewBar("Frame 60", "4712", 60);
+            library.Add(removed);
+            library.Add(PartOf(removed));
+            library.Add(kept);
+            library.Add(PartOf(kept));
+
+            library.Remove((BarPartDefinition)PartOf(removed));
+
+            Assert.Equal(1, library.GetPartUsingsCount()[PartOf(kept).Id]);
+        }
+
+        [Fact]
         public void CreatedCutClassIsStoredInTheDataFolder()
         {
             var description = ModelTestApp.NewDescription();
@@ -116,6 +143,20 @@ namespace PRIBEREN.Tests.Model
             Assert.False(app.ItemNumbersManager.Has(new ProfileItemNumber("4711")));
             Assert.True(app.ItemNumbersManager.IsItemNumberValid(second));
             Assert.False(app.ItemNumbersManager.IsItemNumberValid(PartOf(NewBar("Frame 60 b", "4712", 60))));
+        }
+
+        [Fact]
+        public void MergedFastenersLeftUnchangedKeepTheirOwnVariantAndSize()
+        {
+            var family = new FastenerDefinitionFamily();
+            var first = FastenerDefinition.Create(family, "M8", "ZN", new Millimeter(40), Millimeter.Null, Material.Steel, PieceItemNumber.Empty);
+            var second = FastenerDefinition.Create(family, "M10", "A2", new Millimeter(40), Millimeter.Null, Material.Steel, PieceItemNumber.Empty);
+            var merged = first.MergeWith(second);
+
+            Assert.Equal("ZN", first.MergeBack(merged).Variant);
+            Assert.Equal("M8", first.MergeBack(merged).NomDimension);
+            Assert.Equal("A2", second.MergeBack(merged).Variant);
+            Assert.Equal("M10", second.MergeBack(merged).NomDimension);
         }
     }
 }

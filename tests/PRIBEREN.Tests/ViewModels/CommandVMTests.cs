@@ -51,6 +51,29 @@ namespace PRIBEREN.Tests.ViewModels
         }
 
         [Fact]
+        public void EditedBarDefinitionKeepsItsRotationDepthOverASecondApply()
+        {
+            var library = new BarDefLibrary();
+            library.Reset(ModelTestApp.NewDescription().DataFolder);
+            var bar = PRIBEREN.Tests.Inventor.ElementTests.NewBarDefinition("");
+            var vm = new CreateBarDefinitionVM(library, bar, null, Theme.Light);
+            vm.PanelThicknessMin = new Millimeter(20);
+            vm.PanelThicknessMax = new Millimeter(40);
+            vm.DefaultPanelThickness = new Millimeter(24);
+            Apply(vm);
+
+            // the library's definition opened again, its depth set, applied, changed once more and applied
+            var edit = new CreateBarDefinitionVM(library, bar, null, Theme.Light);
+            edit.RotationPointDepth_W = new Millimeter(30);
+            Apply(edit);
+            edit.DefaultPanelThickness = new Millimeter(26);
+            Apply(edit);
+
+            Assert.Equal(new Millimeter(26), bar.DefaultPanelThickness);
+            Assert.Equal(new Millimeter(30), bar.RotationPointDepth_W);
+        }
+
+        [Fact]
         public void ParametricProfileWithoutNameIsRefusedWithItsMessage()
         {
             var app = new ModelTestApp(ModelTestApp.NewDescription());
@@ -63,6 +86,22 @@ namespace PRIBEREN.Tests.ViewModels
             vm.Name = "Frame 50";
             Assert.False(vm.CmdApply.CanExecute(null));
             Assert.Equal(Text.DB["PLT_EditParametricProfile_003", "Keine Stäbe zum Bearbeiten ausgewählt"], vm.CurrentApplyMessage);
+        }
+
+        [Fact]
+        public void ParametricProfileOfAUsedNameWithAnotherMaterialCanBeSaved()
+        {
+            var app = new ModelTestApp(ModelTestApp.NewDescription());
+            var lib = app.CurrentParametricProfileLib;
+            var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.RectangleHollow, ParametricProfileSubType.Sharp);
+            lib.Add(profile, PRIBEREN.Model.Definitions.Properties.Material.Alu, "Frame 50");
+            lib.Add(profile, PRIBEREN.Model.Definitions.Properties.Material.Steel, "Frame 60");
+            var vm = new EditParametricProfileVM(app, null, new List<ContextDependentInstance<IBar>>(), lib);
+            vm.CurrentProfile = profile;
+            vm.Name = "Frame 50";
+            vm.SelectedMaterial = PRIBEREN.Model.Definitions.Properties.Material.Steel;
+
+            Assert.True(vm.CanAddToDatabase, vm.DatabaseTooltip);
         }
     }
 

@@ -838,7 +838,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.SplitBar
                 _Bar0Deleted = true;
                 foreach (BarPlaneSplit barPlaneSplit in _WorkElement.Source.GetPlaneSplits(Bar0))
                 {
-                    if (barPlaneSplit.SourceId == SplitSource.Id)
+                    if (SplitSource != null && barPlaneSplit.SourceId == SplitSource.Id)
                     {
                         _Bar0Deleted = false;
                         break;
@@ -929,6 +929,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.SplitBar
             // Cut classes that appear only through the new bar are flagged as new, and CanApply
             // refuses to apply until they have been edited.
             CheckForNewCutClasses(cutClassesOld, cutClassesNew);
+            StoreCutClassesNewState();
         }
 
         public void Remove(IBar bar)
