@@ -310,8 +310,8 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
             {
                 if (SelectedStdLength != Millimeter.Different)
                 {
-                    string lizzahd = Text.DB["PLT_MultiPartDimension_002", "Klemmlänge"];
-                    return $"{lizzahd} {MinClampSize} - {MaxClampSize}";
+                    string klemmlaenge = Text.DB["PLT_MultiPartDimension_002", "Klemmlänge"];
+                    return $"{klemmlaenge} {MinClampSize} - {MaxClampSize}";
                 }
                 return string.Empty;
             }
