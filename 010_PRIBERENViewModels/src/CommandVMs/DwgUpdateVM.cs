@@ -34,20 +34,20 @@ namespace PRIBEREN.ViewModels.CommandVMs
         {
             // For each segment, counts how many bar instances contain it; a segment reached
             // through several contexts gets a count above one.
-            var drassabRef = ModelRequester.GetBars(_ElementRef);
-            Dictionary<IBarPartSegment, int> drassabSegments = new Dictionary<IBarPartSegment, int>();
-            foreach (ContextDependentInstance<IBar> b in drassabRef)
+            var bars = ModelRequester.GetBars(_ElementRef);
+            Dictionary<IBarPartSegment, int> segmentCounts = new Dictionary<IBarPartSegment, int>();
+            foreach (ContextDependentInstance<IBar> b in bars)
                 foreach (IBarPartSegment segment in BarHelper.Segments(b.Reference))
                     if (MdoFilter == ManufacturingDrawingObjectsFilter.Mode2D || MdoFilter == ManufacturingDrawingObjectsFilter._3D2D || _ModelRequester.IsVisible(segment, b.Context))
                     {
-                        if (drassabSegments.TryGetValue(segment, out int value))
-                            drassabSegments[segment] = value + 1;
+                        if (segmentCounts.TryGetValue(segment, out int value))
+                            segmentCounts[segment] = value + 1;
                         else
-                            drassabSegments[segment] = 1;
+                            segmentCounts[segment] = 1;
                     }
             // The combined mode flag and the delete option are passed through to the drawing
             // update, which reports its progress to the given reporter.
-            _ActiveDrawing.Update(drassabSegments, MdoFilter == ManufacturingDrawingObjectsFilter._3D2D, DoDelete, _ProgressReporter);
+            _ActiveDrawing.Update(segmentCounts, MdoFilter == ManufacturingDrawingObjectsFilter._3D2D, DoDelete, _ProgressReporter);
             return true;
         }
     }
