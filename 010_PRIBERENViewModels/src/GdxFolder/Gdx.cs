@@ -863,57 +863,57 @@ namespace PRIBEREN.ViewModels.GdxFolder {
 		public List<DisplayItemInterface> getDisplayList() {
 			List<DisplayItemInterface> result = new List<DisplayItemInterface>(this.mDisplList.Count);
 			for (int ii = 0; ii < this.mDisplList.Count; ii++) {
-				DisplayItemInterface dopy = new DisplayItemInterface();
+				DisplayItemInterface item = new DisplayItemInterface();
 
-				dopy.type = (int)this.mDisplList[ii].type;
-				dopy.stack = this.mDisplList[ii].stackGet();
+				item.type = (int)this.mDisplList[ii].type;
+				item.stack = this.mDisplList[ii].stackGet();
 				if (this.mDisplList[ii].flag != null) {
-					dopy.flag = this.mDisplList[ii].flag.Value;
+					item.flag = this.mDisplList[ii].flag.Value;
 				} else {
-					dopy.flag = 0;
+					item.flag = 0;
 				}
-				dopy.line_type = this.mDisplList[ii].ltypeGet();
+				item.line_type = this.mDisplList[ii].ltypeGet();
 				if (this.mDisplList[ii].lt_scale != null) {
-					dopy.lt_scale = this.mDisplList[ii].lt_scale.Value;
+					item.lt_scale = this.mDisplList[ii].lt_scale.Value;
 				} else {
-					dopy.lt_scale = 1;
+					item.lt_scale = 1;
 				}
 				if (this.mDisplList[ii].pdMode != null) {
-					dopy.pdMode = this.mDisplList[ii].pdMode.Value;
+					item.pdMode = this.mDisplList[ii].pdMode.Value;
 				} else {
-					dopy.pdMode = -1;
+					item.pdMode = -1;
 				}
 				if (this.mDisplList[ii].pdSize != null) {
-					dopy.pdSize = this.mDisplList[ii].pdSize.Value;
+					item.pdSize = this.mDisplList[ii].pdSize.Value;
 				} else {
-					dopy.pdSize = 0;
+					item.pdSize = 0;
 				}
-				dopy.mtx = this.mDisplList[ii].mtxGet();
+				item.mtx = this.mDisplList[ii].mtxGet();
 				if (this.mDisplList[ii].l_thickn != null) {
-					dopy.l_thickn = this.mDisplList[ii].l_thickn.Value;
+					item.l_thickn = this.mDisplList[ii].l_thickn.Value;
 				} else {
-					dopy.l_thickn = 0;
+					item.l_thickn = 0;
 				}
 				HatchPropGdx hatch = this.mDisplList[ii].hatchGet();
 				if (hatch == null) {
 					hatch = new HatchPropGdx();
 				}
-				dopy.hpAng = hatch.angle;
-				dopy.hpDouble = hatch.cross;
-				dopy.hpSpace = hatch.scale;
-				dopy.hpMode = hatch.pattern;
+				item.hpAng = hatch.angle;
+				item.hpDouble = hatch.cross;
+				item.hpSpace = hatch.scale;
+				item.hpMode = hatch.pattern;
 
-				dopy.txt = this.mDisplList[ii].txt;
-				dopy.txtAlign = this.mDisplList[ii].txtAlign;
-				dopy.geomPt = this.mDisplList[ii].geomPtGet();
-				dopy.geomVl = this.mDisplList[ii].geomVlGet();
-				dopy.geomReg = this.mDisplList[ii].geomRegGet();
-				dopy.geomTxt = this.mDisplList[ii].geomTxtGet();
+				item.txt = this.mDisplList[ii].txt;
+				item.txtAlign = this.mDisplList[ii].txtAlign;
+				item.geomPt = this.mDisplList[ii].geomPtGet();
+				item.geomVl = this.mDisplList[ii].geomVlGet();
+				item.geomReg = this.mDisplList[ii].geomRegGet();
+				item.geomTxt = this.mDisplList[ii].geomTxtGet();
 				Color color = this.mDisplList[ii].colorRef();
-				dopy.color = color == null ? new Color() : new Color(color);
+				item.color = color == null ? new Color() : new Color(color);
 				color = this.mDisplList[ii].fcolorRef();
-				dopy.fcolor = color == null ? new Color() : new Color(color);
-				result.Add(dopy);
+				item.fcolor = color == null ? new Color() : new Color(color);
+				result.Add(item);
 			}
 			return result;
 		}
