@@ -224,27 +224,27 @@ namespace Model.Impl.Inventor
                 var drawings = new List<IManufacturingDrawing>();
                 foreach (var cutClass in activeCutClasses)
                 {
-                    var foo = false;
+                    var hasObjects = false;
 
                     switch (settings.ObjectsFilter)
                     {
                         case ManufacturingDrawingObjectsFilter.OnlyParts:
                             if (PRIBEREN.Model.Helpers.ElementHelper.HasPartsOfCutClass(elementRef.Source, cutClass))
                             {
-                                foo = true;
+                                hasObjects = true;
                             }
 
                             break;
                         case ManufacturingDrawingObjectsFilter.Visible:
                             if (ElevationHelper.HasVisibleSegmentsOfCutClass(elementRef, cutClass))
                             {
-                                foo = true;
+                                hasObjects = true;
                             }
 
                             break;
                     }
 
-                    if (foo)
+                    if (hasObjects)
                     {
                         drawings.Add(new ManufacturingDrawing(elementRef, settings, childProgressReporter, this,
                             cutClass));
