@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace PRIBEREN.LogiKal.ApiV3 {
 
   /// <summary>
-  ///K4.03.01.00.25369 PLBA #4253 (API V3.6.0): provide adapter for unit tests for internal IServiceProxyUi
+  /// Adapter over the internal IServiceProxyUi, so that unit tests can replace it (API V3.6.0).
   /// </summary>
   internal class ServiceProxyAdapter : IServiceProxyAdapter {
 
