@@ -291,7 +291,7 @@ namespace PRIBEREN.Views.Controls
             {
                 Source = this,
                 Path = new PropertyPath(nameof(Text)),
-                //#383 WRITE/READはUpdateSourceTriggerを使う
+                //WRITE/READはUpdateSourceTriggerを使う
                 Mode = BindingMode.TwoWay,
                 UpdateSourceTrigger = UpdateSourceTrigger,
                 Converter = converter,
