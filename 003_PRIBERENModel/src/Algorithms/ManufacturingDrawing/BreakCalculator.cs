@@ -58,7 +58,7 @@ namespace PRIBEREN.Model.Algorithms.ManufacturingDrawing
 
 #region STEP_1 - Calculate Breaks
 		/// <summary>
-		/// Step 4.1- calls all steps for calculating the length of breaks
+		/// Calls all steps for calculating the length of breaks
 		/// relative to a cut which is gonna be sliced and cannot fit on one sheet.
 		/// </summary>
 		/// <param name="ranges">areaInformation.ParallelViewsInformation.MinMaxPoints</param>
@@ -117,7 +117,7 @@ namespace PRIBEREN.Model.Algorithms.ManufacturingDrawing
 		}
 
 		/// <summary>
-		/// Step 4.1.1: Projects the min and max values of the areaInfo.ParallelViewsInformation.MinMaxPoints
+		/// Projects the min and max values of the areaInfo.ParallelViewsInformation.MinMaxPoints
 		/// onto the segment, which should be shortened. 
 		/// </summary>
 		/// <param name="startPoint">Start point of the segment before break.</param>
@@ -156,7 +156,7 @@ namespace PRIBEREN.Model.Algorithms.ManufacturingDrawing
 		}
 
 		/// <summary>
-		/// Step 4.1.2: Transforms the min and max values if neccessary. So that min is always relative to the startPoint.
+		/// Transforms the min and max values if neccessary. So that min is always relative to the startPoint.
 		/// </summary>
 		/// <param name="segmentDirection">Direction of the segment before the break actually occured</param>
 		/// <param name="rangesProjected">the areaInformation.ParallelViewsInformation.MinMaxPoints but only the projected ones.</param>
@@ -182,7 +182,7 @@ namespace PRIBEREN.Model.Algorithms.ManufacturingDrawing
 		}
 
 		/// <summary>
-		/// Step 4.1.3: Remove ranges which do not overlap with the segment in direction. 
+		/// Remove ranges which do not overlap with the segment in direction. 
 		/// And restrict ranges to segment range.
 		/// </summary>
 		/// <param name="startPoint">Start point of the segment without break.</param>
@@ -242,7 +242,7 @@ namespace PRIBEREN.Model.Algorithms.ManufacturingDrawing
 		}
 
 		/// <summary>
-		/// Step 4.1.4: Sort the ranges os, that are start points are sorted relative to the segments start point.
+		/// Sort the ranges os, that are start points are sorted relative to the segments start point.
 		/// </summary>
 		/// <param name="startPoint">Start point of the segment before break.</param>
 		/// <param name="rangesProjected">The projected MinMaxPoints of all parallel views</param>
@@ -255,7 +255,7 @@ namespace PRIBEREN.Model.Algorithms.ManufacturingDrawing
 		}
 
 		/// <summary>
-		/// Step 4.1.5: Merge all ranges to one which overlap.
+		/// Merge all ranges to one which overlap.
 		/// </summary>
 		/// <param name="startPoint">Start point of the segment before break.</param>
 		/// <param name="sortedList">The and projected and sorted by distance from start list of MinMaxPoints.</param>
