@@ -414,7 +414,7 @@ namespace PRIBEREN.Model.Algorithms.ManufacturingDrawing
 					//// 1. Use 0.7
 					if (scalingWithBreaks * (cutLengthInCM - summedScaledLengthOfBreaks) + summedGapOnSheet < relPercentageOfWidthForBaseView * sheetWidth)
 					{
-						double newCutLength = cutLengthInCM + (-0.7 * sheetWidth + summedGapOnSheet) / scalingWithBreaks;
+						double newCutLength = cutLengthInCM + (-relPercentageOfWidthForBaseView * sheetWidth + summedGapOnSheet) / scalingWithBreaks;
 						double facP = (summedScaledLengthOfBreaks - newCutLength) / possibleBreaks_copy.Count;
 
 						if (newCutLength >= 0)
