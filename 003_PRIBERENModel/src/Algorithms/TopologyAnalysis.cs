@@ -769,7 +769,7 @@ namespace PRIBEREN.Model.Algorithms
                 if (!currentVertex.isInternalVertex)
                 {
                     //when range is small enough, we add the new vertex into the orientation //
-                    if (!startPointOfThirdBar.HasValue || currentVertex.position.DistanceTo(startPointOfThirdBar.Value) < 0.01)
+                    if (!startPointOfThirdBar.HasValue || currentVertex.position.DistanceTo(startPointOfThirdBar.Value) < _DistanceTolerance)
                     {
                         var pos = currentVertex.position;
                         var graph = new List<GraphEdge>();
@@ -1546,7 +1546,7 @@ namespace PRIBEREN.Model.Algorithms
                 {
                     foreach (GraphEdge edge in edges)
                     {
-                        if (edge.start.DistanceTo(currentVertex.position) < 0.01 || edge.end.DistanceTo(currentVertex.position) < 0.01)
+                        if (edge.start.DistanceTo(currentVertex.position) < _DistanceTolerance || edge.end.DistanceTo(currentVertex.position) < _DistanceTolerance)
                         {
                             currentVertex.AddAsDirectedEdges(in edge);
                         }
