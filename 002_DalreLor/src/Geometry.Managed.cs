@@ -215,7 +215,7 @@ namespace DalreLor
         {
             var res = new List<Point3d>();
             double d = Dist2d(c1, c2);
-            if (d < Tol || d > r1 + r2 + 1e-9 || d < Math.Abs(r1 - r2) - 1e-9)
+            if (d < Tol || d > r1 + r2 + Tol || d < Math.Abs(r1 - r2) - Tol)
                 return res;
             double a = (r1 * r1 - r2 * r2 + d * d) / (2 * d);
             double h = Math.Sqrt(Math.Max(0, r1 * r1 - a * a));
@@ -261,15 +261,15 @@ namespace DalreLor
             foreach (var v in a)
             {
                 foreach (var w in b)
-                    foreach (var p in SegInters(v, w, 1e-9))
+                    foreach (var p in SegInters(v, w, Tol))
                     {
-                        if ((flags & VertexIntFlag.kNoEndThis) != 0 && (p.distanceTo(v.StartPoint) < 1e-9 || p.distanceTo(v.EndPoint) < 1e-9))
+                        if ((flags & VertexIntFlag.kNoEndThis) != 0 && (p.distanceTo(v.StartPoint) < Tol || p.distanceTo(v.EndPoint) < Tol))
                             continue;
-                        if ((flags & VertexIntFlag.kNoEndOther) != 0 && (p.distanceTo(w.StartPoint) < 1e-9 || p.distanceTo(w.EndPoint) < 1e-9))
+                        if ((flags & VertexIntFlag.kNoEndOther) != 0 && (p.distanceTo(w.StartPoint) < Tol || p.distanceTo(w.EndPoint) < Tol))
                             continue;
                         if ((flags & VertexIntFlag.kNoTan) != 0 && Touches(v, w, p))
                             continue;
-                        if ((flags & VertexIntFlag.kDistinctPoints) != 0 && res.Exists(e => e.Value.distanceTo(p) < 1e-9))
+                        if ((flags & VertexIntFlag.kDistinctPoints) != 0 && res.Exists(e => e.Value.distanceTo(p) < Tol))
                             continue;
                         res.Add(new KeyValuePair<double, Point3d>(along + Main.ArcPos(v, p), p));
                     }
