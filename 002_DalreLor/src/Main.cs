@@ -277,8 +277,7 @@ namespace DalreLor
 				{
 					val2 = null;
 					flag2 = cfgGet(key, ref val2);
-					bool flag4 = flag2;
-					if (flag4)
+					if (flag2)
 					{
 						val = val2;
 					}
@@ -290,8 +289,7 @@ namespace DalreLor
 					if (flag5)
 					{
 						flag2 = cfgGet(key, ref val3);
-						bool flag6 = flag2;
-						if (flag6)
+						if (flag2)
 						{
 							val = val3;
 						}
@@ -303,8 +301,7 @@ namespace DalreLor
 						if (flag7)
 						{
 							flag2 = cfgGet(key, ref val4);
-							bool flag8 = flag2;
-							if (flag8)
+							if (flag2)
 							{
 								val = val4;
 							}
@@ -327,11 +324,9 @@ namespace DalreLor
 		{
 			int num = 0;
 			bool found = cfgGet(key, ref num);
-			bool flag = found;
-			if (flag)
+			if (found)
 			{
-				int? val2 = num;
-				val = val2;
+				val = num;
 			}
 			return found;
 		}
@@ -340,11 +335,9 @@ namespace DalreLor
 		{
 			double num = 0.0;
 			bool found = cfgGet(key, ref num);
-			bool flag = found;
-			if (flag)
+			if (found)
 			{
-				double? val2 = num;
-				val = val2;
+				val = num;
 			}
 			return found;
 		}
