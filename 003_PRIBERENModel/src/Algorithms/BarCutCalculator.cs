@@ -151,8 +151,7 @@ namespace PRIBEREN.Model.Algorithms
             // global Y axis.
             var zAngle = other.GroupTransformation.YAxis.SignedAngleTo(Vector3D.YAxis, Vector3D.ZAxis);
 
-            var cutLine = IntefaceBarCuts.calc_nt(other.GetContourList(), barDirectionInCutPlane, GetCutCode(cutParams.Kind), paramCutOffset, GetCutMode(cutParams), cutParams.IsShadow ? 1 : 0, cutParams.IsFirstCutOthogonal ? 1 : 0, zAngle);
-            return cutLine;
+            return IntefaceBarCuts.calc_nt(other.GetContourList(), barDirectionInCutPlane, GetCutCode(cutParams.Kind), paramCutOffset, GetCutMode(cutParams), cutParams.IsShadow ? 1 : 0, cutParams.IsFirstCutOthogonal ? 1 : 0, zAngle);
         }
 
         /// <summary>

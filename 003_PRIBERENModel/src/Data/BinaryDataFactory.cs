@@ -459,8 +459,7 @@ namespace PRIBEREN.Model.Data
         }
         public static Vector2D ReadVector2D(this BinaryReader reader)
         {
-            Vector2D result = new Vector2D(reader.ReadDouble(), reader.ReadDouble());
-            return result;
+            return new Vector2D(reader.ReadDouble(), reader.ReadDouble());
         }
         public static Matrix2D ReadMatrix2D(this BinaryReader reader)
         {

@@ -918,8 +918,7 @@ namespace PRIBEREN.Model.Definitions
 
             // move just the origin, not the complete profile
             var moveOriginMatrix = Matrix2D.CreateTranslation(new Vector2D(-position.X, -position.Y));
-            var rotateMatrix = Matrix2D.CreateRotation(rotationAngle.ToRadian().Value) * moveOriginMatrix;
-            return rotateMatrix;
+            return Matrix2D.CreateRotation(rotationAngle.ToRadian().Value) * moveOriginMatrix;
         }
 
         public GlassAlignment GetAlignment(IBarPartDefinitionVariableReference partRef)

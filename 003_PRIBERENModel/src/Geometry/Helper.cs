@@ -582,8 +582,7 @@ namespace PRIBEREN.Model.Geometry
         public static bool HasAmbiguousTransformation(IPlanarSurface first, IPlanarSurface second, double tolerance)
         {
             // True when more than one start index maps the outlines onto each other.
-            bool result = first.Geometry.FindSimilarStartIndices(second.Geometry, tolerance).Skip(1).Any();
-            return result;
+            return first.Geometry.FindSimilarStartIndices(second.Geometry, tolerance).Skip(1).Any();
         }
 
         public static bool SegmentEquals(Axis first, Axis second)

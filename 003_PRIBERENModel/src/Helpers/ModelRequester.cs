@@ -1401,8 +1401,7 @@ namespace PRIBEREN.Model.Helpers
 
             Matrix2D translation = Matrix2D.CreateTranslation(effectiveTranslation);
             Matrix2D rotationMtx = Matrix2D.CreateRotation(effectiveRotation.Value);
-            var matrix = translation * rotationMtx;
-            return matrix;
+            return translation * rotationMtx;
         }
 
         private static bool CheckAlignment(IBarDefinition definition, Axis route, GlassAlignment side)

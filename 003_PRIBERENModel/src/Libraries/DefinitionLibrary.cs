@@ -240,8 +240,7 @@ namespace PRIBEREN.Model.Libraries
 
 				using ( StreamReader reader = new StreamReader( ms ) )
 				{
-					string readed = reader.ReadToEnd();
-					return readed;
+					return reader.ReadToEnd();
 				}
 			}
 		}

@@ -116,8 +116,7 @@ namespace PRIBEREN.Model.Algorithms.SurfaceReconstruction
 			LoopFinderVapa loopFinder = new LoopFinderVapa(map, MillimeterToPlatformValue(_ToleranceEdgeCollinearity), MillimeterToPlatformValue(_TolerancePointInPlane), _NextEdgesStrategyType);
 
 
-            CommonLoops result = loopFinder.GetLoops();
-			return result;
+			return loopFinder.GetLoops();
 		}
 
 		/// <summary>
