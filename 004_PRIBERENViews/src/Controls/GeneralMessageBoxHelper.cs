@@ -34,8 +34,7 @@ namespace PRIBEREN.Views.Controls
         {
             var mappedType = GetMappedButtonType(buttonType);
             var mappedImageType = GetMappedImageType(imageType);
-            var mappedResult = GetMappedResult(GeneralMessageBox.ShowMessage(DefaultTitle, message, mappedType, mappedImageType, ApplicationIcon, parent));
-            return mappedResult;
+            return GetMappedResult(GeneralMessageBox.ShowMessage(DefaultTitle, message, mappedType, mappedImageType, ApplicationIcon, parent));
         }
 
         /// <summary>
