@@ -98,8 +98,7 @@ namespace Model.Impl.Inventor
                 // A null break list is the signal that the segment is drawn without breaks; the
                 // caller gets zero parameters.
                 possibleBreaks = null; //No breaks at all!
-                var zero = new BreakCreationParameters(0.0, 0.0, false, 0.0);
-                return zero;
+                return new BreakCreationParameters(0.0, 0.0, false, 0.0);
             }
             CalculateBreakOperationPositions(in segment, in direction, in cutLengthInCM, in RelativeBufferSliceAroundFeature, ref startPoint, ref endPoint, out possibleBreaks);
 
@@ -123,8 +122,7 @@ namespace Model.Impl.Inventor
                 requiredSpace = possibleBreaks.Count * gapInCm; //Space on Drawing (regardless of scaling) needed by the breaks
             }
 
-            var returnValue = new BreakCreationParameters(breakLengthInCm, requiredSpace, scalingOverride.UseBreakScaling, scalingOverride.BreakScaling);
-            return returnValue;
+            return new BreakCreationParameters(breakLengthInCm, requiredSpace, scalingOverride.UseBreakScaling, scalingOverride.BreakScaling);
         }
 
         public static void SetBreakOperationsOnBaseView(DrawingView baseView, in double GapInCm, in List<MinMaxPoints> iterativeBreakpoints)
