@@ -821,8 +821,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 
             var logiElevationVersionId = GetElevationVersionGUID(projectId, elevationId);
 
-            int amount = ImportElevation(elevation, logiElevation, projectId, elevationId, logiElevationVersionId, elevData);
-            return amount;
+            return ImportElevation(elevation, logiElevation, projectId, elevationId, logiElevationVersionId, elevData);
         }
 
         public static int ImportElevation(IElement elevation, ILogiElevation logiElevation, Guid projectId, Guid elevationId, Guid versionId, ILogiElevationInfo elevData)

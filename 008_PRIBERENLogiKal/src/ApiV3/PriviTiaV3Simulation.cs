@@ -248,8 +248,7 @@ namespace PRIBEREN.LogiKal.ApiV3
 		private static BarVariantDefinition CreateDummyDefinition()
 		{
 			var profile = ParametricProfileGenerator.CreateDefaultProfile(ParametricProfileType.Rectangular, ParametricProfileSubType.Default);
-			var bd = new BarVariantDefinition(BarDefinition.Create(profile, InsertPosition.InStockProfileAxis, Degree.D0, string.Empty, ProfileItemNumber.Empty, Material.Alu));
-			return bd;
+			return new BarVariantDefinition(BarDefinition.Create(profile, InsertPosition.InStockProfileAxis, Degree.D0, string.Empty, ProfileItemNumber.Empty, Material.Alu));
 		}
 
 		/// <summary>
