@@ -412,8 +412,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
         {
             if (string.IsNullOrEmpty(projectName))
                 return null;
-            var erpProject = new Project() { label = projectName };
-            return erpProject;
+            return new Project() { label = projectName };
         }
 
         /// <summary>

@@ -990,8 +990,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
 
         private DynamicPartRefVM CreatePanelDependantPartDefinitionVM(PanelSide panel)
         {
-            var result = new CommandVMs.CreateBarDefinition.DynamicPartRefVM(this, panel, Text.DB["PLT_CreateBarDefinition_034", "Teil [dynamisch]"], (BarPartDefinitionPanelDependantOccurence)null, BarPartType.Extender, _Library.CurrentFolder);
-            return result;
+            return new CommandVMs.CreateBarDefinition.DynamicPartRefVM(this, panel, Text.DB["PLT_CreateBarDefinition_034", "Teil [dynamisch]"], (BarPartDefinitionPanelDependantOccurence)null, BarPartType.Extender, _Library.CurrentFolder);
         }
 
         private DynamicPartRefVM CreatePanelDependantPartDefinitionVM(PanelSide panel, BarPartDefinitionPanelDependantOccurence occ, bool isCentered)
@@ -1007,8 +1006,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
 
         private DynamicPartRefVM CreateSealingVM(PanelSide panel, BarPartDefinitionPanelDependantOccurence lPart, BarPartDefinitionPanelDependantOccurence rPart)
         {
-            var result = new CommandVMs.CreateBarDefinition.DynamicPartRefVM(this, panel, Text.DB["PLT_CreateBarDefinition_024", "Dichtung"], lPart, rPart, BarPartType.Sealing, _Library.CurrentFolder);
-            return result;
+            return new CommandVMs.CreateBarDefinition.DynamicPartRefVM(this, panel, Text.DB["PLT_CreateBarDefinition_024", "Dichtung"], lPart, rPart, BarPartType.Sealing, _Library.CurrentFolder);
         }
         private DynamicPartRefVM CreateMirroredPartsVM(PanelSide panel, BarPartDefinitionPanelDependantOccurence lPart, BarPartDefinitionPanelDependantOccurence rPart)
         {
@@ -1021,8 +1019,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
 
         private StaticPartRefVM CreateVariantPartDefinitionVM(PanelSide panel, BarPartType barPartType)
         {
-            var result = new CommandVMs.CreateBarDefinition.StaticPartRefVM(this, panel, Text.DB["PLT_CreateBarDefinition_036", "Teil [statisch]"], null, barPartType, _Library.CurrentFolder);
-            return result;
+            return new CommandVMs.CreateBarDefinition.StaticPartRefVM(this, panel, Text.DB["PLT_CreateBarDefinition_036", "Teil [statisch]"], null, barPartType, _Library.CurrentFolder);
         }
         private StaticPartRefVM CreateVariantPartDefinitionVM(PanelSide panel, BarPartDefinitionVariantOccurence occ)
         {
