@@ -92,7 +92,7 @@ namespace PRIBEREN.Model.Algorithms.SurfaceReconstruction
         /// <summary>
         /// Returns true when the ids differ.
         /// </summary>
-        internal bool EqualsId(in EdgeVector otherEdge)
+        internal bool DiffersInId(in EdgeVector otherEdge)
         {
             // It must certainly be another EdgeVector.
             if (CommonEdge.Id != otherEdge.CommonEdge.Id)

@@ -102,7 +102,7 @@ namespace PRIBEREN.Model.Algorithms.SurfaceReconstruction {
 												foreach (var edgeToNode3J in edgesFromStartToNode3) {
 													// Two distinct edges joining the same pair of nodes
 													// close a loop of two edges directly.
-													if (edgeJI.EqualsId(in edgeToNode3J) && edgeJI.HasSameNodes(in edgeToNode3J)) {
+													if (edgeJI.DiffersInId(in edgeToNode3J) && edgeJI.HasSameNodes(in edgeToNode3J)) {
 														var twoEdgeLoop = new CommonLoop { edgeJI.CommonEdge, edgeToNode3J.CommonEdge };
 														hasNewLoops = true;
 														loops.Add(twoEdgeLoop);
