@@ -261,12 +261,12 @@ namespace Model.Impl.Inventor
 				_PlatformObject.UpgradeOpen();
 				_GeometryID.Save(_PlatformObject.ObjectData);
 
-				var barAxes = Parent.GetUsedAxisIds(false);
-				// Despite the names, barAxes holds all used ids (barAxesOnly false), which cleaning
-				// keeps; allUsedAxisIds holds bar axes only, which decide which axes get inverted.
-				CleanUpAxes(barAxes);
-				var allUsedAxisIds = Parent.GetUsedAxisIds(true);
-				UpdateAxes(allUsedAxisIds, geometryInverted);
+				var allUsedAxisIds = Parent.GetUsedAxisIds(false);
+				// allUsedAxisIds holds all used ids (barAxesOnly false), which cleaning keeps;
+				// barAxes holds bar axes only, which decide which axes get inverted.
+				CleanUpAxes(allUsedAxisIds);
+				var barAxes = Parent.GetUsedAxisIds(true);
+				UpdateAxes(barAxes, geometryInverted);
 				foreach (var surfaceId in _Surfaces.Keys.ToList())
 				{
 					var surfaceImpl = _Surfaces[surfaceId] as SurfaceInv;
