@@ -64,7 +64,7 @@ namespace PRIBEREN.Model
     }
 
     internal BarImpl(IBarVariantDefinition variantDefinition, Axis axis, IElement owner)
-      : base((IGroupDefinition) variantDefinition.BarDefinition, owner)
+      : base(variantDefinition.BarDefinition, owner)
     {
       this.CreateProperties(this.Definition.DefaultPanelThickness);
       // The variant is cloned so that later edits to the caller's definition do not reach this
@@ -81,10 +81,10 @@ namespace PRIBEREN.Model
     /// the stored data.
     /// </summary>
     internal BarImpl(IBarPlatformObject platformObject, IElement owner)
-      : base((IGroupDefinition) null, owner)
+      : base(null, owner)
     {
       this.CreateProperties(Millimeter.Invalid);
-      this.InitializeFrom((IPlatformObject) platformObject);
+      this.InitializeFrom(platformObject);
     }
 
     public override void ConnectPlatformObject(bool initialization)
@@ -126,7 +126,7 @@ namespace PRIBEREN.Model
         this._Variant = BarVariantDefinition.Create(this.DefinitionGenData, this.Definition);
         // Older data may carry no bar id. In that case the id is taken from the axis, the same way
         // the constructor does it.
-        if ((ObjectID) this._Id == (ObjectID) null && (ObjectID) this.AxisId != (ObjectID) null)
+        if (this._Id == null && this.AxisId != null)
           this._Id = new BarID(this.AxisId.Value);
         this._ProfileTransformationParams = BarTransformationParameters.Read(this.DefinitionGenData, "ProfileTransformationParams");
         // Splits are looked for in definition data first, then in occurrence data. If neither has
@@ -135,13 +135,13 @@ namespace PRIBEREN.Model
         // The route is rebuilt from the stored transformation and length, because the axis object
         // itself is not persisted.
         this._Route = new Axis(this.Transformation, this.BaseLength);
-        this._SourceLibNameProp = ((IPlatformObject) this.PlatformObject).InitPropStr("SourceLibName");
-        this._SourceLibDateProp = ((IPlatformObject) this.PlatformObject).InitPropStr("SourceLibLastChangeDate");
-        this._SourceLibName = ((IPlatformObjectStringProperty) this._SourceLibNameProp).Value;
+        this._SourceLibNameProp = this.PlatformObject.InitPropStr("SourceLibName");
+        this._SourceLibDateProp = this.PlatformObject.InitPropStr("SourceLibLastChangeDate");
+        this._SourceLibName = this._SourceLibNameProp.Value;
         DateTime result;
         // A missing or unparsable stored date resets the value to MinValue, which means the date
         // is unknown.
-        if (DateTime.TryParse(((IPlatformObjectStringProperty) this._SourceLibDateProp).Value, out result))
+        if (DateTime.TryParse(this._SourceLibDateProp.Value, out result))
           this._SourceLibDate = result;
         else
           this._SourceLibDate = DateTime.MinValue;
@@ -179,16 +179,16 @@ namespace PRIBEREN.Model
     public override void CompleteCreating()
     {
       Dictionary<IBarPartDefinitionVariableReference, ICollection<IBarPartSegment>> dictionary = new Dictionary<IBarPartDefinitionVariableReference, ICollection<IBarPartSegment>>();
-      foreach (IBarPartSegment barPartSegment in BarHelper.Segments((IBar) this))
+      foreach (IBarPartSegment barPartSegment in BarHelper.Segments(this))
       {
         IBarPartDefinitionVariableReference key = barPartSegment.DefinitionOccurence.VariableOccurence;
         ICollection<IBarPartSegment> barPartSegments;
         if (!dictionary.TryGetValue(key, out barPartSegments))
         {
-          barPartSegments = (ICollection<IBarPartSegment>) new List<IBarPartSegment>();
+          barPartSegments = new List<IBarPartSegment>();
           dictionary.Add(key, barPartSegments);
         }
-        barPartSegments.Add((IBarPartSegment) barPartSegment);
+        barPartSegments.Add(barPartSegment);
       }
       foreach (KeyValuePair<IBarPartDefinitionVariableReference, ICollection<IBarPartSegment>> keyValuePair in dictionary)
       {
@@ -196,7 +196,7 @@ namespace PRIBEREN.Model
         // RestoreBarPartSplits look the axes up through Parent instead.
         IDictionary<BarID, Axis> initialDynamicAxis = this.Parent.Framework?.InitialDynamicAxis;
         List<BarPartSplit> barPartSplits = this.RestoreBarPartSplits(keyValuePair.Key, initialDynamicAxis);
-        this._PartChains.Add((IBarPartChain) new BarPartChainImpl(keyValuePair.Value, barPartSplits));
+        this._PartChains.Add(new BarPartChainImpl(keyValuePair.Value, barPartSplits));
       }
     }
 
@@ -246,7 +246,7 @@ namespace PRIBEREN.Model
     public override string CalculateDefinitionHash()
     {
       string str = this.Definition.VersionId.Value.ToString();
-      foreach (IBarPartSegment barPartSegment in BarHelper.Segments((IBar) this))
+      foreach (IBarPartSegment barPartSegment in BarHelper.Segments(this))
       {
         char[] charArray1 = str.ToCharArray();
         char[] charArray2 = barPartSegment.Definition.Id.Value.ToString().ToCharArray();
@@ -272,7 +272,7 @@ namespace PRIBEREN.Model
         // The machining state and cut classes are captured before anything changes, so they can be
         // replayed onto any newly created chains.
         BarMachiningParameters machiningParameters = this.GetMachiningParameters();
-        CutClassList cutClasses = BarHelper.GetCutClasses((IBar) this);
+        CutClassList cutClasses = BarHelper.GetCutClasses(this);
         this._Variant = value.Clone();
         base.Definition = this._Variant.BarDefinition;
         if (this.PlatformObject != null)
@@ -313,15 +313,15 @@ namespace PRIBEREN.Model
                 }
                 else
                 {
-                  IBarPartSegment replacement = ModelFactory.Create(constRef, (IGroup) this, null) as IBarPartSegment;
+                  IBarPartSegment replacement = ModelFactory.Create(constRef, this, null) as IBarPartSegment;
                   barPartChain.Replace(part, replacement);
                 }
               }
             }
           }
         }
-        this.DeletePartChains((IReadOnlyCollection<IBarPartChain>) list);
-        this.CreatePartChains((IReadOnlyCollection<IBarPartDefinitionConstReference>) toCreate);
+        this.DeletePartChains(list);
+        this.CreatePartChains(toCreate);
         this.RemoveInactiveSplits();
         this.UpdateLocalTransformation();
         this.UpdateDefinitionHash();
@@ -334,7 +334,7 @@ namespace PRIBEREN.Model
         else
         {
           foreach (IBar bar in this.Parent.Bars)
-            bar.InvalidateCut((IBar) this);
+            bar.InvalidateCut(this);
         }
         this._Variant.Save(this.DefinitionGenData);
       }
@@ -351,10 +351,10 @@ namespace PRIBEREN.Model
     {
       foreach (IBarPartChain currentChain in currentChains)
       {
-        if ((DefinitionID) constRef.VariableOccurence.Id == (DefinitionID) currentChain.Definition.Id)
+        if (constRef.VariableOccurence.Id == currentChain.Definition.Id)
           return currentChain;
       }
-      if (constRef.PartDefinition.ProfileDefinitionKey == (DefinitionKey) null)
+      if (constRef.PartDefinition.ProfileDefinitionKey == null)
       {
         foreach (IBarPartChain currentChain in currentChains)
         {
@@ -366,11 +366,11 @@ namespace PRIBEREN.Model
       {
         foreach (IBarPartChain currentChain in currentChains)
         {
-          if (constRef.Alignment == currentChain.Alignment && constRef.PartDefinition.ProfileDefinitionKey == (DefinitionKey) currentChain.Definition.PartDefinition.ProfileDefinitionKey)
+          if (constRef.Alignment == currentChain.Alignment && constRef.PartDefinition.ProfileDefinitionKey == currentChain.Definition.PartDefinition.ProfileDefinitionKey)
             return currentChain;
         }
       }
-      if (constRef.PartDefinition.ProfileDefinitionKey is ParametricProfileDefinitionKey profileDefinitionKey && profileDefinitionKey != (DefinitionKey) null)
+      if (constRef.PartDefinition.ProfileDefinitionKey is ParametricProfileDefinitionKey profileDefinitionKey && profileDefinitionKey != null)
       {
         foreach (IBarPartChain currentChain in currentChains)
         {
@@ -378,7 +378,7 @@ namespace PRIBEREN.Model
             return currentChain;
         }
       }
-      return (IBarPartChain) null;
+      return null;
     }
 
     public IBarDefinition Definition => base.Definition as IBarDefinition;
@@ -397,7 +397,7 @@ namespace PRIBEREN.Model
         // The route length is in centimetres and is stored in millimetres. For example, 120 cm is
         // stored as 1200 mm.
         this.BaseLength = this._Route == null ? Millimeter.Invalid : Centimeter.ToMillimeter(this._Route.Length);
-        this.AxisId = this._Route == null || this._Route.IsStatic ? (AxisID) null : this._Route.Id;
+        this.AxisId = this._Route == null || this._Route.IsStatic ? null : this._Route.Id;
         this.Transformation = this.Route == null ? Matrix3D.Identity : this.Route.GetCoordinateSystem();
         // The status follows the route: no route means Disconnected, a static axis means Dynamic,
         // and any other axis means Managed.
@@ -486,7 +486,7 @@ namespace PRIBEREN.Model
     {
       if (this.Route == null)
         return;
-      foreach (IBarPartSegment barPartSegment in BarHelper.Segments((IBar) this))
+      foreach (IBarPartSegment barPartSegment in BarHelper.Segments(this))
         barPartSegment.Source.UpdateMachinings();
     }
 
@@ -536,8 +536,8 @@ namespace PRIBEREN.Model
     {
       // Machining state is captured only when inverting, because only that path rebuilds the
       // chains.
-      BarMachiningParameters oldParams = invert ? this.GetMachiningParameters() : (BarMachiningParameters) null;
-      CutClassList oldCutClasses = invert ? BarHelper.GetCutClasses((IBar) this) : (CutClassList) null;
+      BarMachiningParameters oldParams = invert ? this.GetMachiningParameters() : null;
+      CutClassList oldCutClasses = invert ? BarHelper.GetCutClasses(this) : null;
       Millimeter oldLength = new Centimeter(this.Route.Length).ToMillimeter();
       if (this.Status == BarStatus.Managed || this.Status == BarStatus.Disconnected)
       {
@@ -557,7 +557,7 @@ namespace PRIBEREN.Model
         foreach (KeyValuePair<BarSplitSourceID, BarSplitData> datum in this._Splits.Data)
           datum.Value.OffsetFromStart = oldLength - datum.Value.OffsetFromStart;
         this._Splits.Changed = true;
-        this.DeletePartChains((IReadOnlyCollection<IBarPartChain>) this.PartChains.ToList<IBarPartChain>());
+        this.DeletePartChains(this.PartChains.ToList<IBarPartChain>());
         this.CreatePartChains();
         this.ApplyMachinings(oldParams, oldCutClasses, true, false);
       }
@@ -581,7 +581,7 @@ namespace PRIBEREN.Model
       bool invertPlaneCuts,
       bool removeNotchesOfLatches)
     {
-      CutClassList cutClasses = BarHelper.GetCutClasses((IBar) this);
+      CutClassList cutClasses = BarHelper.GetCutClasses(this);
       foreach (KeyValuePair<BarID, BarCutParams> cut in machiningParams.Cuts)
       {
         IBar bar = this.Parent.GetBar(cut.Key);
@@ -591,10 +591,10 @@ namespace PRIBEREN.Model
       foreach (KeyValuePair<CutPlaneID, List<BarCutPlaneData>> planeCut1 in machiningParams.PlaneCuts)
       {
         KeyValuePair<CutPlaneID, List<BarCutPlaneData>> pair = planeCut1;
-        List<Millimeter> list = pair.Value.Select<BarCutPlaneData, Millimeter>((Func<BarCutPlaneData, Millimeter>) (data => data.Offset)).Distinct<Millimeter>().ToList<Millimeter>();
+        List<Millimeter> list = pair.Value.Select<BarCutPlaneData, Millimeter>(data => data.Offset).Distinct<Millimeter>().ToList<Millimeter>();
         // A plane cut is extended to cut classes that were not saved only when every previous cut
         // class was covered and all saved entries share a single offset.
-        bool flag1 = previousCutClasses.All<CutClassData>((Func<CutClassData, bool>) (cut => pair.Value.Find((Predicate<BarCutPlaneData>) (data => data.CutClass.Equals((object) cut))) != null)) && list.Count == 1;
+        bool flag1 = previousCutClasses.All<CutClassData>(cut => pair.Value.Find(data => data.CutClass.Equals(cut)) != null) && list.Count == 1;
         Millimeter millimeter = list.First<Millimeter>();
         bool flag2 = pair.Value.First<BarCutPlaneData>().OnEndOrStart;
         List<BarCutPlaneData> planeCut2 = new List<BarCutPlaneData>();
@@ -603,7 +603,7 @@ namespace PRIBEREN.Model
           while (enumerator.MoveNext())
           {
             CutClassData cutClass = enumerator.Current;
-            BarCutPlaneData barCutPlaneData = pair.Value.Find((Predicate<BarCutPlaneData>) (d => d.CutClass.Equals((object) cutClass)));
+            BarCutPlaneData barCutPlaneData = pair.Value.Find(d => d.CutClass.Equals(cutClass));
             if (barCutPlaneData != null)
               planeCut2.Add(new BarCutPlaneData(barCutPlaneData.CutClass, barCutPlaneData.Offset, invertPlaneCuts ^ barCutPlaneData.OnEndOrStart));
             else if (flag1)
@@ -617,7 +617,7 @@ namespace PRIBEREN.Model
         IBar bar = this.Parent.GetBar(notch.Key);
         if (bar != null)
         {
-          Dictionary<CutClassData, CutClassNotchParameters> cutClassNotchParametersDictionary = (Dictionary<CutClassData, CutClassNotchParameters>) null;
+          Dictionary<CutClassData, CutClassNotchParameters> cutClassNotchParametersDictionary = null;
           foreach (CutClassNotchParameters cutClassParam in notch.Value.CutClassParams)
           {
             // Only notch entries that have matching latch chains on the partner are used. For cut
@@ -638,7 +638,7 @@ namespace PRIBEREN.Model
               else
               {
                 foreach (IBarPartChain barPartChain in latchChains)
-                  barPartChain.SetLatch(this, (CutClassLatchParameters) null);
+                  barPartChain.SetLatch(this, null);
               }
             }
           }
@@ -652,7 +652,7 @@ namespace PRIBEREN.Model
         {
           IBar bar = this.Parent.GetBar(id);
           if (bar != null)
-            bar.SetNotch((IBar) this, (BarNotchParameters) null);
+            bar.SetNotch(this, null);
         }
       }
       else
@@ -668,9 +668,9 @@ namespace PRIBEREN.Model
       // not remain on the partner.
       foreach (IBar bar in this.Parent.Bars)
       {
-        bar.InvalidateCut((IBar) this);
-        BarCutParams barCutParams1 = BarHelper.GetCutParams(bar, (IBar) this);
-        BarCutParams barCutParams2 = (BarCutParams) null;
+        bar.InvalidateCut(this);
+        BarCutParams barCutParams1 = BarHelper.GetCutParams(bar, this);
+        BarCutParams barCutParams2 = null;
         foreach (KeyValuePair<CutClassData, PartCutParams> keyValuePair in barCutParams1)
         {
           if (keyValuePair.Value.Kind != BarCutKind.NONE && !cutClasses.Contains(keyValuePair.Key))
@@ -680,7 +680,7 @@ namespace PRIBEREN.Model
           }
         }
         if (barCutParams2 != null)
-          bar.SetCut((IBar) this, barCutParams2);
+          bar.SetCut(this, barCutParams2);
       }
       // Existing plane splits are updated. New splits are applied only if their split tool still
       // exists.
@@ -707,8 +707,8 @@ namespace PRIBEREN.Model
     {
       bool lateralSplit = Axis.GetConnectionType(this.Route, border.Route) == AxisJoinType.TJoinH;
       GlassAlignment alignment = Axis.GetTJoinV_Aligment(this.Route, border.Route);
-      Dictionary<CutClassData, PartCutParams> dictionary = (Dictionary<CutClassData, PartCutParams>) null;
-      HashSet<CutClassData> cutClassDataSet = (HashSet<CutClassData>) null;
+      Dictionary<CutClassData, PartCutParams> dictionary = null;
+      HashSet<CutClassData> cutClassDataSet = null;
       foreach (IBarPartChain partChain in this.PartChains)
       {
         CutClass cutClass = partChain.Definition.PartDefinition.CutClass;
@@ -726,7 +726,7 @@ namespace PRIBEREN.Model
               partChain.DeleteSplit(new BarSplitSourceID(border.Id.Value));
             }
             else
-              partChain.RemoveMachinings<IPartCut>((ObjectID) border.Id);
+              partChain.RemoveMachinings<IPartCut>(border.Id);
           }
           else if (flag)
           {
@@ -757,8 +757,8 @@ namespace PRIBEREN.Model
           // The split offset is the distance from the route start to the join vertex, converted
           // from centimetres to millimetres.
           Millimeter top = Centimeter.ToMillimeter(this.Route.Start.DistanceTo(connectionVertex));
-          barAxisSplit1 = new BarAxisSplit(id1, top, (IDictionary<CutClassData, PartCutParams>) dictionary);
-          this._Splits.Data.Add(id1, (BarSplitData) barAxisSplit1);
+          barAxisSplit1 = new BarAxisSplit(id1, top, dictionary);
+          this._Splits.Data.Add(id1, barAxisSplit1);
         }
       }
       // Removes the cut classes that were cleared from the axis split, and drops the split once no
@@ -777,10 +777,10 @@ namespace PRIBEREN.Model
     {
       foreach (IBarPartChain partChain in this.PartChains)
       {
-        if ((DefinitionID) partChain.Definition.Id == (DefinitionID) id)
+        if (partChain.Definition.Id == id)
           return partChain;
       }
-      return (IBarPartChain) null;
+      return null;
     }
 
     public BarNotchParameters GetNotch(IBar latchBar)
@@ -795,7 +795,7 @@ namespace PRIBEREN.Model
         if (notchParameters != null && !paramsDictionary.TryGetValue(partChain.CutClass, out classNotchParameters))
           paramsDictionary.Add(partChain.CutClass, notchParameters);
       }
-      return paramsDictionary.Count <= 0 ? (BarNotchParameters) null : new BarNotchParameters(paramsDictionary);
+      return paramsDictionary.Count <= 0 ? null : new BarNotchParameters(paramsDictionary);
     }
 
     public void SetNotch(IBar latchBar, BarNotchParameters barNotchParameters)
@@ -804,7 +804,7 @@ namespace PRIBEREN.Model
       if (barNotchParameters == null || barNotchParameters.Empty)
       {
         foreach (IBarPartChain partChain in this.PartChains)
-          partChain.RemoveMachinings<INotch>((ObjectID) latchBar.Id);
+          partChain.RemoveMachinings<INotch>(latchBar.Id);
       }
       else
       {
@@ -813,7 +813,7 @@ namespace PRIBEREN.Model
           if (barNotchParameters.HasCutClass(partChain.CutClass))
             partChain.SetNotch(latchBar, barNotchParameters[partChain.CutClass]);
           else
-            partChain.RemoveMachinings<INotch>((ObjectID) latchBar.Id);
+            partChain.RemoveMachinings<INotch>(latchBar.Id);
         }
       }
     }
@@ -845,7 +845,7 @@ namespace PRIBEREN.Model
             paramsDictionary.Add(partChain.CutClass, latchParameters);
         }
       }
-      return paramsDictionary.Count <= 0 ? (BarLatchParameters) null : new BarLatchParameters(paramsDictionary);
+      return paramsDictionary.Count <= 0 ? null : new BarLatchParameters(paramsDictionary);
     }
 
     public void SetLatch(IBar notchBar, BarLatchParameters barLatchParameters)
@@ -853,7 +853,7 @@ namespace PRIBEREN.Model
       if (barLatchParameters == null || barLatchParameters.Empty)
       {
         foreach (IBarPartChain partChain in this.PartChains)
-          partChain.RemoveMachinings<ILatch>((ObjectID) notchBar.Id);
+          partChain.RemoveMachinings<ILatch>(notchBar.Id);
       }
       else
       {
@@ -865,7 +865,7 @@ namespace PRIBEREN.Model
             partChain.SetLatch(notchBar, cutClassParam);
           }
           else
-            partChain.RemoveMachinings<ILatch>((ObjectID) notchBar.Id);
+            partChain.RemoveMachinings<ILatch>(notchBar.Id);
         }
       }
     }
@@ -879,7 +879,7 @@ namespace PRIBEREN.Model
     public void RemoveMachinings(IBar partnerBar)
     {
       foreach (IBarPartChain partChain in this.PartChains)
-        partChain.RemoveMachinings((ObjectID) partnerBar.Id);
+        partChain.RemoveMachinings(partnerBar.Id);
     }
 
     public void InvalidateCut(IBar border, CutClassList cutClasses = null)
@@ -914,7 +914,7 @@ namespace PRIBEREN.Model
         if (part1.Segments.Contains(part))
           return part1;
       }
-      return (IBarPartChain) null;
+      return null;
     }
 
     public ReadOnlyCollection<IBarPartChain> PartChains
@@ -925,8 +925,8 @@ namespace PRIBEREN.Model
         {
           // Called for its side effect, which ensures the segments and chains are loaded before
           // the wrapper is created. The wrapper is a live view of _PartChains.
-          BarHelper.Segments((IBar) this);
-          this._PartChains_RO = new ReadOnlyCollection<IBarPartChain>((IList<IBarPartChain>) this._PartChains);
+          BarHelper.Segments(this);
+          this._PartChains_RO = new ReadOnlyCollection<IBarPartChain>(this._PartChains);
         }
         return this._PartChains_RO;
       }
@@ -934,9 +934,9 @@ namespace PRIBEREN.Model
 
     public bool HasSplit(BarSplitSourceID id) => this._Splits.Data.ContainsKey(id);
 
-    public BarSplitData GetSplit(BarSplitSourceID id) => !this._Splits.Data.TryGetValue(id, out BarSplitData barSplitData) ? (BarSplitData) null : barSplitData;
+    public BarSplitData GetSplit(BarSplitSourceID id) => !this._Splits.Data.TryGetValue(id, out BarSplitData barSplitData) ? null : barSplitData;
 
-    public ICollection<BarSplitData> GetSplits() => (ICollection<BarSplitData>) this._Splits.Data.Values;
+    public ICollection<BarSplitData> GetSplits() => this._Splits.Data.Values;
 
     /// <summary>
     /// A source id can split the bar only once; a second split with the same id throws.
@@ -945,7 +945,7 @@ namespace PRIBEREN.Model
     {
       if (this._Splits.Data.ContainsKey(split.SourceId))
         throw new Exception("Double split source id");
-      this._Splits.Data.Add(split.SourceId, (BarSplitData) split);
+      this._Splits.Data.Add(split.SourceId, split);
       this.SplitPrivate(split);
       this._Splits.Changed = true;
     }
@@ -960,7 +960,7 @@ namespace PRIBEREN.Model
           // The offset is subtracted or added depending on InvertOffsets. For example, a split at
           // 500 with offset 20 gives 480 when inverted and 520 otherwise.
           Millimeter position = split.InvertOffsets ? split.OffsetFromStart - o.Offset : split.OffsetFromStart + o.Offset;
-          partChain.Split(position, o.Gap, split.SourceId, (PartCutParams) null);
+          partChain.Split(position, o.Gap, split.SourceId, null);
         }
       }
     }
@@ -981,7 +981,7 @@ namespace PRIBEREN.Model
         {
           foreach (IBarPartChain partChain in this.PartChains)
           {
-            if (offsetsAndGap.Key.Equals((object) partChain.CutClass))
+            if (offsetsAndGap.Key.Equals(partChain.CutClass))
               partChain.DeleteSplit(deletedData.SourceId);
           }
         }
@@ -989,7 +989,7 @@ namespace PRIBEREN.Model
       BarPlaneSplit changedData = barSplit.GetChangedData(newSplitData);
       if (changedData.OffsetsAndGaps.Count > 0)
         this.UpdateChainSplits(changedData);
-      this._Splits.Data[newSplitData.SourceId] = (BarSplitData) newSplitData;
+      this._Splits.Data[newSplitData.SourceId] = newSplitData;
       this._Splits.Changed = true;
     }
 
@@ -1007,7 +1007,7 @@ namespace PRIBEREN.Model
           return;
         }
         CutClassList cutClasses = BarHelper.GetCutClasses(bar);
-        BarCutParams barCutParams = (BarCutParams) null;
+        BarCutParams barCutParams = null;
         foreach (KeyValuePair<CutClassData, PartCutParams> cutParam in barAxisSplit.CutParams)
         {
           if (!cutClasses.Contains(cutParam.Key))
@@ -1038,7 +1038,7 @@ namespace PRIBEREN.Model
           {
             foreach (IBarPartChain partChain in this.PartChains)
             {
-              if (offsetsAndGap.Key.Equals((object) partChain.CutClass))
+              if (offsetsAndGap.Key.Equals(partChain.CutClass))
               {
                 Millimeter position = splitData.InvertOffsets ? splitData.OffsetFromStart - offsetsAndGap.Value.Offset : splitData.OffsetFromStart + offsetsAndGap.Value.Offset;
                 partChain.UpdateSplit(position, offsetsAndGap.Value.Gap, splitData.SourceId);
@@ -1052,7 +1052,7 @@ namespace PRIBEREN.Model
           {
             foreach (IBarPartChain partChain in this.PartChains)
             {
-              if (cutParam.Key.Equals((object) partChain.CutClass))
+              if (cutParam.Key.Equals(partChain.CutClass))
                 partChain.UpdateSplit(barAxisSplit.OffsetFromStart, Millimeter.Null, barAxisSplit.SourceId);
             }
           }
@@ -1071,7 +1071,7 @@ namespace PRIBEREN.Model
       {
         foreach (IBarPartChain partChain in this.PartChains)
         {
-          if (cutClass.Equals((object) partChain.CutClass))
+          if (cutClass.Equals(partChain.CutClass))
             partChain.DeleteSplit(id);
         }
       }
@@ -1110,7 +1110,7 @@ namespace PRIBEREN.Model
           toInvalidate.Add(partChain.CutClass);
       }
       foreach (IBar bar in this.Parent.Bars)
-        bar.InvalidateCut((IBar) this, toInvalidate);
+        bar.InvalidateCut(this, toInvalidate);
       this.UpdateLocalTransformation();
     }
 
@@ -1128,16 +1128,16 @@ namespace PRIBEREN.Model
         foreach (IBarPartDefinitionConstReference constRef in this.Definition.GetConstPartReferences(this.PanelThickness, this._Variant))
         {
           IBarPartDefinitionConstReference p = constRef;
-          if (!this._PartChains.Any<IBarPartChain>((Func<IBarPartChain, bool>) (c => (DefinitionID) c.Definition.Id == (DefinitionID) p.Id)) && (this.Definition.Type != BarDefinitionType.Horizontal || this.HasNeighbourSurface(constRef.Alignment)))
+          if (!this._PartChains.Any<IBarPartChain>(c => c.Definition.Id == p.Id) && (this.Definition.Type != BarDefinitionType.Horizontal || this.HasNeighbourSurface(constRef.Alignment)))
             partDefinitionConstReferenceList.Add(constRef);
         }
-        partsToCreate = (IReadOnlyCollection<IBarPartDefinitionConstReference>) partDefinitionConstReferenceList;
+        partsToCreate = partDefinitionConstReferenceList;
       }
       foreach (IBarPartDefinitionConstReference constRef in (IEnumerable<IBarPartDefinitionConstReference>) partsToCreate)
       {
-        BarPartChainImpl barPartChainImpl = new BarPartChainImpl(ModelFactory.Create(constRef, (IGroup) this, null) as IBarPartSegment);
-        this._PartChains.Add((IBarPartChain) barPartChainImpl);
-        List<BarPartSplit> barPartSplitList = this.RestoreBarPartSplits(constRef.VariableOccurence, (IDictionary<BarID, Axis>) null);
+        BarPartChainImpl barPartChainImpl = new BarPartChainImpl(ModelFactory.Create(constRef, this, null) as IBarPartSegment);
+        this._PartChains.Add(barPartChainImpl);
+        List<BarPartSplit> barPartSplitList = this.RestoreBarPartSplits(constRef.VariableOccurence, null);
         if (barPartSplitList != null)
         {
           foreach (BarPartSplit barPartSplit in barPartSplitList)
@@ -1169,7 +1169,7 @@ namespace PRIBEREN.Model
       {
         // The segments are copied first, because Remove changes the chain's segment list.
         foreach (IBarPartSegment part in barPartChain.Segments.ToList<IBarPartSegment>())
-          this.Remove((IInstanceRef) part);
+          this.Remove(part);
         this._PartChains.Remove(barPartChain);
       }
     }
@@ -1181,8 +1181,8 @@ namespace PRIBEREN.Model
       // Returns null when no splits are stored, or a list (possibly empty) of the positions that
       // apply to this part's cut class.
       if (this._Splits.Data.Count <= 0)
-        return (List<BarPartSplit>) null;
-      List<BarPartSplit> barPartSplits = (List<BarPartSplit>) null;
+        return null;
+      List<BarPartSplit> barPartSplits = null;
       CutClassData key = new CutClassData(variablePartRef.PanelSide, variablePartRef.PartDefinition.CutClass);
       foreach (BarSplitData barSplitData in (IEnumerable<BarSplitData>) this.GetSplits())
       {
@@ -1190,12 +1190,12 @@ namespace PRIBEREN.Model
         if (barSplitData is BarPlaneSplit barPlaneSplit && barPlaneSplit.OffsetsAndGaps.TryGetValue(key, out OffsetAndGap o))
         {
           Millimeter position = barSplitData.InvertOffsets ? barSplitData.OffsetFromStart - o.Offset : barSplitData.OffsetFromStart + o.Offset;
-          barPartSplits.Add(new BarPartSplit(position, o.Gap, barSplitData.SourceId, (PartCutParams) null));
+          barPartSplits.Add(new BarPartSplit(position, o.Gap, barSplitData.SourceId, null));
         }
         else if (barSplitData is BarAxisSplit barAxisSplit && barAxisSplit.CutParams.TryGetValue(key, out PartCutParams p))
         {
-          Axis axis1 = (Axis) null;
-          Axis axis2 = (Axis) null;
+          Axis axis1 = null;
+          Axis axis2 = null;
           if (initialDynamicAxis == null)
           {
             axis2 = this.Parent.FindAxis(barSplitData.SourceId);
@@ -1211,7 +1211,7 @@ namespace PRIBEREN.Model
           // An axis split applies to a part only if the T-join side of the two axes matches the
           // part's alignment.
           if (axis1 != null && axis2 != null && Axis.GetTJoinV_Aligment(axis1, axis2) == this.Definition.GetAlignment(variablePartRef))
-            barPartSplits.Add(new BarPartSplit(barSplitData.OffsetFromStart, Millimeter.Null, barSplitData.SourceId, (PartCutParams) p));
+            barPartSplits.Add(new BarPartSplit(barSplitData.OffsetFromStart, Millimeter.Null, barSplitData.SourceId, p));
         }
       }
       return barPartSplits;
@@ -1232,7 +1232,7 @@ namespace PRIBEREN.Model
           if (!this.HasNeighbourSurface(partChain.Definition.Alignment))
             chainsToDelete.Add(partChain);
         }
-        this.DeletePartChains((IReadOnlyCollection<IBarPartChain>) chainsToDelete);
+        this.DeletePartChains(chainsToDelete);
       }
       this.CreatePartChains();
     }
@@ -1246,7 +1246,7 @@ namespace PRIBEREN.Model
       if (this._Splits.Data.Count <= 0)
         return;
       List<BarSplitSourceID> barSplitSourceIDList = new List<BarSplitSourceID>();
-      CutClassList cutClasses = BarHelper.GetCutClasses((IBar) this);
+      CutClassList cutClasses = BarHelper.GetCutClasses(this);
       foreach (BarSplitData barSplitData in (IEnumerable<BarSplitData>) this.GetSplits())
       {
         foreach (CutClassData cutClass in barSplitData.GetCutClasses())
@@ -1269,7 +1269,7 @@ namespace PRIBEREN.Model
       foreach (IBarPartChain partChain in this.PartChains)
       {
         if (partChain.GetCutPlane(id) != null)
-          partChain.RemoveMachinings((ObjectID) id);
+          partChain.RemoveMachinings(id);
       }
     }
 
@@ -1286,12 +1286,12 @@ namespace PRIBEREN.Model
       {
         foreach (BarCutPlaneData data in cutPlane1)
         {
-          if (cutPlaneData.Find((Predicate<BarCutPlaneData>) (pd => pd.CutClass.Equals((object) data.CutClass))) == null)
+          if (cutPlaneData.Find(pd => pd.CutClass.Equals(data.CutClass)) == null)
           {
             foreach (IBarPartChain partChain in this.PartChains)
             {
-              if (partChain.CutClass.Equals((object) data.CutClass))
-                partChain.RemoveMachinings((ObjectID) planeId);
+              if (partChain.CutClass.Equals(data.CutClass))
+                partChain.RemoveMachinings(planeId);
             }
           }
         }
@@ -1300,7 +1300,7 @@ namespace PRIBEREN.Model
       {
         foreach (IBarPartChain partChain in this.PartChains)
         {
-          if (partChain.CutClass.Equals((object) cutPlaneDatum.CutClass))
+          if (partChain.CutClass.Equals(cutPlaneDatum.CutClass))
             partChain.SetCutPlane(planeId, cutPlaneDatum.Offset, cutPlaneDatum.OnEndOrStart);
         }
       }
@@ -1308,7 +1308,7 @@ namespace PRIBEREN.Model
 
     public List<BarCutPlaneData> GetCutPlane(CutPlaneID planeId)
     {
-      List<BarCutPlaneData> cutPlaneDataList = (List<BarCutPlaneData>) null;
+      List<BarCutPlaneData> cutPlaneDataList = null;
       foreach (IBarPartChain partChain in this.PartChains)
       {
         IPartPlaneCut cutPlane = partChain.GetCutPlane(planeId);
@@ -1320,7 +1320,7 @@ namespace PRIBEREN.Model
           bool flag = false;
           foreach (BarCutPlaneData cutPlaneData in cutPlaneDataList)
           {
-            if (cutPlaneData.CutClass.Equals((object) cutClass))
+            if (cutPlaneData.CutClass.Equals(cutClass))
             {
               flag = true;
               break;
@@ -1337,7 +1337,7 @@ namespace PRIBEREN.Model
     {
       // With no partner given, all partner bars are used and plane cuts are included. For a single
       // partner, plane cuts are left out.
-      ISet<IBar> partnerBars = (ISet<IBar>) (partnerBar == null ? this.GetPartnerBars() : new HashSet<IBar>() { partnerBar });
+      ISet<IBar> partnerBars = partnerBar == null ? this.GetPartnerBars() : new HashSet<IBar>() { partnerBar };
       Dictionary<BarID, BarCutParams> cutParams = this.GetCutParams(partnerBars);
       Dictionary<BarID, BarNotchParameters> notches = this.GetNotchParams(partnerBars);
       Dictionary<BarID, BarLatchParameters> latches = this.GetLatchParams(partnerBars);
@@ -1351,7 +1351,7 @@ namespace PRIBEREN.Model
       Dictionary<BarID, BarCutParams> cutParams = new Dictionary<BarID, BarCutParams>();
       foreach (IBar partnerBar in (IEnumerable<IBar>) partnerBars)
       {
-        BarCutParams barCutParams = BarHelper.GetCutParams((IBar) this, partnerBar);
+        BarCutParams barCutParams = BarHelper.GetCutParams(this, partnerBar);
         if (barCutParams != null)
           cutParams.Add(partnerBar.Id, barCutParams);
       }
@@ -1386,7 +1386,7 @@ namespace PRIBEREN.Model
     public ISet<IBar> GetPartnerBars()
     {
       HashSet<IBar> partnerBars = new HashSet<IBar>();
-      foreach (IBarPartSegment barPartSegment in BarHelper.Segments((IBar) this))
+      foreach (IBarPartSegment barPartSegment in BarHelper.Segments(this))
       {
         foreach (IMachining machining in barPartSegment.GetMachinings())
         {
@@ -1406,7 +1406,7 @@ namespace PRIBEREN.Model
         {
           foreach (IBarPartSegment barPartSegment in BarHelper.Segments(bar1))
           {
-            if (barPartSegment.GetMachinings().Any<IMachining>((Func<IMachining, bool>) (m => m.PartnerObjectId == (ObjectID) this.Id)))
+            if (barPartSegment.GetMachinings().Any<IMachining>(m => m.PartnerObjectId == this.Id))
             {
               partnerBars.Add(bar1);
               break;
@@ -1414,13 +1414,13 @@ namespace PRIBEREN.Model
           }
         }
       }
-      return (ISet<IBar>) partnerBars;
+      return partnerBars;
     }
 
     private Dictionary<CutPlaneID, List<BarCutPlaneData>> GetPlaneCutParams()
     {
       Dictionary<CutPlaneID, List<BarCutPlaneData>> planeCutParams = new Dictionary<CutPlaneID, List<BarCutPlaneData>>();
-      foreach (IBarPartSegment barPartSegment in BarHelper.Segments((IBar) this))
+      foreach (IBarPartSegment barPartSegment in BarHelper.Segments(this))
       {
         foreach (IPartPlaneCut partPlaneCut in barPartSegment.GetMachinings<IPartPlaneCut>())
         {
@@ -1431,7 +1431,7 @@ namespace PRIBEREN.Model
             planeCutParams.Add(partPlaneCut.CutPlaneID, barCutPlaneDataList);
           }
           CutClassData cutClass = barPartSegment.DefinitionOccurence.CutClass;
-          if (barCutPlaneDataList.All<BarCutPlaneData>((Func<BarCutPlaneData, bool>) (data => data.CutClass != cutClass)))
+          if (barCutPlaneDataList.All<BarCutPlaneData>(data => data.CutClass != cutClass))
             barCutPlaneDataList.Add(new BarCutPlaneData(cutClass, partPlaneCut.Offset, partPlaneCut.CutOnEndOrStart));
         }
       }
@@ -1467,11 +1467,11 @@ namespace PRIBEREN.Model
       {
         foreach (IBarPartSegment segment in partChain.Segments)
         {
-          if ((ObjectID) segment.Id == (ObjectID) segmentId)
+          if (segment.Id == segmentId)
             return segment;
         }
       }
-      return (IBarPartSegment) null;
+      return null;
     }
 
     public void SetTransformation(
@@ -1481,12 +1481,12 @@ namespace PRIBEREN.Model
       Radian rotation,
       BarRotationAlignment rotationAlignment)
     {
-      GlassAlignment alignment = ModelRequester.GetAlignment((IBar) this, orientation);
-      Matrix2D profileTransformation = ModelRequester.GetProfileTransformation((IBar) this, alignment, planarOffset, alignmentNormalOffset, rotation);
+      GlassAlignment alignment = ModelRequester.GetAlignment(this, orientation);
+      Matrix2D profileTransformation = ModelRequester.GetProfileTransformation(this, alignment, planarOffset, alignmentNormalOffset, rotation);
       // An identity transformation stores no parameters, so UpdateProfileTransformation will reset
       // the bar to identity.
       if (profileTransformation == Matrix2D.Identity)
-        this.ProfileTransformationParams = (BarTransformationParameters) null;
+        this.ProfileTransformationParams = null;
       else
         this.ProfileTransformationParams = new BarTransformationParameters(alignment, planarOffset, alignmentNormalOffset, rotation, rotationAlignment);
       this.ProfileTransformation = profileTransformation;
@@ -1505,9 +1505,9 @@ namespace PRIBEREN.Model
       }
       else
       {
-        Matrix2D profileTransformation = ModelRequester.GetProfileTransformation((IBar) this, this.ProfileTransformationParams.Alignment, this.ProfileTransformationParams.PlanarOffset, this.ProfileTransformationParams.NormalOffset, this.ProfileTransformationParams.Rotation);
+        Matrix2D profileTransformation = ModelRequester.GetProfileTransformation(this, this.ProfileTransformationParams.Alignment, this.ProfileTransformationParams.PlanarOffset, this.ProfileTransformationParams.NormalOffset, this.ProfileTransformationParams.Rotation);
         // If the transformation cannot be computed, the current one is kept.
-        if (profileTransformation == (Matrix2D) null)
+        if (profileTransformation == null)
           return;
         this.ProfileTransformation = profileTransformation;
       }
@@ -1527,7 +1527,7 @@ namespace PRIBEREN.Model
           this._SourceLibNameProp = ((IPlatformObject) this.PlatformObject)?.InitPropStr("SourceLibName");
         if (this._SourceLibNameProp == null)
           return;
-        ((IPlatformObjectStringProperty) this._SourceLibNameProp).Value = this._SourceLibName;
+        this._SourceLibNameProp.Value = this._SourceLibName;
       }
     }
 
@@ -1543,7 +1543,7 @@ namespace PRIBEREN.Model
           this._SourceLibDateProp = ((IPlatformObject) this.PlatformObject)?.InitPropStr("SourceLibLastChangeDate");
         if (this._SourceLibDateProp == null)
           return;
-        ((IPlatformObjectStringProperty) this._SourceLibDateProp).Value = this._SourceLibDate.ToString();
+        this._SourceLibDateProp.Value = this._SourceLibDate.ToString();
       }
     }
 
