@@ -1220,7 +1220,7 @@ namespace PRIBEREN.Model
 
         public void ChangeSurface(IPanel panel, IPlanarSurface newSurface)
         {
-            var panelImpl = panel as IPanel;
+            var panelImpl = panel;
             if (panelImpl == null)
                 throw new ArgumentException("unknown panel type");
 

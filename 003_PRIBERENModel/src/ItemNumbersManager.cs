@@ -96,7 +96,7 @@ namespace PRIBEREN.Model.Application
         public bool Add(FastenerDefinition part) => LocalFastenersDB.Add(part) && SaveLocalFastenersDB();
 
 
-        public bool Remove(IBarPartDefinition part) => ((ItemNumbersDB<IBarPartDefinition>)LocalProfilesDB).Remove(part) && SaveLocalProfilesDB();
+        public bool Remove(IBarPartDefinition part) => LocalProfilesDB.Remove(part) && SaveLocalProfilesDB();
 
         public bool Remove(FastenerDefinition part) => LocalFastenersDB.Remove(part) && SaveLocalFastenersDB();
 

@@ -173,7 +173,7 @@ namespace PRIBEREN.Model
             var gen = GetGen();
             // The cast selects the System.Enum overload of Set.
             if (gen != null)
-                gen.Set(_Name, (System.Enum)Value);
+                gen.Set(_Name, Value);
         }
     }
 

@@ -77,7 +77,7 @@ namespace PRIBEREN.Model.Data
       {
         // create new instance using reflexion
         var newNode = new NODE() { Label = label };
-        node = (Tree)Add(newNode);
+        node = Add(newNode);
       }
       return node as NODE;
     }

@@ -316,7 +316,7 @@ namespace PRIBEREN.Model.Definitions
 
 		public virtual IBarPartDefinition Copy(bool copyID = false, IBarPartDefinition dest = null)
 		{
-			return Copy(this, dest == null ? new BarPartDefinition((BarPartDefinitionGeometry)null) : dest as BarPartDefinition, copyID);
+			return Copy(this, dest == null ? new BarPartDefinition(null) : dest as BarPartDefinition, copyID);
 		}
 
 		[OnDeserialized]

@@ -88,7 +88,7 @@ namespace PRIBEREN.Model.Definitions {
         }
 
         protected BarPartDefinitionOccurence( IInjectorPartDefinition partDefinition, PanelSide panelSide, GlassAlignment glassAlignment, Matrix2D userDefinedPosition )
-            : this( (IBarPartDefinition)partDefinition, panelSide, userDefinedPosition )
+            : this( partDefinition, panelSide, userDefinedPosition )
         {
             // Sealing definitions need an explicit LEFT or RIGHT alignment because the local
             // transformation compares it with their default alignment; other injector parts accept

@@ -49,7 +49,7 @@ namespace PRIBEREN.Model.Definitions
         /// </summary>
         internal PanelDependantDefinitionData( PanelDependantDefinitionData other, bool deepCopy )
         {
-            _PartDefinition = deepCopy ? ( (IBarPartDefinition)other._PartDefinition ).Copy( true, null ) as IInjectorPartDefinition : other._PartDefinition;
+            _PartDefinition = deepCopy ? other._PartDefinition.Copy( true, null ) as IInjectorPartDefinition : other._PartDefinition;
             _PartDefinitionId = other._PartDefinitionId;
             if ( other.ThicknessRanges != null )
             {
@@ -138,7 +138,7 @@ namespace PRIBEREN.Model.Definitions
                     }
                 }
 
-                return new BarPartDefinitionPanelDependantOccurence( deep ? ( (IBarPartDefinition)definition ).Copy( true, null ) as IInjectorPartDefinition : definition, secondaryDefinitions, PanelSide, Alignment, Position?.Copy() ) { _Id = Id, IsDummy = IsDummy };
+                return new BarPartDefinitionPanelDependantOccurence( deep ? definition.Copy( true, null ) as IInjectorPartDefinition : definition, secondaryDefinitions, PanelSide, Alignment, Position?.Copy() ) { _Id = Id, IsDummy = IsDummy };
             }
 
             throw new Exception("Can't create copy");
@@ -313,7 +313,7 @@ namespace PRIBEREN.Model.Definitions
             {
                 foreach( var variant in _SecondaryDefinitions )
                 {
-                    allPartDefs.Add( (IBarPartDefinition)variant.PartDefinition );
+                    allPartDefs.Add( variant.PartDefinition );
                 }
             }
 

@@ -121,7 +121,7 @@ namespace PRIBEREN.Model.Geometry
                         Arc2D offArc1 = _Chain.ElementAt(i).Copy() as Arc2D;
                         Matrix2D translateMtx = Matrix2D.CreateTranslation(new Vector2D(offX, offY));
                         offArc1.Transform(translateMtx);
-                        ((Arc2D)offArc1).GetData(out Point2D center, out double radiusLe, out double arcStartAng, out double arcLenAng);
+                        offArc1.GetData(out Point2D center, out double radiusLe, out double arcStartAng, out double arcLenAng);
                         // The result is a concentric arc with the same angles and a radius larger
                         // by r.
                         Arc2D offArc = new Arc2D(arcSeg.Center, radiusLe + r, arcStartAng, arcLenAng);

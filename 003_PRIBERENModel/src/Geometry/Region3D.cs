@@ -100,7 +100,7 @@ namespace PRIBEREN.Model.Geometry
                 var dirX = fs.Direction;
                 var dirZ = this.Normal;
                 var dirY = dirZ.VectorProduct(dirX);
-                var fromMatrix = Matrix3D.ToCoordinateSystem((Point3D)translationPoint, dirX.AsVector(), dirY.AsVector(), dirZ.AsVector());
+                var fromMatrix = Matrix3D.ToCoordinateSystem(translationPoint, dirX.AsVector(), dirY.AsVector(), dirZ.AsVector());
                 var polygon = Loop3D.To2DPolygon(this.OuterLoop.ToPolygon(), fromMatrix);
                 return MinimumRectangleBox(polygon);
             }

@@ -82,7 +82,7 @@ namespace PRIBEREN.Model.Helpers
             {
                 IBarVariantDefinition modificatedVariant = null;
                 
-                var barDefinition = barDefinitions?.FirstOrDefault(d => (DefinitionID) d.Id == (DefinitionID) bar.Definition.Id);
+                var barDefinition = barDefinitions?.FirstOrDefault(d => d.Id == bar.Definition.Id);
                 if (PRIBEREN.Model.Definitions.BarDefinitionHelper.IsModificationOf(bar.Definition, barDefinition))
                 {
                     // Copying with the new definition adopts the modified bar definition. Copying

@@ -75,7 +75,7 @@ namespace PRIBEREN.Model.Libraries
 				_ProfileItemNumbers.Add(part);
 				IsChanged = true;
 			}
-			((BarDefFolder)CurrentFolder).Add(part as BarPartDefinition);
+			CurrentFolder.Add(part as BarPartDefinition);
 		}
 
 		internal void Remove(ProfileItemNumber itemNumber)
@@ -100,7 +100,7 @@ namespace PRIBEREN.Model.Libraries
 
 		public void Add(IBarDefinition bar)
 		{
-			((BarDefFolder)_CurrentFolder).Add(bar as BarDefinition);
+			_CurrentFolder.Add(bar as BarDefinition);
 		}
 
 		public bool Remove(BarPartDefinition part)
@@ -115,7 +115,7 @@ namespace PRIBEREN.Model.Libraries
 			{
 				CutClassLib.Delete(part.CutClass);
 			}
-			_ = ((ItemNumbersDB<IBarPartDefinition>)_ProfileItemNumbers).Remove(part);
+			_ = _ProfileItemNumbers.Remove(part);
 			return true;
 		}
 
@@ -581,7 +581,7 @@ namespace PRIBEREN.Model.Libraries
 		public BarPartDefinition FindPart(ProfileItemNumber itemNumber)
 		{
 			// Compared as plain item numbers, so matching depends only on the item number value.
-			return MainFolder.FindItem((BarPartDefinition part) => ((ItemNumber)part.ProfileItemNumber) == ((ItemNumber)itemNumber));
+			return MainFolder.FindItem((BarPartDefinition part) => part.ProfileItemNumber == itemNumber);
 		}
 
 		public BarDefinition FindItem(BarDefinitionID id)

@@ -123,7 +123,7 @@ namespace PRIBEREN.Model.Libraries
                 }
                 // The radius is passed only when min and max differ; it then takes the maximum.
                 // The variant may be null when the family has none.
-                return new NormProfileDefinition(family, nominalDimension.Label, Variants?.FirstOrDefault()?.InternalName, nominalDimension.HasRadius ? nominalDimension.RadiusMax : (Millimeter)null);
+                return new NormProfileDefinition(family, nominalDimension.Label, Variants?.FirstOrDefault()?.InternalName, nominalDimension.HasRadius ? nominalDimension.RadiusMax : null);
             }
             return null;
         }

@@ -112,8 +112,8 @@ namespace PRIBEREN.Model.Machinings
             internal static Matrix3D GetNotchOrientation(IBarPartSegment notchPart, IBar latchBar)
             {
                 var connectionPoint = latchBar.Route.GetConnectionVertex(notchPart.Bar.Route);
-                var dirx = ((UnitVector3D)latchBar.Route.Direction.VectorProduct(latchBar.Route.Normal)).AsVector();
-                var diry = ((UnitVector3D)latchBar.Route.Normal).AsVector();
+                var dirx = latchBar.Route.Direction.VectorProduct(latchBar.Route.Normal).AsVector();
+                var diry = latchBar.Route.Normal.AsVector();
                 var dirz = GetNotchDir(notchPart.Bar.Route, latchBar.Route).AsVector();
                 return new Matrix3D(connectionPoint, dirx, diry, dirz);
             }

@@ -34,7 +34,7 @@ namespace PRIBEREN.Model.Algorithms.Graphs
 
             // Compares the contexts by reference, so equal but distinct context objects do not
             // match.
-            if ((object)_IBar.Context != (object)iNode._IBar.Context)
+            if (_IBar.Context != iNode._IBar.Context)
                 return false;
 
             // Equal normals keep neighbouring bars in the same plane before the direction check.

@@ -395,7 +395,7 @@ namespace PRIBEREN.Model.Bar.Parts
                     else
                     {
                         lastMachinings.AddRange(p.GetMachinings());
-                        ((IGroup)Parent).Remove(p);
+                        Parent.Remove(p);
                     }
                 }
             }
@@ -1115,7 +1115,7 @@ namespace PRIBEREN.Model.Bar.Parts
                 }
                 else
                 {
-                    dependantPartsToReplace.Add((IBarPartSegment)segment);
+                    dependantPartsToReplace.Add(segment);
                 }
             }
 
@@ -1160,7 +1160,7 @@ namespace PRIBEREN.Model.Bar.Parts
             ((BarPartSegmentImpl)newPartSegment).Route = partSegment.Route;
 
             _Segments.Insert(index, newPartSegment);
-            ((IGroup)Parent).Remove(partSegment);
+            Parent.Remove(partSegment);
         }
 
         public void SetCutPlane(CutPlaneID planeId, Millimeter offset, bool onEndOrStart)

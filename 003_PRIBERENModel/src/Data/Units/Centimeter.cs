@@ -130,7 +130,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return second is null;
             }
-            return first.Equals((object)second);
+            return first.Equals(second);
         }
 
         public static bool operator !=(Centimeter first, Centimeter second)
@@ -139,7 +139,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return !(second is null);
             }
-            return !first.Equals((object)second);
+            return !first.Equals(second);
         }
         #endregion
 

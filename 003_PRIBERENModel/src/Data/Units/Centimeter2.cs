@@ -132,7 +132,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return second is null;
             }
-            return first.Equals((object)second);
+            return first.Equals(second);
         }
 
         public static bool operator !=(Centimeter2 first, Centimeter2 second)
@@ -141,7 +141,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return !(second is null);
             }
-            return !first.Equals((object)second);
+            return !first.Equals(second);
         }
         #endregion
 

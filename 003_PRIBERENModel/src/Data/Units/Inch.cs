@@ -137,7 +137,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return second is null;
             }
-            return first.Equals((object)second);
+            return first.Equals(second);
         }
 
         public static bool operator !=(Inch first, Inch second)
@@ -146,7 +146,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return !(second is null);
             }
-            return !first.Equals((object)second);
+            return !first.Equals(second);
         }
         #endregion
 

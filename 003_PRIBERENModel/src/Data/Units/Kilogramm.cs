@@ -133,7 +133,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return second is null;
             }
-            return first.Equals((object)second);
+            return first.Equals(second);
         }
 
         public static bool operator !=(Kilogramm first, Kilogramm second)
@@ -142,7 +142,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return !(second is null);
             }
-            return !first.Equals((object)second);
+            return !first.Equals(second);
         }
         #endregion
 

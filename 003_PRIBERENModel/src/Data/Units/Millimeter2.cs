@@ -173,7 +173,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return second is null;
             }
-            return first.Equals((object)second);
+            return first.Equals(second);
         }
 
         public static bool operator !=(Millimeter2 first, Millimeter2 second)
@@ -182,7 +182,7 @@ namespace PRIBEREN.Model.Data.Units
             {
                 return !(second is null);
             }
-            return !first.Equals((object)second);
+            return !first.Equals(second);
         }
         #endregion
 

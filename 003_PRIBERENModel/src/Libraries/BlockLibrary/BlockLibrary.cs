@@ -322,7 +322,7 @@ namespace PRIBEREN.Model.Libraries.BlockLibrary
             {
                 foreach (Block block in this.Blocks)
                 {
-                    DalreLor.Main.cfgSet(new DataKey("*NORM_BLK*", "DWG", block.Name), (object)null);
+                    DalreLor.Main.cfgSet(new DataKey("*NORM_BLK*", "DWG", block.Name), null);
                 }
                 this.Blocks.Clear();
                 return true;
