@@ -202,7 +202,7 @@ namespace DalreLor
         {
             // Alpha is always 255 here, since FromArgb with three arguments sets only red, green
             // and blue.
-            return System.Drawing.Color.FromArgb((int)Module1.edi(this.m_pColor), (int)Module1.edj(this.m_pColor), (int)Module1.edk(this.m_pColor));
+            return System.Drawing.Color.FromArgb(Module1.edi(this.m_pColor), Module1.edj(this.m_pColor), Module1.edk(this.m_pColor));
         }
 
         public unsafe System.Int16 ColorIndex

@@ -71,7 +71,7 @@ namespace DalreLor
 		/// </summary>
 		unsafe public DisplayItemInterface op_Assign( ref DisplayItemInterface orig ) {
 			DisplayItemInterface  This = this;
-			if ((object)This == (object)orig) return This;
+			if (This == orig) return This;
 			{
 				double[] tmp4;
 				int[] tmp5;

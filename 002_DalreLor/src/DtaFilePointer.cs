@@ -57,7 +57,7 @@ namespace DalreLor {
         }
 
         public static DtaFilePointer open(DtaType type, int flag) {
-            return DtaFilePointer.open(type, flag, (object) null, null);
+            return DtaFilePointer.open(type, flag, null, null);
         }
 
         /// <summary>
@@ -108,15 +108,15 @@ namespace DalreLor {
         }
 
         public static DtaFilePointer lobjOpen(DataItem d) {
-            return d == null ? null : DtaFilePointer.lobjOpen(d, (object) null, 3);
+            return d == null ? null : DtaFilePointer.lobjOpen(d, null, 3);
         }
 
         public static DtaFilePointer lobjOpen(string str) {
-            return DtaFilePointer.lobjOpen(str, (object) null, 3);
+            return DtaFilePointer.lobjOpen(str, null, 3);
         }
 
         public static DtaFilePointer lobjOpen(Ename e) {
-            return DtaFilePointer.lobjOpen(e, (object) null, 3);
+            return DtaFilePointer.lobjOpen(e, null, 3);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace DalreLor {
                 // This temporary pointer is owned by this call. DisposeInternal must run on every
                 // path that got a non-null pointer, or its native object is kept until the
                 // finalizer runs.
-                DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+                DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
                 if (dtaFilePointer == null)
                     return false;
                 DataItem item = dtaFilePointer.get(key);
@@ -206,7 +206,7 @@ namespace DalreLor {
                 return this.get(key, ref val);
             // The temporary pointer is opened only when the direct check fails, so the direct path
             // costs no extra native object.
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -220,7 +220,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -234,7 +234,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -248,7 +248,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -262,7 +262,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -276,7 +276,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -294,7 +294,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.Get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.Get(key, ref val);
@@ -308,7 +308,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -322,7 +322,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -336,7 +336,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -350,7 +350,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.Get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.Get(key, ref val);
@@ -364,7 +364,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.get(key, ref val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.get(key, ref val);
@@ -382,7 +382,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.dir(key, ref keyLst);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.dir(key, ref keyLst);
@@ -400,7 +400,7 @@ namespace DalreLor {
             CBravatecDataItem* pBravatecDtaItems = Module1.dzm(this.m_pFilePtr, 0L, false);
             if (pBravatecDtaItems != null && Module1.dqg(pBravatecDtaItems))
                 return this.set(key, val);
-            DtaFilePointer dtaFilePointer = this.lobjGet((object) null, false);
+            DtaFilePointer dtaFilePointer = this.lobjGet(null, false);
             if (dtaFilePointer == null)
                 return false;
             bool flag = dtaFilePointer.set(key, val);
@@ -409,7 +409,7 @@ namespace DalreLor {
         }
 
         public override string ToString() {
-            return this.m_pFilePtr == null ? "m_pFilePtr ist NULL" : this.get((object) null).ToString();
+            return this.m_pFilePtr == null ? "m_pFilePtr ist NULL" : this.get(null).ToString();
         }
 
         /// <summary>

@@ -142,7 +142,7 @@ namespace DalreLor
             {
                 if (!constructed)
                 {
-                    Module1.___CxxCallUnwindDelDtor((delegate*<void*, void>)&Module1.core_free, (void*)tol);
+                    Module1.___CxxCallUnwindDelDtor((delegate*<void*, void>)&Module1.core_free, tol);
                 }
             }
 
