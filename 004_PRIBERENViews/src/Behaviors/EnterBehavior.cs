@@ -32,7 +32,7 @@ namespace PRIBEREN.Views.Behaviors
 
         public static object GetCommandParameter(UIElement element)
         {
-            return (object)element.GetValue(CommandParameterProperty);
+            return element.GetValue(CommandParameterProperty);
         }
 
         public static void SetCommandParameter(UIElement element, object value)

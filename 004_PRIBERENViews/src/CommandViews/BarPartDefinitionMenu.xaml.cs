@@ -42,7 +42,7 @@ namespace PRIBEREN.Views.CommandViews
         
         public object CommandParameter
         {
-            get { return (object)GetValue(CommandParameterProperty); }
+            get { return GetValue(CommandParameterProperty); }
             set { SetValue(CommandParameterProperty, value); }
         }
         

@@ -65,7 +65,7 @@ namespace PRIBEREN.Views.Converters
                 return new Degree(degrees.Value).ToRadian();
             }
 
-            return type == typeof(Degree) ? new Degree(degrees.Value) : (object)degrees.Value;
+            return type == typeof(Degree) ? new Degree(degrees.Value) : degrees.Value;
         }
 
         /// <summary>

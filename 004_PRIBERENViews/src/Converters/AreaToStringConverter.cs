@@ -55,7 +55,7 @@ namespace PRIBEREN.Views.Converters
                 return new Millimeter2(squareMillimeters);
             }
 
-            return targetType == typeof(Meter2) ? new Meter2(squareMillimeters / _SquareMillimetersPerSquareMeter) : (object)squareMillimeters;
+            return targetType == typeof(Meter2) ? new Meter2(squareMillimeters / _SquareMillimetersPerSquareMeter) : squareMillimeters;
         }
     }
 

@@ -91,9 +91,9 @@ namespace PRIBEREN.Views.Controls.Gdx
 				// 120*0.01 = 1.2; one notch back scales by -100/-120 ≈ 0.833. The two factors are
 				// close to reciprocals, so a forward notch followed by a back notch roughly
 				// restores the zoom.
-				double num = ((e.Delta > 0) ? ((double)e.Delta * 0.01) : (-100.0 / (double)e.Delta));
+				double num = ((e.Delta > 0) ? (e.Delta * 0.01) : (-100.0 / e.Delta));
 				Matrix3d matrix3d = new Matrix3d();
-				matrix3d.setToScaling(num, new Point3d((double)e.Location.X, (double)e.Location.Y));
+				matrix3d.setToScaling(num, new Point3d(e.Location.X, e.Location.Y));
 				// The new scaling about the cursor is multiplied with the existing zoom matrix, so
 				// zoom steps accumulate around whichever point the cursor is over.
 				matrix3d = matrix3d.multiply(m_gdx.zoomMtxGet());
@@ -169,7 +169,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 				// The translation is rebuilt from the offsets stored at mouse-down plus the total
 				// drag distance, not added per move event, so repeated move events do not
 				// compound.
-				matrix3d.setTranslation(new Vector3d(m_X + (double)(e.Location.X - m_mouseX), m_Y + (double)(e.Location.Y - m_mouseY)));
+				matrix3d.setTranslation(new Vector3d(m_X + (e.Location.X - m_mouseX), m_Y + (e.Location.Y - m_mouseY)));
 				m_gdx.zoomMtxSet(matrix3d);
 				Invalidate();
 			}
@@ -436,11 +436,11 @@ namespace PRIBEREN.Views.Controls.Gdx
 									{
 										continue;
 									}
-									if (minPt2.x > (double)ClientRectangle.Width || maxPt2.y < 0.0)
+									if (minPt2.x > ClientRectangle.Width || maxPt2.y < 0.0)
 									{
 										continue;
 									}
-									if (minPt2.y > (double)ClientRectangle.Height)
+									if (minPt2.y > ClientRectangle.Height)
 									{
 										continue;
 									}
@@ -595,11 +595,11 @@ namespace PRIBEREN.Views.Controls.Gdx
 									{
 										continue;
 									}
-									if (minPt7.x > (double)ClientRectangle.Width || maxPt7.y < 0.0)
+									if (minPt7.x > ClientRectangle.Width || maxPt7.y < 0.0)
 									{
 										continue;
 									}
-									if (minPt7.y > (double)ClientRectangle.Height)
+									if (minPt7.y > ClientRectangle.Height)
 									{
 										continue;
 									}
@@ -1107,7 +1107,7 @@ namespace PRIBEREN.Views.Controls.Gdx
 				gdxInterface.setDisplayList(m_gdx.getDisplayList());
 			}
 			// Height is passed before Width, as at the getViewMtx calls.
-			Main.refreshWmf(gdxInterface, (string)null, ClientRectangle.Height, ClientRectangle.Width);
+			Main.refreshWmf(gdxInterface, null, ClientRectangle.Height, ClientRectangle.Width);
 		}
 
 		/// <summary>

@@ -126,7 +126,7 @@ namespace PRIBEREN.Views.Controls.GeometryPreviewBox
         _Scaling.ScaleX /= _ScaleFactor;
         _Scaling.ScaleY /= _ScaleFactor;
       }
-      this.setTranslation(pt, (double)e.Delta);
+      this.setTranslation(pt, e.Delta);
     }
 
     /// <summary>
