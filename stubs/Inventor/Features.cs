@@ -169,7 +169,7 @@ namespace Inventor
             Definition = definition;
             Extent = definition.ExtentType == PartFeatureExtentEnum.kFromToExtent
                 ? new FromToExtent { FromFace = definition.FromFace, ToFace = definition.ToFace }
-                : (object)new DistanceExtent(distance);
+                : new DistanceExtent(distance);
         }
 
         public ExtrudeDefinition Definition { get; }
