@@ -242,7 +242,7 @@ namespace PRIBEREN.Tests.Windows
         public void SetPanelInsetsSetsTheTrimOfEveryLayerOnThePickedSide()
         {
             var panel = AddTwoPanels().First();
-            var part = (ComponentOccurrence)WindowHost.Occurrence(panel).SubOccurrences[1];
+            var part = WindowHost.Occurrence(panel).SubOccurrences[1];
             // a side face of the layer part: one across the panel's plane
             var side = part.SurfaceBodies[1].Faces.Cast<Face>().First(f => f.Geometry is global::Inventor.Plane plane && Math.Abs(plane.Normal.Z) < 0.1);
             var vm = _Host.ViewModel<SetPanelInsetsVM>("SetPanelInsets");
