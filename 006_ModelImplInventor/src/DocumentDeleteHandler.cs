@@ -74,7 +74,7 @@ namespace Model.Impl.Inventor
 
             try
             {
-                switch (Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(_Doc.ComponentDefinition as ComponentDefinition))
+                switch (Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(_Doc.ComponentDefinition))
                 {
                     case PRIBEREN.Model.Enums.ElementComponentType.Element:
                     case PRIBEREN.Model.Enums.ElementComponentType.Facade:

@@ -65,18 +65,18 @@ namespace Model.Impl.Inventor
 
 		internal static ICollection<SurfaceBody> FindSurfaceBodies(PartComponentDefinition partComponentDefinition)
 		{
-			var surfaceBodies = GeometryHelper.GetSurfaceBodies(partComponentDefinition as ComponentDefinition, out _);
+			var surfaceBodies = GeometryHelper.GetSurfaceBodies(partComponentDefinition, out _);
 			return surfaceBodies?.Count > 0 ? surfaceBodies : null;
 		}
 
 		public static void SetPanelSide(PartComponentDefinition partComponentDefinition, PanelSide panelSide)
 		{
-			InvOccurenceDefinition.GetGenData(partComponentDefinition as ComponentDefinition, true).Set("PanelSide", panelSide);
+			InvOccurenceDefinition.GetGenData(partComponentDefinition, true).Set("PanelSide", panelSide);
 		}
 
 		public static PanelSide GetPanelSide(PartComponentDefinition partComponentDefinition)
 		{
-			var genData = InvOccurenceDefinition.GetGenData(partComponentDefinition as ComponentDefinition, false);
+			var genData = InvOccurenceDefinition.GetGenData(partComponentDefinition, false);
 			return genData?.Get("PanelSide", PanelSide.Unknown) ??
 			       PanelSide.Unknown;
 		}
@@ -173,7 +173,7 @@ namespace Model.Impl.Inventor
 				{
 					foreach (FaceProxy faceProxy in surfaceBodyProxy.Faces)
 					{
-						bool faceInverted = GeometryHelper.IsNormalInverted(faceProxy as Face);
+						bool faceInverted = GeometryHelper.IsNormalInverted(faceProxy);
 						// The key format is "transientKey-inverted" tokens joined by '_'. For
 						// example, "12-0_15-1" means face 12 is normal and face 15 is inverted.
 						// IsAxisInversionRequired parses this format.
@@ -250,12 +250,12 @@ namespace Model.Impl.Inventor
 			// geometry keeps the current axes and surfaces untouched.
 			if (newGeometryId != _GeometryID)
 			{
-				var oldKey = ((IInstance)Parent).DefinitionGenData.Get(SURFACEALIGNMENT, (string)null);
+				var oldKey = Parent.DefinitionGenData.Get(SURFACEALIGNMENT, null);
 				var newKey = CalculateSurfaceAlignmentKey();
 				// The old key must be read before the new one overwrites it in the definition
 				// data.
 				geometryInverted = IsAxisInversionRequired(oldKey, newKey);
-				((IInstance)Parent).DefinitionGenData.Set(SURFACEALIGNMENT, newKey);
+				Parent.DefinitionGenData.Set(SURFACEALIGNMENT, newKey);
 				_GeometryID = newGeometryId;
 				// The object is opened for writing before the new id is saved into its data.
 				_PlatformObject.UpgradeOpen();

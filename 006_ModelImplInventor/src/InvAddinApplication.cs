@@ -336,7 +336,7 @@ namespace Model.Impl.Inventor
                 // A document being edited in place takes precedence over the top-level document;
                 // the top-level definition is used only when nothing is in edit.
                 var def = (editDoc != null ? editDoc.ComponentDefinition : null) ?? currentDoc.ComponentDefinition;
-                var asmDef = def as AssemblyComponentDefinition;
+                var asmDef = def;
 
                 // The element is rebuilt when none is held, when it belongs to another definition,
                 // when the hash is empty, or when the stored hash differs from a freshly
@@ -353,7 +353,7 @@ namespace Model.Impl.Inventor
 
                     // Rebuilding happens only for element, facade or untyped assemblies; any
                     // other component type leaves no current element.
-                    var comType = Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(asmDef as ComponentDefinition as ComponentDefinition);
+                    var comType = Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(asmDef);
                     if (comType == PRIBEREN.Model.Enums.ElementComponentType.Element ||
                         comType == PRIBEREN.Model.Enums.ElementComponentType.Facade ||
                         comType == PRIBEREN.Model.Enums.ElementComponentType.None)
@@ -455,7 +455,7 @@ namespace Model.Impl.Inventor
 
             try
             {
-                var comType = Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(doc.ComponentDefinition as ComponentDefinition as ComponentDefinition);
+                var comType = Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(doc.ComponentDefinition);
 
                 if (comType == PRIBEREN.Model.Enums.ElementComponentType.Element || comType == PRIBEREN.Model.Enums.ElementComponentType.Facade)
                 {

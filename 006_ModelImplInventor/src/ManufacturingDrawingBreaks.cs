@@ -240,8 +240,8 @@ namespace Model.Impl.Inventor
         {
             //Find the translation matrix of the whole part (or the assembly, in which the part is embedded).
             Application inventorApp = ComponentHelper.GetApplication(segment.Bar.Parent);
-            Matrix worldMatrix = GeometryFactory.Create(((IInstanceRef)segment.Bar).Transformation);
-            Matrix worldTransformation = GeometryFactory.Create(((IInstanceRef)segment).Transformation);
+            Matrix worldMatrix = GeometryFactory.Create(segment.Bar.Transformation);
+            Matrix worldTransformation = GeometryFactory.Create(segment.Transformation);
 
             //Calculate the ranges for the features in the profile
             var segmentPartDefinition = ComponentHelper.GetComponentOccurrence(segment);
@@ -269,7 +269,7 @@ namespace Model.Impl.Inventor
             }
 
             //Now the remaining body
-            var localOccurrence = ComponentHelper.GetNativeObjectOrProxy((IInstanceRef)segment);
+            var localOccurrence = ComponentHelper.GetNativeObjectOrProxy(segment);
             SurfaceBodies surfaceBodiesLocal = localOccurrence.SurfaceBodies;
             List<SurfaceBody> remainingSurfaceBodies = new List<SurfaceBody>();
             if (surfaceBodiesLocal.Count == 1)

@@ -138,7 +138,7 @@ namespace Model.Impl.Inventor {
         /// </summary>
         internal static IElementRef InitializeElement(AssemblyComponentDefinition componentDefinition)
         {
-            switch (InvOccurenceDefinition.GetComponentType(componentDefinition as ComponentDefinition))
+            switch (InvOccurenceDefinition.GetComponentType(componentDefinition))
             {
                 case ElementComponentType.Element:
                     var occurrences = FacadeImpl.GetOccurrences(componentDefinition, ElementComponentType.Element);

@@ -257,7 +257,7 @@ namespace Model.Impl.Inventor
             // removed since the last one; without it, parts are left as they are. A static
             // surface is not in the framework and is kept.
             if (_Surface?.IsStatic != true)
-                _Surface = Parent?.Framework.GetSurface(new SurfaceID(Id.Value)) as IPlanarSurface;
+                _Surface = Parent?.Framework.GetSurface(new SurfaceID(Id.Value));
             if (Surface == null)
                 return;
 

@@ -527,7 +527,7 @@ namespace Model.Impl.Inventor
             if (Definition.LayerType == PanelLayerType.DoubleLayer && _Bodies.Count > 0)
             {
                 var definition = InvOccurrenceHelper.NativeDefinition(PlatformObject);
-                var renderStyle = ComponentHelper.GetRenderStyle(Definition.Material, definition as ComponentDefinition);
+                var renderStyle = ComponentHelper.GetRenderStyle(Definition.Material, definition);
                 _Bodies.First().SurfaceBody.SetRenderStyle(StyleSourceTypeEnum.kOverrideRenderStyle, renderStyle, false);
             }
         }

@@ -36,7 +36,7 @@ namespace Model.Impl.Inventor.Algorithms
 
             // The collected edges are not passed on; the axis is created from the framework alone
             // with a null edge.
-            return AxisFactory.Create ((framework as ElementFrameworkImpl), (EdgeProxy) null, true, true);
+            return AxisFactory.Create ((framework as ElementFrameworkImpl), null, true, true);
 
         }
     }

@@ -270,7 +270,7 @@ namespace Model.Impl.Inventor.Helpers
             foreach (ComponentOccurrenceProxy item in contextOccurence.SubOccurrences)
             {
                 if (reference == item.NativeObject)
-                    return item as ComponentOccurrence;
+                    return item;
             }
 
             return null;
@@ -287,11 +287,11 @@ namespace Model.Impl.Inventor.Helpers
             ComponentDefinition definition;
             if (doc is PartDocument partdoc)
             {
-                definition = partdoc.ComponentDefinition as ComponentDefinition;
+                definition = partdoc.ComponentDefinition;
             }
             else if (doc is AssemblyDocument assemdoc)
             {
-                definition = assemdoc.ComponentDefinition as ComponentDefinition;
+                definition = assemdoc.ComponentDefinition;
             }
             else
                 return null;
@@ -327,11 +327,11 @@ namespace Model.Impl.Inventor.Helpers
         {
             if (document is PartDocument partDocument)
             {
-                return partDocument.ComponentDefinition as ComponentDefinition;
+                return partDocument.ComponentDefinition;
             }
             else if (document is AssemblyDocument asmDocument)
             {
-                return asmDocument.ComponentDefinition as ComponentDefinition;
+                return asmDocument.ComponentDefinition;
             }
 
             return null;
@@ -344,12 +344,12 @@ namespace Model.Impl.Inventor.Helpers
         public static ComponentDefinition NativeDefinition(this IGroup group)
         {
             if (group is PRIBEREN.Model.GroupUnique u)
-                return u.PlatformObject.NativeDefinition() as ComponentDefinition;
+                return u.PlatformObject.NativeDefinition();
             // other groups of the model that are references (multiple fasteners)
             if (group is IInstanceRef r)
-                return r.PlatformObject.NativeDefinition() as ComponentDefinition;
+                return r.PlatformObject.NativeDefinition();
             if (group is ElementImpl element)
-                return element.PlatformObject.NativeDefinition() as ComponentDefinition;
+                return element.PlatformObject.NativeDefinition();
             throw new Exception("Cast to another implementation");
         }
 
@@ -365,9 +365,9 @@ namespace Model.Impl.Inventor.Helpers
 
         public static ComponentDefinition NativeDefinition(this IElement element)
         {
-            return (element is ElementImpl group
+            return element is ElementImpl group
                 ? group.PlatformObject?.NativeDefinition()
-                : null) as ComponentDefinition;
+                : null;
         }
 
         /// <summary>
@@ -458,7 +458,7 @@ namespace Model.Impl.Inventor.Helpers
 
         public static RenderStyle GetRenderStyle(PRIBEREN.Model.Definitions.Properties.Material material, AssemblyComponentDefinition componentDefinition)
         {
-            return GetRenderStyle(material.Family, componentDefinition as ComponentDefinition);
+            return GetRenderStyle(material.Family, componentDefinition);
         }
         public static RenderStyle GetRenderStyle(PRIBEREN.Model.Definitions.Properties.Material material, ComponentDefinition componentDefinition)
         {
@@ -864,7 +864,7 @@ namespace Model.Impl.Inventor.Helpers
 
                         // Only assemblies typed as facades are collected, both on the suppressed
                         // path and the normal one.
-                        if (InvOccurenceDefinition.GetComponentType(ad.ComponentDefinition as ComponentDefinition) != ElementComponentType.Facade)
+                        if (InvOccurenceDefinition.GetComponentType(ad.ComponentDefinition) != ElementComponentType.Facade)
                             continue;
 
 

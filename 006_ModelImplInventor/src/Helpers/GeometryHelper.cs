@@ -687,10 +687,10 @@ namespace Model.Impl.Inventor.Helpers
         internal static bool AreNormalsEqual(ICollection<FaceProxy> faces)
         {
             if (faces.Count <= 1) return true;
-            var normal = GeometryHelper.GetNormal(faces.First() as Face);
+            var normal = GeometryHelper.GetNormal(faces.First());
             foreach (var face in faces)
             {
-                if (!GeometryHelper.GetNormal(face as Face).Equals(normal, 0.02))
+                if (!GeometryHelper.GetNormal(face).Equals(normal, 0.02))
                     return false;
             }
             return true;

@@ -222,7 +222,7 @@ namespace Model.Impl.Inventor.Helpers
                     // occurrences of the same part take part.
                     if (occ.ReferencedDocumentDescriptor == segmentOccurence.ReferencedDocumentDescriptor)
                     {
-                        featureList.Add(item as global::Inventor.PartFeature);
+                        featureList.Add(item);
                         break;
                     }
                 }
@@ -234,7 +234,7 @@ namespace Model.Impl.Inventor.Helpers
                 {
                     if (occ.ReferencedDocumentDescriptor == segmentOccurence.ReferencedDocumentDescriptor)
                     {
-                        featureList.Add(item as global::Inventor.PartFeature);
+                        featureList.Add(item);
                         break;
                     }
                 }

@@ -35,10 +35,10 @@ namespace Model.Impl.Inventor.Helpers
             {
                 // Opacity 1 gives alpha 255; for example 0.5 gives 127 after truncation.
                 return System.Drawing.Color.FromArgb(
-                    (int)(this.Opacity * (double)byte.MaxValue),
-                    (int)this.R,
-                    (int)this.G,
-                    (int)this.B);
+                    (int)(this.Opacity * byte.MaxValue),
+                    this.R,
+                    this.G,
+                    this.B);
             }
 
             #region Special value
@@ -996,11 +996,11 @@ namespace Model.Impl.Inventor.Helpers
                                 GeometryFactory.Create(newArc.EndPoint),
                                 !newArc.IsClockwise);
 
-                            constraints.AddGround(dummyArc as SketchEntity);
-                            constraints.AddConcentric(dummyArc as SketchEntity, oldArc as SketchEntity);
+                            constraints.AddGround(dummyArc);
+                            constraints.AddConcentric(dummyArc, oldArc);
                             // The equal-radius constraint keeps the old arc's radius tied to the
                             // dummy arc while the solve runs.
-                            constraints.AddEqualRadius(dummyArc as SketchEntity, oldArc as SketchEntity);
+                            constraints.AddEqualRadius(dummyArc, oldArc);
 
                             // Update geometries...
                             sketch.Solve();

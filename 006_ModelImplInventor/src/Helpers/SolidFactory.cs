@@ -555,7 +555,7 @@ namespace Model.Impl.Inventor.Helpers
                     // each one takes its unit system from that part. Index 0 uses the outer
                     // definition's unit system, set above.
                     if (i > 0)
-                        SetUnitFactor(((FastenerDefinition)((MultipleFastenerDefinition)definition).Parts[i]).Family.IsInch);
+                        SetUnitFactor(((MultipleFastenerDefinition)definition).Parts[i].Family.IsInch);
                     Transaction tx = _Application.TransactionManager._StartUnidentifiedTransaction();
                     bodies.Add(CreateBody(solidOperation, true, normType));
                     // Aborting rolls the work part back, so the next CreateBody starts from the
@@ -605,7 +605,7 @@ namespace Model.Impl.Inventor.Helpers
                 double num1 = GetPrecision(body);
                 var polyMesh = CreateMesh(body, num1);
 
-                var material = multipleFastener != null ? ((FastenerDefinition)multipleFastener.Parts[index]).Material : definition.Material;
+                var material = multipleFastener != null ? multipleFastener.Parts[index].Material : definition.Material;
                 meshes.Add(Tuple.Create(polyMesh, material));
                 if (body != mergedBody)
                 {

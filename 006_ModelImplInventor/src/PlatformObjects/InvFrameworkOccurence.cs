@@ -20,7 +20,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 		private static void SetParamsStateID(PartComponentDefinition part, ParamsStateID id)
 		{
 			var genData = AttributeHelper.GetGenData(
-				part as ComponentDefinition,
+				part,
 				true);
 
 			if (id == null)

@@ -53,7 +53,7 @@ namespace Model.Impl.Inventor.PlatformObjects
 		}
 
 		private InvMultipleFastenerOccurrence(InvMultipleFastenerOccurrence platformObject)
-			: base((platformObject as IPlatformGroupObject).Definition())
+			: base(platformObject.Definition())
 		{
 		}
 

@@ -59,7 +59,7 @@ namespace Model.Impl.Inventor.PlatformObjects
                 foreach (AttributeSet _AttrSet in _AttrSets)
                 {
                     Object _Owner = null;
-                    var _Parent = _AttrSet.Parent as AttributeSets;
+                    var _Parent = _AttrSet.Parent;
                     // Reading Parent can throw for a stale owner, so the error is swallowed and
                     // the next set is tried.
                     try
@@ -92,7 +92,7 @@ namespace Model.Impl.Inventor.PlatformObjects
                 {
                     try
                     {
-                        AttributeSets _Owner = _AttrSet.Parent as AttributeSets;
+                        AttributeSets _Owner = _AttrSet.Parent;
                         if (_Owner != null)
                         {
                             T comp = _Owner.Parent as T;

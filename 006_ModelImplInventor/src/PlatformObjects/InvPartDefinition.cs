@@ -10,13 +10,13 @@ namespace Model.Impl.Inventor.PlatformObjects
     class InvPartDefinition : InvOccurenceDefinition
     { 
         internal InvPartDefinition(ElementComponentType componentType) : 
-            base(CreatePartDocument().ComponentDefinition as ComponentDefinition, 
+            base(CreatePartDocument().ComponentDefinition, 
                 componentType, true)
         {
         }
 
         internal InvPartDefinition(PartComponentDefinition definition, ElementComponentType componentTypeIfMissed = ElementComponentType.None) 
-            : base(definition as ComponentDefinition, componentTypeIfMissed, false)
+            : base(definition, componentTypeIfMissed, false)
         {
         }
 

@@ -46,7 +46,7 @@ namespace Model.Impl.Inventor.PlatformObjects
             if (nativeMaterial != null)
                 definition.Material = nativeMaterial;
 
-            if (ComponentHelper.GetRenderStyle(material, definition as ComponentDefinition) is RenderStyle renderStyle)
+            if (ComponentHelper.GetRenderStyle(material, definition) is RenderStyle renderStyle)
                 (definition.Document as PartDocument).ActiveRenderStyle = renderStyle;
         }
 

@@ -45,7 +45,7 @@ namespace Model.Impl.Inventor.PlatformObjects
         /// Builds a new occurrence over the same part definition, so the copy shares its document.
         /// </summary>
         InvSingleFastenerOccurrence(InvSingleFastenerOccurrence platformObject) 
-            : base(InvOccurrenceHelper.Definition((IPlatformPartObject)platformObject))
+            : base(InvOccurrenceHelper.Definition(platformObject))
         {}
 
         private InvSingleFastenerOccurrence(ComponentOccurrence occurence) 

@@ -43,7 +43,7 @@ namespace Model.Impl.Inventor.Topology
         public ICollection<EdgeProxy> GetEdgeProxies(IElementRef element)
         {
             if (IsDataPersisted)
-                return GetAxisEdges(((IInstanceRef)element).NativeDefinition(), Id);
+                return GetAxisEdges(element.NativeDefinition(), Id);
             return _Edges.ToList();
         }
 
@@ -51,7 +51,7 @@ namespace Model.Impl.Inventor.Topology
         {
             var f1 = face1 as Face;
             var f2 = face2 as Face;
-            var axis = (edge as Edge).CreateLineSegment();
+            var axis = edge.CreateLineSegment();
             const double tolerance = _NormalAlignmentTolerance;
             return f1.NormalsAligned(f2, axis, tolerance);
         }
@@ -224,7 +224,7 @@ namespace Model.Impl.Inventor.Topology
         {
             bool AddToFaceCollection(FaceProxy face, EdgeProxy edge)
             {
-                var orientation = GeometryHelper.GetFaceOrientation(face as Face, edge as Edge, dir);
+                var orientation = GeometryHelper.GetFaceOrientation(face, edge, dir);
                 switch (orientation)
                 {
                     case GeometryHelper.FaceOrientation.Left:

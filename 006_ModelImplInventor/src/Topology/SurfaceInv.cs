@@ -59,7 +59,7 @@ namespace Model.Impl.Inventor.Topology
         private readonly HashSet<int> _FaceTransientKeys = new HashSet<int>();
 
         private SurfaceInv(ICollection<FaceProxy> faces, PRIBEREN.Model.Geometry.Region3D geometry)
-            : base(GeometryHelper.GetNormal(faces.First() as Face), geometry)
+            : base(GeometryHelper.GetNormal(faces.First()), geometry)
         {
             _Faces.AddRange(faces);
             foreach (var face in faces)
