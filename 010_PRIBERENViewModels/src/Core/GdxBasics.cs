@@ -2184,42 +2184,42 @@ namespace PRIBEREN.ViewModels.Core
             if (bPicTest)
             {
                 int kPicY = 0;
-                pGdx.imagePic(null, (uint?)null, "annoscale", new Point3d(0, kPicY), new Point3d(32, kPicY + 32));
-                pGdx.imagePic(null, (uint?)null, "annoscale.ico", new Point3d(50, kPicY), new Point3d(82, kPicY + 32));
+                pGdx.imagePic(null, null, "annoscale", new Point3d(0, kPicY), new Point3d(32, kPicY + 32));
+                pGdx.imagePic(null, null, "annoscale.ico", new Point3d(50, kPicY), new Point3d(82, kPicY + 32));
                 kPicY += 50;
-                pGdx.imagePic(null, (uint?)null, "brand-logo.ico", new Point3d(0, kPicY), new Point3d(32, kPicY + 32));
-                pGdx.imagePic(null, (uint?)null, "eckrohr_.ico", new Point3d(50, kPicY), new Point3d(82, kPicY + 32));
+                pGdx.imagePic(null, null, "brand-logo.ico", new Point3d(0, kPicY), new Point3d(32, kPicY + 32));
+                pGdx.imagePic(null, null, "eckrohr_.ico", new Point3d(50, kPicY), new Point3d(82, kPicY + 32));
                 pGdx.imagePic(null, 64, "s_l_einfach.bmp", new Point3d(100, kPicY), new Point3d(116, kPicY + 16));
-                pGdx.imagePic(null, (uint?)null, "links_eckig.bmp", new Point3d(130, kPicY), new Point3d(157, kPicY + 25));
+                pGdx.imagePic(null, null, "links_eckig.bmp", new Point3d(130, kPicY), new Point3d(157, kPicY + 25));
                 kPicY += 50;
-                pGdx.imagePic(null, (uint?)null, "Error.ico", new Point3d(0, kPicY), new Point3d(16, kPicY + 16));
+                pGdx.imagePic(null, null, "Error.ico", new Point3d(0, kPicY), new Point3d(16, kPicY + 16));
                 kPicY += 20;
                 // System-Icons nach Ressourcen-ID
-                pGdx.imagePic(null, (uint?)null, 32512, new Point3d(0, kPicY), new Point3d(32, kPicY + 32));
-                pGdx.imagePic(null, (uint?)null, 32513, new Point3d(40, kPicY), new Point3d(72, kPicY + 32));
-                pGdx.imagePic(null, (uint?)null, 32514, new Point3d(80, kPicY), new Point3d(112, kPicY + 32));
-                pGdx.imagePic(null, (uint?)null, 32515, new Point3d(120, kPicY), new Point3d(152, kPicY + 32));
-                pGdx.imagePic(null, (uint?)null, 32516, new Point3d(160, kPicY), new Point3d(192, kPicY + 32));
-                pGdx.imagePic(null, (uint?)null, 32517, new Point3d(200, kPicY), new Point3d(232, kPicY + 32));
-                pGdx.imagePic(null, (uint?)null, 32518, new Point3d(240, kPicY), new Point3d(272, kPicY + 32));
+                pGdx.imagePic(null, null, 32512, new Point3d(0, kPicY), new Point3d(32, kPicY + 32));
+                pGdx.imagePic(null, null, 32513, new Point3d(40, kPicY), new Point3d(72, kPicY + 32));
+                pGdx.imagePic(null, null, 32514, new Point3d(80, kPicY), new Point3d(112, kPicY + 32));
+                pGdx.imagePic(null, null, 32515, new Point3d(120, kPicY), new Point3d(152, kPicY + 32));
+                pGdx.imagePic(null, null, 32516, new Point3d(160, kPicY), new Point3d(192, kPicY + 32));
+                pGdx.imagePic(null, null, 32517, new Point3d(200, kPicY), new Point3d(232, kPicY + 32));
+                pGdx.imagePic(null, null, 32518, new Point3d(240, kPicY), new Point3d(272, kPicY + 32));
                 kPicY += 70;
-                pGdx.imagePic(null, (uint?)null, "test_schwarz.bmp", new Point3d(0, kPicY), new Point3d(40, kPicY + 20));
-                pGdx.imagePic(null, (uint?)null, "test_weiss.bmp", new Point3d(50, kPicY), new Point3d(90, kPicY + 20));
-                pGdx.imagePic(null, (uint?)null, "test_rot.bmp", new Point3d(100, kPicY), new Point3d(140, kPicY + 20));
-                pGdx.imagePic(null, (uint?)null, "test_schwarz.bmp", new Point3d(170, kPicY), new Point3d(260, kPicY + 35));
+                pGdx.imagePic(null, null, "test_schwarz.bmp", new Point3d(0, kPicY), new Point3d(40, kPicY + 20));
+                pGdx.imagePic(null, null, "test_weiss.bmp", new Point3d(50, kPicY), new Point3d(90, kPicY + 20));
+                pGdx.imagePic(null, null, "test_rot.bmp", new Point3d(100, kPicY), new Point3d(140, kPicY + 20));
+                pGdx.imagePic(null, null, "test_schwarz.bmp", new Point3d(170, kPicY), new Point3d(260, kPicY + 35));
                 kPicY += 30;
                 pGdx.imagePic(null, 64, "test_schwarz.bmp", new Point3d(0, kPicY), new Point3d(40, kPicY + 20));
                 pGdx.imagePic(null, 64, "test_weiss.bmp", new Point3d(50, kPicY), new Point3d(90, kPicY + 20));
                 pGdx.imagePic(null, 64, "test_rot.bmp", new Point3d(100, kPicY), new Point3d(140, kPicY + 20));
                 kPicY += 30;
-                pGdx.imagePic(null, (uint?)null, "test_1bit.ico", new Point3d(0, kPicY), new Point3d(16, kPicY + 16));
-                pGdx.imagePic(null, (uint?)null, "test_4bit.ico", new Point3d(30, kPicY), new Point3d(46, kPicY + 16));
-                pGdx.imagePic(null, (uint?)null, "test_8bit.ico", new Point3d(60, kPicY), new Point3d(76, kPicY + 16));
-                pGdx.imagePic(null, (uint?)null, "test_24bit.ico", new Point3d(90, kPicY), new Point3d(106, kPicY + 16));
-                pGdx.imagePic(null, (uint?)null, "test_32bit.ico", new Point3d(120, kPicY), new Point3d(136, kPicY + 16));
+                pGdx.imagePic(null, null, "test_1bit.ico", new Point3d(0, kPicY), new Point3d(16, kPicY + 16));
+                pGdx.imagePic(null, null, "test_4bit.ico", new Point3d(30, kPicY), new Point3d(46, kPicY + 16));
+                pGdx.imagePic(null, null, "test_8bit.ico", new Point3d(60, kPicY), new Point3d(76, kPicY + 16));
+                pGdx.imagePic(null, null, "test_24bit.ico", new Point3d(90, kPicY), new Point3d(106, kPicY + 16));
+                pGdx.imagePic(null, null, "test_32bit.ico", new Point3d(120, kPicY), new Point3d(136, kPicY + 16));
                 kPicY += 30;
-                pGdx.imagePic(null, (uint?)null, "unbekannt", new Point3d(0, kPicY), new Point3d(32, kPicY + 32));
-                pGdx.imagePic(null, (uint?)null, 123, new Point3d(50, kPicY), new Point3d(82, kPicY + 32));
+                pGdx.imagePic(null, null, "unbekannt", new Point3d(0, kPicY), new Point3d(32, kPicY + 32));
+                pGdx.imagePic(null, null, 123, new Point3d(50, kPicY), new Point3d(82, kPicY + 32));
                 kPicY += 50;
             }
 
@@ -2255,14 +2255,14 @@ namespace PRIBEREN.ViewModels.Core
                 uint flgVal = (1 << 2);
 
                 // Bilder
-                pGdx.imagePic(null, (uint?)null, "annoscale", new Point3d(0, kTblNo), new Point3d(32, 32 + kTblNo));
-                pGdx.imagePic(null, (uint?)null, "brand-logo.ico", new Point3d(40, kTblNo), new Point3d(72, 32 + kTblNo));
-                pGdx.imagePic(null, (uint?)null, "eckrohr_.ico", new Point3d(80, kTblNo), new Point3d(112, 32 + kTblNo));
+                pGdx.imagePic(null, null, "annoscale", new Point3d(0, kTblNo), new Point3d(32, 32 + kTblNo));
+                pGdx.imagePic(null, null, "brand-logo.ico", new Point3d(40, kTblNo), new Point3d(72, 32 + kTblNo));
+                pGdx.imagePic(null, null, "eckrohr_.ico", new Point3d(80, kTblNo), new Point3d(112, 32 + kTblNo));
                 pGdx.imagePic(null, 64, "s_l_einfach.bmp", new Point3d(120, kTblNo), new Point3d(136, 16 + kTblNo));
-                pGdx.imagePic(null, (uint?)null, "links_eckig.bmp", new Point3d(140, kTblNo), new Point3d(167, 25 + kTblNo));
-                pGdx.imagePic(null, (uint?)null, "Error.ico", new Point3d(170, kTblNo), new Point3d(186, 16 + kTblNo));
-                pGdx.imagePic(null, (uint?)null, 32512, new Point3d(190, kTblNo), new Point3d(222, 32 + kTblNo));
-                pGdx.imagePic(null, (uint?)null, "test_schwarz.bmp", new Point3d(230, kTblNo), new Point3d(240, 35 + kTblNo));
+                pGdx.imagePic(null, null, "links_eckig.bmp", new Point3d(140, kTblNo), new Point3d(167, 25 + kTblNo));
+                pGdx.imagePic(null, null, "Error.ico", new Point3d(170, kTblNo), new Point3d(186, 16 + kTblNo));
+                pGdx.imagePic(null, null, 32512, new Point3d(190, kTblNo), new Point3d(222, 32 + kTblNo));
+                pGdx.imagePic(null, null, "test_schwarz.bmp", new Point3d(230, kTblNo), new Point3d(240, 35 + kTblNo));
 
                 // Punkte
                 kTblNo -= 30;
