@@ -357,7 +357,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
                                     // The drawing-prefix system variable gives the folder of the
                                     // active drawing as a starting point. The cast assumes it
                                     // returns a string.
-                                    string initFileName = (string)(object)DalreLor.Main.acadGetVar("dwgprefix");
+                                    string initFileName = (string)DalreLor.Main.acadGetVar("dwgprefix");
                                     ExportFullFileName = OpenFile(initFileName, FileType.dwg, false);
                                 }
                                 else

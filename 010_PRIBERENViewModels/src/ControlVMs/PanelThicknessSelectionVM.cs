@@ -121,7 +121,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
 				}
 				set
 				{
-					if ((object)_LeftBarPartDefinition != value)
+					if (_LeftBarPartDefinition != value)
 					{
 						_LeftBarPartDefinition = value;
 						NotifyPropertyChanged("LeftBarPartDefinition");
@@ -139,7 +139,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
 							// When both sides are set, a trailing empty part is appended.
 							// AddNewPart does this only when this part is the last one, so there
 							// is always exactly one blank entry at the end.
-							if ((object)_LeftBarPartDefinition != null && (object)_RightBarPartDefinition != null)
+							if (_LeftBarPartDefinition != null && _RightBarPartDefinition != null)
 							{
 								_Parent.AddNewPart(this);
 							}
@@ -156,7 +156,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
 				}
 				set
 				{
-					if ((object)_RightBarPartDefinition != value)
+					if (_RightBarPartDefinition != value)
 					{
 						_RightBarPartDefinition = value;
 						NotifyPropertyChanged("RightBarPartDefinition");
@@ -164,7 +164,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
 						{
 							_Parent.UpdateGeometryPreview();
 							_Parent.UpdateDefinitionsVisibilty();
-							if ((object)_LeftBarPartDefinition != null && (object)_RightBarPartDefinition != null)
+							if (_LeftBarPartDefinition != null && _RightBarPartDefinition != null)
 							{
 								_Parent.AddNewPart(this);
 							}
@@ -316,7 +316,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
 						}
 						// The last available thickness ends any range that is still open, because
 						// no later gap would close it.
-						if (rangeStart != null && (object)availableThickness == _Parent.AvailableThicknesses.Last())
+						if (rangeStart != null && availableThickness == _Parent.AvailableThicknesses.Last())
 						{
 							ThicknessRanges.Add(new Tuple<Millimeter, Millimeter>(rangeStart, availableThickness.Value));
 							rangeStart = null;
@@ -413,7 +413,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
 			}
 			set
 			{
-				if ((object)_SelectedPart != value)
+				if (_SelectedPart != value)
 				{
 					_SelectedPart = value;
 					IsThicknessSelectable = _SelectedPart != null;
@@ -737,7 +737,7 @@ namespace PRIBEREN.ViewModels.ControlVMs
 						// alignment for the parts after it.
 						if (part.RightBarPartDefinition is ISealingPartDefinition item)
 						{
-							RightSideDefinitions.Add((IInjectorPartDefinition)item);
+							RightSideDefinitions.Add(item);
 						}
 						else
 						{

@@ -43,13 +43,13 @@ namespace PRIBEREN.ViewModels.GdxFolder
         {
             type = (Gdx.type)item.type;
             _Stack = item.stack;
-            flag = item.flag != 0 ? item.flag : (uint?)null;
+            flag = item.flag != 0 ? item.flag : null;
             _LineType = item.line_type;
-            lt_scale = item.lt_scale != 1 ? item.lt_scale : (double?)null;
-            pdMode = item.pdMode != -1 ? item.pdMode : (int?)null;
-            pdSize = item.pdSize != 0 ? item.pdSize : (double?)null;
+            lt_scale = item.lt_scale != 1 ? item.lt_scale : null;
+            pdMode = item.pdMode != -1 ? item.pdMode : null;
+            pdSize = item.pdSize != 0 ? item.pdSize : null;
             _Mtx = item.mtx;
-            l_thickn = item.l_thickn != 0 ? item.l_thickn : (uint?)null;
+            l_thickn = item.l_thickn != 0 ? item.l_thickn : null;
             if (!string.IsNullOrEmpty(item.hpMode))
                 _Hatch = new HatchPropGdx(item.hpMode, item.hpAng, item.hpSpace, item.hpDouble);
             txt = item.txt;

@@ -70,7 +70,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.BarEdit
         /// <summary>Whether the cut class is split; null while the selected bars differ.</summary>
         public bool? DoSplitTri
         {
-            get => _DoSplitDiffers ? (bool?)null : DoSplit;
+            get => _DoSplitDiffers ? null : DoSplit;
             set
             {
                 if (!value.HasValue)

@@ -990,7 +990,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.CreateBarDefinition
 
         private DynamicPartRefVM CreatePanelDependantPartDefinitionVM(PanelSide panel)
         {
-            return new CommandVMs.CreateBarDefinition.DynamicPartRefVM(this, panel, Text.DB["PLT_CreateBarDefinition_034", "Teil [dynamisch]"], (BarPartDefinitionPanelDependantOccurence)null, BarPartType.Extender, _Library.CurrentFolder);
+            return new CommandVMs.CreateBarDefinition.DynamicPartRefVM(this, panel, Text.DB["PLT_CreateBarDefinition_034", "Teil [dynamisch]"], null, BarPartType.Extender, _Library.CurrentFolder);
         }
 
         private DynamicPartRefVM CreatePanelDependantPartDefinitionVM(PanelSide panel, BarPartDefinitionPanelDependantOccurence occ, bool isCentered)

@@ -132,8 +132,8 @@ namespace PRIBEREN.ViewModels.CommandVMs.CutBar
             var cutClassNotches = _NotchVMs.Where(item => item.CutClass.CutClass == cutClass);
             // Returns false when there is no match or more than one. It never returns null.
             return cutClassNotches != null && cutClassNotches.Count() == 1
-                ? (bool?)cutClassNotches.First().IsActive
-                : (bool?)false;
+                ? cutClassNotches.First().IsActive
+                : false;
         }
 
         /// <summary>

@@ -128,7 +128,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
                 var map               = new TopologicalModelMap(topology, topologyNew);
                 CreateElementDefinitionVM.CreateElemenByModelMap(newElement, map);
 
-                (Facade.Source as IGroup).Remove(sourceElement);
+                Facade.Source.Remove(sourceElement);
                 Facade.Source.AddElement(newElement, Matrix3D.Identity);
             }
             else
@@ -164,7 +164,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
                 CreateElementDefinitionVM.CreateElemenByModelMap(newElement, map);
                 Matrix3D transformation = Matrix3D.Identity;
 
-                (Facade.Source as IGroup).Remove(sourceElement);
+                Facade.Source.Remove(sourceElement);
                 Facade.Source.AddElement(newElement, transformation);
             }
         }

@@ -871,7 +871,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
             // Traverse up through parents until there are no parents
             while (pnt != null)
             {
-                lastParent = pnt as FastenerVM;
+                lastParent = pnt;
                 pnt = pnt.Parent;
             }
 

@@ -314,7 +314,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                         // MatchType is tested as bit flags. Only roots with a hit somewhere below
                         // them are expanded, and a root that only matches by itself stays
                         // collapsed.
-                        if ((int)(item.Match & (MatchType.SubNodeMatch | MatchType.NodeAndSubNodeMatch)) != 0)
+                        if ((item.Match & (MatchType.SubNodeMatch | MatchType.NodeAndSubNodeMatch)) != 0)
                             item.SetExpand(true);
                         else
                             item.SetExpand(false);

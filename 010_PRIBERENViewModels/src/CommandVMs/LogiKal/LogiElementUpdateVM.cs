@@ -334,11 +334,11 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
 
             // Distinct avoids removing the same instance twice when the group returns it more than
             // once.
-            var instances = ((IGroup)CurrentObject.Source).GetInstances().Where(item => item.Source.Equals(logiKalDefinitionVM.LogiKalElement)).Distinct().ToList();
+            var instances = CurrentObject.Source.GetInstances().Where(item => item.Source.Equals(logiKalDefinitionVM.LogiKalElement)).Distinct().ToList();
 
             foreach (var instance in instances)
             {
-                ((IGroup)CurrentObject.Source).Remove(instance);
+                CurrentObject.Source.Remove(instance);
             }
 
             // Once no orphaned definitions remain, the pseudo-project is dropped and Projects is

@@ -283,7 +283,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
                 return false;
             }
 
-            if ((object)SelectedDefinition == null)
+            if (SelectedDefinition == null)
             {
                 errorMessage = "Profilselektion ist nicht vorhanden";
                 return false;

@@ -283,7 +283,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs {
             // The item number is checked once, on the merged definition of the first bar, before
             // any change is made; if the check is refused, the method returns before BeginUpdate,
             // so no bar is touched.
-            if((ItemNumber)ItemNumber != ProfileItemNumber.Different) {
+            if(ItemNumber != ProfileItemNumber.Different) {
                 BarDefinition definition = GetMergedDefinition(SelectedBars.First().Reference);
                 if (definition != null) {
                     // Works on a copy, so changing the item number for the check does not alter
@@ -332,7 +332,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs {
             // The item number is recorded from the reference bar's definition after the update, so
             // it is stored with the values that were applied.
             if (referenceBar != null) {
-                ((IItemNumbersDB<IBarPartDefinition>)_ItemNumbersManager).Add(referenceBar.Definition.PartReferences.First().PartDefinition);
+                _ItemNumbersManager.Add(referenceBar.Definition.PartReferences.First().PartDefinition);
                 this.NotifyPropertyChanged(nameof(IsItemNumberValid));
             }
             
@@ -367,7 +367,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs {
                 ? insertPoint
                 : this.SelectedInsertPosition;
 
-            var resultItemNumber = (ItemNumber)ItemNumber == ProfileItemNumber.Different
+            var resultItemNumber = ItemNumber == ProfileItemNumber.Different
                 ? itemNumber
                 : ItemNumber;
             

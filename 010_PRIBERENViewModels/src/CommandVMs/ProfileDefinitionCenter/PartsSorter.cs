@@ -38,9 +38,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.ProfileDefinitionCenter
 
                 case SortingCriterias.ArticleNumber:
                     if (ascending)
-                        return ((ItemNumber)part1.ItemNumber).CompareTo((ItemNumber)part2.ItemNumber);
+                        return part1.ItemNumber.CompareTo(part2.ItemNumber);
 
-                    return ((ItemNumber)part2.ItemNumber).CompareTo((ItemNumber)part1.ItemNumber);
+                    return part2.ItemNumber.CompareTo(part1.ItemNumber);
 
                 case SortingCriterias.ChangeDate:
                     if (ascending)
