@@ -236,8 +236,7 @@ namespace Model.Impl.Inventor
             {
                 if (SurfaceSide != value)
                 {
-                    // The cast to Enum picks the overload that stores the side as an enum value.
-                    DefinitionGenData.Set(nameof(SurfaceSide), (Enum)value);
+                    DefinitionGenData.Set(nameof(SurfaceSide), value);
 
                     // remove all child bodies from my instances
                     foreach (var item in Instances)

@@ -226,8 +226,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
 
         public override string ItemNumber
         {
-            // The cast throws if the stored item number is not an ItemNumber.
-            get => ((PRIBEREN.Model.Definitions.Properties.ItemNumber)DataObject.ItemNumber).Value;
+            get => DataObject.ItemNumber.Value;
             set
             {
                 if (ItemNumber != value)

@@ -285,18 +285,15 @@ namespace PRIBEREN.ViewModels.CommandVMs
                            categoryType == CategoryItemType.NormBar ||
                            categoryType == CategoryItemType.ParametricProfile)
                         {
-                            // Categories are keyed by the cut class of the segment's definition
-                            // occurrence. The cast assumes that every occurrence of a bar segment
-                            // is an IBarPartDefinitionReference, otherwise it throws
-                            // InvalidCastException.
-                            CategoryItemTagVM categoryItemTagVM = CategoryItemTagVMs.FirstOrDefault((item) => item.CutClass == ((IBarPartDefinitionReference)segment.DefinitionOccurence).CutClass);
+                            // Categories are keyed by the cut class of the segment's definition occurrence.
+                            CategoryItemTagVM categoryItemTagVM = CategoryItemTagVMs.FirstOrDefault((item) => item.CutClass == segment.DefinitionOccurence.CutClass);
                             if (categoryItemTagVM == null)
                             {
                                 categoryItemTagVM =
-                                    new CategoryItemTagVM(((IBarPartDefinitionReference)segment.DefinitionOccurence).CutClass,
-                                                          ((IBarPartDefinitionReference)segment.DefinitionOccurence).CutClass.CutClass.DisplayName,
-                                                          ((IBarPartDefinitionReference)segment.DefinitionOccurence).CutClass.PanelSide,
-                                                          ((IBarPartDefinitionReference)segment.DefinitionOccurence).CutClass.CutClass.DisplayName.Substring(0, 3) + "-",
+                                    new CategoryItemTagVM(segment.DefinitionOccurence.CutClass,
+                                                          segment.DefinitionOccurence.CutClass.CutClass.DisplayName,
+                                                          segment.DefinitionOccurence.CutClass.PanelSide,
+                                                          segment.DefinitionOccurence.CutClass.CutClass.DisplayName.Substring(0, 3) + "-",
                                                           false,
                                                           CategoryItemType.CutClass,
                                                           NotifyCategories);

@@ -24,8 +24,7 @@ namespace PRIBEREN.ViewModels.Core
                 // Each chain uses the transformation of its first segment only; a chain without
                 // segments makes First throw.
                 var transformation = bar.GetSegmentTransformation(chain.Segments.First());
-                // The chain definition must be an IBarPartDefinitionReference, or the cast throws.
-                var partDefinition = ((IBarPartDefinitionReference)chain.Definition).PartDefinition;
+                var partDefinition = chain.Definition.PartDefinition;
                 foreach (var profile in partDefinition.Profiles.GetTransformed(transformation))
                 {
                     list.Add(new GeometryPreviewItem(profile));

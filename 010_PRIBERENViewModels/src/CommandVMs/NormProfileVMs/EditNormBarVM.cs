@@ -106,9 +106,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs {
                         this.SelectedMaterial = Material.Multi;
                     }
 
-                    // Both sides are cast to ItemNumber before comparing, so the comparison goes
-                    // through ItemNumber equality rather than through ProfileItemNumber.
-                    if ((ItemNumber)partDefinition.ProfileItemNumber != (ItemNumber)this.ItemNumber) {
+                    if (partDefinition.ProfileItemNumber != this.ItemNumber) {
                         this.ItemNumber = ProfileItemNumber.Different;
                     }
                 }
