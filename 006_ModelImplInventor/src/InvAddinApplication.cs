@@ -336,13 +336,12 @@ namespace Model.Impl.Inventor
                 // A document being edited in place takes precedence over the top-level document;
                 // the top-level definition is used only when nothing is in edit.
                 var def = (editDoc != null ? editDoc.ComponentDefinition : null) ?? currentDoc.ComponentDefinition;
-                var asmDef = def;
 
                 // The element is rebuilt when none is held, when it belongs to another definition,
                 // when the hash is empty, or when the stored hash differs from a freshly
                 // calculated one.
                 if (!(_CurrentObject?.Source is IElement source)
-                    || ComponentHelper.NativeDefinition(source) != asmDef
+                    || ComponentHelper.NativeDefinition(source) != def
                     || string.IsNullOrEmpty(_CurrentElementHash)
                     || _CurrentElementHash != source.CalculateDefinitionHash())
                 {
@@ -353,7 +352,7 @@ namespace Model.Impl.Inventor
 
                     // Rebuilding happens only for element, facade or untyped assemblies; any
                     // other component type leaves no current element.
-                    var comType = Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(asmDef);
+                    var comType = Model.Impl.Inventor.PlatformObjects.InvOccurenceDefinition.GetComponentType(def);
                     if (comType == PRIBEREN.Model.Enums.ElementComponentType.Element ||
                         comType == PRIBEREN.Model.Enums.ElementComponentType.Facade ||
                         comType == PRIBEREN.Model.Enums.ElementComponentType.None)
