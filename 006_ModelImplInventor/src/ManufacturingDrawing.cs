@@ -530,20 +530,18 @@ namespace Model.Impl.Inventor
             // With every filter, sheets are added only for segments that have none; the filters
             // other than the one for parts not yet in the drawing also remove sheets of hidden
             // objects further down.
+            foreach (var bar in bars)
             {
-                foreach (var bar in bars)
+                if (VisibilityFilter(bar)) { continue; }
+                foreach (var chain in bar.PartChains)
                 {
-                    if (VisibilityFilter(bar)) { continue; }
-                    foreach (var chain in bar.PartChains)
+                    foreach (var segment in chain.Segments)
                     {
-                        foreach (var segment in chain.Segments)
+                        if (VisibilityFilter(bar, segment, cutClass)) { continue; }
+                        if (GetCorrespondingSheet(bar, segment) == null)
                         {
-                            if (VisibilityFilter(bar, segment, cutClass)) { continue; }
-                            if (GetCorrespondingSheet(bar, segment) == null)
-                            {
-                                progressMax++;
-                                newSegmentIDs.Add(segment.Id);
-                            }
+                            progressMax++;
+                            newSegmentIDs.Add(segment.Id);
                         }
                     }
                 }
