@@ -80,8 +80,8 @@ namespace Model.Impl.Inventor.AddIn
 
         /// <summary>The picked bars of the element whose definition is of the kind the edit takes.</summary>
         static List<ContextDependentInstance<IBar>> PickBars(InvAddinApplication app, IElementRef element, Func<IBarDefinition, bool> isOfKind)
-            => InvPicking.PickInstances(app, element, Text.DB["PLT_EditParametricProfile_001", "Stäbe auswählen"])
-                .OfType<ContextDependentInstance<IBar>>().Where(b => isOfKind(b.Reference.Definition)).ToList();
+            => InvPicking.PickBars(app, element, Text.DB["PLT_EditParametricProfile_001", "Stäbe auswählen"])
+                .Where(b => isOfKind(b.Reference.Definition)).ToList();
 
         /// <summary>The commands of the program, one per window.</summary>
         internal static IEnumerable<InvCommand> CreateAll(InvAddinApplication app)

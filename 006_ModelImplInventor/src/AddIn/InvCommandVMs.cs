@@ -135,6 +135,10 @@ namespace Model.Impl.Inventor.AddIn
         /// <summary>A position at the point with the element's axes.</summary>
         internal static Matrix3D Position(Point point) => new Matrix3D(GeometryFactory.Create(point), Vector3D.XAxis, Vector3D.YAxis, Vector3D.ZAxis);
 
+        /// <summary>The bars of the element whose occurrences were picked.</summary>
+        internal static List<ContextDependentInstance<IBar>> PickBars(InvAddinApplication app, IElementRef element, string prompt)
+            => PickInstances(app, element, prompt).OfType<ContextDependentInstance<IBar>>().ToList();
+
         /// <summary>The panels of the element whose occurrences were picked.</summary>
         internal static List<IPanel> PickPanels(InvAddinApplication app, IElementRef element, string prompt)
             => PickInstances(app, element, prompt).Select(i => i.Reference).OfType<IPanel>().ToList();
@@ -789,8 +793,7 @@ namespace Model.Impl.Inventor.AddIn
 
         protected override void StartBarSelection()
         {
-            var bar = InvPicking.PickInstances(_App, _WorkElement, Text.DB["PLT_ChangeBarAxis_004", "Stab auswählen"])
-                .OfType<ContextDependentInstance<IBar>>().FirstOrDefault();
+            var bar = InvPicking.PickBars(_App, _WorkElement, Text.DB["PLT_ChangeBarAxis_004", "Stab auswählen"]).FirstOrDefault();
             if (bar != null)
                 SelectedBar = bar;
             base.StartBarSelection();
@@ -833,8 +836,7 @@ namespace Model.Impl.Inventor.AddIn
 
         protected override void StartSelection(IReadOnlyCollection<ContextDependentInstance<PRIBEREN.Model.IBar>> preselectedBars)
         {
-            _SelectedBars = InvPicking.PickInstances(_App, _Element, Text.DB["PLT_CreateBar_039", "Stäbe auswählen"])
-                .OfType<ContextDependentInstance<IBar>>().ToList();
+            _SelectedBars = InvPicking.PickBars(_App, _Element, Text.DB["PLT_CreateBar_039", "Stäbe auswählen"]);
             UpdateSelection();
         }
 
@@ -1109,8 +1111,7 @@ namespace Model.Impl.Inventor.AddIn
         protected override void StartSelection(IReadOnlyCollection<ContextDependentInstance<IBar>> preSelection = null)
         {
             AllowUpdates = false;
-            _SelectedBars = (preSelection ?? InvPicking.PickInstances(_App, _Elevation, Text.DB["PLT_SplitBar_012", "Stäbe auswählen"])
-                .OfType<ContextDependentInstance<IBar>>()).ToList();
+            _SelectedBars = preSelection?.ToList() ?? InvPicking.PickBars(_App, _Elevation, Text.DB["PLT_SplitBar_012", "Stäbe auswählen"]);
             foreach (var bar in _SelectedBars)
             {
                 // a bar read afresh has a route rebuilt without its sides until the element's next update: its axis gives them
