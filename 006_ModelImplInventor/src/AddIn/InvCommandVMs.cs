@@ -37,7 +37,6 @@ using PRIBEREN.ViewModels.CommandVMs.Interaction;
 using PRIBEREN.ViewModels.CommandVMs.NormProfileVMs;
 using PRIBEREN.ViewModels.CommandVMs.ParametricProfiles;
 using Axis = PRIBEREN.Model.Axis;
-using Matrix3D = PRIBEREN.NetMath.Matrix3D;
 
 namespace Model.Impl.Inventor.AddIn
 {
