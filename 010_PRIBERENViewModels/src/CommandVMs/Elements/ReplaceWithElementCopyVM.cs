@@ -16,7 +16,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
     /// </summary>
     public abstract class ReplaceWithElementCopyVM : Core.CommandVM
     {
-        #region Fields (3) 
+        #region Fields (4) 
 
         private ICommand _CmdClearSelection;
         private ICommand _CmdSelectElement;
@@ -35,7 +35,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
 
         #endregion Constructors 
 
-        #region Properties (5) 
+        #region Properties (6) 
 
         
         protected IFacadeRef Facade { get; }
@@ -79,7 +79,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
         }
         #endregion Properties 
 
-        #region Methods (4) 
+        #region Methods (5) 
 
         /// <summary>
         /// Picks the element into SelectedElementRef; subclasses supply the picking.
