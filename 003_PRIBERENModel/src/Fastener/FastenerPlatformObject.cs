@@ -356,6 +356,8 @@ namespace PRIBEREN.Model.Fastener
 
     class SingleFastenerImpl : FastenerImpl, ISingleFastener
     {
+        private bool _DefinitionChanged;
+
         internal SingleFastenerImpl(Definitions.SingleFastenerDefinition definition, IGroup owner) : base(definition, owner)
         {
 
@@ -404,7 +406,6 @@ namespace PRIBEREN.Model.Fastener
             }
         }
         IPartDefinition IPart.Definition => base.Definition;
-        bool _DefinitionChanged;
 
         public void UseDefinitionOf(ISingleFastener other)
         {
