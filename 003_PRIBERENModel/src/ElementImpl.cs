@@ -1220,12 +1220,11 @@ namespace PRIBEREN.Model
 
         public void ChangeSurface(IPanel panel, IPlanarSurface newSurface)
         {
-            var panelImpl = panel;
-            if (panelImpl == null)
+            if (panel == null)
                 throw new ArgumentException("unknown panel type");
 
             _Framework.AddSurface(newSurface, panel.SurfaceId);
-            panelImpl.Surface = newSurface;
+            panel.Surface = newSurface;
 
             foreach (var bar in ElementHelper.GetNeighbours(this, newSurface))
             {
