@@ -1,5 +1,6 @@
 using PRIBEREN.Model.Data.Units;
 using System;
+using System.Collections.Generic;
 
 namespace PRIBEREN.Model.Machinings
 {
@@ -55,8 +56,7 @@ namespace PRIBEREN.Model.Machinings
         {
             unchecked
             {
-                object axis = AxisGapLatch;
-                return (IsActive.GetHashCode() * 397) ^ (axis != null ? axis.GetHashCode() : 0);
+                return (IsActive.GetHashCode() * 397) ^ EqualityComparer<Millimeter>.Default.GetHashCode(AxisGapLatch);
             }
         }//End of GetHashCode()
 
