@@ -32,8 +32,6 @@ namespace PRIBEREN.Tests.Windows
 
         IApplication App => _Host.App;
 
-        static object Occurrence(IInstanceRef instance) => instance.PlatformObject.NativeObject;
-
         /// <summary>A work plane of the element across x at the given distance (cm).</summary>
         WorkPlane PlaneAcrossX(double x)
         {
@@ -49,7 +47,7 @@ namespace PRIBEREN.Tests.Windows
             foreach (var x in new[] { 40.0, 70.0 })
             {
                 var vm = _Host.ViewModel<SplitBarVM>("SplitBar");
-                _Host.Pick(Occurrence(bar));
+                _Host.Pick(WindowHost.Occurrence(bar));
                 vm.CmdSelectBar.Execute(null);
                 _Host.Pick(PlaneAcrossX(x));
                 vm.CmdSelectPlane.Execute(null);
@@ -70,11 +68,11 @@ namespace PRIBEREN.Tests.Windows
             var bar = _Host.AddBar();
             var plane = PlaneAcrossX(40);
             var cutPlane = _Host.ViewModel<SplitBarVM>("BarCutPlane");
-            _Host.Pick(Occurrence(bar));
+            _Host.Pick(WindowHost.Occurrence(bar));
             cutPlane.CmdSelectBar.Execute(null);
             var vm = _Host.ViewModel<SplitBarVM>("SplitBar");
 
-            _Host.Pick(Occurrence(bar));
+            _Host.Pick(WindowHost.Occurrence(bar));
             vm.CmdSelectBar.Execute(null);
             _Host.Pick(plane);
             vm.CmdSelectPlane.Execute(null);
@@ -93,7 +91,7 @@ namespace PRIBEREN.Tests.Windows
             var bar = _Host.AddBar();
             var added = _Host.AddBar(new Point3D(100, 100, 0));
             var first = _Host.ViewModel<SplitBarVM>("BarCutPlane");
-            _Host.Pick(Occurrence(bar));
+            _Host.Pick(WindowHost.Occurrence(bar));
             first.CmdSelectBar.Execute(null);
             _Host.Pick(PlaneAcrossX(90));
             first.CmdSelectPlane.Execute(null);
@@ -101,11 +99,11 @@ namespace PRIBEREN.Tests.Windows
             CommandVMTests.Apply(first);
 
             var second = _Host.ViewModel<SplitBarVM>("BarCutPlane");
-            _Host.Pick(Occurrence(bar));
+            _Host.Pick(WindowHost.Occurrence(bar));
             second.CmdSelectBar.Execute(null);
             _Host.Pick(PlaneAcrossX(10));
             second.CmdSelectPlane.Execute(null);
-            _Host.Pick(Occurrence(added), null);
+            _Host.Pick(WindowHost.Occurrence(added), null);
             second.CmdSelectBars.Execute(null);
             second.SelectedBars.Clear();
             second.SelectedBars.Add(second.Bars.Last());
@@ -155,7 +153,7 @@ namespace PRIBEREN.Tests.Windows
             var border = _Host.AddBar(new Point3D(0, 100, 0));
             var vm = _Host.ViewModel<CutBarsVM>("CutBars");
 
-            _Host.Pick(Occurrence(bar), Occurrence(border));
+            _Host.Pick(WindowHost.Occurrence(bar), WindowHost.Occurrence(border));
             vm.CmdSelectBar.Execute("Bar");
             var cutClass = vm.CutClasses.Single();
             vm.SelectedCutClasses.Add(cutClass);

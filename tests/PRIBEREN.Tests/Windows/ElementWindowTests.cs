@@ -50,8 +50,6 @@ namespace PRIBEREN.Tests.Windows
             return Facade.AddElement(element, Matrix3D.Identity);
         }
 
-        static ComponentOccurrence Occurrence(IElementRef element) => (ComponentOccurrence)element.PlatformObject.NativeObject;
-
         /// <summary>The facade of framework sheets at x 0, 200 and 300, its element on the first, read afresh; the second's face and the first's.</summary>
         (IElementRef Element, FaceProxy Target, FaceProxy First) AddElementAndTarget()
         {
@@ -71,7 +69,7 @@ namespace PRIBEREN.Tests.Windows
             Exception failure = null;
             vm.ExceptionAction = e => failure = e;
 
-            _Host.Pick(Occurrence(element), null, target, null, target.Edges[1], null);
+            _Host.Pick(WindowHost.Occurrence(element), null, target, null, target.Edges[1], null);
             ((vm as global::PRIBEREN.ViewModels.CommandVMs.Elements.ConnectElementVM)?.CmdSelectElement
                 ?? ((global::PRIBEREN.ViewModels.CommandVMs.LogiKal.LogiElementConnectVM)vm).CmdSelectElement).Execute(null);
             Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);
@@ -148,7 +146,7 @@ namespace PRIBEREN.Tests.Windows
             var connected = (ElementRef)Facade.Elements.Single();
             Assert.NotNull(connected.GetUsedAxisIds());
 
-            _Host.Pick(Occurrence(connected), null);
+            _Host.Pick(WindowHost.Occurrence(connected), null);
             _Host.ViewModel<global::PRIBEREN.ViewModels.Core.CommandVM>("DetachFromSurface").CmdApply.Execute(null);
 
             _Host.App.ResetCurrentElement();
@@ -173,7 +171,7 @@ namespace PRIBEREN.Tests.Windows
             var element = Facade.Elements.Single();
             var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.Elements.ReplaceWithElementCopyVM>("ReplaceWithElementCopy");
 
-            _Host.Pick(Occurrence(element));
+            _Host.Pick(WindowHost.Occurrence(element));
             vm.CmdSelectElement.Execute(null);
             vm.NewName = "Copy";
             Assert.True(vm.CmdApply.CanExecute(null), vm.ApplyTooltip);

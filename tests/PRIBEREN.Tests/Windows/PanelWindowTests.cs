@@ -63,8 +63,8 @@ namespace PRIBEREN.Tests.Windows
             return (FaceProxy)occurrence.SurfaceBodies[1].Faces.Cast<Face>().First(f => ((global::Inventor.Plane)f.Geometry).Normal.Z > 0.9);
         }
 
-        /// <summary>The occurrence of a panel in the element, as the user picks it.</summary>
-        internal static ComponentOccurrence Occurrence(IPanel panel) => (ComponentOccurrence)panel.PlatformObject.NativeObject;
+        /// <summary>The occurrence of a bar, panel, fastener or element in the host, as the user picks it.</summary>
+        internal static ComponentOccurrence Occurrence(IInstanceRef instance) => (ComponentOccurrence)instance.PlatformObject.NativeObject;
     }
 
     /// <summary>The panel windows on the stand-in host: the user's picks queued, what the view binds set, applied, read back.</summary>
