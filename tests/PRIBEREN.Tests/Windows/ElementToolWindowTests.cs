@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Linq;
 using Inventor;
 using Model.Impl.Inventor;
 using Model.Impl.Inventor.AddIn;
@@ -109,16 +108,9 @@ namespace PRIBEREN.Tests.Windows
         [Fact]
         public void LogiKalElementImportPlacesTheChosenElevationAtThePickedPoints()
         {
-            var logiKalPath = App.Settings.LogiKalPath;
-            var data = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(PriviTiaV3Tests._Starter.Value), "LogiKalData.xml");
-            var saved = XDocument.Load(data);
-            try
+            // the user marks the office elevation (counted twice) in the window program
+            PriviTiaV3Tests.OnMarkedElevation(_Start, PriviTiaV3Tests._Elevation, () =>
             {
-                // the user marks the office elevation (counted twice) in the window program
-                var marked = new XDocument(saved);
-                marked.Descendants("Elevation").Single(e => (Guid)e.Attribute("Guid") == PriviTiaV3Tests._Elevation).SetAttributeValue("Selected", "true");
-                marked.Save(data);
-                App.Settings.LogiKalPath = PriviTiaV3Tests._Starter.Value;
                 var facade = Facade();
                 var points = ComponentHelper.NativeDefinition(facade.Source).WorkPoints;
                 _Start.Pick(points.AddFixed(_Start.Host.TransientGeometry.CreatePoint(0, 0, 0)));
@@ -133,12 +125,7 @@ namespace PRIBEREN.Tests.Windows
                 Assert.Equal(2, elements.Count);
                 Assert.All(elements, e => Assert.Equal(new[] { "Mullion", "Transom" }, e.Source.Bars.Select(b => b.Definition.Name)));
                 Assert.Equal(300, elements[0].Transformation.Origin.DistanceTo(elements[1].Transformation.Origin), 6);
-            }
-            finally
-            {
-                saved.Save(data);
-                App.Settings.LogiKalPath = logiKalPath;
-            }
+            });
         }
 
         [Fact]
