@@ -36,8 +36,7 @@ namespace PRIBEREN.Tests.Windows
         WorkPlane PlaneAcrossX(double x)
         {
             var geometry = _Host.Host.TransientGeometry;
-            var assembly = (AssemblyDocument)_Host.Host.ActiveDocument;
-            return assembly.ComponentDefinition.WorkPlanes.AddFixed(geometry.CreatePoint(x, 0, 0), geometry.CreateUnitVector(0, 1, 0), geometry.CreateUnitVector(0, 0, 1));
+            return _Host.Assembly.ComponentDefinition.WorkPlanes.AddFixed(geometry.CreatePoint(x, 0, 0), geometry.CreateUnitVector(0, 1, 0), geometry.CreateUnitVector(0, 0, 1));
         }
 
         [Fact]
