@@ -448,7 +448,8 @@ namespace PRIBEREN.Model.Libraries
 		public string CurrentFolderLabel { get { return _CurrentFolder.Label; } }
 
 		/// <summary>
-		/// Ensures there is always a root folder after loading, and stamps the active version.
+		/// Ensures there is always a root folder after loading; the version read from the file is
+		/// kept, so that LoadFrom and ReadBuffer can hand it to HandleDataVersion.
 		/// </summary>
 		[OnDeserialized]
 		private void OnDeserialized( StreamingContext context )
@@ -457,7 +458,6 @@ namespace PRIBEREN.Model.Libraries
 			{
 				_MainFolder = new T();
 			}
-			Initialize();
 		}
 
 		public void Dispose()

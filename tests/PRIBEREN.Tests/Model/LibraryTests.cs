@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using PRIBEREN.Model;
 using PRIBEREN.Model.Data.Units;
 using PRIBEREN.Model.Definitions;
@@ -64,6 +65,33 @@ namespace PRIBEREN.Tests.Model
             library.Reset(folder);
 
             Assert.False(library.Save(Path.Combine(folder, "missing", "lib.pdlx")));
+        }
+
+        [Fact]
+        public void BarLibraryWrittenUnderVersionZeroGetsItsSheetCutClassBack()
+        {
+            var folder = ModelTestApp.NewDescription().DataFolder;
+            var library = new BarDefLibrary();
+            library.Reset(folder);
+            var bar = NewBar("Sheet 2", "4711");
+            var part = (BarPartDefinition)PartOf(bar);
+            part.CutClass = library.CutClassLib.New("SHEET", new Dictionary<string, string>());
+            library.Add(bar);
+            library.Add(part);
+            library.CutClassLib.Delete(part.CutClass);
+            Assert.True(library.Save());
+            Stream saved = null;
+            ZipHelper.ExtractCompressedContentFromFileWithPasswordAsMemoryStream(library.Source, ref saved);
+            saved.Position = 0;
+            var document = XDocument.Load(saved);
+            document.Root.Element("_Version").Value = "0";
+            var written = new MemoryStream();
+            document.Save(written);
+            ZipHelper.CompressAndSaveXMLToFileWithPassword(library.Source, library.Source.TrimEnd('x'), written);
+
+            var loaded = new BarDefLibrary();
+            Assert.True(loaded.LoadFrom(library.Source));
+            Assert.Equal("Sheet", loaded.CutClassLib.Get("SHEET").GetDisplayName("en"));
         }
 
         [Fact]
