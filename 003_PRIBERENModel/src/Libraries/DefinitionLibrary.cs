@@ -193,10 +193,6 @@ namespace PRIBEREN.Model.Libraries
                         DataContractSerializer p = new DataContractSerializer(GetType());
                         p.WriteObject(writer, this);
                         writer.Flush();
-                        // Source and IsChanged are updated before the zip file is written. If
-                        // compressing throws, they already reflect a save that did not complete.
-                        Source = newSource;
-                        IsChanged = false;
 
                         if (fileNameTmp != "")
                         {
@@ -205,6 +201,9 @@ namespace PRIBEREN.Model.Libraries
                     }
 
                     ZipHelper.CompressAndSaveXMLToFileWithPassword(newSource, newSourceLowerCase, ms, 9);
+                    // Source and IsChanged are updated only once the zip file is written.
+                    Source = newSource;
+                    IsChanged = false;
                 }
 
                 return true;

@@ -68,6 +68,19 @@ namespace PRIBEREN.Tests.Model
         }
 
         [Fact]
+        public void LibraryWhoseSaveFailsKeepsItsSourceAndStaysChanged()
+        {
+            var folder = ModelTestApp.NewDescription().DataFolder;
+            var library = new BarDefLibrary();
+            library.Reset(folder);
+            var source = library.Source;
+
+            Assert.False(library.Save(Path.Combine(folder, "missing", "lib.pdlx")));
+            Assert.Equal(source, library.Source);
+            Assert.True(library.IsChanged);
+        }
+
+        [Fact]
         public void BarLibraryWrittenUnderVersionZeroGetsItsSheetCutClassBack()
         {
             var folder = ModelTestApp.NewDescription().DataFolder;
