@@ -193,17 +193,18 @@ namespace PRIBEREN.Model.Libraries
                         DataContractSerializer p = new DataContractSerializer(GetType());
                         p.WriteObject(writer, this);
                         writer.Flush();
-
-                        if (fileNameTmp != "")
-                        {
-                            File.Delete(fileNameTmp);
-                        }
                     }
 
                     ZipHelper.CompressAndSaveXMLToFileWithPassword(newSource, newSourceLowerCase, ms, 9);
-                    // Source and IsChanged are updated only once the zip file is written.
+                    // Source and IsChanged are updated, and the parked older backup is deleted,
+                    // only once the zip file is written.
                     Source = newSource;
                     IsChanged = false;
+
+                    if (fileNameTmp != "")
+                    {
+                        File.Delete(fileNameTmp);
+                    }
                 }
 
                 return true;
