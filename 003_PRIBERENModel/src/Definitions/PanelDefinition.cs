@@ -351,10 +351,9 @@ namespace PRIBEREN.Model.Definitions
 			}
 			else if (mergedPanel.Parts.Count == 0)
 			{
-				// Merged panel had no parts: this panel's layers are kept, but trim is reset to
-				// Millimeter.Null.
+				// Merged panel had no parts: this panel's layers are kept unchanged.
 				foreach (IPanelPartDefinition originalPart in Parts)
-					blankPanel.Parts.Add(new PanelPartDefinition(originalPart.Thickness, originalPart.Material, Millimeter.Null, originalPart.LayerType));
+					blankPanel.Parts.Add(new PanelPartDefinition(originalPart.Thickness, originalPart.Material, originalPart.Trim, originalPart.LayerType));
 			}
 			else
 			{

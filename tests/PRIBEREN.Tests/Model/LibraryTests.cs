@@ -187,6 +187,18 @@ namespace PRIBEREN.Tests.Model
         }
 
         [Fact]
+        public void PanelsOfDifferentLayerCountsMergedBackKeepTheirTrims()
+        {
+            var single = PanelDefinition.Create("Single", InfillType.Glass, new List<PanelLayer>
+            {
+                new PanelLayer(PanelLayerType.Plate, Material.Float, new Millimeter(6), new Millimeter(2)),
+            }, PlanarItemNumber.Empty);
+            var merged = single.MergeWith(PanelDefinition.DefaultDoubleGlass);
+
+            Assert.Equal(new Millimeter(2), single.MergeBack(merged).Parts.Single().Trim);
+        }
+
+        [Fact]
         public void MergedFastenersLeftUnchangedKeepTheirOwnVariantAndSize()
         {
             var family = new FastenerDefinitionFamily();
