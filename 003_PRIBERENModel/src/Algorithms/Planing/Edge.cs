@@ -27,6 +27,8 @@ namespace PRIBEREN.Model.Algorithms.Planing {
 			CommonEdge = commonEdge;
 			StartNode = startNode;
 			EndNode = endNode;
+			StartPoint = startNode.CommonNode.Geometry;
+			EndPoint = endNode.CommonNode.Geometry;
 		}
 
 		/// <summary>
