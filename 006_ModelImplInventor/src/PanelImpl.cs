@@ -254,9 +254,10 @@ namespace Model.Impl.Inventor
         {
             // The surface is looked up again on every update because it may have been replaced or
             // removed since the last one; without it, parts are left as they are. A static
-            // surface is not in the framework and is kept.
-            if (_Surface?.IsStatic != true)
-                _Surface = Parent?.Framework.GetSurface(new SurfaceID(Id.Value));
+            // surface is not in the framework and is kept, as is the surface of a panel without an
+            // id, which has nothing to look it up by.
+            if (_Surface?.IsStatic != true && Id != null)
+                _Surface = Parent?.Framework?.GetSurface(new SurfaceID(Id.Value));
             if (Surface == null)
                 return;
 

@@ -162,6 +162,20 @@ namespace PRIBEREN.Tests.Inventor
         }
 
         [Fact]
+        public void PanelReadBackFromAnOccurrenceWithoutAFaceIdIsLeftAsItIsOnUpdate()
+        {
+            // an occurrence that keeps neither a face id nor a panel id: the panel read from it has no surface and no id
+            var stored = (PRIBEREN.Model.PlatformObjects.IPanelPlatformObject)Element.AddPanel(AddFrameworkSurface(), Glass8("P1")).PlatformObject;
+            stored.SurfaceId = null;
+            stored.PanelId = null;
+
+            App.ResetCurrentElement();
+            Element.Update();
+
+            Assert.Null(Element.Panels.Single().Surface);
+        }
+
+        [Fact]
         public void ElementEditedInPlaceInsideASubassemblyLeavesNoTransactionOpen()
         {
             // the element sits in a subassembly of the open top assembly, and is edited in place there
