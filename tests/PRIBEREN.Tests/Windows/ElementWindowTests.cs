@@ -138,6 +138,27 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
+        public void LogiElementConnectAsksForTheNextElementFirstAfterApply()
+        {
+            var target = AddFramework(0, 200)[1];
+            PriviTiaV3Tests.OnMarkedElevation(_Host, PriviTiaV3Tests._Elevation, () => PriviTiaV3Tests.Import(_Host),
+                PriviTiaV3Tests.Bar("Mullion", "20001", 0, 0, 0, 1000, 90),
+                PriviTiaV3Tests.Bar("Head", "20003", 0, 1000, 1000, 1000, 90),
+                PriviTiaV3Tests.Bar("Jamb", "20004", 1000, 1000, 1000, 0, 90),
+                PriviTiaV3Tests.Bar("Sill", "20005", 1000, 0, 0, 0, 90));
+            _Host.App.ResetCurrentElement();
+            var occurrence = WindowHost.Occurrence(Facade.Elements.Single());
+            var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.LogiKal.LogiElementConnectVM>("LogiElementConnect");
+
+            // after the apply the user picks the element once more, as the window's first field asks
+            _Host.Pick(occurrence, null, target, null, target.Edges[1], null, occurrence, null);
+            vm.CmdSelectElement.Execute(null);
+            vm.CmdApply.Execute(null);
+
+            Assert.Same(occurrence, vm.SelectedElement == null ? null : WindowHost.Occurrence(vm.SelectedElement));
+        }
+
+        [Fact]
         public void DetachFromSurfaceDropsTheLinkOfAnElementConnectElementConnected()
         {
             var (element, target, _) = AddElementAndTarget();

@@ -232,23 +232,23 @@ namespace PRIBEREN.ViewModels.CommandVMs.Elements
         }
 
         /// <summary>
-        /// Picks the next interactive step in a fixed order: surface first, then element, then
+        /// Picks the next interactive step in a fixed order: element first, then surface, then
         /// edges. When nothing is still needed, no handler is started.
         /// </summary>
         protected void SelectNextSelectionHandler()
         {
-            if (NeedSurfaceSelection)
-            {
-                StartSurfaceSelection();
-                return;
-            }
-            // It can be reached only when a surface exists without an element. In that case the
-            // surface and edges are dropped and element selection starts again.
+            // Without an element any surface and edges are dropped and element selection starts
+            // again.
             if (SelectedElement == null)
             {
                 ClearSelectedSurfaces();
                 ClearAxisSelection();
                 StartElementSelection();
+                return;
+            }
+            if (NeedSurfaceSelection)
+            {
+                StartSurfaceSelection();
                 return;
             }
             if (NeedAxisSelection)

@@ -201,18 +201,17 @@ namespace PRIBEREN.ViewModels.CommandVMs.LogiKal
         /// </summary>
         protected void SelectNextSelectionHandler()
         {
-            // A surface is always asked for first, even with no element picked; element selection
-            // starts only once a surface exists.
-            if (NeedSurfaceSelection)
-            {
-                StartSurfaceSelection();
-                return;
-            }
-
+            // The element is asked for first, as the surface field is enabled only with an element.
             if (SelectedElement == null)
             {
                 ClearAxisSelection();
                 StartElementSelection();
+                return;
+            }
+
+            if (NeedSurfaceSelection)
+            {
+                StartSurfaceSelection();
                 return;
             }
 
