@@ -1306,10 +1306,13 @@ namespace PRIBEREN.ViewModels.CommandVMs
                 // update current editor
                 UpdateCurrentBar(reset: true);
             }
-            // Clearing the depths through the setters marks a change again and refreshes the
-            // editor after applying.
-            RotationPointDepth_W = null;
-            RotationPointDepth_R = null;
+            // For a new definition, clearing the depths through the setters marks a change again
+            // and refreshes the editor after applying.
+            if (IsNewMode)
+            {
+                RotationPointDepth_W = null;
+                RotationPointDepth_R = null;
+            }
 
             _Library.IsChanged = true;
             return true;
