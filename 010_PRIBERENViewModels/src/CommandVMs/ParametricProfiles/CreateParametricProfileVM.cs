@@ -253,8 +253,9 @@ namespace PRIBEREN.ViewModels.CommandVMs.ParametricProfiles
                 }
 
                 // An item number already in the database is valid only if it is the one stored for
-                // this exact part definition, meaning it is not taken by another profile.
-                return _ItemNumbersManager.GetItemNumberValue(SelectedDefinition.PartReferences.First().PartDefinition) == ItemNumber.Value;
+                // this exact part definition, meaning it is not taken by another profile. Without a
+                // definition (invalid profile or no insert position) it is taken.
+                return SelectedDefinition != null && _ItemNumbersManager.GetItemNumberValue(SelectedDefinition.PartReferences.First().PartDefinition) == ItemNumber.Value;
             }
         }
 
