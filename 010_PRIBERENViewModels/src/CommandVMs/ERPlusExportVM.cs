@@ -291,7 +291,7 @@ namespace PRIBEREN.ViewModels.CommandVMs
 
                 // Amount of fasteners 
                 var count = fastenerPair.Value.Count;
-                var unit = PIECEUnit.meter;
+                var unit = PIECEUnit.piece;
                 var articleDescription = string.Empty;
                 var number = _ItemNumberManager.GetItemNumberValue(fastenerReference.Reference.Definition);
                 var part = fastenerReference.Reference.DisplayName;

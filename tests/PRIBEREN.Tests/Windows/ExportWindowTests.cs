@@ -5,6 +5,11 @@ using System.Xml.Linq;
 using ComponentOccurrence = Inventor.ComponentOccurrence;
 using Model.Impl.Inventor.AddIn;
 using PRIBEREN.Model;
+using PRIBEREN.Model.Data.Units;
+using PRIBEREN.Model.Definitions;
+using PRIBEREN.Model.Definitions.Properties;
+using PRIBEREN.Model.Libraries;
+using PRIBEREN.NetMath;
 using PRIBEREN.Tests.Inventor;
 using PRIBEREN.Tests.LogiKal;
 using PRIBEREN.Tests.ViewModels;
@@ -112,6 +117,25 @@ namespace PRIBEREN.Tests.Windows
                     Assert.True(vm.HasInvalidItemNumbers);
                     Assert.Equal(ResultStatus.ItemNumberNotValid, vm.ExportedData.ExportedItemsCombined.Single(i => i.Status != ResultStatus.OK).Status);
                 }, PriviTiaV3Tests.Bar("Mullion", "20001", 0, 0, 0, 2000, 45), PriviTiaV3Tests.Bar("Head", "20003", 0, 2000, 1500, 2000, 90));
+            }
+        }
+
+        [Fact]
+        public void FastenersGoToTheOrderCountedInPieces()
+        {
+            PRIBEREN.Tests.ERPSystems.ERPlusTests.Connect();
+            using (var host = new ElementTests())
+            {
+                // two screws of one definition from the norm catalogue
+                FastenerDataTree Find(FastenerDataTree node) => node.DefinitionFamily?.Stack == @"PIECE\DIN933\DIN933" ? node : node.Nodes?.Select(Find).FirstOrDefault(n => n != null);
+                var screw = FastenerDefinition.Create(Find(NormPartsLibrary.GetFastenerDefinitions()).DefinitionFamily, "M8", "ZN", new Millimeter(40), Millimeter.Null, Material.Steel, PieceItemNumber.Empty);
+                host.Element.AddFastener(screw, Matrix3D.Identity);
+                host.Element.AddFastener(screw, Matrix3D.CreateTranslation(new Vector3D(100, 0, 0)));
+
+                var order = XDocument.Load(Path.Combine(PRIBEREN.Tests.ERPSystems.ERPlusTests.ErpFolder.Value, "orders", Export(host).ExportedData.OrderID + ".xml"));
+                var piece = order.Descendants("PIECE").Single();
+                Assert.Equal("2", (string)piece.Attribute("amount"));
+                Assert.Equal("piece", (string)piece.Attribute("unit"));
             }
         }
     }
