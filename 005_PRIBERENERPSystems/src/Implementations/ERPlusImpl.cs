@@ -352,7 +352,7 @@ namespace PRIBEREN.ERPSystems.Implementations
                 retVal = null;
             }
 
-            return ItemNumber.Empty;
+            return new ItemNumber(retVal);
         }
 
         /// <summary>
