@@ -289,6 +289,7 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
             // The definition is stored before base completion runs, so the next dialog can restore
             // it.
             _PreviousSelection = CurrentFastenerVM?.GetCurrentDefinition();
+            _RootFastener?.Release();
             base.OnComplete();
         }
 

@@ -65,6 +65,15 @@ namespace PRIBEREN.ViewModels.CommandVMs.FastenerVM
                 BindingOperations.EnableCollectionSynchronization(FastenerPieces, _itemsLock);
             }
         }
+
+        /// <summary>
+        /// Removes the handler from the static event, which otherwise keeps this instance alive
+        /// after its dialog has closed.
+        /// </summary>
+        internal void Release()
+        {
+            BindingOperations.CollectionRegistering -= BindingOperations_CollectionRegistering;
+        }
         #endregion
 
         #region Properties
