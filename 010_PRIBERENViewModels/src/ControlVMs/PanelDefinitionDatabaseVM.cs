@@ -30,10 +30,8 @@ namespace PRIBEREN.ViewModels.ControlVMs
                         return Text.DB["PLT_CreatePanel_019", "Isolierglas"];
                     case InfillType.Metal:
                         return Text.DB["PLT_CreatePanel_005", "Blechfüllung"];
+                    // Wood has no label of its own, so its category shows the default name.
                     case InfillType.Wood:
-                        // Wood has no label and throws, so a library holding wood entries fails
-                        // when the tree shows its category.
-                        throw new NotSupportedException();
                     default:
                         return "Default";
                 }

@@ -122,6 +122,19 @@ namespace PRIBEREN.Tests.Windows
         }
 
         [Fact]
+        public void PanelDatabaseNamesTheCategoryOfAWoodEntry()
+        {
+            var layers = new List<PanelLayer> { new PanelLayer(PanelLayerType.Plate, PRIBEREN.Model.Definitions.Properties.Material.Ins_Wood, new Millimeter(20), new Millimeter(0)) };
+            var lib = ((global::Model.Impl.Inventor.InvAddinApplication)_Host.App).CurrentPanelDefinitionLib;
+            lib.Add("Wood 20", InfillType.Wood, layers, new PRIBEREN.Model.Definitions.Properties.PlanarItemNumber("W20"));
+            var vm = _Host.ViewModel<InvCreatePanelVM>("CreatePanel");
+
+            try { vm.CmdOpenDatabase.Execute(null); } catch (Exception) { }
+            var database = (PanelDefinitionDatabaseVM)vm.DatabaseVM;
+            Assert.Equal("Default", database.PanelDefinitionCategories.Single(c => c.InfillType == InfillType.Wood).DisplayName);
+        }
+
+        [Fact]
         public void EditPanelGivesThePickedPanelsTheChosenLayers()
         {
             AddTwoPanels();
