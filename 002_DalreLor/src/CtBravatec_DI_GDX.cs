@@ -77,14 +77,14 @@ namespace DalreLor
 				int[] tmp5;
 				
 				This.type = orig.type;
-				// orig.stack and orig.line_type must be non-null, or reading Length throws.
-				tmp5 = new int[orig.stack.Length];
+				// A null array or geometry of orig, as on a fresh item, stays null in the copy.
+				tmp5 = orig.stack == null ? null : new int[orig.stack.Length];
 				This.stack = tmp5;
-				orig.stack.CopyTo(tmp5, 0);
+				orig.stack?.CopyTo(tmp5, 0);
 				This.flag = orig.flag;
-				tmp4 = new double[orig.line_type.Length];
+				tmp4 = orig.line_type == null ? null : new double[orig.line_type.Length];
 				This.line_type = tmp4;
-				orig.line_type.CopyTo(tmp4, 0);
+				orig.line_type?.CopyTo(tmp4, 0);
 				This.lt_scale = orig.lt_scale;
 				This.pdMode = orig.pdMode;
 				This.pdSize = orig.pdSize;
@@ -97,12 +97,12 @@ namespace DalreLor
 				This.hpMode = orig.hpMode;
 				This.txt = orig.txt;
 				This.txtAlign = orig.txtAlign;
-				This.geomPt = new Point3d(orig.geomPt);
+				This.geomPt = orig.geomPt == null ? null : new Point3d(orig.geomPt);
 				// Each geometry holder is rebuilt through its copy constructor, so this and orig
 				// share no geometry.
-				This.geomVl = new VertexArray(orig.geomVl);
-				This.geomReg = new Vertex2Array(orig.geomReg);
-				This.geomTxt = new Vertex3Array(orig.geomTxt);
+				This.geomVl = orig.geomVl == null ? null : new VertexArray(orig.geomVl);
+				This.geomReg = orig.geomReg == null ? null : new Vertex2Array(orig.geomReg);
+				This.geomTxt = orig.geomTxt == null ? null : new Vertex3Array(orig.geomTxt);
 				This.color = new Color(orig.color);
 				This.fcolor = new Color(orig.fcolor);
 				// The native item already held is released before a new one is allocated.

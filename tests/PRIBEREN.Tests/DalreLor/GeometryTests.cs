@@ -185,6 +185,19 @@ namespace PRIBEREN.Tests.DalreLor
         }
     }
 
+    public class DisplayItemTests
+    {
+        [Fact]
+        public void FreshItemCanBeCopied()
+        {
+            var fresh = new DisplayItemInterface();
+            var copy = new DisplayItemInterface().op_Assign(ref fresh);
+            Assert.Null(copy.stack);
+            Assert.Null(copy.line_type);
+            Assert.Null(copy.geomTxt);
+        }
+    }
+
     public class MessageTests
     {
         [Fact]
