@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Drawing.Drawing2D;
 using System.Reflection;
 using System.Resources;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Color = System.Drawing.Color;
 
@@ -45,6 +46,9 @@ namespace PRIBEREN.Views.Controls.Gdx
 		private ToolStripMenuItem ToolStripMenuItem1;
 
 		private ToolStripMenuItem ToolStripMenuItem2;
+
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 
 		public BravatecDisplayImage()
 		{
@@ -919,6 +923,14 @@ namespace PRIBEREN.Views.Controls.Gdx
 								if (icon != null)
 								{
 									dc.DrawIcon(icon, rectangle);
+									// The icon made from the bitmap does not own its handle, so
+									// the handle is destroyed here.
+									if (bitmap != null)
+									{
+										DestroyIcon(icon.Handle);
+										bitmap.Dispose();
+									}
+									icon.Dispose();
 								}
 							}
 							else
