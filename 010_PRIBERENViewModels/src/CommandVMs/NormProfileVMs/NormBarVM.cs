@@ -843,6 +843,12 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
         #endregion
 
         #region Methods
+        protected override void OnComplete()
+        {
+            NormProfileRoot?.Release();
+            base.OnComplete();
+        }
+
         protected void UpdatePhysicalValues()
         {
             if (SelectedDefinition == null || SelectedMaterial == null)

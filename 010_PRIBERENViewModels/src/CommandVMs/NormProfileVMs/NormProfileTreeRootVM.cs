@@ -62,6 +62,15 @@ namespace PRIBEREN.ViewModels.CommandVMs.NormProfileVMs
             }
         }
 
+        /// <summary>
+        /// Removes the handler from the static event, which otherwise keeps this instance alive
+        /// after its dialog has closed.
+        /// </summary>
+        internal void Release()
+        {
+            BindingOperations.CollectionRegistering -= BindingOperations_CollectionRegistering;
+        }
+
         public NormProfileTreeVM FindDefinitionFamily(NormProfileDefinitionKey key)
         {
             foreach (NormProfileTreeVM root in NormProfiles)
