@@ -118,17 +118,22 @@ namespace PRIBEREN.Tests.Windows
             Assert.Equal(occurrences, HostOccurrences);
         }
 
-        [Fact]
-        public void LogiElementConnectPutsAnImportedElementOnThePickedFace()
+        /// <summary>The office elevation imported as a frame of 1 x 1 m into the facade, read afresh.</summary>
+        void ImportOfficeFrame()
         {
-            var target = AddFramework(0, 200)[1];
-            // the office elevation as a frame of 1 x 1 m
             PriviTiaV3Tests.OnMarkedElevation(_Host, PriviTiaV3Tests._Elevation, () => PriviTiaV3Tests.Import(_Host),
                 PriviTiaV3Tests.Bar("Mullion", "20001", 0, 0, 0, 1000, 90),
                 PriviTiaV3Tests.Bar("Head", "20003", 0, 1000, 1000, 1000, 90),
                 PriviTiaV3Tests.Bar("Jamb", "20004", 1000, 1000, 1000, 0, 90),
                 PriviTiaV3Tests.Bar("Sill", "20005", 1000, 0, 0, 0, 90));
             _Host.App.ResetCurrentElement();
+        }
+
+        [Fact]
+        public void LogiElementConnectPutsAnImportedElementOnThePickedFace()
+        {
+            var target = AddFramework(0, 200)[1];
+            ImportOfficeFrame();
             var occurrences = HostOccurrences;
 
             Connect("LogiElementConnect", Facade.Elements.Single(), target);
@@ -141,12 +146,7 @@ namespace PRIBEREN.Tests.Windows
         public void LogiElementConnectAsksForTheNextElementFirstAfterApply()
         {
             var target = AddFramework(0, 200)[1];
-            PriviTiaV3Tests.OnMarkedElevation(_Host, PriviTiaV3Tests._Elevation, () => PriviTiaV3Tests.Import(_Host),
-                PriviTiaV3Tests.Bar("Mullion", "20001", 0, 0, 0, 1000, 90),
-                PriviTiaV3Tests.Bar("Head", "20003", 0, 1000, 1000, 1000, 90),
-                PriviTiaV3Tests.Bar("Jamb", "20004", 1000, 1000, 1000, 0, 90),
-                PriviTiaV3Tests.Bar("Sill", "20005", 1000, 0, 0, 0, 90));
-            _Host.App.ResetCurrentElement();
+            ImportOfficeFrame();
             var occurrence = WindowHost.Occurrence(Facade.Elements.Single());
             var vm = _Host.ViewModel<global::PRIBEREN.ViewModels.CommandVMs.LogiKal.LogiElementConnectVM>("LogiElementConnect");
 
